@@ -1,0 +1,41 @@
+using DevExpress.Xpf.Core;
+using System.Windows;
+
+namespace AppWindows
+{
+    /// <summary>
+    /// Interaction logic for IPGroupListWindow.xaml
+    /// </summary>
+    public partial class IPGroupListWindow : DXWindow
+    {
+
+        public IPGroupListWindow()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Replaces the whole document each call, so any earlier list is discarded.
+        /// </summary>
+        public void FillIpList(string textToFill)
+        {
+            System.Windows.Documents.FlowDocument doc = new System.Windows.Documents.FlowDocument();
+            System.Windows.Documents.Paragraph paragraph = new System.Windows.Documents.Paragraph();
+            paragraph.Inlines.Add(textToFill);
+            doc.Blocks.Add(paragraph);
+            groupNetworkAddressText.Document = doc;
+        }
+
+        private void Clipboard_ButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (sender is System.Windows.Controls.Button) 
+            {
+                var textRange = new System.Windows.Documents.TextRange(groupNetworkAddressText.Document.ContentStart, groupNetworkAddressText.Document.ContentEnd);
+                // Line breaks are stripped, so the addresses land on the clipboard run together as
+                // one string.
+                SafeClipboard.SetText(textRange.Text.Replace(System.Environment.NewLine, string.Empty));
+            }
+        }
+
+    }
+}

@@ -1,0 +1,6 @@
+using AppCommon;
+using AppCommon.ViewModels;
+
+namespace AppWindows {
+    public class RxSourceListView : ExtendedListView<RxSourceViewModel> { }
+}

@@ -1,0 +1,25 @@
+namespace AppCommon
+{
+    /// <summary>
+    /// 用户持久化信息类接口
+    /// </summary>
+    public interface IUserPersistedInfoController
+    {
+        /// <summary>
+        /// 应用程序持久化设置的信息
+        /// </summary>
+        UserPersistedInfo PersistedInfo { get; }
+
+        /// <summary>
+        /// 加载持久化应用程序设置信息
+        /// </summary>
+        /// <returns>bool</returns>
+        bool CanLoadPersistedData();
+
+        /// <summary>
+        /// 保存应用程序持久化设置信息
+        /// </summary>
+        /// <returns>bool</returns>
+        bool Save();
+    }
+}
