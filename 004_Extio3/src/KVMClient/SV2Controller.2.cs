@@ -1,21 +1,7 @@
 using Extio3;
-using Extio3.FileInterchange;
-using Extio3.Infrastructure;
-using Extio3.Interfaces;
-using Extio3.Monitoring.Managers;
-using Extio3.Registry.Types;
 using Extio3.Types;
 using Extio3.WebServiceModel;
-using KVMClient.FileInterchange;
-using KVMClient.Interfaces;
-using KVMClient.KVM.UnitControl;
-using KVMClient.KVM.UnitControl.VideoSyncEngine;
-using KVMClient.KVM.UnitControl.AppNotificationMessage;
 
-using KVMClient.KVMdterminal;
-using KVMClient.Management;
-using KVMClient.Registry;
-using KVMClient.Registry.Types;
 using ServiceStack;
 using ServiceStack.Text;
 using System;

@@ -81,7 +81,11 @@ namespace KVMClient.Internal
                                                 if (udpResult.Buffer != null)
                                                 {
                                                     var entry = SsdpUtils.ParseSsdpResponse(unitTypeUrn, udpResult.Buffer);
-                                                    return new UnitPresenceEntry(unitTypeUrn, true, entry.Uri, entry.Uuid);
+                                                    // An invalid reply (null entry) counts as no reply.
+                                                    if (entry != null)
+                                                    {
+                                                        return new UnitPresenceEntry(unitTypeUrn, true, entry.Uri, entry.Uuid);
+                                                    }
                                                 }
                                             }
                                         }

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using ServiceStack;
+
+namespace Extio3.Types
+{
+    /// <summary>
+    /// Settings common to receivers and transmitters.
+    /// </summary>
+    [DataContract, Serializable]
+    [Api(Description = "Settings common to receivers and transmitters.")]
+    public class CommonSettings : IDeepCloneable
+    {
+        /// <summary>
+        /// Human-readable name of the unit.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(FriendlyName), Description = "Human-readable name of the unit.", IsRequired = true)]
+        public string FriendlyName { get; set; }
+
+        /// <summary>
+        /// Uuids of the units allowed to work with this one: the transmitters a receiver may
+        /// connect to, or the receivers allowed to connect to a transmitter.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AllowedUnits), Description = "Uuids of the units allowed to work with this one.", IsRequired = true, AllowMultiple = true)]
+        public HashSet<string> AllowedUnits { get; set; }
+
+        /// <summary>
+        /// Indicates whether the two network interfaces are bonded into one.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableNetworkBonding), Description = "Indicates whether the two network interfaces are bonded.", IsRequired = true)]
+        public bool EnableNetworkBonding { get; set; }
+
+        /// <summary>
+        /// Indicates whether audio is disabled. Takes effect after a reboot.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(DisableAudio), Description = "Indicates whether audio is disabled.", IsRequired = true)]
+        public bool DisableAudio { get; set; }
+
+        /// <summary>
+        /// Indicates whether HDCP is enabled. Takes effect after a reboot.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableHdcp), Description = "Indicates whether HDCP is enabled.", IsRequired = true)]
+        public bool EnableHdcp { get; set; }
+
+        /// <summary>
+        /// Indicates whether the unit wakes up on a Wake-on-LAN packet.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableWakeOnLan), Description = "Indicates whether Wake-on-LAN is enabled.", IsRequired = true)]
+        public bool EnableWakeOnLan { get; set; }
+
+        /// <summary>
+        /// Indicates whether the power button of the unit is ignored.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(DisablePowerButton), Description = "Indicates whether the power button is ignored.", IsRequired = true)]
+        public bool DisablePowerButton { get; set; }
+
+        /// <summary>
+        /// Indicates whether a long press of the power button forces a reboot.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AllowForceReboot), Description = "Indicates whether the unit can be forced to reboot.", IsRequired = true)]
+        public bool AllowForceReboot { get; set; }
+
+        /// <summary>
+        /// Settings of the syslog server the unit sends its logs to.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(SyslogServerSettings), Description = "Settings of the syslog server.", IsRequired = false)]
+        public SyslogServerSettings SyslogServerSettings { get; set; }
+
+        /// <summary>
+        /// Returns a new instance with the same values.
+        /// </summary>
+        /// <returns>A new CommonSettings instance</returns>
+        public virtual object DeepClone()
+        {
+            return DeepClone(new CommonSettings());
+        }
+
+        /// <summary>
+        /// Copies the values of this instance into the given one and returns it.
+        /// </summary>
+        /// <param name="obj">The target, a CommonSettings; another object is returned unchanged.</param>
+        /// <returns>The target.</returns>
+        protected virtual object DeepClone(object obj)
+        {
+            if (obj is CommonSettings target)
+            {
+                target.FriendlyName = FriendlyName;
+                target.AllowedUnits = AllowedUnits != null ? new HashSet<string>(AllowedUnits) : null;
+                target.EnableNetworkBonding = EnableNetworkBonding;
+                target.DisableAudio = DisableAudio;
+                target.EnableHdcp = EnableHdcp;
+                target.EnableWakeOnLan = EnableWakeOnLan;
+                target.DisablePowerButton = DisablePowerButton;
+                target.AllowForceReboot = AllowForceReboot;
+                target.SyslogServerSettings = SyslogServerSettings?.DeepClone() as SyslogServerSettings;
+            }
+            return obj;
+        }
+    }
+}

@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization;
+using ServiceStack;
+
+namespace Extio3.Types
+{
+    /// <summary>
+    /// Settings specific to receivers.
+    /// </summary>
+    [DataContract, Serializable]
+    [Api(Description = "Settings specific to receivers.")]
+    public class RxSettings : IDeepCloneable
+    {
+        /// <summary>
+        /// Indicates whether transmitters can be selected only remotely, not from the on-screen display.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(RemoteTransmitterSelectionOnly), Description = "Indicates whether transmitters can be selected only remotely, not from the on-screen display.", IsRequired = true)]
+        public bool RemoteTransmitterSelectionOnly { get; set; }
+
+        /// <summary>
+        /// Indicates whether the on-screen display shows fewer details.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(MinimizeOSDDetails), Description = "Indicates whether the on-screen display shows fewer details.", IsRequired = true)]
+        public bool MinimizeOSDDetails { get; set; }
+
+        /// <summary>
+        /// Indicates whether every USB HID device is permitted, whatever the white list.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(PermitAllUsbHidDevices), Description = "Indicates whether every USB HID device is permitted, whatever the white list.", IsRequired = true)]
+        public bool PermitAllUsbHidDevices { get; set; }
+
+        /// <summary>
+        /// Indicates whether every USB non-HID device is permitted, whatever the white list.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(PermitAllUsbNonHidDevices), Description = "Indicates whether every USB non-HID device is permitted, whatever the white list.", IsRequired = true)]
+        public bool PermitAllUsbNonHidDevices { get; set; }
+
+        /// <summary>
+        /// Indicates whether the keyboard LEDs do not blink when no keyboard is usable.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(SuppressNoKeyboardLedBlinking), Description = "Indicates whether the keyboard LEDs do not blink when no keyboard is usable.", IsRequired = true)]
+        public bool SuppressNoKeyboardLedBlinking { get; set; }
+
+        /// <summary>
+        /// Indicates whether a border shows the output that has the USB focus.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(ShowUsbFocusBorderIndicator), Description = "Indicates whether a border shows the output that has the USB focus.", IsRequired = true)]
+        public bool ShowUsbFocusBorderIndicator { get; set; }
+
+        /// <summary>
+        /// Indicates whether the digital audio output is muted while a headphone is connected.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(MuteDigitalAudioOutWhenHeadphoneConnected), Description = "Indicates whether the digital audio output is muted while a headphone is connected.", IsRequired = true)]
+        public bool MuteDigitalAudioOutWhenHeadphoneConnected { get; set; }
+
+        /// <summary>
+        /// Indicates whether audio cannot be configured from the on-screen display.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(DisableOSDAudioConfiguration), Description = "Indicates whether audio cannot be configured from the on-screen display.", IsRequired = true)]
+        public bool DisableOSDAudioConfiguration { get; set; }
+
+        /// <summary>
+        /// Indicates whether the monitors are put in power saving after a delay without video.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableMonitorPowerSaving), Description = "Indicates whether the monitors are put in power saving after a delay without video.", IsRequired = true)]
+        public bool EnableMonitorPowerSaving { get; set; }
+
+        /// <summary>
+        /// Indicates whether the outputs favour compatibility with monitors over features.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(MaximizeMonitorCompatibility), Description = "Indicates whether the outputs favour compatibility with monitors over features.", IsRequired = true)]
+        public bool MaximizeMonitorCompatibility { get; set; }
+
+        /// <summary>
+        /// Indicates whether a generic image replaces the previews of the transmitters.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(UseGenericPreview), Description = "Indicates whether a generic image replaces the previews of the transmitters.", IsRequired = true)]
+        public bool UseGenericPreview { get; set; }
+
+        /// <summary>
+        /// Indicates whether the name of the connected source is shown.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(ShowConnectedVideoSourceName), Description = "Indicates whether the name of the connected source is shown.", IsRequired = true)]
+        public bool ShowConnectedVideoSourceName { get; set; }
+
+        /// <summary>
+        /// Indicates whether overlay messages stay hidden.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(KeepOverlayMessagesHidden), Description = "Indicates whether overlay messages stay hidden.", IsRequired = true)]
+        public bool KeepOverlayMessagesHidden { get; set; }
+
+        /// <summary>
+        /// Indicates whether the user is logged out after a delay without activity.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableAutoLogOutWhenIdle), Description = "Indicates whether the user is logged out after a delay without activity.", IsRequired = true)]
+        public bool EnableAutoLogOutWhenIdle { get; set; }
+
+        /// <summary>
+        /// Indicates whether the receiver reconnects automatically to its last source.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AutoReconnect), Description = "Indicates whether the receiver reconnects automatically to its last source.", IsRequired = true)]
+        public bool AutoReconnect { get; set; }
+
+        /// <summary>
+        /// Delay without video before the monitors are put in power saving, in minutes.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(MonitorPowerSavingDelay), Description = "Delay without video before the monitors are put in power saving, in minutes.", IsRequired = true)]
+        public int MonitorPowerSavingDelay { get; set; }
+
+        /// <summary>
+        /// Delay without activity before the user is logged out, in minutes.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AutoLogOutWhenIdleDuration), Description = "Delay without activity before the user is logged out, in minutes.", IsRequired = true)]
+        public int AutoLogOutWhenIdleDuration { get; set; }
+
+        /// <summary>
+        /// Language of the on-screen display.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(DefaultOSDLanguage), Description = "Language of the on-screen display.", IsRequired = true)]
+        public LocaleDetails DefaultOSDLanguage { get; set; }
+
+        /// <summary>
+        /// Keyboard layout used by the on-screen display.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(DefaultOSDKeyboard), Description = "Keyboard layout used by the on-screen display.", IsRequired = true)]
+        public KeyboardLayoutDetails DefaultOSDKeyboard { get; set; }
+
+        /// <summary>
+        /// IPv4 addresses scanned to find transmitters outside the multicast discovery.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(IPV4AddressesToScan), Description = "IPv4 addresses scanned to find transmitters outside the multicast discovery.", IsRequired = true, AllowMultiple = true)]
+        public HashSet<string> IPV4AddressesToScan { get; set; }
+
+        /// <summary>
+        /// IPv6 addresses scanned to find transmitters outside the multicast discovery.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(IPV6AddressesToScan), Description = "IPv6 addresses scanned to find transmitters outside the multicast discovery.", IsRequired = true, AllowMultiple = true)]
+        public HashSet<string> IPV6AddressesToScan { get; set; }
+
+        /// <summary>
+        /// Uuids of the transmitters kept ready for a fast switch.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(FastSwitchUnits), Description = "Uuids of the transmitters kept ready for a fast switch.", IsRequired = true, AllowMultiple = true)]
+        public HashSet<string> FastSwitchUnits { get; set; }
+
+        /// <summary>
+        /// Returns a new instance with the same values.
+        /// </summary>
+        /// <returns>A new RxSettings instance</returns>
+        public virtual object DeepClone()
+        {
+            return DeepClone(new RxSettings());
+        }
+
+        /// <summary>
+        /// Copies the values of this instance into the given one and returns it.
+        /// </summary>
+        /// <param name="obj">The target, an RxSettings; another object is returned unchanged.</param>
+        /// <returns>The target.</returns>
+        protected virtual object DeepClone(object obj)
+        {
+            if (obj is RxSettings target)
+            {
+                target.RemoteTransmitterSelectionOnly = RemoteTransmitterSelectionOnly;
+                target.MinimizeOSDDetails = MinimizeOSDDetails;
+                target.PermitAllUsbHidDevices = PermitAllUsbHidDevices;
+                target.PermitAllUsbNonHidDevices = PermitAllUsbNonHidDevices;
+                target.SuppressNoKeyboardLedBlinking = SuppressNoKeyboardLedBlinking;
+                target.ShowUsbFocusBorderIndicator = ShowUsbFocusBorderIndicator;
+                target.MuteDigitalAudioOutWhenHeadphoneConnected = MuteDigitalAudioOutWhenHeadphoneConnected;
+                target.DisableOSDAudioConfiguration = DisableOSDAudioConfiguration;
+                target.EnableMonitorPowerSaving = EnableMonitorPowerSaving;
+                target.MaximizeMonitorCompatibility = MaximizeMonitorCompatibility;
+                target.UseGenericPreview = UseGenericPreview;
+                target.ShowConnectedVideoSourceName = ShowConnectedVideoSourceName;
+                target.KeepOverlayMessagesHidden = KeepOverlayMessagesHidden;
+                target.EnableAutoLogOutWhenIdle = EnableAutoLogOutWhenIdle;
+                target.AutoReconnect = AutoReconnect;
+                target.MonitorPowerSavingDelay = MonitorPowerSavingDelay;
+                target.AutoLogOutWhenIdleDuration = AutoLogOutWhenIdleDuration;
+                target.DefaultOSDLanguage = DefaultOSDLanguage?.DeepClone() as LocaleDetails;
+                target.DefaultOSDKeyboard = DefaultOSDKeyboard?.DeepClone() as KeyboardLayoutDetails;
+                target.IPV4AddressesToScan = IPV4AddressesToScan != null ? new HashSet<string>(IPV4AddressesToScan) : null;
+                target.IPV6AddressesToScan = IPV6AddressesToScan != null ? new HashSet<string>(IPV6AddressesToScan) : null;
+                target.FastSwitchUnits = FastSwitchUnits != null ? new HashSet<string>(FastSwitchUnits) : null;
+            }
+            return obj;
+        }
+    }
+}

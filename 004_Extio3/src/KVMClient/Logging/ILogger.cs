@@ -1,0 +1,36 @@
+using System;
+using System.Runtime.CompilerServices;
+
+namespace KVMClient
+{
+    /// <summary>
+    /// Logger used by the client library and the applications built on it. The call site is
+    /// filled in by the compiler unless the caller passes one.
+    /// </summary>
+    public interface ILogger
+    {
+        void Trace(object message, [CallerMemberName] string callSite = "");
+        void Trace(object message, Exception ex, [CallerMemberName] string callSite = "");
+        void TraceFormat(string format, params object[] args);
+
+        void Debug(object message, [CallerMemberName] string callSite = "");
+        void Debug(object message, Exception ex, [CallerMemberName] string callSite = "");
+        void DebugFormat(string format, params object[] args);
+
+        void Info(object message, [CallerMemberName] string callSite = "");
+        void Info(object message, Exception ex, [CallerMemberName] string callSite = "");
+        void InfoFormat(string format, params object[] args);
+
+        void Warn(object message, [CallerMemberName] string callSite = "");
+        void Warn(object message, Exception ex, [CallerMemberName] string callSite = "");
+        void WarnFormat(string format, params object[] args);
+
+        void Error(object message, [CallerMemberName] string callSite = "");
+        void Error(object message, Exception ex, [CallerMemberName] string callSite = "");
+        void ErrorFormat(string format, params object[] args);
+
+        void Fatal(string message, [CallerMemberName] string callSite = "");
+        void Fatal(string message, Exception ex, [CallerMemberName] string callSite = "");
+        void FatalFormat(string format, params object[] args);
+    }
+}
