@@ -460,26 +460,26 @@ namespace AppWindows
                 rs232Panel.Visibility = item.Name == "rs232Item" ? Visibility.Visible : Visibility.Collapsed;
                 dateTimePanel.Visibility = item.Name == "dateTimeItem" ? Visibility.Visible : Visibility.Collapsed;
                 otherPanel.Visibility = item.Name == "otherItem" ? Visibility.Visible : Visibility.Collapsed;
-                connectionRxPanel.Visibility = item.Name == "connectionItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.RECEIVER ? Visibility.Visible : Visibility.Collapsed;
+                connectionRxPanel.Visibility = item.Name == "connectionItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver ? Visibility.Visible : Visibility.Collapsed;
                 // In multi-unit mode with a receiver as the active unit, the multi aggregations
                 // panel replaces the single one.
                 if (viewModel is MultiExtio3SettingsViewModel multiViewModel && multiViewModel.ActiveViewModel is RxSettingsViewModel)
                 {
-                    multiAggregationsPanel.Visibility = item.Name == "aggregationsItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.RECEIVER ? Visibility.Visible : Visibility.Collapsed;
+                    multiAggregationsPanel.Visibility = item.Name == "aggregationsItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver ? Visibility.Visible : Visibility.Collapsed;
                     aggregationsPanel.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
                     // The single aggregations panel is hidden while an edit is in progress,
                     // because the editor takes its place.
-                    aggregationsPanel.Visibility = item.Name == "aggregationsItem" && ((viewModel as RxSettingsViewModel)?.AggregationsViewModel?.EditInProgress == false) && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.RECEIVER ? Visibility.Visible : Visibility.Collapsed;
+                    aggregationsPanel.Visibility = item.Name == "aggregationsItem" && ((viewModel as RxSettingsViewModel)?.AggregationsViewModel?.EditInProgress == false) && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver ? Visibility.Visible : Visibility.Collapsed;
                     multiAggregationsPanel.Visibility = Visibility.Collapsed;
                 }
                 if (aggregationsEditor != null)
                 {
-                    aggregationsEditor.Visibility = item.Name == "aggregationsItem" && (viewModel as RxSettingsViewModel).AggregationsViewModel.EditInProgress && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.RECEIVER ? Visibility.Visible : Visibility.Collapsed;
+                    aggregationsEditor.Visibility = item.Name == "aggregationsItem" && (viewModel as RxSettingsViewModel).AggregationsViewModel.EditInProgress && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver ? Visibility.Visible : Visibility.Collapsed;
                 }
-                connectionTxPanel.Visibility = item.Name == "connectionItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.TRANSMITTER ? Visibility.Visible : Visibility.Collapsed;
+                connectionTxPanel.Visibility = item.Name == "connectionItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter ? Visibility.Visible : Visibility.Collapsed;
                 monitorsPanel.Visibility = item.Name == "monitorsItem" ? Visibility.Visible : Visibility.Collapsed;
                 usbPanel.Visibility = item.Name == "usbItem" ? Visibility.Visible : Visibility.Collapsed;
                 txStreamingSettingsPanel.Visibility = item.Name == "streamingItem" ? Visibility.Visible : Visibility.Collapsed;

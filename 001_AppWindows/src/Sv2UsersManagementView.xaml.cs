@@ -792,8 +792,8 @@ namespace AppWindows
 
                         var unitViewModel = viewModel.GetUnitViewModelFromColumnName((selectedCell.Column as UserGridTemplateColumn).ColumnName);
 
-                        if (unitViewModel.CommonDeviceProperties.DeviceType == DeviceType.EXTIO3RX) endpointSelected = true;
-                        else if (unitViewModel.CommonDeviceProperties.DeviceType == DeviceType.EXTIO3TX) modaluuids.Add(unitViewModel.CommonDeviceProperties.Uuid);
+                        if (unitViewModel.CommonDeviceProperties.DeviceType == DeviceType.Receiver) endpointSelected = true;
+                        else if (unitViewModel.CommonDeviceProperties.DeviceType == DeviceType.Transmitter) modaluuids.Add(unitViewModel.CommonDeviceProperties.Uuid);
 
                         if (!unitViewModel.CurrentUsersOnUnit.Any(u => u.Name == columnuserViewModel.Name)) isUserMissingOnUnit = true;
 

@@ -21,5 +21,17 @@ namespace AppCommon
         /// </summary>
         /// <returns>bool</returns>
         bool Save();
+
+        /// <summary>
+        /// Loads the saved streaming-service settings (keys, server addresses, proxy).
+        /// </summary>
+        /// <returns>The saved settings, or null when none are saved</returns>
+        Maevex2UserPersistedInfo Load();
+
+        /// <summary>
+        /// Saves the streaming-service settings.
+        /// </summary>
+        /// <returns>bool</returns>
+        bool Save(Maevex2UserPersistedInfo info);
     }
 }

@@ -23,7 +23,7 @@ namespace AppCommon
     /// </summary>
     public class Maevex2UserPersistedInfo
     {
-        public SV2Client.Credentials Credentials { get; set; }
+        public KVMClient.Credentials Credentials { get; set; }
         public WowzaSettings WowzaSettings { get; set; }
         public ContentDeliveryProviderSettings FacebookSettings { get; set; }
         public ContentDeliveryProviderSettings YouTubeSettings { get; set; }

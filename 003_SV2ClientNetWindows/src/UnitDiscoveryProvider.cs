@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using SV2Client;
+using KVMClient;
 using UPNPLib;
 using System.Net.NetworkInformation;
 
@@ -120,6 +121,17 @@ namespace SV2Client.Net.Windows
         }
 
         /// <inheritdoc/>
+        void IBackgroundUnitDiscoveryProvider.ActivateBackgroundMonitoring(UnitDiscoveryEntryDelegate unitDiscoveryEntryDelegate)
+        {
+            if (unitDiscoveryEntryDelegate == null)
+            {
+                throw new ArgumentNullException(nameof(unitDiscoveryEntryDelegate));
+            }
+
+            ActivateBackgroundMonitoring(new DelegateProgress(unitDiscoveryEntryDelegate));
+        }
+
+        /// <inheritdoc/>
         public void DeactivateBackgroundMonitoring()
         {
             // Outstanding searches are cancelled only while active; the progress reference is
@@ -231,10 +243,16 @@ namespace SV2Client.Net.Windows
                 progress = null;
 
                 // Release the underlying COM objects.
-                Marshal.FinalReleaseComObject(upnpDeviceFinderIPv4);
+                if (Marshal.IsComObject(upnpDeviceFinderIPv4))
+                {
+                    Marshal.FinalReleaseComObject(upnpDeviceFinderIPv4);
+                }
                 upnpDeviceFinderIPv4 = null;
 
-                Marshal.FinalReleaseComObject(upnpDeviceFinderIPv6);
+                if (Marshal.IsComObject(upnpDeviceFinderIPv6))
+                {
+                    Marshal.FinalReleaseComObject(upnpDeviceFinderIPv6);
+                }
                 upnpDeviceFinderIPv6 = null;
             }
         }
@@ -254,6 +272,21 @@ namespace SV2Client.Net.Windows
             }
 
             return uniqueDeviceName;
+        }
+
+        /// <summary>
+        /// Reports each entry to a <see cref="UnitDiscoveryEntryDelegate"/> on the reporting thread.
+        /// </summary>
+        private sealed class DelegateProgress : IProgress<UnitDiscoveryEntry>
+        {
+            private readonly UnitDiscoveryEntryDelegate unitDiscoveryEntryDelegate;
+
+            public DelegateProgress(UnitDiscoveryEntryDelegate unitDiscoveryEntryDelegate)
+            {
+                this.unitDiscoveryEntryDelegate = unitDiscoveryEntryDelegate;
+            }
+
+            public void Report(UnitDiscoveryEntry value) => unitDiscoveryEntryDelegate(value);
         }
 
         #region Local data

@@ -59,7 +59,7 @@ namespace ServiceStack
     public class ApiAllowableValuesAttribute : Attribute
     {
         public ApiAllowableValuesAttribute(string name) { Name = name; }
-        public ApiAllowableValuesAttribute(string name, Type enumType) : this(name) { Values = Enum.GetNames(enumType); Type = "LIST"; }
+        public ApiAllowableValuesAttribute(string name, Type enumType) : this(name) { Values = enumType.IsEnum ? Enum.GetNames(enumType) : null; Type = "LIST"; }
         public ApiAllowableValuesAttribute(string name, params string[] values) : this(name) { Values = values; Type = "LIST"; }
         public ApiAllowableValuesAttribute(string name, int min, int max) : this(name) { Min = min; Max = max; Type = "RANGE"; }
         public string Name { get; set; }

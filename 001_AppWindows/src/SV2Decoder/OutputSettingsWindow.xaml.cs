@@ -128,7 +128,7 @@ namespace AppWindows.SV2Decoder
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/DeviceController;component/view/qualetro/decoder/common/outputsettingswindow.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/AppWindows;component/src/sv2decoder/outputsettingswindow.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

@@ -57,7 +57,7 @@ namespace AppWindows.SV2Decoder
                 return;
             }
             _contentLoaded = true;
-            System.Uri resourceLocater = new System.Uri("/DeviceController;component/view/qualetro/decoder/common/panelsettingswindow.xaml", System.UriKind.Relative);
+            System.Uri resourceLocater = new System.Uri("/AppWindows;component/src/sv2decoder/panelsettingswindow.xaml", System.UriKind.Relative);
             System.Windows.Application.LoadComponent(this, resourceLocater);
         }
 

@@ -1,7 +1,7 @@
 namespace AppCommon.Extensions
 {
     using QUALETRO.Types;
-    using SV2Client;
+    using KVMClient;
 
     public static class StreamSourceAddressAutomaticExtensions
     {

@@ -28,7 +28,7 @@ namespace AppCommon.Util
             this.SavedRxSettings = rxSettings;
             this.AggregationsList = aggregationsList;
             this.ConfigurationExtension = ".RX.backup";
-            this.Type = DeviceType.Receiver;
+            this.Type = Extio3.Types.DeviceType.Receiver;
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace AppCommon.Util
             this.SavedTxSettings = txSettings;
             this.SavedTxEdidSettings = txEdidSettingsByDisplayPortIndex;
             this.ConfigurationExtension = ".TX.backup";
-            this.Type = DeviceType.Transmitter;
+            this.Type = Extio3.Types.DeviceType.Transmitter;
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace AppCommon.Util
         public string Name { get; set; }
 
         [DataMember]
-        public DeviceType Type { get; set; }
+        public Extio3.Types.DeviceType Type { get; set; }
 
         [DataMember]
         public string Description { get; set; }
@@ -136,6 +136,19 @@ namespace AppCommon.Util
         }
 
         /// <summary>
+        /// Settings of an encoder (SV2) unit; null in other configurations.
+        /// </summary>
+        [DataMember(IsRequired = false)]
+        public QUALETRO.Types.Settings SavedSettings { get; set; }
+
+        /// <summary>
+        /// Settings of a decoder (SV2) unit; null in other configurations. Set through
+        /// <see cref="SetDecoderSettings"/>, which stores a copy.
+        /// </summary>
+        [DataMember(IsRequired = false)]
+        public QUALETRO.Types.Settings DecoderSavedSettings { get; private set; }
+
+        /// <summary>
         /// Not a data member, so FileName, ConfigurationExtension and TimeStamp are not written
         /// into the backup.
         /// </summary>
@@ -145,5 +158,14 @@ namespace AppCommon.Util
 
         public DateTime TimeStamp { get; set; }
         #endregion
+
+        /// <summary>
+        /// Stores a copy of the decoder <paramref name="settings"/>, so later edits to them do not
+        /// change the configuration; null clears them.
+        /// </summary>
+        public void SetDecoderSettings(QUALETRO.Types.Settings settings)
+        {
+            this.DecoderSavedSettings = settings?.DeepClone() as QUALETRO.Types.Settings;
+        }
     }
 }

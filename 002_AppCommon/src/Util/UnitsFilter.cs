@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using AppCommon.ViewModels;
-using Extio3.Api.DataModels;
 using KVMClient;
 
 namespace AppCommon.Util

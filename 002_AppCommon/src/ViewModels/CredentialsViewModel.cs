@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using KVMClient;
 using Extio3.Types;
+using DeviceType = Extio3.Types.DeviceType;
 using AppAndDevice;
 using AppCommon.Util;
 

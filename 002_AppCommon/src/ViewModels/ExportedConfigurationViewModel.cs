@@ -1,5 +1,6 @@
 using AppCommon.Util;
 using Extio3.Types;
+using DeviceType = Extio3.Types.DeviceType;
 
 namespace AppCommon.ViewModels
 {

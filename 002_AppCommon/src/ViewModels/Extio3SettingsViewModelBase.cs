@@ -61,15 +61,15 @@ namespace AppCommon.ViewModels
 
 		[IgnoreDataMember]
 		public FileDownloadViewModel PrivateLogsFileDownloadViewModel { get; } =
-			new FileDownloadViewModel(LogFileType.ActivityLogExtio);
+			new FileDownloadViewModel(LogFileType.Private);
 
 		[IgnoreDataMember]
 		public FileDownloadViewModel PublicLogsFileDownloadViewModel { get; } =
-			new FileDownloadViewModel(LogFileType.SessionLogExtio);
+			new FileDownloadViewModel(LogFileType.Public);
 
 		[IgnoreDataMember]
 		public FileDownloadViewModel AuditsFileDownloadViewModel { get; } =
-			new FileDownloadViewModel(LogFileType.EventLogExtio);
+			new FileDownloadViewModel(LogFileType.Audit);
 
 		#endregion
 
@@ -2729,7 +2729,7 @@ namespace AppCommon.ViewModels
 			ChangeInProgress = true;
 			try
 			{
-				Result result = new Result(ResultValue.Successful);
+				Result result = new Result(ResultValue.Success);
 
 				ApplyCancelSource = new CancellationTokenSource();
 				var cancelToken = ApplyCancelSource.Token;
@@ -2764,7 +2764,7 @@ namespace AppCommon.ViewModels
 			}
 			catch (OperationCanceledException)
 			{
-				return new Result(ResultValue.Successful);
+				return new Result(ResultValue.Success);
 			}
 			finally
 			{

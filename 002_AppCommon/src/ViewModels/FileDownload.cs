@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
 using QUALETRO;
-using SV2Client;
+using KVMClient;
 using QUALETRO.Types;
 using log4net;
 using QUALETRO.Enums;

@@ -1,4 +1,4 @@
-using SV2Client;
+using KVMClient;
 
 namespace AppCommon.ViewModels
 {

@@ -1,6 +1,7 @@
 using AppCommon.Util;
 using Extio3;
 using Extio3.Types;
+using DeviceType = Extio3.Types.DeviceType;
 using KVMClient;
 using System;
 using System.Collections.Generic;
@@ -378,9 +379,9 @@ namespace AppCommon.ViewModels
                 var context = latestSnapshot?.Context;
                 // The result is captured inside the scope but acted on after it. The dirtiness and
                 // validation refresh has to run once the internal-update flag is no longer set.
-                dirty = context?.CommonInformation.DeviceType == DeviceType.Extio3RxUnit;
+                dirty = context?.CommonInformation.DeviceType == DeviceType.Receiver;
 
-                if (context?.CommonInformation.DeviceType == DeviceType.Extio3RxUnit)
+                if (context?.CommonInformation.DeviceType == DeviceType.Receiver)
                 {
                     var displays = context.CommonInformation.OutputsInformation?.Where(c =>
                         ((AVCombination)c.AVSupport).HasFlag(AVCombination.AudioVideo)).ToArray();
@@ -629,7 +630,7 @@ namespace AppCommon.ViewModels
             // though the lines above tolerate null.
             UnitDistributionCenter.Instance.RegisterUpdate(latestSnapshot.Uuid, UnitSnapshotUpdateHandlerAsync);
 
-            if (initialSnapshot?.Context?.CommonInformation.DeviceType == DeviceType.Extio3RxUnit)
+            if (initialSnapshot?.Context?.CommonInformation.DeviceType == DeviceType.Receiver)
             {
                 var units = UnitDistributionCenter.Instance.Units;
 
@@ -1024,7 +1025,7 @@ namespace AppCommon.ViewModels
         {
             var context = latestSnapshot?.Context;
 
-            if (IsInternalUpdateInProgress || context == null || context.CommonInformation.DeviceType != DeviceType.Extio3RxUnit )
+            if (IsInternalUpdateInProgress || context == null || context.CommonInformation.DeviceType != DeviceType.Receiver )
             {
                 return;
             }

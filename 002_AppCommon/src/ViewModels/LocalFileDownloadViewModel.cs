@@ -9,7 +9,7 @@ namespace AppCommon.ViewModels
     using QUALETRO;
     using QUALETRO.Types;
 
-    using SV2Client;
+    using KVMClient;
     using SV2Client.Extensions.DecB;
 
     /// <summary>

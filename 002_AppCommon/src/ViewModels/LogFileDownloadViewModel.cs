@@ -7,7 +7,7 @@ namespace AppCommon.ViewModels
 
     using QUALETRO.Types;
 
-    using SV2Client;
+    using KVMClient;
 
     /// <summary>
     /// View model that downloads a password-protected log package of one fixed type and turns

@@ -7,7 +7,7 @@ using System.Collections.Specialized;
 using System.Collections.ObjectModel;
 using Maevex.Types;
 using AppCommon.Util;
-using SV2Client;
+using KVMClient;
 
 namespace AppCommon.ViewModels
 {

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 using System.IO;
 using System.Threading.Tasks;
 using Maevex.Types;
-using SV2Client;
+using KVMClient;
 using SV2Client.StreamServer;
 using AppCommon.Util;
 using System.Windows;

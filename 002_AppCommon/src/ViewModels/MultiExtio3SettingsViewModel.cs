@@ -16,6 +16,7 @@ using KVMClient;
 using NLog;
 using Utilities.Internal.Shared;
 using KeyCombination = Extio3.Types.KeyCombination;
+using DeviceType = Extio3.Types.DeviceType;
 
 namespace AppCommon.ViewModels
 {
@@ -245,11 +246,11 @@ namespace AppCommon.ViewModels
                         {
                             Extio3SettingsViewModelBase unitSettingsViewModel = null;
 
-                            if (snapshot.DeviceType == DeviceType.Rx)
+                            if (snapshot.DeviceType == DeviceType.Receiver)
                             {
                                 unitSettingsViewModel = new RxSettingsViewModel(true);
                             }
-                            else if (snapshot.DeviceType == DeviceType.Tx)
+                            else if (snapshot.DeviceType == DeviceType.Transmitter)
                             {
                                 unitSettingsViewModel = new TxSettingsViewModel(true);
                             }
@@ -260,12 +261,12 @@ namespace AppCommon.ViewModels
                                 {
                                     unitSettingsViewModel.IsMultiUnitMaster = true;
 
-                                    if (referenceSnapshot.DeviceType == DeviceType.Rx)
+                                    if (referenceSnapshot.DeviceType == DeviceType.Receiver)
                                     {
                                         this.receiverSettingsViewModel = unitSettingsViewModel as RxSettingsViewModel;
                                         this.receiverSettingsViewModel.ResetMultiFlags();
                                     }
-                                    else if (referenceSnapshot.DeviceType == DeviceType.Tx)
+                                    else if (referenceSnapshot.DeviceType == DeviceType.Transmitter)
                                     {
                                         this.transmitterSettingsViewModel = unitSettingsViewModel as TxSettingsViewModel;
                                         this.transmitterSettingsViewModel.ResetMultiFlags();
@@ -300,7 +301,7 @@ namespace AppCommon.ViewModels
                     // properties start from the master unit.
                     ActivateViewModel(referenceSnapshot, MainWindowControl, isMultiUnit: true);
 
-                    if (ActiveDeviceType == DeviceType.Rx)
+                    if (ActiveDeviceType == DeviceType.Receiver)
                     {
                         // Aggregations are managed only for receivers. Their dirty changes come
                         // back through DirtyStateUpdated.
@@ -611,7 +612,7 @@ namespace AppCommon.ViewModels
                                 }
 
                                 // Only effetive for Receiver
-                                if (commonInformation.DeviceType == DeviceType.Rx)
+                                if (commonInformation.DeviceType == DeviceType.Receiver)
                                 {
                                     receiverSettings.SuppressNoKeyboardLedBlinking = (currentlyActiveViewModel as RxSettingsViewModel).SuppressNoKeyboardLedBlinking;
                                 }
@@ -627,7 +628,7 @@ namespace AppCommon.ViewModels
 
                         // These three network values are copied for every Rx unit, without
                         // checking ModifyNetwork or any dirty flag.
-                        if (receiverSettings != null && ActiveDeviceType == DeviceType.Rx)
+                        if (receiverSettings != null && ActiveDeviceType == DeviceType.Receiver)
                         {
                             var rxViewModel = currentlyActiveViewModel as RxSettingsViewModel;
                             receiverSettings.IsInternetLinkHighBandwidth = currentlyActiveViewModel.NetworkViewModel.IsInternetLinkHighBandwidth;
@@ -817,7 +818,7 @@ namespace AppCommon.ViewModels
                         // declared outside the loop and recomputed for each Rx unit, and each
                         // unit's task captures the value it had when that task was created.
                         var updateEdid = false;
-                        if (transmitterSettings != null && ActiveDeviceType == DeviceType.Tx)
+                        if (transmitterSettings != null && ActiveDeviceType == DeviceType.Transmitter)
                         {
                             var txViewModel = currentlyActiveViewModel as TxSettingsViewModel;
 
@@ -966,10 +967,10 @@ namespace AppCommon.ViewModels
             }
             catch (OperationCanceledException)
             {
-                return new Extio3.Types.Result(ResultValue.Ok);
+                return new Extio3.Types.Result(ResultValue.Success);
             }
 
-            return new Extio3.Types.Result(ResultValue.Ok);
+            return new Extio3.Types.Result(ResultValue.Success);
         }
 
         /// <summary>
@@ -1049,10 +1050,10 @@ namespace AppCommon.ViewModels
             }
             catch (OperationCanceledException)
             {
-                return new Extio3.Types.Result(ResultValue.Ok);
+                return new Extio3.Types.Result(ResultValue.Success);
             }
 
-            return new Extio3.Types.Result(ResultValue.Ok);
+            return new Extio3.Types.Result(ResultValue.Success);
         }
 
         /// <summary>
@@ -1328,7 +1329,7 @@ namespace AppCommon.ViewModels
                     }
                 }
 
-                if (rxSettings != null && ActiveDeviceType == DeviceType.Rx)
+                if (rxSettings != null && ActiveDeviceType == DeviceType.Receiver)
                 {
                     var rxViewModel = currentlyActiveViewModel as RxSettingsViewModel;
 
@@ -1522,7 +1523,7 @@ namespace AppCommon.ViewModels
                     }
                 }
 
-                if (txSettings != null && ActiveDeviceType == DeviceType.Tx)
+                if (txSettings != null && ActiveDeviceType == DeviceType.Transmitter)
                 {
                     var txViewModel = currentlyActiveViewModel as TxSettingsViewModel;
 
@@ -1569,7 +1570,7 @@ namespace AppCommon.ViewModels
             currentlyActiveViewModel.IsMultiDateTimeDirty = dateTimeDirty;
             currentlyActiveViewModel.IsMultiOtherSettingsDirty = otherSettingsDirty;
 
-            if (ActiveDeviceType == DeviceType.Rx)
+            if (ActiveDeviceType == DeviceType.Receiver)
             {
                 currentlyActiveViewModel.IsMultiRXConnectionDirty = rxConnectionSettingsDirty;
                 currentlyActiveViewModel.IsMultiRXAggregationsDirty = multiRxAggregationsDirty;
@@ -1581,7 +1582,7 @@ namespace AppCommon.ViewModels
                 currentlyActiveViewModel.IsMultiHotKeysDirty = multiHotKeysDirty;
                 currentlyActiveViewModel.IsMultiManualTransmittersDiscoveryDirty = manualTransmittersDiscoverySettingsDirty;
             }
-            else if (ActiveDeviceType == DeviceType.Tx)
+            else if (ActiveDeviceType == DeviceType.Transmitter)
             {
                 currentlyActiveViewModel.IsMultiStreamingSettingsDirty = streamingSettingsDirty;
                 currentlyActiveViewModel.IsMultiTXConnectionDirty = txConnectionSettingsDirty;
@@ -1642,7 +1643,7 @@ namespace AppCommon.ViewModels
                 bool streamDirty = false;
                 bool txEdidDirty = false;
 
-                if (this.activeDeviceType == DeviceType.Rx)
+                if (this.activeDeviceType == DeviceType.Receiver)
                 {
                     if (selectedSettings.HasFlag(SettingsSelection.Aggregations))
                     {
@@ -1652,7 +1653,7 @@ namespace AppCommon.ViewModels
 
                 foreach (var unit in Units)
                 {
-                    if (this.ActiveDeviceType == DeviceType.Tx)
+                    if (this.ActiveDeviceType == DeviceType.Transmitter)
                     {
                         // Removing the receiver-only aggregations from the selection.
                         selectedSettings &= ~SettingsSelection.Aggregations;
@@ -1664,7 +1665,7 @@ namespace AppCommon.ViewModels
                     networkDirty |= unit.IsNetworkSettingsDirty;
                     otherDirty |= unit.IsOtherSettingsDirty;
 
-                    if (this.activeDeviceType == DeviceType.Rx)
+                    if (this.activeDeviceType == DeviceType.Receiver)
                     {
                         rxConnectionDirty |= unit.IsConnectionDirty;
                         multiRxAggregationsDirty |= unit.IsAggregationsDirty;
@@ -1676,7 +1677,7 @@ namespace AppCommon.ViewModels
                         usbSettingsDirty |= unit.IsUsbSettingsDirty;
                         multiRxAggregationsDirty |= unit.IsAggregationsDirty;
                     }
-                    else if (this.activeDeviceType == DeviceType.Tx)
+                    else if (this.activeDeviceType == DeviceType.Transmitter)
                     {
                         connectionSettingsDirty |= unit.IsConnectionDirty;
                         streamDirty |= unit.IsStreamingSettingsDirty;
@@ -1692,7 +1693,7 @@ namespace AppCommon.ViewModels
                 this.ActiveViewModel.ModifyNetwork = networkDirty;
                 this.ActiveViewModel.ModifyOtherSettings = otherDirty;
 
-                if (this.ActiveDeviceType == DeviceType.Rx)
+                if (this.ActiveDeviceType == DeviceType.Receiver)
                 {
                     this.ActiveViewModel.ModifyRXConnectionSettings = rxConnectionDirty;
                     this.ActiveViewModel.ModifyRXAggregationsSettings = multiRxAggregationsDirty;
@@ -1705,7 +1706,7 @@ namespace AppCommon.ViewModels
                     this.ActiveViewModel.ModifyRXAggregationsSettings = multiRxAggregationsDirty;
                 }
 
-                else if (this.ActiveDeviceType == DeviceType.Tx)
+                else if (this.ActiveDeviceType == DeviceType.Transmitter)
                 {
                     this.ActiveViewModel.ModifyTXConnectionSettings = connectionSettingsDirty;
                     this.ActiveViewModel.ModifyTXStreamingSettings = streamDirty;
@@ -1794,7 +1795,7 @@ namespace AppCommon.ViewModels
 
         private void ActivateEdidManagement()
         {
-            if (ActiveDeviceType != DeviceType.Tx)
+            if (ActiveDeviceType != DeviceType.Transmitter)
             {
                 return;
             }
@@ -1811,7 +1812,7 @@ namespace AppCommon.ViewModels
 
         private void ActivateDefaultLanguageAndKeyboardSettings()
         {
-            if (ActiveDeviceType != DeviceType.Rx)
+            if (ActiveDeviceType != DeviceType.Receiver)
             {
                 return;
             }
@@ -1940,7 +1941,7 @@ namespace AppCommon.ViewModels
         {
             var hotkeyTransmitters = true;
 
-            if (ActiveDeviceType == DeviceType.Rx)
+            if (ActiveDeviceType == DeviceType.Receiver)
             {
                 // Keys are sorted so that comparison ignores order. For example, {b, a} and {a, b}
                 // are identical, while {a} and {a, b} are not.

@@ -1390,7 +1390,7 @@ namespace AppCommon.ViewModels
                             // A stream whose unit is unknown or not a Tx is shown as GenericTx,
                             // named by its UUID.
                             var txSnapshot = UnitDistributionCenter.Instance.GetUnit(streamId.Uuid);
-                            if (txSnapshot != null && txSnapshot.DeviceType == DeviceType.Tx)
+                            if (txSnapshot != null && txSnapshot.DeviceType == DeviceType.Transmitter)
                             {
                                 if (txSnapshot.DetailedDeviceType.IsAppliance())
                                 {
@@ -1648,7 +1648,7 @@ namespace AppCommon.ViewModels
                     else if (streamId.IsValid())
                     {
                         var txSnapshot = UnitDistributionCenter.Instance.GetUnit(streamId.Uuid);
-                        if (txSnapshot != null && txSnapshot.DeviceType == DeviceType.Tx)
+                        if (txSnapshot != null && txSnapshot.DeviceType == DeviceType.Transmitter)
                         {
                             if (txSnapshot.DetailedDeviceType.IsAppliance())
                             {
@@ -1837,7 +1837,7 @@ namespace AppCommon.ViewModels
                     else if (streamId.IsValid())
                     {
                         var txSnapshot = UnitDistributionCenter.Instance.GetUnit(streamId.Uuid);
-                        if (txSnapshot != null && txSnapshot.DeviceType == DeviceType.Tx)
+                        if (txSnapshot != null && txSnapshot.DeviceType == DeviceType.Transmitter)
                         {
                             if (txSnapshot.DetailedDeviceType.IsAppliance())
                             {

@@ -7,6 +7,7 @@ using Autofac;
 using AppAndDevice;
 
 using Extio3.Types;
+using DeviceType = Extio3.Types.DeviceType;
 using Contracts.Services;
 using AppCommon.Util;
 using Utilities.Internal.Shared;
@@ -332,7 +333,7 @@ namespace AppCommon.ViewModels
 
             CommonDeviceProperties.FriendlyName = string.Empty;
             CommonDeviceProperties.IPAddress = string.Empty;
-            CommonDeviceProperties.DeviceType = DeviceType.DeviceTypeUnknown;
+            CommonDeviceProperties.DeviceType = DeviceType.Unknown;
             CommonDeviceProperties.Uuid = string.Empty;
             CommonDeviceProperties.ProductName = string.Empty;
             CommonDeviceProperties.AVProcRevision = 0;

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using Extio3.Types;
+using DeviceType = Extio3.Types.DeviceType;
 using App.Common;
 using AppAndDevice;
 using AppCommon.Util;

@@ -9,7 +9,7 @@ using AppCommon.Views;
 using QUALETRO.Types;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
-using SV2Client;
+using KVMClient;
 using System.Linq;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

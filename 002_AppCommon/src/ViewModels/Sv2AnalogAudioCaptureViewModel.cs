@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using QUALETRO;
 using QUALETRO.Types;
-using SV2Client;
+using KVMClient;
 
 namespace AppCommon.ViewModels
 {

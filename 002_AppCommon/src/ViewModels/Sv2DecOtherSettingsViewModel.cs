@@ -13,7 +13,7 @@ using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Decoder.Extensions;
 using QUALETRO.Types.Decoder.PipelineSettings;
-using SV2Client;
+using KVMClient;
 
 #endregion
 

@@ -6,7 +6,7 @@ using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Utilities;
 
-using SV2Client;
+using KVMClient;
 
 using AppCommon.ViewModels.Extensions;
 

@@ -169,7 +169,7 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Does nothing when the snapshot is null, so no uuid is kept and nothing is registered.
         /// </summary>
-        public void StartMonitoring(SV2Client.UnitSnapshot initialSnapshot,
+        public void StartMonitoring(KVMClient.UnitSnapshot initialSnapshot,
             GroupSortedObservableCollection<DeviceTileViewModel> units)
         {
             if (initialSnapshot == null)
@@ -182,7 +182,7 @@ namespace AppCommon.ViewModels
             // The first snapshot is applied before registering, so the view is filled before any
             // pushed update arrives. default(UnitSnapshotProgressType) is passed because the
             // handler ignores the progress type.
-            UnitSnapshotUpdateHandler(initialSnapshot, default(SV2Client.UnitSnapshotProgressType));
+            UnitSnapshotUpdateHandler(initialSnapshot, default(KVMClient.UnitSnapshotProgressType));
 
             UnitDistributionCenter.Instance.RegisterUpdate(uuid, UnitSnapshotUpdateHandler);
         }
@@ -199,8 +199,8 @@ namespace AppCommon.ViewModels
             marksMap.Clear();
         }
 
-        private void UnitSnapshotUpdateHandler(SV2Client.UnitSnapshot snapshot,
-				SV2Client.UnitSnapshotProgressType progressType)
+        private void UnitSnapshotUpdateHandler(KVMClient.UnitSnapshot snapshot,
+				KVMClient.UnitSnapshotProgressType progressType)
 		{
 		    if (snapshot == null)
 		    {

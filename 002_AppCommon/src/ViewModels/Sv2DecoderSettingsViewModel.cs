@@ -9,7 +9,7 @@ using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Decoder.Extensions;
 using QUALETRO.Types.Decoder.SettingsDetails;
 using QUALETRO.Types.Extensions;
-using SV2Client;
+using KVMClient;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

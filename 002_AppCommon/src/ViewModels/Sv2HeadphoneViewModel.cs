@@ -16,7 +16,7 @@ namespace AppCommon.ViewModels
     public class Sv2HeadphoneViewModel : Sv2ModuleViewModelBase, IIOPortInfo, IUnitInfo
     {
         private string uuid;
-        private SV2Client.UnitUri uri;
+        private KVMClient.UnitUri uri;
         private readonly AnalogAudioOutput analogAudioOuputModule;
         private double volume;
         private double currentVolumeInDb;
@@ -100,7 +100,7 @@ namespace AppCommon.ViewModels
             }
         }
 
-        public SV2Client.UnitUri Uri
+        public KVMClient.UnitUri Uri
         {
             get { return this.uri; }
 
@@ -245,7 +245,7 @@ namespace AppCommon.ViewModels
                     this.mute = value;
                     this.SignalPropertyChanged("Mute");
 
-                    var unitAccess = SV2Client.UnitAccess.Instance.SV2Controller;
+                    var unitAccess = KVMClient.UnitAccess.Instance.SV2Controller;
                     if (!this.internalUpdate)
                     {
                         // Sent without awaiting; the result of the call is not observed here.
@@ -377,7 +377,7 @@ namespace AppCommon.ViewModels
             if (baseSettingsRequest is AnalogAudioOutputVolumeRequest)
             {
                 var request = baseSettingsRequest as AnalogAudioOutputVolumeRequest;
-                result = (await SV2Client.UnitAccess.Instance.SV2Controller
+                result = (await KVMClient.UnitAccess.Instance.SV2Controller
                                                       .SetAudioOuputVolume(
                                                           request.Uuid,
                                                           request.Uri,

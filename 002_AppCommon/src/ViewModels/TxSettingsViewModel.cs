@@ -546,7 +546,7 @@ namespace AppCommon.ViewModels
                         {
                             // Apply command killed the network connection, so the client did not get a result back from the device.
                             // But it succeeded.
-                            result = new Extio3.Types.Result(Extio3.Types.ResultValue.Succeeded);
+                            result = new Extio3.Types.Result(Extio3.Types.ResultValue.Success);
                         }
 
                         // EDID is applied last and only when it was edited and all earlier steps
@@ -558,7 +558,7 @@ namespace AppCommon.ViewModels
                     }
                     catch (OperationCanceledException)
                     {
-                        result = new Extio3.Types.Result(Extio3.Types.ResultValue.Succeeded);
+                        result = new Extio3.Types.Result(Extio3.Types.ResultValue.Success);
                     }
 
                     // After a network change the old connection can no longer refresh, so the
@@ -782,7 +782,7 @@ namespace AppCommon.ViewModels
 
                     if (context.CommonInformation != null)
                     {
-                        NetworkBandwidthTestInProgress = context.CommonInformation.TemporaryOperationalMode == Extio3.Types.TemporaryOperationalMode.BandwidthTest;
+                        NetworkBandwidthTestInProgress = context.CommonInformation.TemporaryOperationalMode == Extio3.Types.TemporaryOperationalMode.NetworkBandwidthTest;
                     }
                 }
             }

@@ -186,7 +186,7 @@ namespace AppCommon.ViewModels
 
             // Only transmitter headers follow per-item pre-connection changes; DeviceType is read
             // after the update above has filled it in.
-            if (commonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Txs)
+            if (commonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter)
             {
                 WhiteListViewModel.ItemPreConnectionChanged += WhiteListItemPreConnectionChanged;
             }
@@ -198,7 +198,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void Deactivate()
         {
-            if (commonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Txs)
+            if (commonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter)
             {
                 WhiteListViewModel.ItemPreConnectionChanged -= WhiteListItemPreConnectionChanged;
             }
@@ -224,7 +224,7 @@ namespace AppCommon.ViewModels
             {
                 var summary = new StringBuilder();
                 summary.AppendLine($"{StringProvider.LoadString("IPAddress")}: {snapshot.UnitUri.Primary.Host}");
-                if (latestSnapshot.DeviceType == Extio3.Types.DeviceType.Rx)
+                if (latestSnapshot.DeviceType == Extio3.Types.DeviceType.Receiver)
                 {
                     // Only video-capable outputs are listed; other outputs are left out of the
                     // summary.
@@ -263,7 +263,7 @@ namespace AppCommon.ViewModels
 
                     ConnectedDeviceUuid = deviceContext.RxInformation?.ConnectionName;
                 }
-                else if (latestSnapshot.DeviceType == Extio3.Types.DeviceType.Txs)
+                else if (latestSnapshot.DeviceType == Extio3.Types.DeviceType.Transmitter)
                 {
                     summary.AppendFormat($"Number of allowed devices : {snapshot.Context.CommonSettings.AllowedUnits.Count}");
                     // Uses the PreConnectionCount held at this moment; on first activation it is

@@ -446,8 +446,8 @@ namespace AppCommon.ViewModels
                 }
             }
 
-            var rxEditableUnits = editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Extio3Rx; });
-            var txEditableUnits = editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Extio3Tx; });
+            var rxEditableUnits = editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Receiver; });
+            var txEditableUnits = editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Transmitter; });
 
             foreach (var editableRx in rxEditableUnits)
             {
@@ -928,13 +928,13 @@ namespace AppCommon.ViewModels
 
             int deviceCountForAdditionalFilter = UnitsFilter.FilteredDevices.Where((c) =>
             {
-                return c.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Extio3Tx
+                return c.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter
                        && c.CommonDeviceProperties.Permissions == Util.DevicePermissions.ReadWrite;
             }).Count();
 
             int receiverCount = UnitsFilter.FilteredDevices.Where((c) =>
             {
-                return c.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Extio3Rx
+                return c.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver
                        && c.CommonDeviceProperties.Permissions == Util.DevicePermissions.ReadWrite;
             }).Count();
 
@@ -1001,7 +1001,7 @@ namespace AppCommon.ViewModels
 
                 if (TableFormat == WhiteListTableFormat.ReceiverColumns)
                 {
-                    if (unit.DeviceType == Extio3.Types.DeviceType.Extio3Rx)
+                    if (unit.DeviceType == Extio3.Types.DeviceType.Receiver)
                     {
                         string name = unit.Uuid;
                         columnNames.Add(name);
@@ -1022,7 +1022,7 @@ namespace AppCommon.ViewModels
                             this.columnNameToColumnHeader.Add(name, header);
                         }
                     }
-                    else if (unit.DeviceType == Extio3.Types.DeviceType.Extio3Tx)
+                    else if (unit.DeviceType == Extio3.Types.DeviceType.Transmitter)
                     {
                         string name = unit.Uuid;
                         rowNames.Add(name);
@@ -1045,7 +1045,7 @@ namespace AppCommon.ViewModels
                 }
                 else if (TableFormat == WhiteListTableFormat.TransmitterColumns)
                 {
-                    if (unit.DeviceType == Extio3.Types.DeviceType.Extio3Tx)
+                    if (unit.DeviceType == Extio3.Types.DeviceType.Transmitter)
                     {
                         string name = unit.Uuid;
                         columnNames.Add(name);
@@ -1061,7 +1061,7 @@ namespace AppCommon.ViewModels
                             this.columnNameToColumnHeader.Add(name, header);
                         }
                     }
-                    else if (unit.DeviceType == Extio3.Types.DeviceType.Extio3Rx)
+                    else if (unit.DeviceType == Extio3.Types.DeviceType.Receiver)
                     {
                         string name = unit.Uuid;
                         rowNames.Add(name);
@@ -1107,11 +1107,11 @@ namespace AppCommon.ViewModels
                         WhiteListItemKey key = null;
                         // The key is always (RX, TX) whichever side is the column. Two units of
                         // the same type give no key and the cell stays empty.
-                        if (columnUnit.DeviceType == Extio3.Types.DeviceType.Extio3Rx && rowUnit.DeviceType == Extio3.Types.DeviceType.Extio3Tx)
+                        if (columnUnit.DeviceType == Extio3.Types.DeviceType.Receiver && rowUnit.DeviceType == Extio3.Types.DeviceType.Transmitter)
                         {
                             key = new WhiteListItemKey(columnUnit.Uuid, rowUnit.Uuid);
                         }
-                        else if (columnUnit.DeviceType == Extio3.Types.DeviceType.Extio3Tx && rowUnit.DeviceType == Extio3.Types.DeviceType.Extio3Rx)
+                        else if (columnUnit.DeviceType == Extio3.Types.DeviceType.Transmitter && rowUnit.DeviceType == Extio3.Types.DeviceType.Receiver)
                         {
                             key = new WhiteListItemKey(rowUnit.Uuid, columnUnit.Uuid);
                         }
@@ -1450,11 +1450,11 @@ namespace AppCommon.ViewModels
                     if (snapshot.UserPrivileges?.IsAdmin ?? false)
                     {
                         editableUnits.Add(snapshot);
-                        if (snapshot.DeviceType == Extio3.Types.DeviceType.Extio3Rx)
+                        if (snapshot.DeviceType == Extio3.Types.DeviceType.Receiver)
                         {
                             rxUuidToSnapshot.Add(snapshot.Uuid, snapshot);
 
-                            foreach (var editableTx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Extio3Tx; }))
+                            foreach (var editableTx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Transmitter; }))
                             {
                                 var itemViewModel = new WhiteListItemViewModel();
                                 // Add throws if the pair already exists; this relies on the unit
@@ -1463,11 +1463,11 @@ namespace AppCommon.ViewModels
                                 itemViewModel.Activate(snapshot, editableTx);
                             }
                         }
-                        else if (snapshot.DeviceType == Extio3.Types.DeviceType.Extio3Tx)
+                        else if (snapshot.DeviceType == Extio3.Types.DeviceType.Transmitter)
                         {
                             txUuidToSnapshot.Add(snapshot.Uuid, snapshot);
 
-                            foreach (var editableRx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Extio3Rx; }))
+                            foreach (var editableRx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Receiver; }))
                             {
                                 var itemViewModel = new WhiteListItemViewModel();
                                 whiteListViewModels.Add(new WhiteListItemKey(editableRx.Uuid, snapshot.Uuid), itemViewModel);
@@ -1505,10 +1505,10 @@ namespace AppCommon.ViewModels
                         // Remove just returns false when the unit was never editable.
                         editableUnits.Remove(unitToRemove);
 
-                        if (snapshot.DeviceType == Extio3.Types.DeviceType.Extio3Rx)
+                        if (snapshot.DeviceType == Extio3.Types.DeviceType.Receiver)
                         {
                             rxUuidToSnapshot.Remove(unitToRemove.Uuid);
-                            foreach (var editableTx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Extio3Tx; }))
+                            foreach (var editableTx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Transmitter; }))
                             {
                                 var itemViewModelKey = new WhiteListItemKey(unitToRemove.Uuid, editableTx.Uuid);
                                 if (whiteListViewModels.TryGetValue(itemViewModelKey, out WhiteListItemViewModel itemViewModel))
@@ -1518,11 +1518,11 @@ namespace AppCommon.ViewModels
                                 }
                             }
                         }
-                        else if (snapshot.DeviceType == Extio3.Types.DeviceType.Extio3Tx)
+                        else if (snapshot.DeviceType == Extio3.Types.DeviceType.Transmitter)
                         {
                             txUuidToSnapshot.Remove(unitToRemove.Uuid);
 
-                            foreach (var editableRx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Extio3Rx; }))
+                            foreach (var editableRx in editableUnits.Where((c) => { return c.DeviceType == Extio3.Types.DeviceType.Receiver; }))
                             {
                                 var itemViewModelKey = new WhiteListItemKey(editableRx.Uuid, unitToRemove.Uuid);
                                 if (whiteListViewModels.TryGetValue(itemViewModelKey, out WhiteListItemViewModel itemViewModel))

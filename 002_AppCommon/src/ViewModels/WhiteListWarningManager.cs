@@ -34,11 +34,11 @@ namespace AppCommon.ViewModels
             if (managedUnit == null)
                 return;
             // Units that are neither TX nor RX are ignored.
-            if (managedUnit.DeviceType == DeviceType.TX)
+            if (managedUnit.DeviceType == DeviceType.Transmitter)
             {
                 EditableUuids.AddTx(managedUnit.Uuid);
             }
-            else if (managedUnit.DeviceType == DeviceType.RX)
+            else if (managedUnit.DeviceType == DeviceType.Receiver)
             {
                 EditableUuids.AddRx(managedUnit.Uuid);
             }
@@ -47,11 +47,11 @@ namespace AppCommon.ViewModels
         {
             if (unit == null)
                 return;
-            if (unit.DeviceType == DeviceType.TX)
+            if (unit.DeviceType == DeviceType.Transmitter)
             {
                 EditableUuids.RemoveTx(unit.Uuid);
             }
-            else if (unit.DeviceType == DeviceType.RX)
+            else if (unit.DeviceType == DeviceType.Receiver)
             {
                 EditableUuids.RemoveRx(unit.Uuid);
             }
@@ -67,7 +67,7 @@ namespace AppCommon.ViewModels
         {
             if (deviceSnapshot == null)
                 return false;
-            if (deviceSnapshot.DeviceType == DeviceType.RX)
+            if (deviceSnapshot.DeviceType == DeviceType.Receiver)
             {
                 // An RX whitelist names TX units, so each allowed entry is checked against the
                 // editable TX set; one unlisted entry is enough to warn.

@@ -91,9 +91,10 @@ namespace KVMClient
         /// <paramref name="credentials"/> (null sends no credentials). Clients are cached per
         /// endpoint and user name. Web failures are thrown as WebServiceException or WebException;
         /// null is returned when the Unit answered without a body or the wait was cancelled while
-        /// the request was in flight.
+        /// the request was in flight. <paramref name="timeout"/> (null for the default) limits the
+        /// request.
         /// </summary>
-        private Task<TResponse> SendRequestAsync<TResponse>(IReturn<TResponse> request, string method, UnitUri uri, Credentials credentials, CancellationToken cancelToken)
+        private Task<TResponse> SendRequestAsync<TResponse>(IReturn<TResponse> request, string method, UnitUri uri, Credentials credentials, CancellationToken cancelToken, TimeSpan? timeout = null)
         {
             if (uri?.Primary == null)
             {
@@ -107,7 +108,7 @@ namespace KVMClient
                 Password = credentials?.Password
             };
 
-            return client.SendRequestAsync(method, request, cancelToken);
+            return client.SendRequestAsync(method, request, cancelToken, timeout);
         }
 
         #endregion Private Methods

@@ -11,7 +11,7 @@ using AppCommon.ViewModels.Decoder.Extensions;
 using AppCommon.ViewModels.Source;
 using AppCommon.ViewModels.Utils;
 using Autofac;
-using SV2Client;
+using KVMClient;
 
 namespace AppCommon.ViewModels.Decoder
 {

@@ -77,6 +77,13 @@ namespace Extio3.Types
         public SyslogServerSettings SyslogServerSettings { get; set; }
 
         /// <summary>
+        /// What the unit does when power comes back after a loss.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(PowerRecoveryPolicy), Description = "What the unit does when power comes back after a loss.", IsRequired = true)]
+        public PowerRecoveryPolicy PowerRecoveryPolicy { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new CommonSettings instance</returns>
@@ -103,6 +110,7 @@ namespace Extio3.Types
                 target.DisablePowerButton = DisablePowerButton;
                 target.AllowForceReboot = AllowForceReboot;
                 target.SyslogServerSettings = SyslogServerSettings?.DeepClone() as SyslogServerSettings;
+                target.PowerRecoveryPolicy = PowerRecoveryPolicy;
             }
             return obj;
         }

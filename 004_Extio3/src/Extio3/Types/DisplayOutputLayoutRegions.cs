@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ServiceStack;
 
@@ -22,7 +23,12 @@ namespace Extio3.Types
         /// </summary>
         public static DisplayOutputLayoutRegions Default
         {
-            get { return new DisplayOutputLayoutRegions { Id = DefaultLayoutId, Name = "Default" }; }
+            get
+            {
+                var layout = new DisplayOutputLayoutRegions { Id = DefaultLayoutId, Name = "Default" };
+                layout.RegionsByIndex.Add(0, new RectangleFloat { Left = 0f, Top = 0f, Right = 1f, Bottom = 1f });
+                return layout;
+            }
         }
 
         /// <summary>
@@ -38,6 +44,14 @@ namespace Extio3.Types
         [DataMember]
         [ApiMember(Name = nameof(Name), Description = "Name of the layout.", IsRequired = true)]
         public string Name { get; set; }
+
+        /// <summary>
+        /// Regions of the layout by zero-based region index, each given in fractions (0 to 1) of
+        /// the output.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(RegionsByIndex), Description = "Regions of the layout by index, in fractions of the output.", IsRequired = true)]
+        public Dictionary<int, RectangleFloat> RegionsByIndex { get; set; } = new Dictionary<int, RectangleFloat>();
 
         /// <summary>
         /// Returns the name of the layout.

@@ -19,20 +19,14 @@ namespace Extio3.Types
         /// Private logs: the activity log of the unit, for support.
         /// </summary>
         Private = 0x1,
-        /// <summary>Same value as <see cref="Private"/>.</summary>
-        ActivityLogExtio = Private,
         /// <summary>
         /// Public logs: the session log of the unit.
         /// </summary>
         Public = 0x2,
-        /// <summary>Same value as <see cref="Public"/>.</summary>
-        SessionLogExtio = Public,
         /// <summary>
         /// Audit logs: the event log of the unit. Its packages are protected by a password.
         /// </summary>
         Audit = 0x4,
-        /// <summary>Same value as <see cref="Audit"/>.</summary>
-        EventLogExtio = Audit,
     }
 
     /// <summary>

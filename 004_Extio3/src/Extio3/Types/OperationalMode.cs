@@ -55,7 +55,5 @@ namespace Extio3.Types
         /// A network bandwidth test runs.
         /// </summary>
         NetworkBandwidthTest = 1,
-        /// <summary>Same value as <see cref="NetworkBandwidthTest"/>.</summary>
-        BandwidthTest = NetworkBandwidthTest,
     }
 }

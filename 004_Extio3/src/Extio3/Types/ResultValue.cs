@@ -10,12 +10,6 @@ namespace Extio3.Types
         /// Zero, so default-initialized values read as a success.
         /// </summary>
         Success = 0,
-        /// <summary>Same value as <see cref="Success"/>.</summary>
-        Successful = Success,
-        /// <summary>Same value as <see cref="Success"/>.</summary>
-        Succeeded = Success,
-        /// <summary>Same value as <see cref="Success"/>.</summary>
-        Ok = Success,
 
         /// <summary>
         /// The outcome is not known.

@@ -167,6 +167,27 @@ namespace Extio3.Types
         public HashSet<string> FastSwitchUnits { get; set; }
 
         /// <summary>
+        /// Hot keys of the receiver.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(HotKeys), Description = "Hot keys of the receiver.", IsRequired = true)]
+        public HotKeysSettings HotKeys { get; set; }
+
+        /// <summary>
+        /// Layout of the monitors and the outputs that show it.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(PhysicalMonitorsLayout), Description = "Layout of the monitors and the outputs that show it.", IsRequired = true)]
+        public PhysicalMonitorsLayout PhysicalMonitorsLayout { get; set; }
+
+        /// <summary>
+        /// Which sources the on-screen display lists.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(FilterSourcesList), Description = "Which sources the on-screen display lists.", IsRequired = true)]
+        public FilterSourcesList FilterSourcesList { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new RxSettings instance</returns>
@@ -206,6 +227,9 @@ namespace Extio3.Types
                 target.IPV4AddressesToScan = IPV4AddressesToScan != null ? new HashSet<string>(IPV4AddressesToScan) : null;
                 target.IPV6AddressesToScan = IPV6AddressesToScan != null ? new HashSet<string>(IPV6AddressesToScan) : null;
                 target.FastSwitchUnits = FastSwitchUnits != null ? new HashSet<string>(FastSwitchUnits) : null;
+                target.HotKeys = HotKeys?.DeepClone() as HotKeysSettings;
+                target.PhysicalMonitorsLayout = PhysicalMonitorsLayout != null ? new PhysicalMonitorsLayout(PhysicalMonitorsLayout.MonitorsLayout, PhysicalMonitorsLayout.OrderedOutputs) : null;
+                target.FilterSourcesList = FilterSourcesList;
             }
             return obj;
         }

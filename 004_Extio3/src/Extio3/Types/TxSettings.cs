@@ -48,6 +48,13 @@ namespace Extio3.Types
         public bool IsStreamEncrypted { get; set; }
 
         /// <summary>
+        /// Whether other receivers may join as guests while a user is connected.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(GuestConstraint), Description = "Whether other receivers may join as guests while a user is connected.", IsRequired = true)]
+        public GuestConnectionConstraint GuestConstraint { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new TxSettings instance</returns>
@@ -70,6 +77,7 @@ namespace Extio3.Types
                 target.IsAdvancedDisplayModesEnabled = IsAdvancedDisplayModesEnabled;
                 target.AllowLocalConsole = AllowLocalConsole;
                 target.IsStreamEncrypted = IsStreamEncrypted;
+                target.GuestConstraint = GuestConstraint;
             }
             return obj;
         }

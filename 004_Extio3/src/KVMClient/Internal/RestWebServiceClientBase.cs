@@ -35,7 +35,7 @@ namespace KVMClient.Internal
             }
 
             UriString = uri.ToString();
-            this.proxy = proxy;
+            this.proxy = proxy ?? DefaultProxy;
         }
 
         #region Certificate options
@@ -54,6 +54,12 @@ namespace KVMClient.Internal
         /// none.
         /// </summary>
         internal static string AlternateCertificateValidationString { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Gets or sets the proxy of the clients created without one; null for the system proxy
+        /// (an empty WebProxy sends directly).
+        /// </summary>
+        internal static IWebProxy DefaultProxy { get; set; }
 
         #endregion Certificate options
 
@@ -113,6 +119,59 @@ namespace KVMClient.Internal
             }
 
             return SendAsync(method.Trim().ToUpperInvariant(), requestDto, cancellationToken, timeout);
+        }
+
+        /// <summary>
+        /// Downloads the file at <paramref name="relativePath"/> under the endpoint into
+        /// <paramref name="destination"/>, authenticated (Basic) with the client's credentials and
+        /// checked with the client's certificate rules. Each read waits at most
+        /// <paramref name="chunkTimeout"/> (null for the default). HTTP failures are thrown as
+        /// WebException.
+        /// </summary>
+        /// <param name="relativePath">The path of the file, relative to the endpoint.</param>
+        /// <param name="destination">Where the file's bytes are written.</param>
+        /// <param name="bytesRead">Told the number of bytes read after each chunk; may be null.</param>
+        /// <param name="cancellationToken">Stops the download (OperationCanceledException).</param>
+        /// <param name="chunkTimeout">How long each read may take.</param>
+        public async Task DownloadFileAsync(string relativePath, System.IO.Stream destination, Action<long> bytesRead, CancellationToken cancellationToken, TimeSpan? chunkTimeout = null)
+        {
+            var address = new Uri(new Uri(await ResolveAddressFromDnsAsync(UriString).ConfigureAwait(false)), (relativePath ?? string.Empty).TrimStart('/'));
+            var request = (HttpWebRequest)WebRequest.Create(address);
+            request.Method = "GET";
+            if (Proxy != null)
+            {
+                request.Proxy = Proxy;
+            }
+
+            if (!string.IsNullOrEmpty(UserName))
+            {
+                var token = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(UserName + ":" + (Password ?? string.Empty)));
+                request.Headers[HttpRequestHeader.Authorization] = "Basic " + token;
+            }
+
+            request.ServerCertificateValidationCallback = ValidateRemoteCertificate;
+            if (chunkTimeout.HasValue && chunkTimeout.Value > TimeSpan.Zero)
+            {
+                request.Timeout = (int)Math.Min(int.MaxValue, chunkTimeout.Value.TotalMilliseconds);
+                request.ReadWriteTimeout = request.Timeout;
+            }
+
+            using (cancellationToken.Register(() => request.Abort()))
+            using (var response = (HttpWebResponse)await request.GetResponseAsync().ConfigureAwait(false))
+            using (var source = response.GetResponseStream())
+            {
+                var buffer = new byte[81920];
+                long total = 0;
+                int read;
+                while ((read = await source.ReadAsync(buffer, 0, buffer.Length, cancellationToken).ConfigureAwait(false)) > 0)
+                {
+                    await destination.WriteAsync(buffer, 0, read, cancellationToken).ConfigureAwait(false);
+                    total += read;
+                    bytesRead?.Invoke(total);
+                }
+            }
+
+            cancellationToken.ThrowIfCancellationRequested();
         }
 
         /// <summary>

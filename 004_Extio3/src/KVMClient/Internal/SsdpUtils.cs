@@ -41,8 +41,7 @@ namespace KVMClient.Internal
         /// <returns>
         /// The Unit's type URN, UUID and URI, or null if the datagram is not a valid answer (not a
         /// 200 OK, no UUID in the USN, another type, no valid LOCATION). The URI is the web
-        /// service of the Unit: the LOCATION's scheme, host and port when LOCATION is https,
-        /// otherwise https on the default port at the LOCATION's host.
+        /// service of the Unit: the LOCATION's scheme, host and port.
         /// </returns>
         public static UnitDiscoveryEntry ParseSsdpResponse(string unitTypeUrn, byte[] buffer)
         {
@@ -63,11 +62,6 @@ namespace KVMClient.Internal
             }
 
             var builder = new UriBuilder(response.Location) { Path = string.Empty, Query = string.Empty, Fragment = string.Empty };
-            if (response.Location.Scheme != Uri.UriSchemeHttps)
-            {
-                builder.Scheme = Uri.UriSchemeHttps;
-                builder.Port = -1;
-            }
 
             var urn = string.IsNullOrEmpty(response.SearchTarget) ? unitTypeUrn : response.SearchTarget;
             return new UnitDiscoveryEntry(urn, response.Uuid, new UnitUri(builder.Uri));

@@ -1,0 +1,294 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using AppAndDevice;
+using AppCommon.Util;
+using AppCommon.ViewModels;
+
+namespace AppWindows
+{
+    /// <summary>
+    /// The main window: the device list, the settings or details view of the selected units, the
+    /// white-list and user-management pages, and the Apply / Undo changes / Cancel buttons of
+    /// <see cref="IMainWindowControl"/>.
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        private readonly MainWindowViewModel viewModel;
+        private readonly ClientSettings clientSettings;
+
+        /// <summary>
+        /// Created on first use: its constructor needs this window.
+        /// </summary>
+        private Sv2UsersManagementView usersManagementView;
+
+        private OnBoardingView onBoardingView;
+        private OnBoardingViewModel onBoardingViewModel;
+
+        public MainWindow(MainWindowViewModel viewModel, ClientSettings clientSettings)
+        {
+            InitializeComponent();
+            this.viewModel = viewModel;
+            this.clientSettings = clientSettings;
+            DataContext = viewModel;
+
+            // The last geometry, when one was saved, is restored.
+            if (clientSettings.LastWindowPositionSaved)
+            {
+                Left = clientSettings.LeftWindowPosition;
+                Top = clientSettings.TopWindowPosition;
+                Width = clientSettings.LastWindowWidth;
+                Height = clientSettings.LastWindowHeight;
+                WindowState = clientSettings.IsWindowMaximized ? WindowState.Maximized : WindowState.Normal;
+            }
+        }
+
+        /// <summary>
+        /// Shows <paramref name="dialog"/> modally, owned by the application's main window.
+        /// </summary>
+        public static bool? ShowModalDialog(Window dialog)
+        {
+            return ShowModalDialog(dialog, Application.Current?.MainWindow);
+        }
+
+        /// <summary>
+        /// Shows <paramref name="dialog"/> modally, owned by <paramref name="owner"/> (none when it
+        /// is the dialog itself or has not been shown yet).
+        /// </summary>
+        public static bool? ShowModalDialog(Window dialog, Window owner)
+        {
+            if (owner != null && owner != dialog && owner.IsLoaded)
+            {
+                dialog.Owner = owner;
+            }
+
+            return dialog.ShowDialog();
+        }
+
+        /// <summary>
+        /// Cancels the changes of the page shown; also called by the Back button of App.xaml.
+        /// </summary>
+        public void CancelButtonClick(object sender, RoutedEventArgs e)
+        {
+            viewModel.InvokeCancel();
+        }
+
+        private void ApplyButtonClick(object sender, RoutedEventArgs e)
+        {
+            viewModel.ExecuteApplyOnUIThread();
+        }
+
+        private void UndoChangesButtonClick(object sender, RoutedEventArgs e)
+        {
+            viewModel.UndoChanges();
+        }
+
+        /// <summary>
+        /// The view model activates the settings of the selected units; the view of the settings
+        /// view model it then offers is shown.
+        /// </summary>
+        private void DeviceListSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var selectedDevices = deviceListView.SelectedItems.Cast<DeviceTileViewModel>().ToList();
+            HidePages();
+            viewModel.SelectDevices(selectedDevices);
+            ShowSettingsView(viewModel.CurrentSettingsViewModel, selectedDevices);
+        }
+
+        /// <summary>
+        /// Collapses every page. Each view detaches from its view model when it is hidden, so a
+        /// view is always hidden before it gets another view model.
+        /// </summary>
+        private void HidePages()
+        {
+            if (sv2DecoderSettingsView.Visibility == Visibility.Visible)
+            {
+                ((ISv2DecoderSettingsView)sv2DecoderSettingsView).CloseView();
+            }
+
+            foreach (UIElement page in pageHost.Children)
+            {
+                page.Visibility = Visibility.Collapsed;
+            }
+        }
+
+        private void ShowSettingsView(object settingsViewModel, IList<DeviceTileViewModel> selectedDevices)
+        {
+            switch (settingsViewModel)
+            {
+                case Sv2DecoderSettingsViewModel _:
+                    sv2DecoderSettingsView.DataContext = settingsViewModel;
+                    ((ISv2DecoderSettingsView)sv2DecoderSettingsView).OpenView(selectedDevices[0]);
+                    return;
+                case Sv2EncoderSettingsViewModel _:
+                    sv2EncoderSettingsView.IsMultiUnit = settingsViewModel is Sv2MultiEncoderSettingsViewModel;
+                    ShowPage(sv2EncoderSettingsView, settingsViewModel);
+                    return;
+                case MaevexEncoderSettingsViewModel _:
+                    ShowPage(maevexEncoderSettingsView, settingsViewModel);
+                    return;
+                case MaevexDecoderSettingsViewModel _:
+                    ShowPage(maevexDecoderSettingsView, settingsViewModel);
+                    return;
+                case MultiExtio3SettingsViewModel _:
+                    extio3SettingsView.IsMultiUnit = true;
+                    ShowPage(extio3SettingsView, settingsViewModel);
+                    return;
+                case Extio3SettingsViewModelBase _:
+                    extio3SettingsView.IsMultiUnit = false;
+                    ShowPage(extio3SettingsView, settingsViewModel);
+                    return;
+                case TxDetailsViewModel _:
+                    ShowPage(txDetailsView, settingsViewModel);
+                    return;
+                case Sv2DecoderDetailsViewModel _:
+                    ShowPage(maevexDecoderDetailsView, settingsViewModel);
+                    return;
+                case GarvevikUnknownDetailsViewModel _:
+                    ShowPage(maevexUnknownDetailsView, settingsViewModel);
+                    return;
+                default:
+                    noSelectionDetailsView.Visibility = Visibility.Visible;
+                    return;
+            }
+        }
+
+        private static void ShowPage(FrameworkElement page, object pageViewModel)
+        {
+            page.DataContext = pageViewModel;
+            page.Visibility = Visibility.Visible;
+        }
+
+        private void WhiteListButtonClick(object sender, RoutedEventArgs e)
+        {
+            ShowWhiteList();
+        }
+
+        private void ShowWhiteList()
+        {
+            deviceListView.UnselectAll();
+            HidePages();
+            viewModel.ActivateWhiteListManagement(clientSettings.UIGroupOrder.ToList(), true);
+            whiteListManagementView.Visibility = Visibility.Visible;
+        }
+
+        private void UsersButtonClick(object sender, RoutedEventArgs e)
+        {
+            ShowUsersManagement();
+        }
+
+        private async void ShowUsersManagement()
+        {
+            deviceListView.UnselectAll();
+            HidePages();
+            if (usersManagementView == null)
+            {
+                usersManagementView = new Sv2UsersManagementView(this) { DataContext = viewModel.Sv2UsersManagementViewModel };
+                usersManagementHost.Content = usersManagementView;
+            }
+
+            await viewModel.StartSV2UsersManagementMonitorAsync(true);
+            usersManagementHost.Visibility = Visibility.Visible;
+        }
+
+        private void AddUnitsButtonClick(object sender, RoutedEventArgs e)
+        {
+            ShowModalDialog(new UnitDiscoveryWindow(this, new UnitDiscoveryViewModel()), this);
+        }
+
+        /// <summary>
+        /// Moves the selected units into a new group of the entered name.
+        /// </summary>
+        private void NewGroupButtonClick(object sender, RoutedEventArgs e)
+        {
+            var window = new NewGroupNameWindow();
+            if (ShowModalDialog(window, this) == true)
+            {
+                foreach (DeviceTileViewModel device in deviceListView.SelectedItems.Cast<DeviceTileViewModel>().ToList())
+                {
+                    device.Group = window.groupNameTextEdit.Text.Trim();
+                }
+
+                viewModel.Devices.Sort();
+            }
+        }
+
+        /// <summary>
+        /// Lists the IP addresses of the units in the group of the selected unit.
+        /// </summary>
+        private void GroupIpListButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (deviceListView.SelectedItem is DeviceTileViewModel selected)
+            {
+                var addresses = viewModel.Devices
+                    .Where(device => device.Group == selected.Group)
+                    .Select(device => device.CommonDeviceProperties.IPAddress);
+                var window = new IPGroupListWindow { Title = selected.Group };
+                window.FillIpList(string.Join(System.Environment.NewLine, addresses));
+                ShowModalDialog(window, this);
+            }
+        }
+
+        private void BandwidthTestButtonClick(object sender, RoutedEventArgs e)
+        {
+            ShowModalDialog(new NetworkBandwidthTestView(this) { DataContext = viewModel.NetworkBandwidthTestViewModel }, this);
+        }
+
+        private void OnBoardingButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (onBoardingView == null)
+            {
+                onBoardingViewModel = new OnBoardingViewModel();
+                onBoardingView = new OnBoardingView(this) { DataContext = onBoardingViewModel };
+                onBoardingView.UserInterfaceRequested += onBoardingViewModel.ProcessUpdate;
+                onBoardingView.UserInterfaceRequested += OnBoardingUserInterfaceRequested;
+            }
+
+            onBoardingViewModel.Activate(viewModel);
+            onBoardingView.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Opens the page of the checklist entry that was clicked.
+        /// </summary>
+        private void OnBoardingUserInterfaceRequested(object sender, EventArgs<OnBoardingSettingsType> e)
+        {
+            switch (e.Value)
+            {
+                case OnBoardingSettingsType.AdminPassword:
+                    viewModel.RequestCredentials();
+                    break;
+                case OnBoardingSettingsType.DeviceOwnership:
+                case OnBoardingSettingsType.UserManagement:
+                    ShowUsersManagement();
+                    break;
+                case OnBoardingSettingsType.DeviceList:
+                    ShowWhiteList();
+                    break;
+            }
+        }
+
+        private void HelpButtonClick(object sender, RoutedEventArgs e)
+        {
+            UIHelper.ShowHelpFile(this);
+        }
+
+        /// <summary>
+        /// Keeps the window geometry in the client settings (App saves them) and closes the
+        /// onboarding window for good.
+        /// </summary>
+        private void MainWindowClosing(object sender, CancelEventArgs e)
+        {
+            clientSettings.IsWindowMaximized = WindowState == WindowState.Maximized;
+            clientSettings.LeftWindowPosition = RestoreBounds.Left;
+            clientSettings.TopWindowPosition = RestoreBounds.Top;
+            clientSettings.LastWindowWidth = RestoreBounds.Width;
+            clientSettings.LastWindowHeight = RestoreBounds.Height;
+            clientSettings.LastWindowPositionSaved = true;
+
+            onBoardingView?.CloseWindow();
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Garvevik.Types
+{
+    /// <summary>
+    /// Duplex of a network link.
+    /// </summary>
+    public enum NetworkDuplex
+    {
+        Half,
+        Full,
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Threading;
+
+namespace KVMClient
+{
+    /// <summary>
+    /// Class for controlling Maevex encoders and decoders, which authenticate with a device
+    /// password rather than a user account.
+    /// </summary>
+    public sealed partial class MaevexController
+    {
+        #region Private Fields
+
+        private static readonly ILogger2 Log = LoggerManager.GetLogger2();
+
+        private string password;
+
+        #endregion Private Fields
+
+        #region Internal Constructors
+
+        /// <summary>
+        /// Creates a controller without a password.
+        /// </summary>
+        internal MaevexController()
+        {
+        }
+
+        #endregion Internal Constructors
+
+        #region Properties
+
+        /// <summary>
+        /// Gets a value indicating whether the device password is set.
+        /// </summary>
+        public bool AreCredentialsSet => !string.IsNullOrEmpty(Password);
+
+        /// <summary>
+        /// Gets or sets the device password requests are made with; null for none.
+        /// </summary>
+        internal string Password
+        {
+            get => Volatile.Read(ref password);
+            set => Volatile.Write(ref password, value);
+        }
+
+        #endregion Properties
+    }
+}

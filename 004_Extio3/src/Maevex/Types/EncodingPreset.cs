@@ -1,0 +1,12 @@
+namespace Maevex.Types
+{
+    /// <summary>
+    /// Strategy an encoder encodes with.
+    /// </summary>
+    public enum EncodingPreset
+    {
+        Quality,
+        Balanced,
+        LowLatency,
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace QUALETRO.Types.Decoder
+{
+    /// <summary>
+    /// Identifies a stream a decoder can decode.
+    /// </summary>
+    public interface IStreamIdentity
+    {
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace QUALETRO.Types
+{
+    /// <summary>
+    /// Kinds of files a unit's logs are downloaded as.
+    /// </summary>
+    [Flags]
+    public enum LogFileType
+    {
+        None = 0,
+        Log = 1,
+        LogFile = Log,
+        Current = Log,
+        Device = 4,
+        Audit = 8,
+        Audits = Audit,
+        VerificationFile = 16,
+    }
+}

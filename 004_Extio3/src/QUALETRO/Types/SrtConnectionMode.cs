@@ -1,0 +1,12 @@
+namespace QUALETRO.Types
+{
+    /// <summary>
+    /// Who opens an SRT connection.
+    /// </summary>
+    public enum SrtConnectionMode
+    {
+        Caller,
+        Listener,
+        Rendezvous,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace QUALETRO.Types
+{
+    /// <summary>
+    /// A video capture module: one video input of the unit.
+    /// </summary>
+    [DataContract, Serializable]
+    public class VideoCapture
+    {
+    }
+}
