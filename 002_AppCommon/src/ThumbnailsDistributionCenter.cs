@@ -258,7 +258,7 @@ namespace AppCommon
             foreach (var snapshot in snapshots)
             {
                 var revisions = snapshot.Context?.TxInformation?.ThumbnailRevisionByInput;
-                if (revisions == null || revisions.Count == 0 || snapshot.Responsiveness != UnitResponsiveness.Available || !IsNewer(snapshot.Uuid, revisions))
+                if (revisions == null || revisions.Count == 0 || snapshot.Responsiveness != UnitResponsiveness.Responding || !IsNewer(snapshot.Uuid, revisions))
                 {
                     continue;
                 }

@@ -71,6 +71,7 @@ namespace DeviceStandIn
             RegisterAggregationHandlers();
             RegisterLogAndSyslogHandlers();
             RegisterOtherHandlers();
+            EncoderDecoderHandlers.Register(this);
         }
 
         /// <summary>Adds or replaces the handler of a request DTO type.</summary>

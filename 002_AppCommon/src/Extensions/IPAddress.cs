@@ -271,7 +271,7 @@ namespace AppCommon.Extensions
                     // highest.
                     if (BitConverter.IsLittleEndian)
                     {
-                        adressBytes = adressBytes.Reverse().ToArray();
+                        adressBytes = Enumerable.Reverse(adressBytes).ToArray();
                     }
 
                     networkValue = BitConverter.ToUInt32(adressBytes, 0);

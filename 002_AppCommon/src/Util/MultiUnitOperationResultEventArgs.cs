@@ -30,11 +30,20 @@ namespace AppCommon.Util
         {
             this.SV2Result = result;
         }
+
+        /// <summary>
+        /// The operation on the older encoder/decoder units failed as a whole with this result.
+        /// </summary>
+        public MultiUnitOperationResultEventArgs(Maevex.Types.Result result)
+        {
+            this.MaevexResult = result;
+        }
         #endregion
 
         #region Properties
         public Exception Exception { get; }
         public Result SV2Result { get; }
+        public Maevex.Types.Result MaevexResult { get; }
         public Dictionary<Task<TaskCompletionInfo>, TaskInfo> CompletionInfoByTasks { get; }
         #endregion
     }

@@ -114,6 +114,18 @@ namespace AppCommon.ViewModels
         /// Invokes the cancel method
         /// </summary>
         void InvokeCancel();
+
+        /// <summary>
+        /// Enables or disables the apply button
+        /// </summary>
+        /// <param name="enable">true to enable</param>
+        void EnableApply(bool enable);
+
+        /// <summary>
+        /// Enables or disables the cancel button
+        /// </summary>
+        /// <param name="enable">true to enable</param>
+        void EnableCancel(bool enable);
     }
 
     /// <summary>

@@ -176,6 +176,16 @@ namespace AppCommon.ViewModels
             SignalPropertyChanged(nameof(Uuid));
         }
 
+        /// <summary>
+        /// Takes a snapshot handed out by <see cref="UnitDistributionCenter"/>.
+        /// </summary>
+        /// <param name="snapshot">Newer snapshot.</param>
+        /// <param name="progressType">Kind of update (not used).</param>
+        public void UpdateFromDistribution(UnitSnapshot snapshot, UnitSnapshotProgressType progressType)
+        {
+            Update(snapshot);
+        }
+
         #endregion
     }
 }

@@ -103,7 +103,7 @@ namespace AppCommon.ViewModels
 		#region Usb Settings View Models
 
 		[IgnoreDataMember]
-		public UsbSettingsViewModel UsbSettingsViewModel { get; } = new();
+		public USBSettingsViewModel UsbSettingsViewModel { get; } = new();
 
 		#endregion
 

@@ -592,13 +592,13 @@ namespace AppCommon.ViewModels
 
                             if (currentlyActiveViewModel.ModifyOtherSettings)
                             {
-                                if (commonInformation.Components.HasFlag(UnitComponents.CommonPower))
+                                if (commonInformation.Components.HasFlag(UnitComponents.Network))
                                 {
                                     commonSettings.AllowForceReboot = currentlyActiveViewModel.AllowForceReboot;
                                     commonSettings.EnableWakeOnLan = currentlyActiveViewModel.EnableWakeOnLan;
                                 }
 
-                                if (commonInformation.Components.HasFlag(UnitComponents.PowerButton))
+                                if (commonInformation.Components.HasFlag(UnitComponents.Power))
                                 {
                                     commonSettings.DisablePowerButton = currentlyActiveViewModel.DisablePowerButton;
                                     commonSettings.PowerRecoveryPolicy = currentlyActiveViewModel.PowerRecoveryPolicy;
@@ -606,7 +606,7 @@ namespace AppCommon.ViewModels
 
                                 commonSettings.DisableAudio = currentlyActiveViewModel.DisableAudio;
 
-                                if (commonInformation.Components.HasFlag(UnitComponents.Hdcp))
+                                if (commonInformation.Components.HasFlag(UnitComponents.HDCPEncryption))
                                 {
                                     commonSettings.EnableHdcp = currentlyActiveViewModel.EnableHdcp;
                                 }
@@ -1291,7 +1291,7 @@ namespace AppCommon.ViewModels
 
                     if (currentlyActiveViewModel.ModifyOtherSettings && !otherSettingsDirty)
                     {
-                        if (currentlyActiveViewModel.UnitComponents.HasFlag(UnitComponents.PowerButton) && commonInformation.Components.HasFlag(UnitComponents.PowerButton))
+                        if (currentlyActiveViewModel.UnitComponents.HasFlag(UnitComponents.Power) && commonInformation.Components.HasFlag(UnitComponents.Power))
                         {
                             if (commonSettings.DisablePowerButton != currentlyActiveViewModel.DisablePowerButton ||
                                 commonSettings.PowerRecoveryPolicy != currentlyActiveViewModel.PowerRecoveryPolicy)
@@ -1300,7 +1300,7 @@ namespace AppCommon.ViewModels
                             }
                         }
 
-                        if (currentlyActiveViewModel.UnitComponents.HasFlag(UnitComponents.CommonPower) && commonInformation.Components.HasFlag(UnitComponents.CommonPower))
+                        if (currentlyActiveViewModel.UnitComponents.HasFlag(UnitComponents.Network) && commonInformation.Components.HasFlag(UnitComponents.Network))
                         {
                             if (commonSettings.EnableWakeOnLan != currentlyActiveViewModel.EnableWakeOnLan ||
                                 commonSettings.AllowForceReboot != currentlyActiveViewModel.AllowForceReboot)
@@ -1319,7 +1319,7 @@ namespace AppCommon.ViewModels
                             otherSettingsDirty = true;
                         }
 
-                        if (currentlyActiveViewModel.UnitComponents.HasFlag(UnitComponents.Hdcp) && commonInformation.Components.HasFlag(UnitComponents.Hdcp))
+                        if (currentlyActiveViewModel.UnitComponents.HasFlag(UnitComponents.HDCPEncryption) && commonInformation.Components.HasFlag(UnitComponents.HDCPEncryption))
                         {
                             if (commonSettings.EnableHdcp != currentlyActiveViewModel.EnableHdcp)
                             {
@@ -1832,7 +1832,7 @@ namespace AppCommon.ViewModels
                 foreach (var unit in Units)
                 {
                     // Only present, online units are asked, and all requests run concurrently.
-                    if (unit.LatestSnapshot.IsPresent && unit.LatestSnapshot.Responsiveness == UnitResponsiveness.Online)
+                    if (unit.LatestSnapshot.IsPresent && unit.LatestSnapshot.Responsiveness == UnitResponsiveness.Responding)
                     {
                         taskList.Add(UnitAccess.Instance.SV2Controller.GetAvailableLanguagesAndKeyboardsAsync(unit.LatestSnapshot.Uuid, unit.LatestSnapshot.UnitUri, CancellationToken.None));
                     }

@@ -4,19 +4,10 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
-using App.UWP;
-using AppCommon.Services.Registry;
 using QUALETRO.Types;
 
 namespace AppCommon.ViewModels
 {
-    public enum NetworkCredentialsEditorMode
-    {
-        Create,
-        Manage,
-        ReadOnly
-    }
-
     /// <summary>
     /// Edits stored credentials for network shared folders. Create mode works on a separate list of
     /// new entries, and Manage mode works on the full list. Every entry this class subscribes to

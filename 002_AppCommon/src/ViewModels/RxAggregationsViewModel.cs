@@ -1326,7 +1326,7 @@ namespace AppCommon.ViewModels
             UpdateDirtyAndInvalidStates();
         }
 
-        public List<RxSourceViewModelBase> GetAggregationSources()
+        public List<RxSourceViewModel> GetAggregationSources()
         {
             if (EditInProgress)
             {
@@ -2221,7 +2221,7 @@ namespace AppCommon.ViewModels
         private void UpdateInfoViewModel()
         {
             var selectedId = InfoViewModel.AggregationId;
-            RxSourceViewModelBase foundTx = this.Aggregations.Sources.FirstOrDefault(a => a.ConnectionId == selectedId) as RxAggregationSourceViewModel;
+            RxSourceViewModel foundTx = this.Aggregations.Sources.FirstOrDefault(a => a.ConnectionId == selectedId) as RxAggregationSourceViewModel;
             if (foundTx != null)
             {
                 InfoViewModel.Update(foundTx as RxAggregationSourceViewModel);

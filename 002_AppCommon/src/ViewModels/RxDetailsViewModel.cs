@@ -8,7 +8,6 @@ using AppAndDevice;
 
 using Extio3.Types;
 using DeviceType = Extio3.Types.DeviceType;
-using Contracts.Services;
 using AppCommon.Util;
 using Utilities.Internal.Shared;
 
@@ -317,7 +316,7 @@ namespace AppCommon.ViewModels
 
             // The initial snapshot is applied directly before registering, so the view is
             // populated without waiting for the next update.
-            UnitSnapshotUpdateHandler(initialSnapshot, UnitSnapshotProgressType.New);
+            UnitSnapshotUpdateHandler(initialSnapshot, UnitSnapshotProgressType.InitialSnapshot);
 
             UnitDistributionCenter.Instance.RegisterUpdate(commonDeviceProperties.Uuid, UnitSnapshotUpdateHandler);
         }

@@ -1505,7 +1505,7 @@ namespace AppCommon.ViewModels
                         newBaseSettings.PowerRecoveryPolicy = PowerRecoveryPolicy;
                         newBaseSettings.DisableAudio = DisableAudio;
 
-                        if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.Firmware))
+                        if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.HDCPEncryption))
                         {
                             newBaseSettings.EnableHdcp = EnableHdcp;
                         }
@@ -1796,7 +1796,7 @@ namespace AppCommon.ViewModels
 
         public void UpdateAvailableOSDLanguages(List<LocaleDetails> languageLocales)
         {
-            if (LatestSnapshot.IsPresent && LatestSnapshot.Responsiveness == UnitResponsiveness.RESPONSIVE)
+            if (LatestSnapshot.IsPresent && LatestSnapshot.Responsiveness == UnitResponsiveness.Responding)
             {
                 AvailableOSDLanguages = new ObservableCollection<LocaleDetails>(languageLocales);
                 if (!AvailableOSDLanguages.Contains(DefaultOSDLanguage))
@@ -1810,7 +1810,7 @@ namespace AppCommon.ViewModels
 
         public void UpdateAvailableOSDKeyboards(List<KeyboardLayoutDetails> keyboardLayoutList)
         {
-            if (LatestSnapshot.IsPresent && LatestSnapshot.Responsiveness == UnitResponsiveness.RESPONSIVE)
+            if (LatestSnapshot.IsPresent && LatestSnapshot.Responsiveness == UnitResponsiveness.Responding)
             {
                 AvailableOSDKeyboardLayouts = new ObservableCollection<KeyboardLayoutDetails>(keyboardLayoutList);
                 if (!AvailableOSDKeyboardLayouts.Contains(DefaultOSDKeyboardLayout))
@@ -2420,7 +2420,7 @@ namespace AppCommon.ViewModels
                                         var txInformation = txUnit.Context?.TxInformation;
                                         var txSettings = txUnit.Context?.TxSettings;
 
-                                        if(outputConnection.Value.Layout == DisplayOutputLayoutType.QuadViewLayout)
+                                        if(outputConnection.Value.Layout == DisplayOutputLayoutType.TILED)
                                         {
                                             connectionInfo.SourceType = RxSourceType.Tiled;
                                         }
@@ -2438,7 +2438,7 @@ namespace AppCommon.ViewModels
                                                     connectionInfo.SourceType = RxSourceType.TxBoard;
                                                 }
                                             }
-                                            else if (txUnit.Responsiveness != UnitResponsiveness.RESPONSIVE && txUnit.DeviceType == DeviceType.UCPort)
+                                            else if (txUnit.Responsiveness != UnitResponsiveness.Responding && txUnit.DeviceType == DeviceType.UCPort)
                                             {
                                                 connectionInfo.SourceType = RxSourceType.TxAppliance;
                                             }
@@ -2448,7 +2448,7 @@ namespace AppCommon.ViewModels
                                         txInformation?.ThumbnailRevisionByInput?.TryGetValue(layoutStream.PortIndex, out snapshotRevision);
 
                                         var guestConnection = (txInformation?.ConnectedGuestReceiverUuids?.Contains(CommonDeviceProperties.Uuid)) == true;
-                                        bool connected = txUnit.IsPresent && txUnit.Responsiveness == UnitResponsiveness.RESPONSIVE;
+                                        bool connected = txUnit.IsPresent && txUnit.Responsiveness == UnitResponsiveness.Responding;
 
                                         connectionInfo.Update(
                                            txFriendlyName,
@@ -2625,7 +2625,7 @@ namespace AppCommon.ViewModels
         private void UpdateAvailableOSDLanguagesAndKeyboards()
         {
             Dispatcher dispatcher;
-            if (LatestSnapshot.IsPresent && LatestSnapshot.Responsiveness == UnitResponsiveness.RESPONSIVE)
+            if (LatestSnapshot.IsPresent && LatestSnapshot.Responsiveness == UnitResponsiveness.Responding)
             {
                 dispatcher = Dispatcher.CurrentDispatcher;
 

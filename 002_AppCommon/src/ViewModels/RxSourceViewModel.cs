@@ -53,7 +53,7 @@ namespace AppCommon.ViewModels
         return this.isConnectedToDevice;
       }
 
-      private set
+      protected set
       {
         if (value != this.isConnectedToDevice)
         {
@@ -70,7 +70,7 @@ namespace AppCommon.ViewModels
         return this.hasGuestConnections;
       }
 
-      private set
+      protected set
       {
         if (value != this.hasGuestConnections)
         {
@@ -104,7 +104,7 @@ namespace AppCommon.ViewModels
         return this.connectedDeviceFriendlyName;
       }
 
-      private set
+      protected set
       {
         if (value != this.connectedDeviceFriendlyName)
         {
@@ -121,7 +121,7 @@ namespace AppCommon.ViewModels
         return this.isConnectedToThisDevice;
       }
 
-      private set
+      protected set
       {
         if (value != this.isConnectedToThisDevice)
         {
@@ -140,7 +140,7 @@ namespace AppCommon.ViewModels
         return this.txGuestConstraint;
       }
 
-      private set
+      protected set
       {
         if (value != this.txGuestConstraint)
         {
@@ -587,6 +587,330 @@ namespace AppCommon.ViewModels
       }
     }
 
+    #region Source list members
+
+    string name = string.Empty;
+
+    /// <summary>
+    /// Name of the source: the friendly name of a transmitter, or the name of an aggregation.
+    /// </summary>
+    public string Name
+    {
+      get { return name; }
+      set
+      {
+        if (value != name)
+        {
+          name = value;
+          SignalPropertyChanged("Name");
+          SignalPropertyChanged("DisplayName");
+        }
+      }
+    }
+
+    /// <summary>
+    /// Text shown for the source: its name, or its connection id when it has no name.
+    /// </summary>
+    public string DisplayName
+    {
+      get { return string.IsNullOrWhiteSpace(name) ? connectionId : name; }
+    }
+
+    string connectionId = string.Empty;
+
+    /// <summary>
+    /// Id the receiver connects to: the uuid of a transmitter or the id of an aggregation.
+    /// </summary>
+    public string ConnectionId
+    {
+      get { return connectionId; }
+      set
+      {
+        if (value != connectionId)
+        {
+          connectionId = value;
+          SignalPropertyChanged("ConnectionId");
+          SignalPropertyChanged("DisplayName");
+        }
+      }
+    }
+
+    /// <summary>
+    /// Uuid of the receiver the source is listed for.
+    /// </summary>
+    public string ReceiverUuid
+    {
+      get { return receiverUuid; }
+    }
+
+    /// <summary>
+    /// Latest snapshot of the receiver the source is listed for.
+    /// </summary>
+    public UnitSnapshot LatestRxSnapshot
+    {
+      get { return latestRxSnapshot; }
+    }
+
+    RxSourceType sourceType = RxSourceType.Unknown;
+
+    public RxSourceType SourceType
+    {
+      get { return sourceType; }
+      set
+      {
+        if (value != sourceType)
+        {
+          sourceType = value;
+          SignalPropertyChanged("SourceType");
+        }
+      }
+    }
+
+    /// <summary>
+    /// One thumbnail per transmitter input (or per output of an aggregation).
+    /// </summary>
+    public ObservableCollection<RxThumbnailInfoViewModel> ThumbnailInfo { get; } = new ObservableCollection<RxThumbnailInfoViewModel>();
+
+    ConnectionMapping connectionMapping;
+
+    /// <summary>
+    /// Connection mapping of the source (the mapping applied by the receiver for a transmitter,
+    /// the mapping of an aggregation).
+    /// </summary>
+    public ConnectionMapping ConnectionMapping
+    {
+      get { return connectionMapping; }
+      set
+      {
+        if (value != connectionMapping)
+        {
+          connectionMapping = value;
+          SignalPropertyChanged("ConnectionMapping");
+        }
+      }
+    }
+
+    bool includeTransmitterPreviews;
+
+    /// <summary>
+    /// Whether the previews (thumbnails) of the transmitter inputs are shown.
+    /// </summary>
+    public bool IncludeTransmitterPreviews
+    {
+      get { return includeTransmitterPreviews; }
+      set
+      {
+        if (value != includeTransmitterPreviews)
+        {
+          includeTransmitterPreviews = value;
+          SignalPropertyChanged("IncludeTransmitterPreviews");
+        }
+      }
+    }
+
+    bool hasFriendlyName;
+
+    public bool HasFriendlyName
+    {
+      get { return hasFriendlyName; }
+      set
+      {
+        if (value != hasFriendlyName)
+        {
+          hasFriendlyName = value;
+          SignalPropertyChanged("HasFriendlyName");
+        }
+      }
+    }
+
+    bool isPresent;
+
+    public bool IsPresent
+    {
+      get { return isPresent; }
+      set
+      {
+        if (value != isPresent)
+        {
+          isPresent = value;
+          SignalPropertyChanged("IsPresent");
+        }
+      }
+    }
+
+    Accessibility accessibility = Accessibility.Unknown;
+
+    public Accessibility Accessibility
+    {
+      get { return accessibility; }
+      set
+      {
+        if (value != accessibility)
+        {
+          accessibility = value;
+          SignalPropertyChanged("Accessibility");
+        }
+      }
+    }
+
+    bool isAccessible;
+
+    public bool IsAccessible
+    {
+      get { return isAccessible; }
+      set
+      {
+        if (value != isAccessible)
+        {
+          isAccessible = value;
+          SignalPropertyChanged("IsAccessible");
+        }
+      }
+    }
+
+    ConnectableState connectableState = ConnectableState.Unknown;
+
+    /// <summary>
+    /// Why the receiver can or cannot connect to the source (flags).
+    /// </summary>
+    public ConnectableState ConnectableState
+    {
+      get { return connectableState; }
+      set
+      {
+        if (value != connectableState)
+        {
+          connectableState = value;
+          SignalPropertyChanged("ConnectableState");
+          SignalPropertyChanged("IsConnectable");
+        }
+      }
+    }
+
+    /// <summary>
+    /// Whether the receiver can connect to the source.
+    /// </summary>
+    public bool IsConnectable
+    {
+      get { return connectableState == ConnectableState.Connectable; }
+    }
+
+    bool isRxConnectedToThisSource;
+
+    /// <summary>
+    /// Whether the receiver is connected to this source (its connection id is the receiver's).
+    /// </summary>
+    public bool IsRxConnectedToThisSource
+    {
+      get { return isRxConnectedToThisSource; }
+      set
+      {
+        if (value != isRxConnectedToThisSource)
+        {
+          isRxConnectedToThisSource = value;
+          SignalPropertyChanged("IsRxConnectedToThisSource");
+        }
+      }
+    }
+
+    bool isConnectedToADevice;
+
+    /// <summary>
+    /// Whether the transmitter is connected to a receiver (any).
+    /// </summary>
+    public bool IsConnectedToADevice
+    {
+      get { return isConnectedToADevice; }
+      set
+      {
+        if (value != isConnectedToADevice)
+        {
+          isConnectedToADevice = value;
+          SignalPropertyChanged("IsConnectedToADevice");
+        }
+      }
+    }
+
+    bool isPartOfConnectedAggregation;
+
+    /// <summary>
+    /// Whether the transmitter streams in the aggregation the receiver is connected to.
+    /// </summary>
+    public bool IsPartOfConnectedAggregation
+    {
+      get { return isPartOfConnectedAggregation; }
+      set
+      {
+        if (value != isPartOfConnectedAggregation)
+        {
+          isPartOfConnectedAggregation = value;
+          SignalPropertyChanged("IsPartOfConnectedAggregation");
+        }
+      }
+    }
+
+    bool dynamicStreamPresent;
+
+    /// <summary>
+    /// Whether the source has a dynamic stream (an aggregation region following the receiver's
+    /// last transmitter).
+    /// </summary>
+    public bool DynamicStreamPresent
+    {
+      get { return dynamicStreamPresent; }
+      set
+      {
+        if (value != dynamicStreamPresent)
+        {
+          dynamicStreamPresent = value;
+          SignalPropertyChanged("DynamicStreamPresent");
+        }
+      }
+    }
+
+    bool isSelected;
+
+    public bool IsSelected
+    {
+      get { return isSelected; }
+      set
+      {
+        if (value != isSelected)
+        {
+          isSelected = value;
+          SignalPropertyChanged("IsSelected");
+        }
+      }
+    }
+
+    /// <summary>
+    /// Puts the thumbnails received for a transmitter in the matching entries.
+    /// </summary>
+    /// <returns>true when at least one thumbnail changed.</returns>
+    public bool UpdateThumbnails(string transmitterUuid, Dictionary<int, byte[]> portsToThumbnails)
+    {
+      if (string.IsNullOrEmpty(transmitterUuid) || portsToThumbnails == null)
+      {
+        return false;
+      }
+
+      bool changed = false;
+      foreach (var thumbnailInfo in ThumbnailInfo.Where(t => t.Uuid == transmitterUuid))
+      {
+        if (portsToThumbnails.TryGetValue(thumbnailInfo.PortIndex, out byte[] thumbnail)
+            && thumbnail != null
+            && (thumbnailInfo.Thumbnail == null || !thumbnailInfo.Thumbnail.SequenceEqual(thumbnail)))
+        {
+          thumbnailInfo.Thumbnail = thumbnail;
+          changed = true;
+        }
+      }
+
+      return changed;
+    }
+
+    #endregion
+
     long lastEdidSettingsMark = 1;//files have a default value which is 0
 
     string receiverUuid = String.Empty;
@@ -608,7 +932,7 @@ namespace AppCommon.ViewModels
 
     static ObservableCollection<GuestConnectionConstraint> availableGuestConstraints;
 
-    public void  UpdateRxUnitSnapshot(KVMClient.UnitSnapshot snapshot)
+    public virtual void UpdateRxUnitSnapshot(KVMClient.UnitSnapshot snapshot)
     {
       latestRxSnapshot = snapshot;
 
@@ -843,7 +1167,7 @@ namespace AppCommon.ViewModels
       return true;
     }
 
-    public void DeactivateViewModel()
+    public virtual void DeactivateViewModel()
     {
       // Unregisters with the Uuid the handler copied from the snapshot. It must equal the key used
       // in RegisterUpdate, or the handler stays registered.

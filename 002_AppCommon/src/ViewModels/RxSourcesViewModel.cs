@@ -51,7 +51,7 @@ namespace AppCommon.ViewModels
 
         #region Observable Collection
 
-        public ObservableCollection<RxSourceViewModelBase> Sources { get; } = new ObservableCollection<RxSourceViewModelBase>();
+        public ObservableCollection<RxSourceViewModel> Sources { get; } = new ObservableCollection<RxSourceViewModel>();
         public List<AggregationConfigDetails> AggregationsList { get; private set; } = new List<AggregationConfigDetails>();
 
         #endregion
@@ -79,7 +79,7 @@ namespace AppCommon.ViewModels
         ///  It first tries to match the connection id of the currently active source (retrieved in the snapshot); if that
         ///  cannot work it picks the first accessible transmitter or transmitter/aggregation based on preview setting.
         /// </summary>
-        public RxSourceViewModelBase DefaultItemToSelect
+        public RxSourceViewModel DefaultItemToSelect
         {
             get => Sources.FirstOrDefault(device => device.ConnectionId == latestSnapshot?.Context?.RxInformation?.ConnectionId) ?? 
                 Sources.FirstOrDefault(device => device.IncludeTransmitterPreviews || (!RetrieveTransmitterPreviews && device.IsAccessible && device.IsConnectable));
@@ -678,7 +678,7 @@ namespace AppCommon.ViewModels
             // Dual receivers reject any aggregation that uses a tiled layout.
             if (latestSnapshot.DetailedDeviceType.IsDual())
             {
-                if (aggregationConfig.ConnectionMapping.DisplayOutputLayoutById.Values.Any(layout => layout?.Layout == DisplayOutputLayoutType.Tiled))
+                if (aggregationConfig.ConnectionMapping.DisplayOutputLayoutById.Values.Any(layout => layout?.Layout == DisplayOutputLayoutType.TILED))
                 {
                     Log.Info("Unit source creation aborted, a dual RX isn't allowed to do tilings");
                     return;
@@ -695,7 +695,7 @@ namespace AppCommon.ViewModels
             // Allowed when at least one allowed unit exists and some single-stream output has no
             // stream assigned yet, so an aggregation with no members still shows up.
             var hasSingleUnsetStream = allowedUnits.Any() && aggregationConfig.ConnectionMapping.DisplayOutputLayoutById.Values.Any(
-                o => o != null && o.Layout == DisplayOutputLayoutType.SingleStream && o.Streams.Count == 0);
+                o => o != null && o.Layout == DisplayOutputLayoutType.FIXED && o.Streams.Count == 0);
             // At least one member transmitter has to be allowed, unless the white list is ignored.
             if (allowedUnits.Any(t => transmitterUuids.Contains(t)) 
                 || hasSingleUnsetStream || ignoreWhiteList)
@@ -826,13 +826,13 @@ namespace AppCommon.ViewModels
 
         private void OnRxSourceViewModelObservablePropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            var senderViewModel = sender as RxSourceViewModelBase;
+            var senderViewModel = sender as RxSourceViewModel;
             if(senderViewModel == null)
             {
                 return;
             }
 
-            if (e.PropertyName == nameof(RxSourceViewModelBase.DisplayName))
+            if (e.PropertyName == nameof(RxSourceViewModel.DisplayName))
             {
                 // Verify the transmitter is indeed in the sources
                 var source = Sources.FirstOrDefault(c => c.CommonDeviceProperties.FriendlyName == senderViewModel.CommonDeviceProperties.FriendlyName);

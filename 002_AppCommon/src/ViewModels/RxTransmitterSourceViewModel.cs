@@ -12,7 +12,7 @@ namespace AppCommon.ViewModels
   /// Source entry for one transmitter as seen from one receiver: thumbnails per port, connection,
   /// guest, access and aggregation state.
   /// </summary>
-  public class RxTransmitterSourceViewModel : RxSourceViewModelBase
+  public class RxTransmitterSourceViewModel : RxSourceViewModel
   {
     private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
     private bool isViewModelActive;
@@ -52,7 +52,7 @@ namespace AppCommon.ViewModels
         this.ConnectionMapping = null;
 
       this.IsRxConnectedToThisSource = (rxInformation?.ConnectionId == this.CommonDeviceProperties.Uuid);
-      this.IsUserAuthorizedToConnect = rxInformation?.TransmittersAuthorizedForLoggedInUser?.Contains(this.CommonDeviceProperties.Uuid) ?? false;
+      this.IsUserAutorizedToConnect = rxInformation?.TransmittersAuthorizedForLoggedInUser?.Contains(this.CommonDeviceProperties.Uuid) ?? false;
       // Defaults to true when the detected list is absent, unlike authorization, which defaults to
       // false.
       this.IsDetectedByReceiver = rxInformation?.TransmittersDetected?.Contains(this.CommonDeviceProperties.Uuid) ?? true;
@@ -85,7 +85,7 @@ namespace AppCommon.ViewModels
             bool isAllowed = this.LatestRxSnapshot?.Context?.CommonSettings?.AllowedUnits.Contains(initialSnapshot.Uuid) ?? false;
             RxThumbnailInfoViewModel model = new RxThumbnailInfoViewModel(initialSnapshot.Uuid, friendlyName, inputInformation.PortIndex, this.SourceType, isAllowed, false)
             {
-              IsPresent = (initialSnapshot.IsPresent && initialSnapshot.Responsiveness == UnitResponsiveness.Available)
+              IsPresent = (initialSnapshot.IsPresent && initialSnapshot.Responsiveness == UnitResponsiveness.Responding)
             };
             // Falls back to the shared generic image so a port always has something to display.
             if (ThumbnailsDistributionCenter.Instance.TryGetThumbnail(initialSnapshot.Uuid, inputInformation.PortIndex, out byte[] thumbnail))
@@ -190,7 +190,7 @@ namespace AppCommon.ViewModels
           this.TxGuestConstraint = context.TxSettings?.GuestConstraint ?? GuestConnectionConstraint.NoGuests;
           this.IsPresent = snapshot.IsPresent;
           this.Accessibility = this.CommonDeviceProperties.Accessibility;
-          this.IsAccessible = (snapshot.Responsiveness == UnitResponsiveness.Available);
+          this.IsAccessible = (snapshot.Responsiveness == UnitResponsiveness.Responding);
           this.IsRxConnectedToThisSource = (this.LatestRxSnapshot?.Context?.RxInformation?.ConnectionId == snapshot.Uuid);
           if (context.CommonInformation.DeviceType == DeviceType.Transmitter)
           {
@@ -253,7 +253,7 @@ namespace AppCommon.ViewModels
               InputInformation inputInformation = context.CommonInformation.InputsInformation.FirstOrDefault<InputInformation>(o => o.PortIndex == thumbnail.PortIndex);
               thumbnail.IsVideoSignalPresent = inputInformation?.Video?.IsVideoSignalPresent ?? false;
               thumbnail.IsPreviewAllowed = this.LatestRxSnapshot?.Context?.CommonSettings?.AllowedUnits.Contains(snapshot.Uuid) ?? false;
-              thumbnail.IsPresent = (snapshot.IsPresent && snapshot.Responsiveness == UnitResponsiveness.Available);
+              thumbnail.IsPresent = (snapshot.IsPresent && snapshot.Responsiveness == UnitResponsiveness.Responding);
               // Stops updating thumbnails once deactivated, since the list is being cleared.
               if (!this.isViewModelActive)
                 break;

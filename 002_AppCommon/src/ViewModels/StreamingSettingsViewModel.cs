@@ -18,7 +18,7 @@ namespace AppCommon.ViewModels
 
         private RoutingScheme routingScheme;
         private bool isStreamEncrypted;
-        private EncodingQuality encodingQuality;
+        private EncodingQualityLevel encodingQuality;
         private NetworkCongestionControlLevel networkCongestionControl;
         private bool isIPv6Available;
         private bool internalUpdate;
@@ -70,7 +70,7 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Gets or sets the encoding quality.
         /// </summary>
-        public EncodingQuality EncodingQuality
+        public EncodingQualityLevel EncodingQuality
         {
             get => encodingQuality;
             set => Set(ref encodingQuality, value);
@@ -178,7 +178,7 @@ namespace AppCommon.ViewModels
                                 IList<string> multicastAddressesIPv6,
                                 RoutingScheme scheme,
                                 bool streamEncrypted,
-                                EncodingQuality quality,
+                                EncodingQualityLevel quality,
                                 NetworkCongestionControlLevel congestionControl,
                                 bool updateMulticastAddresses,
                                 bool isSynchronization)
@@ -262,7 +262,7 @@ namespace AppCommon.ViewModels
             internalUpdate = true;
             RoutingScheme = default(RoutingScheme);
             IsStreamEncrypted = false;
-            EncodingQuality = default(EncodingQuality);
+            EncodingQuality = default(EncodingQualityLevel);
             NetworkCongestionControl = default(NetworkCongestionControlLevel);
             MulticastAddresses.Clear();
             MulticastAddressesIPv6.Clear();

@@ -21,7 +21,7 @@ using System.Windows.Threading;
 
 namespace AppCommon.ViewModels
 {
-    public class Sv2DecoderSettingsViewModel : UnitSettingsViewModelBase, IUnitInfo, ISv2DecoderSettingsViewModel
+    public class Sv2DecoderSettingsViewModel : UnitSettingsViewModelBase, IUnitInfo, ISv2DecoderSettingsViewModel, IUnitSettingsViewModel
     {
         private readonly ClientSettings clientSettings;
         /// <summary>
@@ -289,7 +289,7 @@ namespace AppCommon.ViewModels
             get { return networkCredentialsListEditorViewModel; }
         }
 
-        public override bool IsHDCPDirty
+        public bool IsHDCPDirty
         {
             get
             {
@@ -303,12 +303,12 @@ namespace AppCommon.ViewModels
             }
         }
 
-        public override bool IsHDCPChecked
+        public bool IsHDCPChecked
         {
             get { return Sv2DecOtherSettingsViewModel.EnableHDCP; }
         }
 
-        public override bool HasUnsafeMonitor
+        public bool HasUnsafeMonitor
         {
             get { return ContextUtils.HasUnsafeMonitor(Sv2DecodingViewModel.LatestSnapshot); }
         }
@@ -622,6 +622,34 @@ namespace AppCommon.ViewModels
         /// Gets the <see cref="Sv2DecLocalStorageViewModel"/> instance associated with this settings view model.
         /// </summary>
         public Sv2DecLocalStorageViewModel Sv2DecLocalStorageViewModel { get; private set; }
+
+        /// <summary>
+        /// Activation from the main window: keeps the window control, then activates with the
+        /// unit's snapshot.
+        /// </summary>
+        public override void ActivateViewModel(UnitSnapshot initialSnapshot, IMainWindowControl windowControl, bool updateActionStates = true)
+        {
+            MainWindowControl = windowControl;
+            ActivateViewModel(initialSnapshot);
+        }
+
+        /// <summary>
+        /// Decoders have no operational mode to change.
+        /// </summary>
+        public override void ExecuteChangeOperationalModeOnUIThread()
+        {
+        }
+
+        /// <summary>
+        /// Runs a change (a Func&lt;Task&gt;) on the UI thread; anything else is ignored.
+        /// </summary>
+        protected override async void ExecuteChangeOnUIThread(object asyncFunc)
+        {
+            if (asyncFunc is Func<Task> change)
+            {
+                await change();
+            }
+        }
 
         /// <summary>
         /// Runs once until DeactivateViewModel; later calls are ignored. initialSnapshot must not
@@ -1371,7 +1399,7 @@ namespace AppCommon.ViewModels
         /// handlers exactly once. Every call then reloads all editors from the latest snapshot,
         /// which discards pending edits.
         /// </summary>
-        public override void Synchronize()
+        public void Synchronize()
         {
             var decoderCtxt = latestSnapshot?.Context as Context;
 

@@ -24,6 +24,7 @@ namespace AppCommon.ViewModels
             StreamingProtocol.RTSP,
             StreamingProtocol.SRT,
             StreamingProtocol.UDP_MP2TS,
+            StreamingProtocol.Rtp,
             StreamingProtocol.HLS,
         };
 
@@ -281,6 +282,10 @@ namespace AppCommon.ViewModels
             {
                 streamerModule = new Streamer<RTSPSettings>();
             }
+            else if (protocol == StreamingProtocol.Rtp)
+            {
+                streamerModule = new Streamer<RTPSettings>();
+            }
             else
             {
                 var rtmpStreamer = new Streamer<RTMPSettings>();
@@ -473,6 +478,12 @@ namespace AppCommon.ViewModels
             {
                 return new Sv2StreamerRTSPViewModel(rtsp, referenceModule as Streamer<RTSPSettings>, Pipeline, unitAddress,
                                                     availableStreamingNetworkInterfaces, CurrentDeviceTime);
+            }
+
+            if (streamerModule is Streamer<RTPSettings> rtp)
+            {
+                return new Sv2StreamerRTPViewModel(rtp, referenceModule as Streamer<RTPSettings>, Pipeline, unitAddress,
+                                                   availableStreamingNetworkInterfaces, CurrentDeviceTime);
             }
 
             if (streamerModule is Streamer<RTMPSettings> rtmp)

@@ -71,7 +71,7 @@ namespace AppCommon.ViewModels
          if (SynchronizationDone)
          {
             base.Reset();
-            CommonDeviceProperties.UnitResponsiveness = UnitResponsiveness.Responsive;
+            CommonDeviceProperties.UnitResponsiveness = UnitResponsiveness.Responding;
             CommonDeviceProperties.FriendlyName = string.Empty;
             CommonDeviceProperties.IPAddress = string.Empty;
             CommonDeviceProperties.Uuid = string.Empty;

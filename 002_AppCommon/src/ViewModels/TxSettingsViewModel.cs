@@ -499,11 +499,11 @@ namespace AppCommon.ViewModels
                     commonSettings.DisableAudio = DisableAudio;
                     // Wake-on-LAN and HDCP are only sent when the unit reports the hardware;
                     // otherwise the cloned device value is kept.
-                    if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.WakeOnLanHardware))
+                    if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.Network))
                     {
                         commonSettings.EnableWakeOnLan = EnableWakeOnLan;
                     }
-                    if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.HdcpMode))
+                    if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.HDCPEncryption))
                     {
                         commonSettings.EnableHdcp = EnableHdcp;
                     }

@@ -312,7 +312,7 @@ namespace AppCommon.ViewModels
                 {
                     discoveryResult = UnitDiscoveryResult.FoundUnitIPChanged;
                 }
-                else if (lastKnownUnit.Responsiveness != UnitResponsiveness.Available)
+                else if (lastKnownUnit.Responsiveness != UnitResponsiveness.Responding)
                 {
                     discoveryResult = UnitDiscoveryResult.FoundUnitRecovered;
                 }
@@ -479,7 +479,7 @@ namespace AppCommon.ViewModels
                                 {
                                     discoveryResult = UnitDiscoveryResult.FoundUnitIPChanged;
                                 }
-                                else if (lastKnownUnit.Responsiveness != UnitResponsiveness.Available)
+                                else if (lastKnownUnit.Responsiveness != UnitResponsiveness.Responding)
                                 {
                                     discoveryResult = UnitDiscoveryResult.FoundUnitRecovered;
                                 }

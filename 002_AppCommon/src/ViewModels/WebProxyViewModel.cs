@@ -1,5 +1,3 @@
-using RX.Generic;
-
 namespace AppCommon.ViewModels
 {
     /// <summary>

@@ -1262,7 +1262,7 @@ namespace AppCommon.ViewModels
                     string uuid = entry.Key;
 
                     var unitSnapshot = UnitDistributionCenter.Instance.GetUnit(uuid);
-                    if (unitSnapshot != null && (!unitSnapshot.IsPresent || unitSnapshot.Responsiveness != UnitResponsiveness.Responsive))
+                    if (unitSnapshot != null && (!unitSnapshot.IsPresent || unitSnapshot.Responsiveness != UnitResponsiveness.Responding))
                     {
                         // Do not do an update while unit is not responsive.
                         continue;
@@ -1731,7 +1731,7 @@ namespace AppCommon.ViewModels
             foreach (var unit in editableUnits)
             {
                 var unitUpdate = UnitDistributionCenter.Instance.GetUnit(unit.Uuid);
-                if (unitUpdate.IsPresent && unitUpdate.Responsiveness == UnitResponsiveness.Responsive)
+                if (unitUpdate.IsPresent && unitUpdate.Responsiveness == UnitResponsiveness.Responding)
                 {
                     if (unitUpdate.UserPrivileges?.IsAdmin ?? false)
                     {

@@ -33,7 +33,7 @@ namespace KVMClient
         /// <summary>Gets the bytes to transfer, over all files; 0 when unknown.</summary>
         public long TotalBytes { get; }
 
-        /// <summary>Gets the part of the whole transfer done, from 0 to 100.</summary>
-        public double TotalProgressPercentage => TotalBytes > 0 ? System.Math.Min(100.0, TransferredBytes * 100.0 / TotalBytes) : 0.0;
+        /// <summary>Gets the part of the whole transfer done, in whole percents from 0 to 100.</summary>
+        public long TotalProgressPercentage => TotalBytes > 0 ? System.Math.Min(100L, TransferredBytes * 100L / TotalBytes) : 0L;
     }
 }

@@ -9,9 +9,20 @@ namespace KVMClient
     /// </summary>
     public sealed partial class MaevexController
     {
+        #region Constants
+
+        /// <summary>
+        /// The user name the device password goes with: Maevex units have a single account.
+        /// </summary>
+        internal const string UserName = "admin";
+
+        #endregion Constants
+
         #region Private Fields
 
         private static readonly ILogger2 Log = LoggerManager.GetLogger2();
+
+        private readonly UnitsMonitor unitsMonitor;
 
         private string password;
 
@@ -20,10 +31,12 @@ namespace KVMClient
         #region Internal Constructors
 
         /// <summary>
-        /// Creates a controller without a password.
+        /// Creates a controller without a password, which tells <paramref name="unitsMonitor"/>
+        /// of the contexts the units return.
         /// </summary>
-        internal MaevexController()
+        internal MaevexController(UnitsMonitor unitsMonitor)
         {
+            this.unitsMonitor = unitsMonitor ?? throw new ArgumentNullException(nameof(unitsMonitor));
         }
 
         #endregion Internal Constructors

@@ -64,7 +64,7 @@ namespace KVMClient
         /// <summary>
         /// Sets the Unit's time and time settings.
         /// </summary>
-        public Task<Result> SetTimeAsync(string uuid, UnitUri uri, SystemTime time, CancellationToken cancelToken = default(CancellationToken))
+        public Task<Result> SetSystemTimeAsync(string uuid, UnitUri uri, SystemTime time, CancellationToken cancelToken = default(CancellationToken))
         {
             var invalid = ValidateRequest(uuid, uri, true);
             return invalid != null ? Task.FromResult(invalid) : SetTimeNoValidationAsync(uuid, uri, time, cancelToken);
@@ -392,7 +392,85 @@ namespace KVMClient
             return invalid != null ? Task.FromResult<NetworkBandwidthTestResultResponse>(null) : GetNetworkBandwidthTestResultNoValidationAsync(uuid, uri, cancelToken);
         }
 
+        /// <summary>
+        /// Has the encoder or decoder package its logs of <paramref name="packageType"/> and downloads the packages into <paramref name="localFolder"/>.
+        /// </summary>
+        public Task<AggregateResult> DownloadLogFilesAsync(string uuid, UnitUri uri, string packagePassword, string localFolder, QUALETRO.Types.LogFileType packageType, CancellationToken cancelToken, IProgress<DownloadFileProgressInfo> progress = null, TimeSpan transferChunkTimeout = default(TimeSpan))
+        {
+            return DownloadLogFilesAsync(uuid, uri, packagePassword, localFolder, ToLogFileType(packageType), cancelToken, progress, transferChunkTimeout);
+        }
+
+        /// <summary>
+        /// Empties the encoder's or decoder's log files (the Unit erases all of them, whatever <paramref name="logFileType"/>).
+        /// </summary>
+        public Task<Result> DeleteLogFilesAsync(string uuid, UnitUri uri, QUALETRO.Types.LogFileType logFileType, CancellationToken cancelToken = default(CancellationToken), TimeSpan timeout = default(TimeSpan))
+        {
+            return DeleteLogFilesAsync(uuid, uri, ToLogFileType(logFileType), cancelToken, timeout);
+        }
+
         #endregion Logs and diagnostics
+
+        #region Encoder and thumbnails
+
+        /// <summary>
+        /// Mutes or unmutes the encoder's audio input <paramref name="portIndex"/> at once (outside of the settings).
+        /// </summary>
+        public Task<Result> SetAudioInputMute(string uuid, Uri uri, int portIndex, bool mute, CancellationToken cancelToken = default(CancellationToken))
+        {
+            var unitUri = ToUnitUri(uri);
+            var invalid = ValidateRequest(uuid, unitUri, true);
+            return invalid != null ? Task.FromResult(invalid) : SendAudioRequestNoValidationAsync(uuid, unitUri, new UpdateAudioInputMuteRequest { PortIndex = portIndex, Mute = mute }, cancelToken);
+        }
+
+        /// <summary>
+        /// Sets the gain of the encoder's audio input <paramref name="portIndex"/> at once. Returns the Unit's result and its snapshot.
+        /// </summary>
+        public async Task<Tuple<Result, UnitSnapshot>> SetAudioInputGain(string uuid, Uri uri, int portIndex, int gain, CancellationToken cancelToken = default(CancellationToken))
+        {
+            var unitUri = ToUnitUri(uri);
+            var result = ValidateRequest(uuid, unitUri, true) ?? await SendAudioRequestNoValidationAsync(uuid, unitUri, new UpdateAudioInputGainRequest { PortIndex = portIndex, Gain = gain }, cancelToken).ConfigureAwait(false);
+            return new Tuple<Result, UnitSnapshot>(result, FindSnapshot(uuid));
+        }
+
+        /// <summary>
+        /// Mutes or unmutes the encoder's audio output (headphone) <paramref name="portIndex"/> at once.
+        /// </summary>
+        public Task<Result> SetAudioOutputMute(string uuid, Uri uri, int portIndex, bool mute, CancellationToken cancelToken = default(CancellationToken))
+        {
+            var unitUri = ToUnitUri(uri);
+            var invalid = ValidateRequest(uuid, unitUri, true);
+            return invalid != null ? Task.FromResult(invalid) : SendAudioRequestNoValidationAsync(uuid, unitUri, new UpdateAudioOutputMuteRequest { PortIndex = portIndex, Mute = mute }, cancelToken);
+        }
+
+        /// <summary>
+        /// Sets the volume of the encoder's audio output (headphone) <paramref name="portIndex"/> at once. Returns the Unit's result and its snapshot.
+        /// </summary>
+        public async Task<Tuple<Result, UnitSnapshot>> SetAudioOuputVolume(string uuid, Uri uri, int portIndex, int volume, CancellationToken cancelToken = default(CancellationToken))
+        {
+            var unitUri = ToUnitUri(uri);
+            var result = ValidateRequest(uuid, unitUri, true) ?? await SendAudioRequestNoValidationAsync(uuid, unitUri, new UpdateAudioOutputVolumeRequest { PortIndex = portIndex, Volume = volume }, cancelToken).ConfigureAwait(false);
+            return new Tuple<Result, UnitSnapshot>(result, FindSnapshot(uuid));
+        }
+
+        /// <summary>
+        /// Has the encoder unmount its removable recording drive.
+        /// </summary>
+        public Task<Result> EjectDriveAsync(string uuid, UnitUri uri, CancellationToken cancelToken = default(CancellationToken))
+        {
+            var invalid = ValidateRequest(uuid, uri, true);
+            return invalid != null ? Task.FromResult(invalid) : EjectDriveNoValidationAsync(uuid, uri, cancelToken);
+        }
+
+        /// <summary>
+        /// Gets the thumbnails of every input of the transmitter, by input port index; null on failure.
+        /// </summary>
+        public Task<Dictionary<int, ImageFileContent>> GetAllThumbnailsAsync(string uuid, UnitUri uri, CancellationToken cancelToken = default(CancellationToken))
+        {
+            var invalid = ValidateRequest(uuid, uri, true);
+            return invalid != null ? Task.FromResult<Dictionary<int, ImageFileContent>>(null) : GetAllThumbnailsNoValidationAsync(uuid, uri, cancelToken);
+        }
+
+        #endregion Encoder and thumbnails
 
         #region Validation
 

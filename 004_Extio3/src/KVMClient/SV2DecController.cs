@@ -33,6 +33,8 @@ namespace KVMClient
 
         private static readonly ILogger2 Log = LoggerManager.GetLogger2();
 
+        private readonly UnitsMonitor unitsMonitor;
+
         private Credentials credentials;
 
         #endregion Private Fields
@@ -40,10 +42,12 @@ namespace KVMClient
         #region Internal Constructors
 
         /// <summary>
-        /// Creates a controller without credentials.
+        /// Creates a controller without credentials, which tells <paramref name="unitsMonitor"/>
+        /// of the contexts the decoders return.
         /// </summary>
-        internal SV2DecController()
+        internal SV2DecController(UnitsMonitor unitsMonitor)
         {
+            this.unitsMonitor = unitsMonitor ?? throw new ArgumentNullException(nameof(unitsMonitor));
         }
 
         #endregion Internal Constructors

@@ -39,8 +39,8 @@ namespace KVMClient
             var builder = new ContainerBuilder();
             builder.Register(c => new UnitsMonitor()).AsSelf().SingleInstance();
             builder.Register(c => new SV2Controller(c.Resolve<UnitsMonitor>())).AsSelf().SingleInstance();
-            builder.Register(c => new SV2DecController()).AsSelf().SingleInstance();
-            builder.Register(c => new MaevexController()).AsSelf().SingleInstance();
+            builder.Register(c => new SV2DecController(c.Resolve<UnitsMonitor>())).AsSelf().SingleInstance();
+            builder.Register(c => new MaevexController(c.Resolve<UnitsMonitor>())).AsSelf().SingleInstance();
             builder.Register(c => new UnicastSsdpUnitContactClient()).As<IUnitFirstContactClient>();
             builder.Register(c => new PingUnitContactClient()).As<IUnitContactClient>();
             // The URNs are read when monitoring starts, after any UnitURN.Override.
@@ -52,6 +52,7 @@ namespace KVMClient
             SV2DecController = IoCContainer.Instance.Resolve<SV2DecController>();
             MaevexController = IoCContainer.Instance.Resolve<MaevexController>();
             Monitor.CredentialsSource = () => SV2Controller.Credentials;
+            Monitor.MaevexCredentialsSource = () => MaevexController.AreCredentialsSet ? new Credentials { UserName = MaevexController.UserName, Password = MaevexController.Password } : null;
         }
 
         #endregion Private Constructors
@@ -144,6 +145,11 @@ namespace KVMClient
             get => MaevexController.Password;
             set => MaevexController.Password = value;
         }
+
+        /// <summary>
+        /// Gets the video parameters (output modes) offered for the Maevex units' outputs.
+        /// </summary>
+        public List<Maevex.Types.VideoParameters> MaevexVideoParameters { get; } = new List<Maevex.Types.VideoParameters>();
 
         /// <summary>
         /// Gets or sets a value indicating whether the Units' self-signed server certificates are

@@ -45,10 +45,30 @@ namespace KVMClient
         public static string QUALETRO { get; } = "urn:schemas-upnp-org:device:QUALETRO:1";
 
         /// <summary>
-        /// Gets the URNs of the Units that the monitor searches for and keeps: the Extio3
-        /// transmitter and receiver.
+        /// Gets the URN of an SV2 encoder.
         /// </summary>
-        public static IEnumerable<string> MonitoredUrns => new[] { Extio3Tx, Extio3Rx };
+        public static string Sv2Encoder { get; } = "urn:schemas-upnp-org:device:Sv2Encoder:1";
+
+        /// <summary>
+        /// Gets the URN of an SV2 decoder.
+        /// </summary>
+        public static string Sv2Decoder { get; } = "urn:schemas-upnp-org:device:Sv2Decoder:1";
+
+        /// <summary>
+        /// Gets the URN of a Maevex encoder.
+        /// </summary>
+        public static string MaevexEncoder { get; } = "urn:schemas-upnp-org:device:MaevexEncoder:1";
+
+        /// <summary>
+        /// Gets the URN of a Maevex decoder.
+        /// </summary>
+        public static string MaevexDecoder { get; } = "urn:schemas-upnp-org:device:MaevexDecoder:1";
+
+        /// <summary>
+        /// Gets the URNs of the Units that the monitor searches for and keeps: the Extio3
+        /// transmitter and receiver, the SV2 and Maevex encoders and decoders.
+        /// </summary>
+        public static IEnumerable<string> MonitoredUrns => new[] { Extio3Tx, Extio3Rx, Sv2Encoder, Sv2Decoder, MaevexEncoder, MaevexDecoder };
 
         #endregion Public Properties
 
@@ -95,6 +115,15 @@ namespace KVMClient
             }
 
             return Extio3.Types.DeviceType.Unknown;
+        }
+
+        /// <summary>
+        /// Gets a value indicating whether <paramref name="urn"/> (case ignored) is the URN of a
+        /// Maevex encoder or decoder.
+        /// </summary>
+        internal static bool IsMaevex(string urn)
+        {
+            return string.Equals(urn, MaevexEncoder, StringComparison.OrdinalIgnoreCase) || string.Equals(urn, MaevexDecoder, StringComparison.OrdinalIgnoreCase);
         }
 
         #endregion Internal Methods

@@ -93,6 +93,14 @@ namespace KVMClient
             return !(left == right);
         }
 
+        /// <summary>
+        /// Gives the primary URI of a Unit's URIs (null for null), where a plain URI is wanted.
+        /// </summary>
+        public static implicit operator Uri(UnitUri unitUri)
+        {
+            return unitUri?.Primary;
+        }
+
         #endregion Public Operators
 
         #region Public Methods

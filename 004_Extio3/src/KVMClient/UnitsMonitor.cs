@@ -97,6 +97,12 @@ namespace KVMClient
         internal Func<Credentials> CredentialsSource { get; set; }
 
         /// <summary>
+        /// Gets or sets the source of the credentials with which the Maevex units are read (their
+        /// device password); null or a null result for none.
+        /// </summary>
+        internal Func<Credentials> MaevexCredentialsSource { get; set; }
+
+        /// <summary>
         /// Gets or sets the time between two refreshes of the monitored Units' state.
         /// </summary>
         internal TimeSpan RefreshInterval { get; set; } = TimeSpan.FromSeconds(5);
@@ -563,7 +569,7 @@ namespace KVMClient
                 return null;
             }
 
-            var state = await ReadUnitStateAsync(entry.Uri, cancellationToken).ConfigureAwait(false);
+            var state = await ReadUnitStateAsync(entry.Uri, entry.UnitTypeUrn, cancellationToken).ConfigureAwait(false);
 
             UnitRecord updated;
             UnitSnapshotProgressType progressType;
@@ -617,7 +623,7 @@ namespace KVMClient
                 uri = presence.Uri ?? uri;
             }
 
-            var state = await ReadUnitStateAsync(uri, cancellationToken).ConfigureAwait(false);
+            var state = await ReadUnitStateAsync(uri, record.Urn, cancellationToken).ConfigureAwait(false);
             if (cancellationToken.IsCancellationRequested)
             {
                 return;
@@ -681,13 +687,15 @@ namespace KVMClient
 
         /// <summary>
         /// Reads a Unit's context (GET /api/context) and the privileges of the current user on it
-        /// (GET /api/users/user/access), with the credentials of <see cref="CredentialsSource"/>.
+        /// (GET /api/users/user/access), with the credentials of <see cref="CredentialsSource"/>
+        /// (of <see cref="MaevexCredentialsSource"/> for a Maevex unit). The context is read as
+        /// the type of the Unit's kind (<paramref name="urn"/>): a decoder's or a Maevex unit's.
         /// Never throws for web failures: they are reported in the responsiveness.
         /// </summary>
-        private async Task<UnitState> ReadUnitStateAsync(UnitUri uri, CancellationToken cancellationToken)
+        private async Task<UnitState> ReadUnitStateAsync(UnitUri uri, string urn, CancellationToken cancellationToken)
         {
             var state = new UnitState { Responsiveness = UnitResponsiveness.Responding };
-            var credentials = CredentialsSource?.Invoke();
+            var credentials = UnitURN.IsMaevex(urn) ? MaevexCredentialsSource?.Invoke() : CredentialsSource?.Invoke();
             var client = new RestWebServiceClientServiceJson(uri.Primary, null)
             {
                 UserName = credentials?.UserName,
@@ -696,8 +704,7 @@ namespace KVMClient
 
             try
             {
-                var response = await client.SendRequestAsync("GET", new RetrieveContext(), cancellationToken, RequestTimeout).ConfigureAwait(false);
-                state.Context = response?.Context;
+                state.Context = await ReadContextAsync(client, urn, cancellationToken).ConfigureAwait(false);
             }
             catch (Exception ex) when (ex is WebServiceException || ex is WebException || ex is OperationCanceledException)
             {
@@ -739,6 +746,25 @@ namespace KVMClient
             }
 
             return state;
+        }
+
+        /// <summary>
+        /// Reads a Unit's context with the request of its kind: an SV2 decoder's as the decoder
+        /// context, a Maevex unit's as the Maevex context, any other as the common context.
+        /// </summary>
+        private async Task<Context> ReadContextAsync(RestWebServiceClientServiceJson client, string urn, CancellationToken cancellationToken)
+        {
+            if (string.Equals(urn, UnitURN.Sv2Decoder, StringComparison.OrdinalIgnoreCase))
+            {
+                return (await client.SendRequestAsync("GET", new RetrieveDecoderContext(), cancellationToken, RequestTimeout).ConfigureAwait(false))?.Context;
+            }
+
+            if (UnitURN.IsMaevex(urn))
+            {
+                return (await client.SendRequestAsync("GET", new RetrieveMaevexContext(), cancellationToken, RequestTimeout).ConfigureAwait(false))?.Context;
+            }
+
+            return (await client.SendRequestAsync("GET", new RetrieveContext(), cancellationToken, RequestTimeout).ConfigureAwait(false))?.Context;
         }
 
         /// <summary>

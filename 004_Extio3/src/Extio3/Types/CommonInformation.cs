@@ -76,5 +76,33 @@ namespace Extio3.Types
         [DataMember]
         [ApiMember(Name = nameof(IsIdentificationModeEnabled), Description = "Indicates whether the identification mode is on.", IsRequired = true)]
         public bool IsIdentificationModeEnabled { get; set; }
+
+        /// <summary>
+        /// State of the Ethernet interfaces of the unit.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EthernetInterfaces), Description = "State of the Ethernet interfaces of the unit.", IsRequired = false, AllowMultiple = true)]
+        public EthernetInterfaceInformation[] EthernetInterfaces { get; set; }
+
+        /// <summary>
+        /// Information about the output ports, by port index.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(OutputsInformation), Description = "Information about the output ports, by port index.", IsRequired = false, AllowMultiple = true)]
+        public OutputInformation[] OutputsInformation { get; set; }
+
+        /// <summary>
+        /// Information about the input ports, by port index.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(InputsInformation), Description = "Information about the input ports, by port index.", IsRequired = false, AllowMultiple = true)]
+        public InputInformation[] InputsInformation { get; set; }
+
+        /// <summary>
+        /// Optional components of the unit.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(Components), Description = "Optional components of the unit.", IsRequired = true)]
+        public UnitComponents Components { get; set; }
     }
 }

@@ -84,6 +84,34 @@ namespace Extio3.Types
         public PowerRecoveryPolicy PowerRecoveryPolicy { get; set; }
 
         /// <summary>
+        /// Settings of the Ethernet interface in use (or of the bond when the interfaces are bonded).
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EthernetInterface), Description = "Settings of the Ethernet interface in use (or of the bond when the interfaces are bonded).", IsRequired = false)]
+        public EthernetInterface EthernetInterface { get; set; }
+
+        /// <summary>
+        /// Settings of the first Ethernet interface.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(FirstEthernetInterface), Description = "Settings of the first Ethernet interface.", IsRequired = false)]
+        public EthernetInterface FirstEthernetInterface { get; set; }
+
+        /// <summary>
+        /// Settings of the second Ethernet interface.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(SecondEthernetInterface), Description = "Settings of the second Ethernet interface.", IsRequired = false)]
+        public EthernetInterface SecondEthernetInterface { get; set; }
+
+        /// <summary>
+        /// Time settings of the unit: NTP synchronization and time zone.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(TimeSettings), Description = "Time settings of the unit: NTP synchronization and time zone.", IsRequired = false)]
+        public TimeSettings TimeSettings { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new CommonSettings instance</returns>
@@ -111,6 +139,10 @@ namespace Extio3.Types
                 target.AllowForceReboot = AllowForceReboot;
                 target.SyslogServerSettings = SyslogServerSettings?.DeepClone() as SyslogServerSettings;
                 target.PowerRecoveryPolicy = PowerRecoveryPolicy;
+                target.EthernetInterface = EthernetInterface?.DeepClone() as EthernetInterface;
+                target.FirstEthernetInterface = FirstEthernetInterface?.DeepClone() as EthernetInterface;
+                target.SecondEthernetInterface = SecondEthernetInterface?.DeepClone() as EthernetInterface;
+                target.TimeSettings = TimeSettings?.DeepClone() as TimeSettings;
             }
             return obj;
         }

@@ -73,6 +73,9 @@ namespace Extio3.Types
 
         /// <summary>The output is split into regions, one stream per region.</summary>
         TILED = 2,
+
+        /// <summary>The output shows a blue screen while its source is inactive.</summary>
+        BlueScreenForInactive = 3,
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using ServiceStack;
 
@@ -83,6 +84,20 @@ namespace Extio3.Types
         public bool IsKeyboardSetByRxUser { get; set; }
 
         /// <summary>
+        /// USB devices connected to the receiver.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(USBDevices), Description = "USB devices connected to the receiver.", IsRequired = false, AllowMultiple = true)]
+        public List<USBDeviceInfo> USBDevices { get; set; }
+
+        /// <summary>
+        /// Progress of the scan of addresses and networks for transmitters; null when the receiver never scanned.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(IPScanInfo), Description = "Progress of the scan of addresses and networks for transmitters.", IsRequired = false)]
+        public IPScanInfo IPScanInfo { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new RxInformation instance</returns>
@@ -110,6 +125,8 @@ namespace Extio3.Types
                 target.IsUserLoggedIn = IsUserLoggedIn;
                 target.IsLanguageSetByRxUser = IsLanguageSetByRxUser;
                 target.IsKeyboardSetByRxUser = IsKeyboardSetByRxUser;
+                target.USBDevices = USBDevices?.Select(d => d?.DeepClone() as USBDeviceInfo).ToList();
+                target.IPScanInfo = IPScanInfo?.DeepClone() as IPScanInfo;
             }
             return obj;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using ServiceStack;
 
@@ -188,6 +189,97 @@ namespace Extio3.Types
         public FilterSourcesList FilterSourcesList { get; set; }
 
         /// <summary>
+        /// Indicates whether the link to the transmitters is a high bandwidth one.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(IsInternetLinkHighBandwidth), Description = "Indicates whether the link to the transmitters is a high bandwidth one.", IsRequired = true)]
+        public bool IsInternetLinkHighBandwidth { get; set; }
+
+        /// <summary>
+        /// How strongly the bit rate is reduced when the network is congested.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(NetworkCongestionControl), Description = "How strongly the bit rate is reduced when the network is congested.", IsRequired = true)]
+        public NetworkCongestionControlLevel NetworkCongestionControl { get; set; }
+
+        /// <summary>
+        /// Use of IGMP version 3.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(IGMPv3), Description = "Use of IGMP version 3.", IsRequired = true)]
+        public IGMPv3 IGMPv3 { get; set; }
+
+        /// <summary>
+        /// Where the back-channel audio is taken from.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AudioBackChannel), Description = "Where the back-channel audio is taken from.", IsRequired = true)]
+        public RxBackChannelAudioSource AudioBackChannel { get; set; }
+
+        /// <summary>
+        /// Where the back-channel audio is sent.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AudioBackChannelDestination), Description = "Where the back-channel audio is sent.", IsRequired = true)]
+        public RxBackChannelAudioDestination AudioBackChannelDestination { get; set; }
+
+        /// <summary>
+        /// Source of the headphone output.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(HeadphoneAudioSource), Description = "Source of the headphone output.", IsRequired = true)]
+        public AudioOutputSource HeadphoneAudioSource { get; set; }
+
+        /// <summary>
+        /// Source of the line out output.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(LineoutAudioSource), Description = "Source of the line out output.", IsRequired = true)]
+        public AudioOutputSource LineoutAudioSource { get; set; }
+
+        /// <summary>
+        /// What an output not used by the connection does.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(UnmappedDisplayOutputBehaviour), Description = "What an output not used by the connection does.", IsRequired = true)]
+        public RxUnmappedDisplayOutputBehaviour UnmappedDisplayOutputBehaviour { get; set; }
+
+        /// <summary>
+        /// Settings of the RS-232 port.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(Rs232), Description = "Settings of the RS-232 port.", IsRequired = false)]
+        public Rs232Settings Rs232 { get; set; }
+
+        /// <summary>
+        /// USB devices permitted when not every device of their kind (HID or non-HID) is.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(UsbDevicesWhiteList), Description = "USB devices permitted when not every device of their kind (HID or non-HID) is.", IsRequired = true, AllowMultiple = true)]
+        public List<USBDeviceInfoBase> UsbDevicesWhiteList { get; set; } = new List<USBDeviceInfoBase>();
+
+        /// <summary>
+        /// Color of the border that shows the output with the USB focus.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(UsbFocusBorderIndicatorColor), Description = "Color of the border that shows the output with the USB focus.", IsRequired = false)]
+        public ArgbPixel UsbFocusBorderIndicatorColor { get; set; }
+
+        /// <summary>
+        /// How the receiver connects to each transmitter, by Uuid of the transmitter.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(ConnectionSettingsByTransmitters), Description = "How the receiver connects to each transmitter, by Uuid of the transmitter.", IsRequired = false)]
+        public Dictionary<string, ConnectionSettings> ConnectionSettingsByTransmitters { get; set; }
+
+        /// <summary>
+        /// IPv4 networks scanned to find transmitters outside the multicast discovery.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(IPV4NetworksToScan), Description = "IPv4 networks scanned to find transmitters outside the multicast discovery.", IsRequired = false, AllowMultiple = true)]
+        public HashSet<IPV4Network> IPV4NetworksToScan { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new RxSettings instance</returns>
@@ -230,6 +322,19 @@ namespace Extio3.Types
                 target.HotKeys = HotKeys?.DeepClone() as HotKeysSettings;
                 target.PhysicalMonitorsLayout = PhysicalMonitorsLayout != null ? new PhysicalMonitorsLayout(PhysicalMonitorsLayout.MonitorsLayout, PhysicalMonitorsLayout.OrderedOutputs) : null;
                 target.FilterSourcesList = FilterSourcesList;
+                target.IsInternetLinkHighBandwidth = IsInternetLinkHighBandwidth;
+                target.NetworkCongestionControl = NetworkCongestionControl;
+                target.IGMPv3 = IGMPv3;
+                target.AudioBackChannel = AudioBackChannel;
+                target.AudioBackChannelDestination = AudioBackChannelDestination;
+                target.HeadphoneAudioSource = HeadphoneAudioSource;
+                target.LineoutAudioSource = LineoutAudioSource;
+                target.UnmappedDisplayOutputBehaviour = UnmappedDisplayOutputBehaviour;
+                target.Rs232 = Rs232?.DeepClone() as Rs232Settings;
+                target.UsbDevicesWhiteList = UsbDevicesWhiteList?.Select(d => d?.DeepClone() as USBDeviceInfoBase).ToList();
+                target.UsbFocusBorderIndicatorColor = UsbFocusBorderIndicatorColor?.DeepClone() as ArgbPixel;
+                target.ConnectionSettingsByTransmitters = ConnectionSettingsByTransmitters?.ToDictionary(e => e.Key, e => e.Value?.DeepClone() as ConnectionSettings);
+                target.IPV4NetworksToScan = IPV4NetworksToScan != null ? new HashSet<IPV4Network>(IPV4NetworksToScan.Select(n => n != null ? new IPV4Network(n.Address, n.MaskBits) : null)) : null;
             }
             return obj;
         }

@@ -55,6 +55,41 @@ namespace Extio3.Types
         public GuestConnectionConstraint GuestConstraint { get; set; }
 
         /// <summary>
+        /// How the streams are carried over the network.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(RoutingScheme), Description = "How the streams are carried over the network.", IsRequired = true)]
+        public RoutingScheme RoutingScheme { get; set; }
+
+        /// <summary>
+        /// Quality of the video encoding.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EncodingQuality), Description = "Quality of the video encoding.", IsRequired = true)]
+        public EncodingQualityLevel EncodingQuality { get; set; }
+
+        /// <summary>
+        /// How strongly the bit rate is reduced when the network is congested.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(NetworkCongestionControl), Description = "How strongly the bit rate is reduced when the network is congested.", IsRequired = true)]
+        public NetworkCongestionControlLevel NetworkCongestionControl { get; set; }
+
+        /// <summary>
+        /// IPv4 multicast address of each stream, in the order of the inputs.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(MulticastAddresses), Description = "IPv4 multicast address of each stream, in the order of the inputs.", IsRequired = false, AllowMultiple = true)]
+        public List<string> MulticastAddresses { get; set; }
+
+        /// <summary>
+        /// IPv6 multicast address of each stream, in the order of the inputs.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(MulticastAddressesIPv6), Description = "IPv6 multicast address of each stream, in the order of the inputs.", IsRequired = false, AllowMultiple = true)]
+        public List<string> MulticastAddressesIPv6 { get; set; }
+
+        /// <summary>
         /// Returns a new instance with the same values.
         /// </summary>
         /// <returns>A new TxSettings instance</returns>
@@ -78,6 +113,11 @@ namespace Extio3.Types
                 target.AllowLocalConsole = AllowLocalConsole;
                 target.IsStreamEncrypted = IsStreamEncrypted;
                 target.GuestConstraint = GuestConstraint;
+                target.RoutingScheme = RoutingScheme;
+                target.EncodingQuality = EncodingQuality;
+                target.NetworkCongestionControl = NetworkCongestionControl;
+                target.MulticastAddresses = MulticastAddresses != null ? new List<string>(MulticastAddresses) : null;
+                target.MulticastAddressesIPv6 = MulticastAddressesIPv6 != null ? new List<string>(MulticastAddressesIPv6) : null;
             }
             return obj;
         }

@@ -90,5 +90,11 @@ namespace Extio3.Types
         [DataMember]
         [ApiMember(Name = nameof(IsDefaultAdmin), Description = "Indicates whether the user is the default administrator.", IsRequired = true)]
         public bool IsDefaultAdmin { get; set; }
+
+        /// <summary>
+        /// Gets a value indicating whether the user may change the unit's settings: an accepted
+        /// user with administrative rights (or the default administrator).
+        /// </summary>
+        public bool CanDoBasicEdit => IsAuthorized && (IsAdmin || IsDefaultAdmin);
     }
 }

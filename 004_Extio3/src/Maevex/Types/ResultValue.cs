@@ -19,5 +19,6 @@ namespace Maevex.Types
         InvalidCredentials,
         InvalidInput,
         NotReady,
+        NotFound,
     }
 }

@@ -9,5 +9,28 @@ namespace QUALETRO.Types
     [DataContract, Serializable]
     public class ProcAmps
     {
+        /// <summary>
+        /// Brightness.
+        /// </summary>
+        [DataMember]
+        public int Brightness { get; set; }
+
+        /// <summary>
+        /// Contrast.
+        /// </summary>
+        [DataMember]
+        public int Contrast { get; set; }
+
+        /// <summary>
+        /// Hue.
+        /// </summary>
+        [DataMember]
+        public int Hue { get; set; }
+
+        /// <summary>
+        /// Saturation.
+        /// </summary>
+        [DataMember]
+        public int Saturation { get; set; }
     }
 }

@@ -9,5 +9,16 @@ namespace QUALETRO.Types
     [DataContract, Serializable]
     public class Size
     {
+        /// <summary>
+        /// Width in pixels.
+        /// </summary>
+        [DataMember]
+        public int Width { get; set; }
+
+        /// <summary>
+        /// Height in pixels.
+        /// </summary>
+        [DataMember]
+        public int Height { get; set; }
     }
 }

@@ -9,5 +9,16 @@ namespace QUALETRO.Types
     [DataContract, Serializable]
     public class SizeDouble
     {
+        /// <summary>
+        /// Width.
+        /// </summary>
+        [DataMember]
+        public double Width { get; set; }
+
+        /// <summary>
+        /// Height.
+        /// </summary>
+        [DataMember]
+        public double Height { get; set; }
     }
 }

@@ -88,6 +88,27 @@ namespace Utilities.Internal.Shared
             return true;
         }
 
+        /// <summary>
+        /// The address in the form it takes as the host of a URL: an IPv6 address is put in
+        /// brackets ("fe80::1" gives "[fe80::1]"); one already in brackets, an IPv4 address and a
+        /// host name come back trimmed but otherwise as they are. Null stays null.
+        /// </summary>
+        public static string AddressAsHost(this string address)
+        {
+            if (address == null)
+            {
+                return null;
+            }
+
+            var text = address.Trim();
+            if (text.StartsWith("[", StringComparison.Ordinal) || !TryParseIPv6(text, out _))
+            {
+                return text;
+            }
+
+            return "[" + text + "]";
+        }
+
         private static bool TryParseIPv4(string address, out IPAddress ip)
         {
             ip = null;

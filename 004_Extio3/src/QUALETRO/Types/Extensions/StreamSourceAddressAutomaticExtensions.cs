@@ -47,7 +47,8 @@ namespace QUALETRO.Types.Extensions
         {
             return string.IsNullOrWhiteSpace(address)
                 || string.Equals(address.Trim(), Automatic, StringComparison.OrdinalIgnoreCase)
-                || address.Trim() == "0.0.0.0";
+                || address.Trim() == StreamSourceAddressAutomatic.Ipv4
+                || address.Trim() == StreamSourceAddressAutomatic.Ipv6;
         }
     }
 }

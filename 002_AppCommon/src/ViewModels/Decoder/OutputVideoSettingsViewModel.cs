@@ -1,0 +1,151 @@
+namespace AppCommon.ViewModels.Decoder
+{
+    using System.Linq;
+    using QUALETRO.Types;
+    using QUALETRO.Types.Decoder;
+
+    /// <summary>
+    /// Edits the output video settings of a layout in the output settings window: video mode
+    /// (follow the source or a forced mode), pixel format (automatic or forced) and fixed latency.
+    /// LoadFrom copies the layout's values in, SaveTo writes the edited values back.
+    /// </summary>
+    public class OutputVideoSettingsViewModel : ObservableObject
+    {
+        private bool isForceDisplayModeChecked;
+        private VideoOutMode forcedVideoOutMode;
+        private bool isForcePixelFormatChecked;
+        private bool isFixedLatencyEnabled;
+        private uint fixedLatency;
+
+        public bool IsForceDisplayModeChecked
+        {
+            get { return isForceDisplayModeChecked; }
+            set
+            {
+                if (isForceDisplayModeChecked != value)
+                {
+                    isForceDisplayModeChecked = value;
+                    SignalPropertyChanged(nameof(IsForceDisplayModeChecked));
+                    SignalPropertyChanged(nameof(IsAutoVideoModeChecked));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The opposite choice of IsForceDisplayModeChecked: the outputs follow the source.
+        /// </summary>
+        public bool IsAutoVideoModeChecked
+        {
+            get { return !isForceDisplayModeChecked; }
+            set { IsForceDisplayModeChecked = !value; }
+        }
+
+        public VideoOutMode ForcedVideoOutMode
+        {
+            get { return forcedVideoOutMode; }
+            set
+            {
+                if (forcedVideoOutMode != value)
+                {
+                    forcedVideoOutMode = value;
+                    SignalPropertyChanged(nameof(ForcedVideoOutMode));
+                }
+            }
+        }
+
+        public bool IsForcePixelFormatChecked
+        {
+            get { return isForcePixelFormatChecked; }
+            set
+            {
+                if (isForcePixelFormatChecked != value)
+                {
+                    isForcePixelFormatChecked = value;
+                    SignalPropertyChanged(nameof(IsForcePixelFormatChecked));
+                }
+            }
+        }
+
+        public bool IsFixedLatencyEnabled
+        {
+            get { return isFixedLatencyEnabled; }
+            set
+            {
+                if (isFixedLatencyEnabled != value)
+                {
+                    isFixedLatencyEnabled = value;
+                    SignalPropertyChanged(nameof(IsFixedLatencyEnabled));
+                }
+            }
+        }
+
+        /// <summary>
+        /// The fixed latency, in milliseconds.
+        /// </summary>
+        public uint FixedLatency
+        {
+            get { return fixedLatency; }
+            set
+            {
+                if (fixedLatency != value)
+                {
+                    fixedLatency = value;
+                    SignalPropertyChanged(nameof(FixedLatency));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Copies the layout's output settings in; the latency comes from its first HDMI output.
+        /// </summary>
+        public void LoadFrom(LayoutViewModel layout)
+        {
+            if (layout == null)
+            {
+                return;
+            }
+
+            IsForceDisplayModeChecked = layout.VideoOutModeOperation == VideoOutModeOperation.VideoOutModeOperationForced;
+            ForcedVideoOutMode = layout.ForcedVideoOutMode;
+            IsForcePixelFormatChecked = layout.PixelFormatModeOperation != PixelFormatModeOperation.PixelFormatModeOperationDefault;
+
+            OutputViewModel output = layout.HDMIOutputs.FirstOrDefault();
+            IsFixedLatencyEnabled = output?.LatencyMode == LatencyMode.Fixed;
+            FixedLatency = (uint)(output?.LatencyInMS ?? 0);
+        }
+
+        /// <summary>
+        /// Writes the edited settings to the layout and all its HDMI outputs.
+        /// </summary>
+        public void SaveTo(LayoutViewModel layout)
+        {
+            if (layout == null)
+            {
+                return;
+            }
+
+            layout.VideoOutModeOperation = IsForceDisplayModeChecked
+                ? VideoOutModeOperation.VideoOutModeOperationForced
+                : VideoOutModeOperation.VideoOutModeOperationDefault;
+            if (IsForceDisplayModeChecked)
+            {
+                layout.ForcedVideoOutMode = ForcedVideoOutMode;
+            }
+
+            layout.PixelFormatModeOperation = IsForcePixelFormatChecked
+                ? PixelFormatModeOperation.PixelFormatModeOperationForced
+                : PixelFormatModeOperation.PixelFormatModeOperationDefault;
+
+            foreach (OutputViewModel output in layout.HDMIOutputs)
+            {
+                output.LatencyMode = IsFixedLatencyEnabled ? LatencyMode.Fixed : LatencyMode.Normal;
+                if (IsFixedLatencyEnabled)
+                {
+                    output.LatencyInMS = FixedLatency;
+                }
+            }
+
+            layout.OnOutputSettingsChanged();
+        }
+    }
+}

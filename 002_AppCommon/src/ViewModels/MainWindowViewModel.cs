@@ -1,0 +1,553 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using AppCommon.Util;
+using KVMClient;
+using NLog;
+using DeviceType = Extio3.Types.DeviceType;
+
+namespace AppCommon.ViewModels
+{
+    /// <summary>
+    /// View model of the main window: the list of units, the settings page of the selected
+    /// unit(s), the white list and user management pages, and the state of the Apply, Undo and
+    /// Cancel buttons.
+    /// </summary>
+    public class MainWindowViewModel : ObservableObject, IMainWindowControl
+    {
+        private static readonly Logger Log = LogManager.GetCurrentClassLogger();
+
+        #region Fields
+
+        private readonly TxSettingsViewModel txSettingsViewModel;
+        private readonly RxSettingsViewModel rxSettingsViewModel;
+        private readonly MultiExtio3SettingsViewModel multiTxSettingsViewModel;
+        private readonly MultiExtio3SettingsViewModel multiRxSettingsViewModel;
+        private readonly ObservableCollection<UnitPersistedInfo> unitPersistedInfo;
+        private readonly string version;
+        private readonly Progress<UnitProgressSnapshot> addRemoveProgress;
+
+        private IList<DeviceTileViewModel> selectedDevices = new List<DeviceTileViewModel>();
+        private List<string> orderedGroups = new List<string>();
+        private object currentSettingsViewModel;
+        private bool isApplyEnabled;
+        private bool isUndoChangesEnabled;
+        private bool isCancelEnabled;
+        private SettingPageCategory currentlyDisplayedSettingPage;
+        private bool areSv2CredentialsSet;
+        private bool isSv2UserLocal = true;
+        private string warningMessage = string.Empty;
+        private string applicationTitle = string.Empty;
+        private bool isWhiteListActive;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Creates the main window view model and starts listing the units found.
+        /// </summary>
+        public MainWindowViewModel(Sv2UsersManagementViewModel sv2UsersManagementViewModel,
+                                   TxSettingsViewModel txSettingsViewModel,
+                                   RxSettingsViewModel rxSettingsViewModel,
+                                   MultiExtio3SettingsViewModel multiTxSettingsViewModel,
+                                   MultiExtio3SettingsViewModel multiRxSettingsViewModel,
+                                   WhiteListViewModel whiteListViewModel,
+                                   ObservableCollection<UnitPersistedInfo> unitPersistedInfo,
+                                   string version)
+        {
+            Sv2UsersManagementViewModel = sv2UsersManagementViewModel;
+            this.txSettingsViewModel = txSettingsViewModel;
+            this.rxSettingsViewModel = rxSettingsViewModel;
+            this.multiTxSettingsViewModel = multiTxSettingsViewModel;
+            this.multiRxSettingsViewModel = multiRxSettingsViewModel;
+            WhiteListManagementViewModel = whiteListViewModel;
+            this.unitPersistedInfo = unitPersistedInfo ?? new ObservableCollection<UnitPersistedInfo>();
+            this.version = version ?? string.Empty;
+
+            NetworkBandwidthTestViewModel = new NetworkBandwidthTestViewModel();
+
+            foreach (UnitSnapshot snapshot in UnitDistributionCenter.Instance.Units)
+            {
+                AddDevice(snapshot, false);
+            }
+
+            Devices.Sort();
+
+            addRemoveProgress = new Progress<UnitProgressSnapshot>(OnUnitAddedOrRemoved);
+            if (!UnitDistributionCenter.Instance.RegisterUniqueAddRemove(addRemoveProgress))
+            {
+                Log.Warn("Another listener already receives the units added and removed.");
+            }
+
+            UpdateApplicationTitle();
+        }
+
+        #endregion
+
+        #region Events
+
+        /// <summary>
+        /// Raised when a unit is added to <see cref="Devices"/>; the value is its uuid.
+        /// </summary>
+        public event EventHandler<AppAndDevice.EventArgs<string>> AddingNewDevice;
+
+        /// <summary>
+        /// Raised when a unit is removed from <see cref="Devices"/>; the value is its uuid.
+        /// </summary>
+        public event EventHandler<AppAndDevice.EventArgs<string>> DeviceRemoved;
+
+        /// <summary>
+        /// Raised when the user must enter credentials (the window then shows the password window).
+        /// </summary>
+        public event EventHandler<EventArgs> CredentialsRequested;
+
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Gets the units listed, sorted by group.
+        /// </summary>
+        public GroupSortedObservableCollection<DeviceTileViewModel> Devices { get; } =
+            new GroupSortedObservableCollection<DeviceTileViewModel>();
+
+        /// <summary>
+        /// Gets the network bandwidth test view model.
+        /// </summary>
+        public NetworkBandwidthTestViewModel NetworkBandwidthTestViewModel { get; }
+
+        /// <summary>
+        /// Gets the white list view model.
+        /// </summary>
+        public WhiteListViewModel WhiteListManagementViewModel { get; }
+
+        /// <summary>
+        /// Gets the user management view model.
+        /// </summary>
+        public Sv2UsersManagementViewModel Sv2UsersManagementViewModel { get; }
+
+        /// <summary>
+        /// Gets the view model of the settings page shown for the selected units, or null.
+        /// </summary>
+        public object CurrentSettingsViewModel
+        {
+            get => currentSettingsViewModel;
+            private set
+            {
+                if (!ReferenceEquals(currentSettingsViewModel, value))
+                {
+                    currentSettingsViewModel = value;
+                    SignalPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the apply button is enabled.
+        /// </summary>
+        public bool IsApplyEnabled
+        {
+            get => isApplyEnabled;
+            set => Set(ref isApplyEnabled, value, nameof(IsApplyEnabled));
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the undo button is enabled.
+        /// </summary>
+        public bool IsUndoChangesEnabled
+        {
+            get => isUndoChangesEnabled;
+            set => Set(ref isUndoChangesEnabled, value, nameof(IsUndoChangesEnabled));
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the cancel button is enabled.
+        /// </summary>
+        public bool IsCancelEnabled
+        {
+            get => isCancelEnabled;
+            set => Set(ref isCancelEnabled, value, nameof(IsCancelEnabled));
+        }
+
+        /// <summary>
+        /// Gets or sets which kind of page is shown.
+        /// </summary>
+        public SettingPageCategory CurrentlyDisplayedSettingPage
+        {
+            get => currentlyDisplayedSettingPage;
+            set => Set(ref currentlyDisplayedSettingPage, value, nameof(CurrentlyDisplayedSettingPage));
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether credentials for the units are set.
+        /// </summary>
+        public bool AreSv2CredentialsSet
+        {
+            get => areSv2CredentialsSet;
+            set => Set(ref areSv2CredentialsSet, value, nameof(AreSv2CredentialsSet));
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the logged-in user is a local (not domain) user.
+        /// </summary>
+        public bool IsSv2UserLocal
+        {
+            get => isSv2UserLocal;
+            set => Set(ref isSv2UserLocal, value, nameof(IsSv2UserLocal));
+        }
+
+        /// <summary>
+        /// Gets or sets the warning shown in the main window.
+        /// </summary>
+        public string WarningMessage
+        {
+            get => warningMessage;
+            set => Set(ref warningMessage, value ?? string.Empty, nameof(WarningMessage));
+        }
+
+        /// <summary>
+        /// Gets the title of the main window.
+        /// </summary>
+        public string ApplicationTitle
+        {
+            get => applicationTitle;
+            private set => Set(ref applicationTitle, value, nameof(ApplicationTitle));
+        }
+
+        #endregion
+
+        #region IMainWindowControl
+
+        /// <summary>
+        /// Leaves the page shown: its view model is deactivated and no page is shown.
+        /// </summary>
+        public void InvokeCancel()
+        {
+            DeactivateCurrent();
+            selectedDevices = new List<DeviceTileViewModel>();
+            IsApplyEnabled = false;
+            IsUndoChangesEnabled = false;
+            IsCancelEnabled = false;
+            CurrentlyDisplayedSettingPage = SettingPageCategory.None;
+        }
+
+        /// <summary>
+        /// Enables or disables the apply button.
+        /// </summary>
+        public void EnableApply(bool enable)
+        {
+            IsApplyEnabled = enable;
+            IsUndoChangesEnabled = enable;
+        }
+
+        /// <summary>
+        /// Enables or disables the cancel button.
+        /// </summary>
+        public void EnableCancel(bool enable)
+        {
+            IsCancelEnabled = enable;
+        }
+
+        #endregion
+
+        #region Methods
+
+        /// <summary>
+        /// Shows the settings of the selected units: one Extio 3 unit gets its transmitter or
+        /// receiver page, several units of the same kind the multi-unit page; anything else shows
+        /// no page.
+        /// </summary>
+        /// <param name="devices">Units selected in the list.</param>
+        public void SelectDevices(IList<DeviceTileViewModel> devices)
+        {
+            DeactivateCurrent();
+            selectedDevices = devices?.ToList() ?? new List<DeviceTileViewModel>();
+            ActivateSelection();
+        }
+
+        /// <summary>
+        /// Applies the changes of the page shown.
+        /// </summary>
+        public void ExecuteApplyOnUIThread()
+        {
+            switch (CurrentSettingsViewModel)
+            {
+                case UnitSettingsViewModelBase unitSettings:
+                    unitSettings.ExecuteApplyOnUIThread();
+                    break;
+                default:
+                    if (CurrentlyDisplayedSettingPage == SettingPageCategory.WhiteList)
+                    {
+                        WhiteListManagementViewModel.Apply();
+                    }
+
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Drops the changes of the page shown by loading it again from the units.
+        /// </summary>
+        public void UndoChanges()
+        {
+            if (CurrentlyDisplayedSettingPage == SettingPageCategory.WhiteList)
+            {
+                ActivateWhiteListManagement(orderedGroups, true);
+                return;
+            }
+
+            DeactivateCurrent();
+            ActivateSelection();
+        }
+
+        /// <summary>
+        /// Checks that credentials are set for the units and asks for them otherwise.
+        /// </summary>
+        public void ValidateCredentials()
+        {
+            AreSv2CredentialsSet = UnitAccess.Instance.SV2Controller.AreCredentialsSet;
+            string userName = UnitAccess.Instance.SV2Credentials?.UserName;
+            if (!string.IsNullOrEmpty(userName))
+            {
+                IsSv2UserLocal = !Utilities.Internal.Shared.ADUtils.IsDomainUser(userName);
+            }
+
+            if (!AreSv2CredentialsSet)
+            {
+                RequestCredentials();
+            }
+
+            UpdateApplicationTitle();
+        }
+
+        /// <summary>
+        /// Asks the window to request credentials from the user.
+        /// </summary>
+        public void RequestCredentials()
+        {
+            CredentialsRequested?.Invoke(this, EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Builds the window title from the software name, its version and the user logged in.
+        /// </summary>
+        public void UpdateApplicationTitle()
+        {
+            string title = string.IsNullOrEmpty(version)
+                ? StringProvider.SoftwareName
+                : $"{StringProvider.SoftwareName} {version}";
+
+            string userName = UnitAccess.Instance.SV2Credentials?.UserName;
+            if (!string.IsNullOrEmpty(userName))
+            {
+                title = $"{title} - {userName}";
+            }
+
+            ApplicationTitle = title;
+        }
+
+        /// <summary>
+        /// Shows the white list page.
+        /// </summary>
+        /// <param name="orderedGroupsList">Groups in the order the list shows them.</param>
+        /// <param name="useAllDetectedUnits">true to include every unit found.</param>
+        public void ActivateWhiteListManagement(List<string> orderedGroupsList, bool useAllDetectedUnits)
+        {
+            DeactivateCurrent();
+            selectedDevices = new List<DeviceTileViewModel>();
+            orderedGroups = orderedGroupsList ?? new List<string>();
+
+            CurrentlyDisplayedSettingPage = SettingPageCategory.WhiteList;
+            WhiteListManagementViewModel.Activate(this, orderedGroups, useAllDetectedUnits);
+            isWhiteListActive = true;
+            IsCancelEnabled = true;
+        }
+
+        /// <summary>
+        /// Stops following the users of the units.
+        /// </summary>
+        /// <param name="updatePage">true when the user management page is left.</param>
+        public void StopSV2UserManagementMonitor(bool updatePage)
+        {
+            Sv2UsersManagementViewModel.StopMonitoring();
+            if (updatePage && CurrentlyDisplayedSettingPage == SettingPageCategory.UserManagement)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.None;
+            }
+        }
+
+        /// <summary>
+        /// Starts following the users of the units.
+        /// </summary>
+        /// <param name="updatePage">true when the user management page is shown.</param>
+        public async Task StartSV2UsersManagementMonitorAsync(bool updatePage)
+        {
+            if (updatePage)
+            {
+                DeactivateCurrent();
+                selectedDevices = new List<DeviceTileViewModel>();
+                CurrentlyDisplayedSettingPage = SettingPageCategory.UserManagement;
+                IsCancelEnabled = true;
+            }
+
+            await Sv2UsersManagementViewModel.StartMonitoringAsync(this, Devices).ConfigureAwait(true);
+        }
+
+        private void ActivateSelection()
+        {
+            List<DeviceTileViewModel> devices = selectedDevices
+                .Where(d => d.LastSnapshot != null)
+                .ToList();
+
+            if (devices.Count == 0)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.None;
+                return;
+            }
+
+            bool allTx = devices.All(d => d.LastSnapshot.Urn == UnitURN.Extio3Tx);
+            bool allRx = devices.All(d => d.LastSnapshot.Urn == UnitURN.Extio3Rx);
+
+            if (devices.Count == 1 && (allTx || allRx))
+            {
+                Extio3SettingsViewModelBase viewModel = allTx
+                    ? (Extio3SettingsViewModelBase)txSettingsViewModel
+                    : rxSettingsViewModel;
+                CurrentlyDisplayedSettingPage = SettingPageCategory.SingleDevice;
+                CurrentSettingsViewModel = viewModel;
+                viewModel.ActivateViewModel(devices[0].LastSnapshot, this);
+                viewModel.Synchronize();
+            }
+            else if (allTx || allRx)
+            {
+                MultiExtio3SettingsViewModel viewModel = allTx ? multiTxSettingsViewModel : multiRxSettingsViewModel;
+                CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
+                CurrentSettingsViewModel = viewModel;
+                viewModel.ActivateViewModel(new ObservableCollection<DeviceTileViewModel>(devices),
+                                            this,
+                                            devices[0].CommonDeviceProperties.Uuid,
+                                            allTx ? DeviceType.Transmitter : DeviceType.Receiver,
+                                            Devices.Select(d => d.Group).Distinct().ToList());
+            }
+            else
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.None;
+            }
+        }
+
+        private void DeactivateCurrent()
+        {
+            switch (CurrentSettingsViewModel)
+            {
+                case MultiExtio3SettingsViewModel multi:
+                    multi.DeactivateViewModel();
+                    break;
+                case Extio3SettingsViewModelBase single:
+                    single.DeactivateViewModel();
+                    single.Reset();
+                    break;
+                case UnitSettingsViewModelBase other:
+                    other.DeactivateViewModel();
+                    break;
+            }
+
+            CurrentSettingsViewModel = null;
+
+            if (isWhiteListActive)
+            {
+                WhiteListManagementViewModel.Deactivate();
+                isWhiteListActive = false;
+            }
+
+            if (CurrentlyDisplayedSettingPage == SettingPageCategory.UserManagement)
+            {
+                Sv2UsersManagementViewModel.StopMonitoring();
+            }
+
+            IsApplyEnabled = false;
+            IsUndoChangesEnabled = false;
+        }
+
+        private void OnUnitAddedOrRemoved(UnitProgressSnapshot progress)
+        {
+            UnitSnapshot snapshot = progress?.Snapshot;
+            if (snapshot == null)
+            {
+                return;
+            }
+
+            switch (progress.ProgressType)
+            {
+                case UnitSnapshotProgressType.Added:
+                    if (AddDevice(snapshot, true))
+                    {
+                        AddingNewDevice?.Invoke(this, new AppAndDevice.EventArgs<string>(snapshot.Uuid));
+                    }
+
+                    break;
+
+                case UnitSnapshotProgressType.Removed:
+                    DeviceTileViewModel tile = Devices.FirstOrDefault(d => d.Uuid == snapshot.Uuid);
+                    if (tile != null)
+                    {
+                        UnitDistributionCenter.Instance.UnregisterUpdate(snapshot.Uuid, tile.UpdateFromDistribution);
+                        Devices.Remove(tile);
+                        DeviceRemoved?.Invoke(this, new AppAndDevice.EventArgs<string>(snapshot.Uuid));
+                    }
+
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Adds a tile for a unit, in the group saved for it, and follows its updates.
+        /// </summary>
+        private bool AddDevice(UnitSnapshot snapshot, bool sort)
+        {
+            if (snapshot == null || Devices.Any(d => d.Uuid == snapshot.Uuid))
+            {
+                return false;
+            }
+
+            UnitPersistedInfo info = unitPersistedInfo.FirstOrDefault(i => i.Uuid == snapshot.Uuid);
+            if (info == null)
+            {
+                info = new UnitPersistedInfo(snapshot.Uuid, DeviceTileViewModel.NewUnitGroupName, unitPersistedInfo.Count);
+                unitPersistedInfo.Add(info);
+            }
+
+            var tile = new DeviceTileViewModel(snapshot, info.Group);
+            tile.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == nameof(DeviceTileViewModel.Group))
+                {
+                    info.Group = tile.Group;
+                }
+            };
+
+            Devices.Add(tile);
+            UnitDistributionCenter.Instance.RegisterUpdate(snapshot.Uuid, tile.UpdateFromDistribution);
+
+            if (sort)
+            {
+                Devices.Sort();
+            }
+
+            return true;
+        }
+
+        private void Set<T>(ref T field, T value, string propertyName)
+        {
+            if (!Equals(field, value))
+            {
+                field = value;
+                SignalPropertyChanged(propertyName);
+            }
+        }
+
+        #endregion
+    }
+}

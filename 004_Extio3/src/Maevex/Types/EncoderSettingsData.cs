@@ -1,0 +1,20 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace Maevex.Types
+{
+    /// <summary>
+    /// Settings of an encoder unit.
+    /// </summary>
+    [DataContract, Serializable]
+    public class EncoderSettingsData : Extio3.Types.IDeepCloneable
+    {
+        /// <summary>
+        /// Returns a deep copy of these settings.
+        /// </summary>
+        public object DeepClone()
+        {
+            return DataContractCloner.Clone(this);
+        }
+    }
+}

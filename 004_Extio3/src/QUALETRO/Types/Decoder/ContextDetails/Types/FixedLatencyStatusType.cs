@@ -1,0 +1,12 @@
+namespace QUALETRO.Types.Decoder.ContextDetails.Types
+{
+    /// <summary>
+    /// State of the fixed latency of a decoder output.
+    /// </summary>
+    public enum FixedLatencyStatusType
+    {
+        None,
+        Unsupported,
+        UnsupportedConfiguration,
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace QUALETRO.Types.Decoder
+{
+    /// <summary>
+    /// Settings of an SRT network receiver.
+    /// </summary>
+    [DataContract, Serializable]
+    public class NetReceiverSettingsSRT
+    {
+    }
+}

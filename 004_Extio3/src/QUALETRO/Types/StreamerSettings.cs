@@ -1,0 +1,13 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace QUALETRO.Types
+{
+    /// <summary>
+    /// Settings common to every streamer protocol.
+    /// </summary>
+    [DataContract, Serializable]
+    public class StreamerSettings
+    {
+    }
+}
