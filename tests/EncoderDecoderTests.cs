@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -36,7 +37,7 @@ namespace Tests
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 2", "dec-2", "127.0.0.6"));
             UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
             var uri = StandIn.UriOf("127.0.0.6");
-            var folder = Path.Combine(Path.GetTempPath(), "EncoderDecoderTests-" + System.Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "EncoderDecoderTests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             try
             {
@@ -83,11 +84,11 @@ namespace Tests
         }
 
         /// <summary>Reports on the calling thread, so that the reports are all in when the call returns.</summary>
-        private sealed class SynchronousProgress<T> : System.IProgress<T>
+        private sealed class SynchronousProgress<T> : IProgress<T>
         {
-            private readonly System.Action<T> handler;
+            private readonly Action<T> handler;
 
-            public SynchronousProgress(System.Action<T> handler) => this.handler = handler;
+            public SynchronousProgress(Action<T> handler) => this.handler = handler;
 
             public void Report(T value) => handler(value);
         }

@@ -32,7 +32,7 @@ namespace AppWindows
         {
             Thread.CurrentThread.Name = "UI Thread";
 
-            LoggerManager.Logger2Factory = new Logger2FactoryNet();
+            LoggerManager.Logger2Factory = new QUALETRO.Net45.LoggerFactoryNet();
             LoggerManager.LogLevel = KVMClient.LogLevel.Debug;
 
 

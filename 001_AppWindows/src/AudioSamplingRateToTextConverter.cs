@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using AppCommon;
-using static Garvevik.Types;
+using Garvevik.Types;
 
 namespace AppWindows
 {

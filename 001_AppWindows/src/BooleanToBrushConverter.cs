@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Windows.Data;
 using System.Windows.Markup;
-using SV2Client;
-
 namespace AppWindows
 {
     /// <summary>

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
-using SV2Client;
-
 namespace AppWindows
 {
     /// <summary>

@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Reflection;
 using System.Windows.Data;
 using System.Windows.Markup;
-using SV2Client;
+using KVMClient;
 
 namespace AppWindows
 {

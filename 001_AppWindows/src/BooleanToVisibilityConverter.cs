@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Markup;
-using SV2Client;
+using KVMClient;
 
 namespace AppWindows
 {

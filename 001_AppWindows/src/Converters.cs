@@ -14,7 +14,7 @@ namespace AppWindows
     using AppCommon.ViewModels.Decoder;
     using AppCommon.ViewModels;
     using QUALETRO;
-    using SV2Client;
+    using KVMClient;
     using System.Reflection;
     using QUALETRO.Types.Decoder;
     using QUALETRO.Types.Decoder.SettingsDetails.Types;
@@ -603,7 +603,7 @@ namespace AppWindows
         /// <summary>
         /// The logger is keyed to this converter's type.
         /// </summary>
-        private static readonly SV2Client.ILogger Log = SV2Client.LoggerManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+        private static readonly KVMClient.ILogger Log = KVMClient.LoggerManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly Dictionary<Tuple<Type, bool, Operation>, TypeToBooleanConverter> Dictionary = new Dictionary<Tuple<Type, bool, Operation>, TypeToBooleanConverter>();
 
         public enum Operation

@@ -3,7 +3,7 @@ using System.Windows.Markup;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using SV2Client;
+using KVMClient;
 
 namespace AppWindows
 {

@@ -40,6 +40,29 @@ namespace AppWindows
         public static readonly string AppSettingsFilePath;
 
         /// <summary>
+        /// Fully qualified file path for the encrypted password of the older encoders and
+        /// decoders.
+        /// </summary>
+        public static readonly string Garvevik1CredentialsFilePath;
+
+        /// <summary>
+        /// The same file as <see cref="Garvevik1CredentialsFilePath"/>: the password of the older
+        /// units is saved and read in one place under either name.
+        /// </summary>
+        public static readonly string Maevex1CredentialsFilePath;
+
+        /// <summary>
+        /// Fully qualified file path for the encrypted list of the user's decoder streams.
+        /// </summary>
+        public static readonly string Garvevik2UserStreamFilePath;
+
+        /// <summary>
+        /// Fully qualified file path for the encrypted streaming-service settings (keys, server
+        /// addresses, proxy) of the encoders.
+        /// </summary>
+        public static readonly string Maevex2UserPersistedInfoFilePath;
+
+        /// <summary>
         /// Initializes the <see cref="FileLocations"/> class.
         /// </summary>
         static FileLocations()
@@ -107,6 +130,20 @@ namespace AppWindows
             AppSettingsFilePath = Path.Combine(
                LocalDataFilesFolder,
                    deploymentFolderName + ".settings");
+
+            Garvevik1CredentialsFilePath = Path.Combine(
+               LocalDataFilesFolder,
+                   deploymentFolderName + ".Maevex1.dat");
+
+            Maevex1CredentialsFilePath = Garvevik1CredentialsFilePath;
+
+            Garvevik2UserStreamFilePath = Path.Combine(
+               LocalDataFilesFolder,
+                   deploymentFolderName + ".Maevex2.streams.dat");
+
+            Maevex2UserPersistedInfoFilePath = Path.Combine(
+               LocalDataFilesFolder,
+                   deploymentFolderName + ".Maevex2.dat");
         }
 
         /// <summary>

@@ -10,12 +10,8 @@ using System.Windows.Input;
 using System.Windows.Media;
 using AppCommon;
 using AppCommon.ViewModels;
-using AppWindows.Media_Provider;
-using DevExpress.Data;
 using MML;
-using MML.Types;
-using MML.Utility;
-using SV2Client;
+using KVMClient;
 
 namespace AppWindows
 {

@@ -257,14 +257,14 @@ namespace AppWindows
         {
             switch (e.Value)
             {
-                case OnBoardingSettingsType.AdminPassword:
+                case OnBoardingSettingsType.SetAdminPassword:
                     viewModel.RequestCredentials();
                     break;
-                case OnBoardingSettingsType.DeviceOwnership:
+                case OnBoardingSettingsType.DevicePossession:
                 case OnBoardingSettingsType.UserManagement:
                     ShowUsersManagement();
                     break;
-                case OnBoardingSettingsType.DeviceList:
+                case OnBoardingSettingsType.Whitelist:
                     ShowWhiteList();
                     break;
             }

@@ -69,11 +69,11 @@ namespace AppWindows
                 EventArgs<OnBoardingSettingsType> args = null;
                 // Borders are matched by reference. A click on any other border raises no event.
                 if (border == borderSetAdminPassword)
-                    args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.AdminPassword);
+                    args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.SetAdminPassword);
                 else if (border == borderDeviceOwnership)
-                    args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.DeviceOwnership);
+                    args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.DevicePossession);
                 else if (border == borderWhitelist)
-                    args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.DeviceList);
+                    args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.Whitelist);
                 else if (border == borderDefineUsers)
                     args = new EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.UserManagement);
                 if (args != null)

@@ -21,6 +21,7 @@ using System.Windows.Media;
 using System.Windows.Input;
 using LogManager = NLog.LogManager;
 using StringProvider = AppCommon.StringProvider;
+using DeviceType = Extio3.Types.DeviceType;
 using AppAndDevice;
 using KVMClient;
 
@@ -612,7 +613,7 @@ namespace AppWindows
                         var unit = UnitDistributionCenter.Instance.GetUnit(uuid);
                         // Units that are unknown or not reachable are skipped and get no row in
                         // the progress dialog.
-                        if (unit == null || unit.Responsiveness != UnitResponsiveness.Reachable)
+                        if (unit == null || unit.Responsiveness != UnitResponsiveness.Responding)
                         {
                             continue;
                         }
@@ -902,7 +903,7 @@ namespace AppWindows
                         var unit = UnitDistributionCenter.Instance.GetUnit(uuid);
                         // Unknown or unreachable units are skipped. If all are, the progress
                         // dialog opens with no rows.
-                        if (unit == null || unit.Responsiveness != UnitResponsiveness.Reachable)
+                        if (unit == null || unit.Responsiveness != UnitResponsiveness.Responding)
                         {
                             continue;
                         }

@@ -31,9 +31,10 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using App.Common.ViewModels;
 using QUALETRO.Types;
-using SV2Client;
+using KVMClient;
 using DialogResult = System.Windows.Forms.DialogResult;
-using ResultValue = QUALETRO.Types.ResultValue;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 using Button = System.Windows.Controls.Button;
 using TextBox = System.Windows.Controls.TextBox;
 

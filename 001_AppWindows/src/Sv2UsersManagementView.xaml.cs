@@ -20,6 +20,7 @@ using Extio3.Types;
 using AppWindows.Helpers;
 using Utilities.Internal.Shared;
 using AppAndDevice;
+using DeviceType = Extio3.Types.DeviceType;
 
 namespace AppWindows
 {

@@ -1,6 +1,5 @@
 using AppAndDevice;
 using AppCommon.ViewModels;
-using DevExpress.Data.Extensions;
 using Extio3.Types;
 using System;
 using System.Collections.ObjectModel;

@@ -1,5 +1,5 @@
 using System.Security.Cryptography;
-using SV2Client;
+using KVMClient;
 
 namespace AppWindows
 {

@@ -20,7 +20,7 @@ namespace AppWindows
         /// Gets persisted user information.
         /// </summary>
         /// <returns></returns>
-        public UserPersistedInfo PersistedInfo =>
+        public AppCommon.UserPersistedInfo PersistedInfo =>
             Retrieve();
 
         /// <summary>
@@ -39,6 +39,31 @@ namespace AppWindows
         /// </summary>
         /// <returns></returns>
         public bool Save() => Save(Retrieve());
+
+        /// <summary>
+        /// Reads the streaming-service settings from their own encrypted file.
+        /// </summary>
+        /// <returns>The saved settings, or null when none are saved or the file cannot be read.</returns>
+        public Maevex2UserPersistedInfo Load() =>
+            new Maevex2PersistedInfoFile().Load();
+
+        /// <summary>
+        /// Encrypts and saves the streaming-service settings to their own file.
+        /// </summary>
+        public bool Save(Maevex2UserPersistedInfo info) =>
+            new Maevex2PersistedInfoFile().Save(info);
+
+        /// <summary>
+        /// The encrypted file of the streaming-service settings, with this controller's salt.
+        /// </summary>
+        private sealed class Maevex2PersistedInfoFile : PersistedProtectedData<Maevex2UserPersistedInfo>
+        {
+            public Maevex2UserPersistedInfo Load() =>
+                LoadFromDisk(SaltCopy, FileLocations.Maevex2UserPersistedInfoFilePath);
+
+            public bool Save(Maevex2UserPersistedInfo info) =>
+                Save(info, SaltCopy, FileLocations.Maevex2UserPersistedInfoFilePath);
+        }
 
         /// <summary>
         /// False only when the file exists but cannot be decrypted, for example when it was written
@@ -64,13 +89,13 @@ namespace AppWindows
         /// </summary>
         /// <param name="persistedInfo"></param>
         /// <returns></returns>
-        private bool Save(UserPersistedInfo persistedInfo)
+        private bool Save(AppCommon.UserPersistedInfo persistedInfo)
         {
             byte[] data = null;
             // Serialize the config with JSON using a MemoryStream
             using (var stream = new MemoryStream())
             {
-                var ser = new DataContractJsonSerializer(typeof(UserPersistedInfo));
+                var ser = new DataContractJsonSerializer(typeof(AppCommon.UserPersistedInfo));
                 ser.WriteObject(stream, persistedInfo);
                 data = stream.ToArray();
             }
@@ -116,10 +141,10 @@ namespace AppWindows
         /// Unlike SecuredSettingsController.Load, this hands out the cached instance itself, not a
         /// copy. Changes by a caller become visible to all callers.
         /// </summary>
-        private UserPersistedInfo Retrieve()
+        private AppCommon.UserPersistedInfo Retrieve()
         {
             ObjectCache cache = MemoryCache.Default;
-            var result = cache[CacheEntry] as UserPersistedInfo;
+            var result = cache[CacheEntry] as AppCommon.UserPersistedInfo;
             if (result == null)   // If the cacheEntry was not in the cache
             {
                 CacheItemPolicy policy = new CacheItemPolicy();
@@ -144,7 +169,7 @@ namespace AppWindows
                 }
                 else
                 {
-                    result = new UserPersistedInfo();
+                    result = new AppCommon.UserPersistedInfo();
                 }
 
                 cache.Set(CacheEntry, result, policy);
@@ -161,7 +186,7 @@ namespace AppWindows
         /// Returns null when the file is missing, a read comes back short, or an IO error occurs.
         /// CryptographicException from Unprotect is passed on to the caller.
         /// </summary>
-        private UserPersistedInfo LoadFromDisk()
+        private AppCommon.UserPersistedInfo LoadFromDisk()
         {
             var dataFile = new FileInfo(FileLocations.AppCredentialsFilePath);
             if (dataFile.Exists)
@@ -180,11 +205,11 @@ namespace AppWindows
                         salt = SaltCopy;
                         var data = ProtectedData.Unprotect(encrypted, salt, DataProtectionScope.CurrentUser);
 
-                        UserPersistedInfo info = null;
+                        AppCommon.UserPersistedInfo info = null;
                         using (var stream = new MemoryStream(data))
                         {
-                            var ser = new DataContractJsonSerializer(typeof(UserPersistedInfo));
-                            info = (UserPersistedInfo)ser.ReadObject(stream);
+                            var ser = new DataContractJsonSerializer(typeof(AppCommon.UserPersistedInfo));
+                            info = (AppCommon.UserPersistedInfo)ser.ReadObject(stream);
                         }
 
                         // Clears the decrypted JSON buffer. It is reached only when

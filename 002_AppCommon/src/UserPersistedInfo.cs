@@ -32,6 +32,7 @@ namespace AppCommon
         public ContentDeliveryProviderSettings TwitchSettings { get; set; }
         public ContentDeliveryProviderSettings UStreamSettings { get; set; }
         public ContentDeliveryProviderSettings VimeoSettings { get; set; }
+        public ContentDeliveryProviderSettings LiveScaleSettings { get; set; }
 
         public Maevex2ProxyInfo ProxyInfo { get; set; }
     }

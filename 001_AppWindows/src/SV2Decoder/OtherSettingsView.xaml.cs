@@ -18,10 +18,12 @@ namespace AppWindows.SV2Decoder
   using QUALETRO;
   using QUALETRO.Types;
   using QUALETRO.Types.Decoder;
+  using Result = Extio3.Types.Result;
+  using ResultValue = Extio3.Types.ResultValue;
   using System.ComponentModel;
   using System.Diagnostics;
   using Microsoft.WindowsAPICodePack.Dialogs;
-  using SV2Client;
+  using KVMClient;
 
   using ServiceStack;
 

@@ -82,6 +82,9 @@ namespace AppCommon.ViewModels
         /// <summary>Gets a friendly version of the content of <see cref="StreamType" /></summary>
         string FriendlyStreamType { get; }
 
+        /// <summary>Gets the stream's address in the form shown to the user</summary>
+        System.Uri PrettyUri { get; }
+
         /// <summary>Gets the name of the source of an stream</summary>
         string SourceFriendlyName { get; }
 

@@ -7,9 +7,9 @@ using QUALETRO;
 using KVMClient;
 using QUALETRO.Types;
 using log4net;
-using QUALETRO.Enums;
 using System.Threading;
 using System.Security.Cryptography;
+using Result = Extio3.Types.Result;
 
 namespace AppCommon.ViewModels
 {

@@ -10,7 +10,7 @@ namespace AppCommon.ViewModels
     using QUALETRO.Types;
 
     using KVMClient;
-    using SV2Client.Extensions.DecB;
+    using Result = Extio3.Types.Result;
 
     /// <summary>
     /// View model that downloads selected stored files from the device in parts and reports the

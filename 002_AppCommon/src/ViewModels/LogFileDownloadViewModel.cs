@@ -8,6 +8,8 @@ namespace AppCommon.ViewModels
     using QUALETRO.Types;
 
     using KVMClient;
+    using ResultValue = Extio3.Types.ResultValue;
+    using AggregateResult = Extio3.Types.AggregateResult;
 
     /// <summary>
     /// View model that downloads a password-protected log package of one fixed type and turns

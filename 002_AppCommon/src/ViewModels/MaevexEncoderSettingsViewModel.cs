@@ -6,10 +6,8 @@ using System.IO;
 using System.Threading.Tasks;
 using Maevex.Types;
 using KVMClient;
-using SV2Client.StreamServer;
 using AppCommon.Util;
 using System.Windows;
-using AppCommon.Views;
 using App.Common;
 using App.Common.Util;
 

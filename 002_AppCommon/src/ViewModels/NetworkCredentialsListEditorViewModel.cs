@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Security.AccessControl;
 using QUALETRO.Types;
+using KVMClient;
 
 namespace AppCommon.ViewModels
 {

@@ -13,11 +13,28 @@ namespace AppCommon.ViewModels
     [AttributeUsage(AttributeTargets.Property)]
     public class ObservablePropertyAttribute : Attribute
     {
+        /// <summary>
+        /// Names the observable property, whether it is read only, and the properties that are
+        /// signalled along with it.
+        /// </summary>
+        public ObservablePropertyAttribute(string name, bool isReadOnly = false, string[] propertiesToSignal = null)
+        {
+            Name = name;
+            IsReadOnly = isReadOnly;
+            PropertiesToSignal = propertiesToSignal;
+        }
+
         public ObservablePropertyAttribute(Type unitTestingType = null, object unitTestingValue = null)
         {
             UnitTestingType = unitTestingType;
             UnitTestingValue = unitTestingValue;
         }
+
+        public string Name { get; }
+
+        public bool IsReadOnly { get; }
+
+        public string[] PropertiesToSignal { get; }
 
         public Type UnitTestingType { get; }
 

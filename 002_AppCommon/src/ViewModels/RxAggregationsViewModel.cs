@@ -12,8 +12,6 @@ using AppAndDevice;
 
 using Extio3.Types;
 using KVMClient;
-using KVMClient.Logging;
-using KVMClient.Dispatching;
 using System.Windows;
 using Utilities.Internal.Shared;
 

@@ -16,6 +16,7 @@ namespace AppCommon.ViewModels
   {
     private static readonly LoggerExt Log = new LoggerExt(NLog.LogManager.GetCurrentClassLogger());
     private bool isViewModelActive;
+    private UnitSnapshot latestTxSnapshot;
 
     /// <summary>
     /// Static, so every instance raises it with a null sender; subscribers tell transmitters apart
@@ -56,6 +57,61 @@ namespace AppCommon.ViewModels
       // Defaults to true when the detected list is absent, unlike authorization, which defaults to
       // false.
       this.IsDetectedByReceiver = rxInformation?.TransmittersDetected?.Contains(this.CommonDeviceProperties.Uuid) ?? true;
+      this.UpdateConnectableState();
+    }
+
+    /// <summary>
+    /// Works out why the receiver cannot connect to the transmitter, from the latest snapshots of
+    /// both: presence and responsiveness of the transmitter, the white lists of both units and a
+    /// network bandwidth test running on either.
+    /// </summary>
+    private void UpdateConnectableState()
+    {
+      UnitSnapshot txSnapshot = this.latestTxSnapshot;
+      if (txSnapshot == null)
+      {
+        this.ConnectableState = ConnectableState.Unknown;
+        return;
+      }
+
+      ConnectableState state = ConnectableState.Connectable;
+      if (!txSnapshot.IsPresent)
+      {
+        state |= ConnectableState.Lost;
+      }
+      else if (txSnapshot.Responsiveness != UnitResponsiveness.Responding)
+      {
+        state |= ConnectableState.Unresponsive;
+      }
+
+      Context txContext = txSnapshot.Context;
+      Context rxContext = this.LatestRxSnapshot?.Context;
+      if (txContext == null)
+      {
+        state |= ConnectableState.Unknown;
+      }
+      else
+      {
+        // Both units must name each other in their white lists.
+        bool txAllowsRx = txContext.CommonSettings?.AllowedUnits?.Contains(this.ReceiverUuid) ?? true;
+        bool rxAllowsTx = rxContext?.CommonSettings?.AllowedUnits?.Contains(txSnapshot.Uuid) ?? true;
+        if (!txAllowsRx || !rxAllowsTx)
+        {
+          state |= ConnectableState.WhiteListMismatch;
+        }
+
+        if (txContext.CommonInformation?.TemporaryOperationalMode == TemporaryOperationalMode.NetworkBandwidthTest)
+        {
+          state |= ConnectableState.TransmitterNetworkBandwidthTest;
+        }
+      }
+
+      if (rxContext?.CommonInformation?.TemporaryOperationalMode == TemporaryOperationalMode.NetworkBandwidthTest)
+      {
+        state |= ConnectableState.ReceiverNetworkBandwidthTest;
+      }
+
+      this.ConnectableState = state;
     }
 
     /// <summary>
@@ -180,6 +236,7 @@ namespace AppCommon.ViewModels
       {
         if (snapshot == null)
           return;
+        this.latestTxSnapshot = snapshot;
         this.CommonDeviceProperties.UpdateDeviceInformation(snapshot, null);
         Context context = snapshot.Context;
         if (context != null)
@@ -272,6 +329,7 @@ namespace AppCommon.ViewModels
           this.IsConnectedToThisDevice = false;
           this.ConnectedDeviceFriendlyName = null;
         }
+        this.UpdateConnectableState();
         EventHandler<EventArgs<string>> transmitterUpdated = RxTransmitterSourceViewModel.TransmitterUpdated;
         if (transmitterUpdated == null)
           return;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using AppCommon.Util;
 using AppCommon.ViewModels.Utils;
-using AppCommon.Views;
 using QUALETRO.Types;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
@@ -15,7 +14,8 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using QUALETRO.Types.Extensions;
-using AppCommon.ViewModels.Configuration;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ViewModels
 {

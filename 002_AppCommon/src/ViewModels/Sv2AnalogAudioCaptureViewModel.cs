@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using QUALETRO;
 using QUALETRO.Types;
 using KVMClient;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ViewModels
 {

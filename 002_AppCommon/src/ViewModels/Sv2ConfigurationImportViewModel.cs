@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Text;
+using Result = Extio3.Types.Result;
 
 namespace AppCommon.ViewModels
 {

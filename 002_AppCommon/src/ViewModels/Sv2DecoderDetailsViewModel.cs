@@ -7,7 +7,6 @@ using QUALETRO.Types.Decoder.Extensions;
 using System.Runtime.CompilerServices;
 using AppCommon.Util;
 using AppCommon.ViewModels.Decoder;
-using AppCommon.Models;
 
 namespace AppCommon.ViewModels
 {

@@ -18,6 +18,8 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ViewModels
 {

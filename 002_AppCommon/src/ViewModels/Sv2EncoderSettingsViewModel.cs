@@ -7,6 +7,8 @@ using AppCommon.Util;
 using Autofac;
 using KVMClient;
 using QUALETRO.Types;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ViewModels
 {
@@ -231,13 +233,36 @@ namespace AppCommon.ViewModels
                 return;
             }
 
+            FriendlyName = context.Settings.FriendlyName;
+            LoadPipeline(context, context.Settings.Pipeline.DeepCloneInferred());
+        }
+
+        /// <summary>
+        /// Loads the pipeline of a saved configuration into the editor; it is applied with the
+        /// other edits. The unit's other settings and its name stay as they are.
+        /// </summary>
+        public void SelectConfiguration(ExportedConfiguration configuration)
+        {
+            Context context = CurrentContext;
+            if (context?.Settings == null || configuration?.SavedSettings?.Pipeline == null)
+            {
+                return;
+            }
+
+            LoadPipeline(context, configuration.SavedSettings.Pipeline.DeepCloneInferred());
+        }
+
+        /// <summary>
+        /// Shows <paramref name="editedPipeline"/> as the edited pipeline, compared with the
+        /// unit's current one in <paramref name="context"/>.
+        /// </summary>
+        private void LoadPipeline(Context context, Pipeline editedPipeline)
+        {
             Pipeline?.Deactivate();
 
             Settings settings = context.Settings;
-            Pipeline editedPipeline = settings.Pipeline.DeepCloneInferred();
             ConnectorIdentifiers connectorIdentifiers = settings.ConnectorIdentifiers?.DeepClone() as ConnectorIdentifiers;
 
-            FriendlyName = settings.FriendlyName;
             recorderDestinationsViewModel.EthernetInterface1 = settings.EthernetInterface1;
             recorderDestinationsViewModel.EthernetInterface2 = settings.EthernetInterface2;
             foreach (Recorder recorder in editedPipeline.Modules.OfType<Recorder>())

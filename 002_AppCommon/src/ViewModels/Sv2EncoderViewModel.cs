@@ -553,5 +553,21 @@ namespace AppCommon.ViewModels
                 }
             }
         }
+
+        /// <summary>
+        /// Lists again the storage devices of <paramref name="recorderSource"/> (the pipeline's)
+        /// and of <paramref name="ejectedDeviceSource"/> (the source of a device just ejected),
+        /// either of which may be null.
+        /// </summary>
+        public static System.Threading.Tasks.Task ScanAttachDevices(RecorderSource recorderSource, RecorderSource ejectedDeviceSource)
+        {
+            ejectedDeviceSource?.Rescan();
+            if (recorderSource != null && recorderSource != ejectedDeviceSource)
+            {
+                recorderSource.Rescan();
+            }
+
+            return System.Threading.Tasks.Task.CompletedTask;
+        }
     }
 }

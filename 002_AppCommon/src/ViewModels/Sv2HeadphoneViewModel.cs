@@ -6,6 +6,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using QUALETRO;
 using QUALETRO.Types;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ViewModels
 {

@@ -3,6 +3,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using KVMClient;
 using QUALETRO.Types;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ViewModels
 {

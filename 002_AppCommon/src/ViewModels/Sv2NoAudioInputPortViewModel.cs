@@ -1,4 +1,3 @@
-using KVMProto.RPCEncoding;
 
 namespace AppCommon.ViewModels
 {

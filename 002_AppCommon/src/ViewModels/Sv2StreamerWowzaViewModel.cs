@@ -5,6 +5,9 @@ using System.Threading.Tasks;
 using AppCommon.ExternalAPIs.Wowza;
 using QUALETRO.Types;
 using Utilities.Internal.Shared;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
+using KVMClient;
 
 namespace AppCommon.ViewModels
 {

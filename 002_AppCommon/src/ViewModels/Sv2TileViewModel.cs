@@ -1,5 +1,4 @@
 using SharedResources;
-using QUALETRO.Types.Mixer.Video;
 using QUALETRO.Types;
 
 namespace AppCommon.ViewModels

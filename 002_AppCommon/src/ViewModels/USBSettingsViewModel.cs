@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using AppCommon.Enumerations;
 using Extio3.Types;
 using KVMClient;
 using NLog;

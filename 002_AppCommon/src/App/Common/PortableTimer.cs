@@ -72,6 +72,14 @@ namespace  App.Common
             }
         }
 
+        /// <summary>
+        /// Same as <see cref="StartAsync"/>, under the name the older encoder's view model calls.
+        /// </summary>
+        public Task Start(Action<Action> dispatcher = null)
+        {
+            return StartAsync(dispatcher);
+        }
+
         public void Stop()
         {
             IsRunning = false;

@@ -7,6 +7,7 @@ namespace AppCommon.ViewModels.Decoder
     using QUALETRO.Types;
     using QUALETRO.Types.Decoder;
     using QUALETRO.Types.Decoder.Extensions;
+    using KVMClient;
 
     /// <summary>
     /// The audio of a layout: the stream whose sound its outputs play, through an audio decoder

@@ -1,6 +1,7 @@
 namespace AppCommon.ViewModels.Decoder
 {
     using QUALETRO.Types;
+    using KVMClient;
 
     /// <summary>Represents an input stream source</summary>
     public interface ISourceViewModel

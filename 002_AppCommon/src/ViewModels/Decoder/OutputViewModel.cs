@@ -7,6 +7,7 @@ namespace AppCommon.ViewModels.Decoder
 	using AppCommon.ViewModels.Utils;
 	using QUALETRO.Types;
 	using QUALETRO.Types.Decoder;
+	using ContextDetails = QUALETRO.Types.Decoder.ContextDetails;
 
 /// <summary>
 /// One physical output: its device details, latency state and the audio and video modules that feed

@@ -11,6 +11,8 @@ namespace AppCommon.ViewModels.Decoder
 	using System.Collections.Generic;
 	using System.Windows.Threading;
 	using AppCommon.ViewModels.Decoder.Extensions;
+	using KVMClient;
+	using ContextDetails = QUALETRO.Types.Decoder.ContextDetails;
 
 /// <summary>
 /// One panel in a layout: shows the stream chosen for it through a decoder feeding its video panel

@@ -1,6 +1,7 @@
 namespace AppCommon.ViewModels.Decoder
 {
 	using QUALETRO.Types.Decoder;
+	using ContextDetails = QUALETRO.Types.Decoder.ContextDetails;
 
 /// <summary>
 /// Holds an optional preview and the latest active stream details for one stream.

@@ -122,6 +122,15 @@ namespace Extio3.Types
         [ApiMember(Name = nameof(PortIndex), Description = "Zero-based index of the input port.", IsRequired = true)]
         public int PortIndex { get; set; }
 
+        /// <summary>
+        /// Indicates whether the id names a real stream: a transmitter Uuid and a port index of 0
+        /// or more (<see cref="Unused"/> is not valid).
+        /// </summary>
+        public bool IsValid()
+        {
+            return !string.IsNullOrWhiteSpace(Uuid) && PortIndex >= 0;
+        }
+
         /// <inheritdoc />
         public bool Equals(StreamId other)
         {

@@ -88,7 +88,7 @@ namespace Extio3.Types
         /// </summary>
         [DataMember]
         [ApiMember(Name = nameof(USBDevices), Description = "USB devices connected to the receiver.", IsRequired = false, AllowMultiple = true)]
-        public List<USBDeviceInfo> USBDevices { get; set; }
+        public List<USBDeviceInfo> USBDevices { get; set; } = new List<USBDeviceInfo>();
 
         /// <summary>
         /// Progress of the scan of addresses and networks for transmitters; null when the receiver never scanned.

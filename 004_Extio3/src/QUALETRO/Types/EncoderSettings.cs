@@ -7,7 +7,18 @@ namespace QUALETRO.Types
     /// Settings of an encoder module.
     /// </summary>
     [DataContract, Serializable]
-    public class EncoderSettings
+    public class EncoderSettings : ModuleSettings
     {
+        /// <summary>
+        /// Preset of the encoding.
+        /// </summary>
+        [DataMember]
+        public AVFastEncodingPresets FastEncodingPreset { get; set; }
+
+        /// <summary>
+        /// Video settings of the encoding.
+        /// </summary>
+        [DataMember]
+        public VideoEncodingSettings Video { get; set; } = new VideoEncodingSettings();
     }
 }

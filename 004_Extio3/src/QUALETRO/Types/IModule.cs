@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Serialization;
 
 namespace QUALETRO.Types
 {
@@ -8,5 +7,15 @@ namespace QUALETRO.Types
     /// </summary>
     public interface IModule
     {
+        /// <summary>
+        /// Identifies the module in its pipeline; a copy of the module keeps it.
+        /// </summary>
+        Guid ModuleID { get; }
+
+        /// <summary>
+        /// The port of the unit the module stands for (an input, an output), or -1 for a module
+        /// without a port.
+        /// </summary>
+        int PortIndex { get; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace QUALETRO.Types
@@ -7,7 +8,11 @@ namespace QUALETRO.Types
     /// A microphone capture module of a pipeline.
     /// </summary>
     [DataContract, Serializable]
-    public class MicrophoneCapture
+    public class MicrophoneCapture : Module<MicrophoneCaptureSettings>
     {
+        internal override int MaxInputs
+        {
+            get { return 0; }
+        }
     }
 }

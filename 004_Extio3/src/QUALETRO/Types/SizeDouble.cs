@@ -20,5 +20,13 @@ namespace QUALETRO.Types
         /// </summary>
         [DataMember]
         public double Height { get; set; }
+
+        /// <summary>
+        /// The size in pixels <paramref name="size"/> as real numbers.
+        /// </summary>
+        public static explicit operator SizeDouble(Size size)
+        {
+            return size == null ? null : new SizeDouble { Width = size.Width, Height = size.Height };
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace QUALETRO.Types
@@ -7,7 +8,11 @@ namespace QUALETRO.Types
     /// A video capture module: one video input of the unit.
     /// </summary>
     [DataContract, Serializable]
-    public class VideoCapture
+    public class VideoCapture : Module<VideoCaptureSettings>
     {
+        internal override int MaxInputs
+        {
+            get { return 0; }
+        }
     }
 }

@@ -1,6 +1,7 @@
 namespace AppCommon.ViewModels.Decoder.Extensions
 {
     using QUALETRO.Types;
+    using KVMClient;
 
     /// <summary>Credentials extensions for sources</summary>
     public static class SourceViewModelExtensions

@@ -7,7 +7,8 @@ namespace QUALETRO.Types.Decoder
     /// Settings of a decoder module.
     /// </summary>
     [DataContract, Serializable]
-    public class DecoderSettings
+    public class DecoderSettings : ModuleSettings
     {
+
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Serialization;
 
 namespace QUALETRO.Types.Decoder
 {
@@ -8,5 +7,14 @@ namespace QUALETRO.Types.Decoder
     /// </summary>
     public interface IStreamIdentity
     {
+        /// <summary>
+        /// The name the stream is shown with.
+        /// </summary>
+        string FriendlyName { get; }
+
+        /// <summary>
+        /// Where the stream is read from.
+        /// </summary>
+        Uri Uri { get; }
     }
 }

@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace QUALETRO.Types.Decoder
 {
     /// <summary>
-    /// An audio output module of a decoder.
+    /// A local audio output module: plays the decoder that feeds it on one audio output of the unit.
     /// </summary>
     [DataContract, Serializable]
-    public class LocalAudioOut
+    public class LocalAudioOut : Module<LocalAudioOutSettings>
     {
+        internal override bool RequiresInput
+        {
+            get { return true; }
+        }
     }
 }

@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace QUALETRO.Types.Decoder
 {
     /// <summary>
-    /// A video output module of a decoder.
+    /// A local video output module: shows the layout that feeds it on one video output of the unit.
     /// </summary>
     [DataContract, Serializable]
-    public class LocalVideoOut
+    public class LocalVideoOut : Module<LocalVideoOutSettings>
     {
+        internal override bool RequiresInput
+        {
+            get { return true; }
+        }
     }
 }

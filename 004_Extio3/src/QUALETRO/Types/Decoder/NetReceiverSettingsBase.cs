@@ -7,7 +7,18 @@ namespace QUALETRO.Types.Decoder
     /// Settings common to every network receiver.
     /// </summary>
     [DataContract, Serializable]
-    public class NetReceiverSettingsBase
+    public abstract class NetReceiverSettingsBase : ModuleSettings
     {
+        /// <summary>
+        /// The name the stream is shown with.
+        /// </summary>
+        [DataMember]
+        public string FriendlyName { get; set; }
+
+        /// <summary>
+        /// Where the stream is received from.
+        /// </summary>
+        [DataMember]
+        public Uri Uri { get; set; }
     }
 }

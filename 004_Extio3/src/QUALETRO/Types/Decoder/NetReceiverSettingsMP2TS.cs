@@ -7,7 +7,7 @@ namespace QUALETRO.Types.Decoder
     /// Settings of an MPEG-2 TS network receiver.
     /// </summary>
     [DataContract, Serializable]
-    public class NetReceiverSettingsMP2TS
+    public class NetReceiverSettingsMP2TS : NetReceiverSettingsBase
     {
     }
 }

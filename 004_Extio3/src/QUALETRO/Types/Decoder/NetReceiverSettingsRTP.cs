@@ -7,7 +7,7 @@ namespace QUALETRO.Types.Decoder
     /// Settings of an RTP network receiver.
     /// </summary>
     [DataContract, Serializable]
-    public class NetReceiverSettingsRTP
+    public class NetReceiverSettingsRTP : NetReceiverSettingsBase
     {
     }
 }

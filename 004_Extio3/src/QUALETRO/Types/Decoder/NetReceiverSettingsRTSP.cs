@@ -7,7 +7,7 @@ namespace QUALETRO.Types.Decoder
     /// Settings of an RTSP network receiver.
     /// </summary>
     [DataContract, Serializable]
-    public class NetReceiverSettingsRTSP
+    public class NetReceiverSettingsRTSP : NetReceiverSettingsBase
     {
     }
 }

@@ -7,7 +7,7 @@ namespace QUALETRO.Types.Decoder
     /// Settings of an SRT network receiver.
     /// </summary>
     [DataContract, Serializable]
-    public class NetReceiverSettingsSRT
+    public class NetReceiverSettingsSRT : NetReceiverSettingsBase
     {
     }
 }

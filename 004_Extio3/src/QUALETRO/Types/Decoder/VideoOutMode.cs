@@ -9,5 +9,16 @@ namespace QUALETRO.Types.Decoder
     [DataContract, Serializable]
     public class VideoOutMode
     {
+        /// <summary>
+        /// Pixel format of the output.
+        /// </summary>
+        [DataMember]
+        public PixelFormat PixelFormat { get; set; }
+
+        /// <summary>
+        /// Video mode of the output.
+        /// </summary>
+        [DataMember]
+        public VideoMode VideoMode { get; set; }
     }
 }

@@ -1,13 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace QUALETRO.Types.Decoder
 {
     /// <summary>
-    /// A panel of a decoder layout: a region of an output that shows one source.
+    /// A video panel module: shows the decoder that feeds it in a rectangle of the layout it feeds.
     /// </summary>
     [DataContract, Serializable]
-    public class VideoPanel
+    public class VideoPanel : Module<VideoPanelSettings>
     {
+        internal override bool RequiresOutput
+        {
+            get { return true; }
+        }
     }
 }

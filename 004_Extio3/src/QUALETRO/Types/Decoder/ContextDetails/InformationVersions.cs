@@ -9,5 +9,10 @@ namespace QUALETRO.Types.Decoder.ContextDetails
     [DataContract, Serializable]
     public class InformationVersions
     {
+        /// <summary>
+        /// Version of the software image of the unit.
+        /// </summary>
+        [DataMember]
+        public string ImageVersion { get; set; }
     }
 }
