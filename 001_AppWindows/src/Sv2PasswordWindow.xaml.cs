@@ -263,7 +263,7 @@ namespace AppWindows
             {
                 list.ListItems.Add(new ListItem(new Paragraph(new Run(StringProvider.LoadString("PasswordChangeResult_SuccessForAll")))));
             }
-            else if (result.HasFlag(PasswordChangeResults.OldPasswordInvalid))
+            else if (result.HasFlag(PasswordChangeResults.OldPasswordIsInvalid))
             {
                 list.ListItems.Add(new ListItem(new Paragraph(new Run(StringProvider.LoadString("PasswordChangeResult_OldPasswordInvalid")))));
             }
@@ -275,7 +275,7 @@ namespace AppWindows
             {
                 // Any number of partial outcomes can be listed together. For example, Success
                 // together with AccessDeniedForSome gives two lines plus the read-only advice.
-                if (result.HasFlag(PasswordChangeResults.AlreadyAccessible))
+                if (result.HasFlag(PasswordChangeResults.DevicePasswordAlreadyCorrect))
                 {
                     list.ListItems.Add(new ListItem(new Paragraph(new Run(StringProvider.LoadString("PasswordChangeResult_DeviceAlreadyAccessible")))));
                 }

@@ -267,6 +267,59 @@ namespace AppCommon
             return string.Format(CultureInfo.CurrentCulture, format, source, code, details);
         }
 
+        /// <summary>
+        /// Error message of an encoder or decoder result, for the details of a message box, e.g.
+        /// "Network failed (MAEVEX error 8)", followed by the result's details. A result that the
+        /// unit itself reported gives its own error code instead.
+        /// </summary>
+        /// <returns>The message; an empty string for a null result.</returns>
+        public static string GetErrorMessageFromResult(Maevex.Types.Result result)
+        {
+            if (result == null)
+            {
+                return string.Empty;
+            }
+
+            if (result.IsSuccess)
+            {
+                return GetEnumText(result.Value);
+            }
+
+            string details = result.Details?.Trim();
+            if (result is Maevex.Types.LowLevelResult lowLevel)
+            {
+                int error = Convert.ToInt32(lowLevel.Error, CultureInfo.InvariantCulture);
+                return string.IsNullOrEmpty(details)
+                    ? string.Format(CultureInfo.CurrentCulture, LoadString("ResultValue_MaevexLowLevelResultFormat"), error)
+                    : string.Format(CultureInfo.CurrentCulture, LoadString("ResultValue_MaevexDeviceResultFormat"), details, error);
+            }
+
+            string message = string.Format(CultureInfo.CurrentCulture, LoadString("ResultValue_MaevexResultFormat"),
+                GetEnumText(result.Source), Convert.ToInt32(result.Value, CultureInfo.InvariantCulture));
+            return string.IsNullOrEmpty(details)
+                ? message
+                : message + Environment.NewLine + Environment.NewLine + details;
+        }
+
+        /// <summary>
+        /// Error messages of the failed results of an encoder or decoder operation, one line for
+        /// each (see <see cref="GetErrorMessageFromResult(Maevex.Types.Result)"/>).
+        /// </summary>
+        /// <returns>The messages; an empty string for a null collection or one without failures.</returns>
+        public static string GetErrorMessageFromResult(Maevex.Types.ResultCollection results)
+        {
+            if (results == null)
+            {
+                return string.Empty;
+            }
+
+            return string.Join(Environment.NewLine, results
+                .Where(r => r != null && !r.IsSuccess)
+                .Select(r => GetErrorMessageFromResult(r))
+                .Where(m => !string.IsNullOrWhiteSpace(m))
+                .Distinct());
+        }
+
         #endregion
 
         #region Helpers

@@ -102,10 +102,8 @@ namespace AppCommon.Util
                 // non-null one.
                 if (string.Compare(item.Group, this.Items[i].Group) < 0)
                 {
-                    // The early return skips the cache rebuild that the append path below
-                    // performs, so section lookups go stale after a mid-list insert until
-                    // something else rebuilds the map.
                     InsertItem(i, item);
+                    ReBuildItemsCache();
                     return;
                 }
             }

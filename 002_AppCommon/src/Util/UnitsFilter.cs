@@ -75,16 +75,31 @@ namespace AppCommon.Util
         private string stringFilter = string.Empty;
         private ObservableCollection<ObservablePair<string, bool>> groupNameFilters = new();
 
+        /// <summary>
+        /// When <see langword="true"/>, only transmitters are ever taken into account: the group
+        /// filters and the filtered results leave every other device out.
+        /// </summary>
+        private readonly bool filterOnTransmitters;
+
 
         /// <summary>
         /// Group filters are seeded once from the devices present at construction; groups added to
         /// deviceTiles later have no filter entry.
         /// </summary>
-        public UnitsFilter(GroupSortedObservableCollection<DeviceTileViewModel> deviceTiles, bool canOperateImmmediately = true)
+        /// <param name="deviceTiles">All devices to filter.</param>
+        /// <param name="canOperateImmmediately">Initial value of <see cref="InitCompleted"/>.</param>
+        /// <param name="filterOnTransmitters">Set to <see langword="true"/> to take only transmitters into account.</param>
+        public UnitsFilter(GroupSortedObservableCollection<DeviceTileViewModel> deviceTiles, bool canOperateImmmediately = true, bool filterOnTransmitters = false)
         {
             allDevices = deviceTiles;
+            this.filterOnTransmitters = filterOnTransmitters;
             foreach (DeviceTileViewModel device in allDevices)
             {
+                if (!IsTakenIntoAccount(device))
+                {
+                    continue;
+                }
+
                 if (GroupNameFilters.FirstOrDefault(c => device.Group == c.Item1) is null)
                 {
                     GroupNameFilters.Add(new ObservablePair<string, bool>(device.Group, false));
@@ -368,7 +383,7 @@ namespace AppCommon.Util
             var resultChange = this.FilterEnabled | filterChanged;
             if (this.FilterEnabled)
             {
-                foreach (var device in this.allDevices)
+                foreach (var device in this.allDevices.Where(this.IsTakenIntoAccount))
                 {
                     FilterExecutionEventArgs executionResult = new FilterExecutionEventArgs(isShown: true, device);
                     this.ExecuteFiltering?.Invoke(this, executionResult);
@@ -381,7 +396,7 @@ namespace AppCommon.Util
             }
             else
             {
-                foreach (var device in this.allDevices)
+                foreach (var device in this.allDevices.Where(this.IsTakenIntoAccount))
                 {
                     this.FilteredDevices.Add(device);
                 }
@@ -391,6 +406,18 @@ namespace AppCommon.Util
             {
                 this.FilterResultsChanged?.Invoke(this, EventArgs.Empty);
             }
+        }
+
+        /// <summary>
+        /// Tells whether <paramref name="device"/> belongs to the devices this filter works on: every
+        /// device, or only transmitters when the filter was made to filter on transmitters.
+        /// </summary>
+        /// <param name="device">Device to check.</param>
+        /// <returns> <see langword="true"/> if the device may appear in the results. </returns>
+        private bool IsTakenIntoAccount(DeviceTileViewModel device)
+        {
+            return !this.filterOnTransmitters
+                || device.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter;
         }
 
         #endregion

@@ -292,7 +292,15 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Syslog Server section has at least 1 invalid setting
         /// </summary>
-        SyslogServer_HasInvalidSettings = 1 << 18
+        SyslogServer_HasInvalidSettings = 1 << 18,
+        /// <summary>
+        /// DateTime section of a multi-unit edit has at least 1 invalid setting
+        /// </summary>
+        MultiDateTime_HasInvalidSettings = 1 << 19,
+        /// <summary>
+        /// Multiple monitor emulation layout has been changed and is not yet a valid layout
+        /// </summary>
+        MultipityMonitorEmulationLayout_HasBeenChanged = 1 << 20
     }
 
     #endregion Enums

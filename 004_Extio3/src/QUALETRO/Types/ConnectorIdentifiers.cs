@@ -7,7 +7,7 @@ namespace QUALETRO.Types
     /// Names the user gave to the connectors of a unit.
     /// </summary>
     [DataContract, Serializable]
-    public class ConnectorIdentifiers
+    public class ConnectorIdentifiers : Extio3.Types.IDeepCloneable
     {
         /// <summary>
         /// Name the user gave to the first HDMI input.
@@ -56,5 +56,13 @@ namespace QUALETRO.Types
         /// </summary>
         [DataMember]
         public string AnalogAudioInput4 { get; set; }
+
+        /// <summary>
+        /// Returns a copy of the names that shares nothing with them.
+        /// </summary>
+        public object DeepClone()
+        {
+            return DataContractValue.Clone(this);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace QUALETRO.Types
@@ -9,5 +10,16 @@ namespace QUALETRO.Types
     [DataContract, Serializable]
     public class DynamicSettings
     {
+        /// <summary>
+        /// Settings of the audio inputs.
+        /// </summary>
+        [DataMember]
+        public List<AudioPortSettings> InputsSettings { get; set; }
+
+        /// <summary>
+        /// Settings of the audio outputs.
+        /// </summary>
+        [DataMember]
+        public List<AudioPortSettings> OutputsSettings { get; set; }
     }
 }

@@ -46,5 +46,11 @@ namespace QUALETRO.Types
         {
             return DataContractValue.Clone(this);
         }
+
+        /// <summary>
+        /// True when the level is sent.
+        /// </summary>
+        [DataMember]
+        public bool IsEnabled { get; set; }
     }
 }

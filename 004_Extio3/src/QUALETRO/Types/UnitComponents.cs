@@ -17,5 +17,6 @@ namespace QUALETRO.Types
         IR = 32,
         Ethernet = 64,
         HDCP = 128,
+        Capture4K60_422 = 256,
     }
 }

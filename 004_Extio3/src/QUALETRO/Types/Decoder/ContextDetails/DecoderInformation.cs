@@ -32,5 +32,11 @@ namespace QUALETRO.Types.Decoder.ContextDetails
         /// </summary>
         [DataMember]
         public StreamsInformation StreamsInformation { get; set; }
+
+        /// <summary>
+        /// Information that holds for any unit of this kind.
+        /// </summary>
+        [DataMember]
+        public GenericInformation GenericInformation { get; set; }
     }
 }
