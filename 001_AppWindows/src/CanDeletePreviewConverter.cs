@@ -3,7 +3,7 @@ using System.Globalization;
 using System.Windows.Data;
 using AppCommon;
 using AppCommon.ViewModels;
-using DragDropThumbnailPreview;
+using static AppWindows.DragDropThumbnailPreview;
 using Extio3.Types;
 using AppAndDevice;
 

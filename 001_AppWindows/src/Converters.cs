@@ -16,6 +16,7 @@ namespace AppWindows
     using QUALETRO;
     using KVMClient;
     using System.Reflection;
+    using QUALETRO.Types;
     using QUALETRO.Types.Decoder;
     using QUALETRO.Types.Decoder.SettingsDetails.Types;
 

@@ -4,16 +4,13 @@ namespace AppWindows
     using System.Windows;
     using System.Windows.Controls;
     using AppCommon;
-    using AppCommon.Commands;
     using AppCommon.Util;
     using AppCommon.ViewModels;
-    using AppExtio3;
     using AppAndDevice;
     using Extio3;
     using Extio3.Types;
     using DevExpress.Xpf.Editors;
     using NLog;
-    using Util;
 
     /// <summary>
     /// This class provides UI bind-up for date-time & NTP features for extio3

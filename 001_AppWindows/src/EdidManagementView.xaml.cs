@@ -13,13 +13,11 @@ namespace AppWindows
     using AppCommon;
     using AppCommon.Util;
     using AppCommon.ViewModels;
-    using AppExtio3;
-    using AppExtio3.Plugins;
     using Extio3;
     using Extio3.Types;
     using NLog;
-    using Plugins;
     using EdidParser;
+    using Key = System.Windows.Input.Key;
 
     /// <summary>
     /// This class provides UI bind-up for EDID management.

@@ -1,7 +1,6 @@
 using AppAndDevice;
 using AppCommon;
 using AppCommon.Interfaces;
-using AppCommon.Model;
 using AppCommon.Util;
 using AppCommon.ViewModels;
 using Autofac;
@@ -218,6 +217,23 @@ namespace AppWindows
             SplashScreenControl.Show<IndeterminateProgressSplashScreen>();
         }
 
+        /// <summary>
+        /// Closes the progress splash of ChangeBeginsHandler; an exception or a failed result is reported.
+        /// </summary>
+        private void ChangeEndsHandler(object sender, UnitOperationResultEventArgs e)
+        {
+            SplashScreenControl.Close();
+
+            if (e.Exception != null || (e.SV2Result != null && !e.SV2Result.IsSuccess))
+            {
+                UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
+                    StringProvider.LoadString("ApplyFailed"),
+                    e.SV2Result != null ? StringProvider.GetErrorMessageFromResult(e.SV2Result) : e.Exception.Message,
+                    UIHelper.ImageSourceWarning,
+                    Application.Current.MainWindow);
+            }
+        }
+
         private void MultiChangeBeginsHandler(object sender, CancelEventArgs e)
         {
             Extio3SettingsViewModelBase viewModel = GetViewModel();
@@ -252,7 +268,7 @@ namespace AppWindows
             }
             else
             {
-                var progressMonitor = new MultipleProgressMonitorView(new MultipleProgressMonitorViewModel(e.CompletionInfoByTasks, StringProvider.LoadString("ProgressListHeader_AffectedDevices"), cancelButtonEnabled: true), Application.Current.MainWindow);
+                var progressMonitor = new MultipleProgressMonitorView(new MultipleProgressMonitorViewModel(e.CompletionInfoByTasks, StringProvider.LoadString("ProgressListHeader_AffectedDevices"), canStop: true), Application.Current.MainWindow);
                 progressMonitor.ShowDialog();
 
                 // The baseline is reset only after the modal progress dialog has closed.

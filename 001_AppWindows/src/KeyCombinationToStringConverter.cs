@@ -4,6 +4,7 @@ using System;
 using System.Text;
 using System.Windows.Data;
 using System.Windows.Input;
+using Key = System.Windows.Input.Key;
 
 namespace AppWindows {
     [ValueConversion(typeof(KeyCombination), typeof(string))]

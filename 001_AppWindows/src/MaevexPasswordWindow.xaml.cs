@@ -183,10 +183,9 @@ namespace AppWindows
                             // An empty old password together with SetPasswordIfDefault means only
                             // units still on the default are changed.
                             var monitor = new MultipleProgressMonitorView(new MultipleProgressMonitorViewModel(
-                                viewModel.UpdatePasswordMaevex1Devices(string.Empty, credentials.Password, PasswordOperationOption.SetPasswordIfDefault, CancellationToken.None),
+                                viewModel.UpdatePasswordMaevex1Devices(string.Empty, credentials.Password, PasswordOperationOption.UpdateUnitsWithDefaultPasswordOnly, CancellationToken.None),
                                     StringProvider.LoadString("ProgressListHeader_AffectedDevices"),
-                                    closingPrevented:false,
-                                    closeAfterCompletion:false));
+                                    canStop: true), Owner);
 
                             MainWindow.ShowModalDialog(monitor, Owner);
                         }
@@ -202,12 +201,11 @@ namespace AppWindows
                         // When the box is ticked, units on the default password are also updated,
                         // as well as those on the current one. When it is unticked, the new
                         // password is set on every unit regardless.
-                        var operationOption = (defaultPasswordCheckEdit?.IsChecked ?? false) ? PasswordOperationOption.SetPasswordIfCurrentOrDefault : PasswordOperationOption.SetPasswordAlways;
+                        var operationOption = (defaultPasswordCheckEdit?.IsChecked ?? false) ? PasswordOperationOption.UpdateIncludeUnitsWithDefaultPassword : PasswordOperationOption.None;
                         var monitor = new MultipleProgressMonitorView(new MultipleProgressMonitorViewModel(
                        viewModel.UpdatePasswordMaevex1Devices(currentPasswordBox.Password, newPasswordBox.Password, operationOption, CancellationToken.None),
                              StringProvider.LoadString("ProgressListHeader_AffectedDevices"),
-                             closingPrevented: false,
-                             closeAfterCompletion: false));
+                             canStop: true), Owner);
 
                         MainWindow.ShowModalDialog(monitor, Owner);
                     }
@@ -237,7 +235,7 @@ namespace AppWindows
                         resultText = StringProvider.LoadString("PasswordUpdateSuccess");
                         image = UIHelper.ImageSourceInfo;
                     }
-                    else if (results == PasswordChangeResults.AccessDenied)
+                    else if (results == PasswordChangeResults.DeviceAccessDenied)
                     {
                         resultText = StringProvider.LoadString("PasswordUpdateAccessDenied");
                         image = UIHelper.ImageSourceError;
@@ -279,17 +277,17 @@ namespace AppWindows
             {
                 list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_SuccessForAll")))));
             }
-            else if (result.HasFlag(PasswordChangeResults.InvalidOldPassword))
+            else if (result.HasFlag(PasswordChangeResults.OldPasswordIsInvalid))
             {
                 list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_OldPasswordInvalid")))));
             }
-            else if (result.HasFlag(PasswordChangeResults.InvalidNewPassword))
+            else if (result.HasFlag(PasswordChangeResults.NewPasswordInvalid))
             {
                 list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_NewPasswordInvalid")))));
             }
             else
             {
-                if (result.HasFlag(PasswordChangeResults.DeviceIsAlreadyAccessible))
+                if (result.HasFlag(PasswordChangeResults.DevicePasswordAlreadyCorrect))
                 {
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_DeviceAlreadyAccessible")))));
                 }
@@ -298,27 +296,27 @@ namespace AppWindows
                 {
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_SuccessForSome")))));
                 }
-                if (result.HasFlag(PasswordChangeResults.AccessDenied))
+                if (result.HasFlag(PasswordChangeResults.AccessDeniedForSome))
                 {
                     warnAboutReadOnly = true;
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_AccessDeniedForSome")))));
                 }
-                if (result.HasFlag(PasswordChangeResults.DeviceNotAccessible))
+                if (result.HasFlag(PasswordChangeResults.InaccessibleDevicesExist))
                 {
                     warnAboutReadOnly = true;
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_InaccessibleDevicesExist")))));
                 }
-                if (result.HasFlag(PasswordChangeResults.Unsuccessful))
+                if (result.HasFlag(PasswordChangeResults.FailedForSome))
                 {
                     warnAboutReadOnly = true;
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_FailedForSome")))));
                 }
-                if (result.HasFlag(PasswordChangeResults.UnsuccessfulOnSameRequest))
+                if (result.HasFlag(PasswordChangeResults.FailedPCSideForSome))
                 {
                     warnAboutReadOnly = true;
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_FailedPCSideForSome")))));
                 }
-                if (result.HasFlag(PasswordChangeResults.Failure) || result.HasFlag(PasswordChangeResults.FailureOnSameRequest))
+                if (result.HasFlag(PasswordChangeResults.FailedForAll) || result.HasFlag(PasswordChangeResults.UnknownError))
                 {
                     list.ListItems.Add(new System.Windows.Documents.ListItem(new System.Windows.Documents.Paragraph(new System.Windows.Documents.Run(StringProvider.LoadString("PasswordChangeResult_UnexpectedError")))));
                 }
@@ -340,8 +338,9 @@ namespace AppWindows
             UIHelper.ShowRichMessage(
                StringProvider.LoadString("PasswordChangeTitle"),
                StringProvider.LoadString("PasswordChangeResult_Heading"),
-               richContent: list,
-               Owner: this);
+               list: list,
+               imageSource: null,
+               owner: this);
 
             Close();
 

@@ -7,8 +7,8 @@ using System.Windows.Input;
 using AppAndDevice;
 using AppCommon;
 using AppCommon.ViewModels;
-using AppCommon.Services;
 using Extio3.Types;
+using Key = System.Windows.Input.Key;
 
 namespace AppWindows
 {

@@ -59,7 +59,7 @@ namespace AppWindows
                 if (result.IsSuccess == false)
                 {
                     UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"), StringProvider.LoadString("AggregationMigrationFailed"), StringProvider.GetResultValueDescription(result.Value),
-                                         UIHelper.ImageSourceWarning, Application.Current.MainWindow, errorDetails: StringProvider.GetErrorMessageFromResult(result));
+                                         UIHelper.ImageSourceWarning, Application.Current.MainWindow, technicalDetails: StringProvider.GetErrorMessageFromResult(result));
                 }
             }
         }
@@ -91,7 +91,7 @@ namespace AppWindows
                     case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Text:
 
                         // Filter based on the item being tested containing the search text, non-case sensitive.
-                        bool nameMatches = string.IsNullOrEmpty(searchAggregationsTextBox.Text) || (item as RxSourceViewModelBase).Name.IndexOf(searchAggregationsTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0;
+                        bool nameMatches = string.IsNullOrEmpty(searchAggregationsTextBox.Text) || (item as RxSourceViewModel).Name.IndexOf(searchAggregationsTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0;
                         return nameMatches;
 
                     case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Selected:

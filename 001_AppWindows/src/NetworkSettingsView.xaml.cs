@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using AppAndDevice;
 using AppCommon;
-using AppCommon.CommunicationInfo;
-using AppCommon.Utils;
 using AppCommon.ViewModels;
 using DevExpress.Xpf.Editors;
 using Extio3.Types;

@@ -24,6 +24,7 @@ using StringProvider = AppCommon.StringProvider;
 using DeviceType = Extio3.Types.DeviceType;
 using AppAndDevice;
 using KVMClient;
+using Key = System.Windows.Input.Key;
 
 namespace AppWindows
 {

@@ -70,7 +70,7 @@ namespace AppWindows
         private bool InclusionFilter(object item)
         {
             // Apply inclusion filter to the text filter, if it's not empty.
-            return (string.IsNullOrEmpty(searchAggregationsTextBox.Text) || ((item as RxSourceViewModelBase).Name.IndexOf(searchAggregationsTextBox.Text, System.StringComparison.OrdinalIgnoreCase) >= 0));
+            return (string.IsNullOrEmpty(searchAggregationsTextBox.Text) || ((item as RxSourceViewModel).Name.IndexOf(searchAggregationsTextBox.Text, System.StringComparison.OrdinalIgnoreCase) >= 0));
         }
 
         /// <summary>

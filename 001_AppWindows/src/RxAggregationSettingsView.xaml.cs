@@ -151,8 +151,8 @@ namespace AppWindows
                     UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
                         StringProvider.LoadString("AggregationMigrationFailed"),
                         StringProvider.GetResultValueDescription(result.Value),
-                        UIHelper.ImageSourceWarning, Application.Current.MainWindow, showDontShowAgain: false,
-                        detailsContent: StringProvider.GetErrorMessageFromResult(result));
+                        UIHelper.ImageSourceWarning, Application.Current.MainWindow, showCheckBox: false,
+                        technicalDetails: StringProvider.GetErrorMessageFromResult(result));
                 }
             }
         }
@@ -274,7 +274,7 @@ namespace AppWindows
         private bool InclusionFilter(object item)
         {
             // Apply text filter for aggregations.
-            return ((string.IsNullOrEmpty(searchAggregationsTextBox.Text)) || ((item as RxSourceViewModelBase).Name.IndexOf(searchAggregationsTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0));
+            return ((string.IsNullOrEmpty(searchAggregationsTextBox.Text)) || ((item as RxSourceViewModel).Name.IndexOf(searchAggregationsTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0));
         }
 
         /// <summary>

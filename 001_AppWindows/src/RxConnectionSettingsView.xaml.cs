@@ -133,7 +133,7 @@ namespace AppWindows
                     UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
                         StringProvider.LoadString(resultCode),
                         StringProvider.GetResultValueDescription(result.Value), UIHelper.ImageSourceWarning,
-                        Application.Current.MainWindow, detailsContent: StringProvider.GetErrorMessageFromResult(result));
+                        Application.Current.MainWindow, technicalDetails: StringProvider.GetErrorMessageFromResult(result));
                 }
 
                 rxVm.ConnectionChanging = false;
@@ -185,7 +185,7 @@ namespace AppWindows
                     UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
                         StringProvider.LoadString(resultCode),
                         StringProvider.GetResultValueDescription(result.Value), UIHelper.ImageSourceWarning,
-                        Application.Current.MainWindow, detailsContent: StringProvider.GetErrorMessageFromResult(result));
+                        Application.Current.MainWindow, technicalDetails: StringProvider.GetErrorMessageFromResult(result));
                 }
 
                 rxVm.ConnectionChanging = false;
@@ -221,7 +221,7 @@ namespace AppWindows
         /// </summary>
         private bool SourceFilter(object item)
         {
-            return (string.IsNullOrEmpty(searchRxSourcesTextBox.Text) || (item as RxSourceViewModelBase).Name.IndexOf(searchRxSourcesTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0);
+            return (string.IsNullOrEmpty(searchRxSourcesTextBox.Text) || (item as RxSourceViewModel).Name.IndexOf(searchRxSourcesTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0);
         }
 
         private void ClearTextFilterButton(object sender, RoutedEventArgs e)

@@ -53,7 +53,7 @@ namespace AppWindows
                         FileInfo fileInfo = new FileInfo(fileName);
                         if (files.Contains(fileName) && fileInfo.DirectoryName == configController.UserDefinedConfigurationPath)
                         {
-                            viewModel.Result = ImportFilesResult.InvalidDirectory;
+                            viewModel.Result = ImportFilesResult.Failure;
                             MessageBox.Show(
                                 StringProvider.LoadString("Error_ConfigDirectorySelectedImport"),
                                 StringProvider.LoadString("InvalidDirectoryDialogTitle"),
@@ -63,7 +63,7 @@ namespace AppWindows
                     }
                 }
 
-                if (viewModel.Result == ImportFilesResult.Ok)
+                if (viewModel.Result == ImportFilesResult.Successful)
                 {
                     viewModel.Result = viewModel.FillListFromSelectedFiles(openFileDialog.FileNames);
                     return;

@@ -160,6 +160,23 @@ namespace AppWindows
             SplashScreenControl.Show<IndeterminateProgressSplashScreen>();
         }
 
+        /// <summary>
+        /// Closes the progress splash of ApplyBeginsHandler; an exception or a failed result is reported.
+        /// </summary>
+        private void ApplyEndsHandler(object sender, UnitOperationResultEventArgs e)
+        {
+            SplashScreenControl.Close();
+
+            if (e.Exception != null || (e.SV2Result != null && !e.SV2Result.IsSuccess))
+            {
+                UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
+                    StringProvider.LoadString("ApplyFailed"),
+                    e.SV2Result != null ? StringProvider.GetErrorMessageFromResult(e.SV2Result) : e.Exception.Message,
+                    UIHelper.ImageSourceWarning,
+                    Application.Current.MainWindow);
+            }
+        }
+
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // The view reacts only to this exact property path string. The view model must raise

@@ -3,7 +3,6 @@ using App.Common.Util;
 using AppCommon;
 using AppCommon.Util;
 using AppCommon.ViewModels;
-using AppDevice;
 using AppWindows.Helpers;
 using Autofac;
 using DevExpress.Xpf.Editors;
@@ -37,6 +36,7 @@ using Result = Extio3.Types.Result;
 using ResultValue = Extio3.Types.ResultValue;
 using Button = System.Windows.Controls.Button;
 using TextBox = System.Windows.Controls.TextBox;
+using SV2Client;
 
 namespace AppWindows
 {
@@ -148,6 +148,23 @@ namespace AppWindows
         private void ApplyBeginsHandler(object sender, EventArgs e)
         {
             SplashScreenControl.Show<IndeterminateProgressSplashScreen>();
+        }
+
+        /// <summary>
+        /// Closes the progress splash of ApplyBeginsHandler; an exception or a failed result is reported.
+        /// </summary>
+        private void ApplyEndsHandler(object sender, UnitOperationResultEventArgs e)
+        {
+            SplashScreenControl.Close();
+
+            if (e.Exception != null || (e.SV2Result != null && !e.SV2Result.IsSuccess))
+            {
+                UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
+                    StringProvider.LoadString("ApplyFailed"),
+                    e.SV2Result != null ? StringProvider.GetErrorMessageFromResult(e.SV2Result) : e.Exception.Message,
+                    UIHelper.ImageSourceWarning,
+                    Application.Current.MainWindow);
+            }
         }
 
         private void MultiApplyBeginsHandler(object sender, EventArgs e)
@@ -894,8 +911,8 @@ namespace AppWindows
                     {
                         AggregateResult result = await fileDownloadViewModel.StartDownloadAsync();
                       
-                        // Display success or error messages if error isn't DeviceUnavailable
-                        if (result.Value != ResultValue.DeviceUnavailable)
+                        // Display success or error messages if error isn't Device_Did_Not_Respond
+                        if (result.Value != ResultValue.Device_Did_Not_Respond)
                         {
                             directoryFound = result.IsSuccess;
                             // The saved path comes from the first result whose Source contains
@@ -1039,7 +1056,7 @@ namespace AppWindows
                             StringProvider.LoadString("EraseLogs_ConfirmMultipleDevicesFormat"),
                             null,
                             Application.Current.MainWindow,
-                            enableCancel: true)
+                            yesNo: true)
                     == MessageWindowResult.Yes)
                 {
                     var completionByTask = new Dictionary<Task<TaskCompletionInfo>, TaskInfo>();
@@ -1072,21 +1089,21 @@ namespace AppWindows
                                             || errorResponse.StatusCode == HttpStatusCode.Forbidden)
                                         {
                                             result = new Result(
-                                                ResultValue.Unauthorized,
+                                                ResultValue.WebServiceCallUnauthenticated,
                                                 nameof(OnEraseLogsButtonClick),
                                                 wx.ToString());
                                         }
                                         else if (errorResponse.StatusCode == HttpStatusCode.RequestTimeout)
                                         {
                                             result = new Result(
-                                                ResultValue.OperationTimeout,
+                                                ResultValue.WebServiceCallTimeout,
                                                 nameof(OnEraseLogsButtonClick),
                                                 wx.ToString());
                                         }
                                         else
                                         {
                                             result = new Result(
-                                                ResultValue.RequestFailed,
+                                                ResultValue.WebServiceCallFailed,
                                                 nameof(OnEraseLogsButtonClick),
                                                 wx.ToString());
                                         }
@@ -1094,7 +1111,7 @@ namespace AppWindows
                                     else
                                     {
                                         result = new Result(
-                                            ResultValue.RequestFailed,
+                                            ResultValue.WebServiceCallFailed,
                                             nameof(OnEraseLogsButtonClick),
                                             wx.ToString());
                                     }
@@ -1105,14 +1122,14 @@ namespace AppWindows
                                         || wsx.StatusCode == (int)HttpStatusCode.Forbidden)
                                     {
                                         result = new AggregateResult(
-                                            ResultValue.Unauthorized,
+                                            ResultValue.WebServiceCallUnauthenticated,
                                             nameof(OnEraseLogsButtonClick),
                                             wsx.ToString());
                                     }
                                     else
                                     {
                                         result = new AggregateResult(
-                                            ResultValue.RequestFailed,
+                                            ResultValue.WebServiceCallFailed,
                                             nameof(OnEraseLogsButtonClick),
                                             wsx.ToString());
                                     }
@@ -1120,7 +1137,7 @@ namespace AppWindows
                                 catch (Exception ex)
                                 {
                                     result = new Result(
-                                        ResultValue.UnexpectedException,
+                                        ResultValue.Unexpected_Exception,
                                         nameof(OnEraseLogsButtonClick),
                                         ex.ToString());
                                 }
@@ -1157,7 +1174,7 @@ namespace AppWindows
                             StringProvider.LoadString("EraseLogs_ConfirmOneDeviceFormat"),
                             null,
                             Application.Current.MainWindow,
-                            enableCancel: true)
+                            yesNo: true)
                     == MessageWindowResult.Yes)
                 {
                     e.Handled = true;
@@ -1176,13 +1193,13 @@ namespace AppWindows
                     }
                     catch (IOException iox)
                     {
-                        var lastResult = new Result(ResultValue.UnexpectedException,
+                        var lastResult = new Result(ResultValue.Unexpected_Exception,
                             nameof(OnEraseLogsButtonClick),
                             iox.ToString());
                     }
                     catch (UnauthorizedAccessException uax)
                     {
-                        var lastResult = new Result(ResultValue.UnexpectedException,
+                        var lastResult = new Result(ResultValue.Unexpected_Exception,
                             nameof(OnEraseLogsButtonClick),
                             uax.ToString());
                     }
@@ -1206,20 +1223,20 @@ namespace AppWindows
                             }
                             else if (errorResponse.StatusCode == HttpStatusCode.RequestTimeout)
                             {
-                                var lastResult = new Result(ResultValue.OperationTimeout,
+                                var lastResult = new Result(ResultValue.WebServiceCallTimeout,
                                     nameof(OnEraseLogsButtonClick),
                                     wx.ToString());
                             }
                             else
                             {
-                                var lastResult = new AggregateResult(ResultValue.RequestFailed,
+                                var lastResult = new AggregateResult(ResultValue.WebServiceCallFailed,
                                     nameof(OnEraseLogsButtonClick),
                                     wx.ToString());
                             }
                         }
                         else
                         {
-                            var lastResult = new AggregateResult(ResultValue.RequestFailed,
+                            var lastResult = new AggregateResult(ResultValue.WebServiceCallFailed,
                                 nameof(OnEraseLogsButtonClick),
                                 wx.ToString());
                         }
@@ -1235,7 +1252,7 @@ namespace AppWindows
                         }
                         else
                         {
-                            var lastResult = new Result(ResultValue.RequestFailed,
+                            var lastResult = new Result(ResultValue.WebServiceCallFailed,
                                 nameof(OnEraseLogsButtonClick),
                                 wsx.ToString());
                         }
@@ -1369,7 +1386,7 @@ namespace AppWindows
                             message,
                             null,
                             Application.Current.MainWindow,
-                            enableCancel: true)
+                            yesNo: true)
                         == MessageWindowResult.Yes;
                 }
 
@@ -1752,7 +1769,7 @@ namespace AppWindows
                         splashScreen.Close();
                     }
 
-                    if ((ResultValue)result.Value == ResultValue.ProxyAuthenticationRequired)
+                    if ((ResultValue)result.Value == ResultValue.ERR_PROXY)
                     {
                         string proxyServer = viewModel.HostServerUrl;
                         // The address is prefilled with the system default proxy for the host
@@ -1791,7 +1808,7 @@ namespace AppWindows
                     }
                 }
                 
-            } while (((ResultValue)result.Value == ResultValue.ProxyAuthenticationRequired) &&
+            } while (((ResultValue)result.Value == ResultValue.ERR_PROXY) &&
                      (proxyConfigurationCanceledbyUser == false));
 
             if (!(bool)result)

@@ -189,7 +189,7 @@ namespace AppWindows
                         // CancellationToken.None. With DisplayResult the monitor window runs it
                         // modally. Without it the push runs with no window, and this method waits
                         // for it to finish.
-                        var progressVM = new MultipleProgressMonitorViewModel(viewModel.ChangePasswordOnDevicesAsync(credentials, newCredentials.Password, true, System.Threading.CancellationToken.None), StringProvider.LoadString("ProgressListHeader_AffectedDevices"), showItems: true, windowIsModal: false);
+                        var progressVM = new MultipleProgressMonitorViewModel(viewModel.ChangePasswordOnDevicesAsync(credentials, newCredentials.Password, true, System.Threading.CancellationToken.None), StringProvider.LoadString("ProgressListHeader_AffectedDevices"), canStop: true);
                         if (viewModel.DisplayResult)
                         {
                             var view = new MultipleProgressMonitorView(progressVM, this.Owner);

@@ -21,6 +21,7 @@ using AppWindows.Helpers;
 using Utilities.Internal.Shared;
 using AppAndDevice;
 using DeviceType = Extio3.Types.DeviceType;
+using Key = System.Windows.Input.Key;
 
 namespace AppWindows
 {
@@ -1207,7 +1208,7 @@ namespace AppWindows
                         description = StringProvider.LoadString("OverwritePassword_HelperPopupMultiUserDescription");
                         details = StringProvider.LoadString("OverwritePassword_HelperPopupMultiUserDetails");
                         break;
-                    case UserManagementSelectionType.NoPrivileges:
+                    case UserManagementSelectionType.NoPrivilege:
                         description = StringProvider.LoadString("OverwritePassword_HelperPopupNoPrivilegesDescription");
                         details = StringProvider.LoadString("OverwritePassword_HelperPopupNoPrivilegesDetails");
                         break;

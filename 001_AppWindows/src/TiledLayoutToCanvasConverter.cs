@@ -6,6 +6,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Extio3.Types;
+using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace AppWindows
 {

@@ -133,7 +133,7 @@ namespace AppWindows
                 // Display a message with a link to the saved file
                 var result = UIHelper.ShowSaveFileResultMessage(StringProvider.LoadString("DialogTitle"),
                     StringProvider.LoadString("ExportExtioStreamAddresses_Title"),
-                    String.Format(StringProvider.LoadString("ExportExtioStreamAddresses_ResultFormat"), $"{filename}{Environment.NewLine}"));
+                    String.Format(StringProvider.LoadString("ExportExtioStreamAddresses_ResultFormat"), $"{filename}{Environment.NewLine}"), Application.Current.MainWindow);
                 if (result == MessageWindowResult.OpenFileLocation)
                 {
                     // Open the file location
@@ -166,7 +166,7 @@ namespace AppWindows
             if (dialog.ShowDialog().GetValueOrDefault())
             {
                 // Check multi-unit
-                var view = TxStreamingSettingsView.FindExtio3SettingsParentView(this);
+                var view = FindExtio3SettingsParentView(this);
                 if (view?.DataContext is MultiExtio3SettingsViewModel multiVm &&
                     view.IsMultiUnit)
                 {
@@ -238,7 +238,7 @@ namespace AppWindows
         private async void OnButtonRemoveKeyClick(object sender, RoutedEventArgs e)
         {
             // Check multi-unit
-            var view = TxStreamingSettingsView.FindExtio3SettingsParentView(this);
+            var view = FindExtio3SettingsParentView(this);
             if (view?.DataContext is MultiExtio3SettingsViewModel multiVm &&
                 view.IsMultiUnit)
             {

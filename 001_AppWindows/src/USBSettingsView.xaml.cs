@@ -9,6 +9,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Key = System.Windows.Input.Key;
 
 namespace AppWindows
 {
@@ -136,7 +137,7 @@ namespace AppWindows
             {
                 var listToRemove = new System.Collections.Generic.List<UsbDeviceViewModel>();
                 // The device's class flag decides which list's selection is used.
-                if (device.GetUsbDeviceInfo.Class.HasFlag(USBDeviceClass.HID))
+                if (device.GetUsbDeviceInfo.Class.HasFlag(USBDeviceClass.USB_HID))
                 {
                     // Remove from HID list            
                     foreach (var item in usbHIDList.SelectedItems)
@@ -179,8 +180,8 @@ namespace AppWindows
                 }
 
                 if (UIHelper.ShowMessage(StringProvider.LoadString("DialogTitle"),
-                    title2: StringProvider.LoadString("USBSettings_ConfirmDeleteTitle"),
-                    message: message, button1: null, parent: Application.Current.MainWindow, multiButtons: true) == MessageWindowResult.Yes)
+                    message: StringProvider.LoadString("USBSettings_ConfirmDeleteTitle"),
+                    details: message, imageSource: null, owner: Application.Current.MainWindow, yesNo: true) == MessageWindowResult.Yes)
                 {
                     if (listToRemove?.Count > 1)
                     {

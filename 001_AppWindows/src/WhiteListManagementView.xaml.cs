@@ -25,6 +25,7 @@ namespace AppWindows
         private int selectedIndex = -1;
         private List<DataRowView> selectedItems = new List<DataRowView>();
         private MonitorManagementWindow monitorDialog;
+        private Canvas pressedCanvas;
 
         public WhiteListManagementView()
         {
@@ -431,6 +432,36 @@ namespace AppWindows
                         }
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// A press on a setting (a canvas of the cell template) of a cell that is already selected
+        /// keeps the selection, so that the release changes every selected cell.
+        /// </summary>
+        private void OnCellLeftMouseDownHandler(object sender, MouseButtonEventArgs e)
+        {
+            this.pressedCanvas = TreeHelper.FindAncestor<Canvas>(e.OriginalSource as DependencyObject);
+            if (this.pressedCanvas != null && sender is DataGridCell cell && cell.IsSelected)
+            {
+                e.Handled = true;
+            }
+        }
+
+        /// <summary>
+        /// Releasing on the pressed setting toggles it in the selected cells, starting from the
+        /// state of the clicked cell.
+        /// </summary>
+        private void OnCellLeftMouseUpHandler(object sender, MouseButtonEventArgs e)
+        {
+            var canvas = this.pressedCanvas;
+            this.pressedCanvas = null;
+
+            if (canvas != null && canvas == TreeHelper.FindAncestor<Canvas>(e.OriginalSource as DependencyObject) &&
+                sender is DataGridCell cell && cell.DataContext is DataRowView rowView &&
+                rowView.Row.ItemArray[cell.Column.DisplayIndex] is WhiteListItemViewModel model)
+            {
+                this.ModifySelectedCells(model.Access, model.IsPrePaired, model.UseFastSwitch, canvas);
             }
         }
 

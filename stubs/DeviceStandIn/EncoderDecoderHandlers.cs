@@ -1,8 +1,8 @@
 // Stands in for the encoder and decoder units' own web-service requests: the decoder's and the
 // Maevex units' contexts (GET /api/context answered with the context type of the unit's kind),
 // the decoder and Maevex settings (kept in memory and read back in the context), the decoder's
-// local storage (files written and read in parts, kept on disk in the unit's folder) and the
-// encoder's immediate audio and drive requests.
+// local storage (files written and read in parts, kept on disk in the unit's folder), the
+// encoder's immediate audio and drive requests, and the Maevex units' clock and fail-safe file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +20,13 @@ namespace DeviceStandIn
         /// <summary>What an encoder or decoder unit keeps besides the common unit model.</summary>
         private sealed class EncoderDecoderState
         {
-            public QUALETRO.Types.Settings DecoderSettings { get; set; } = new QUALETRO.Types.Settings();
-            public object MaevexSettings { get; set; }
+            public QUALETRO.Types.Settings DecoderSettings { get; set; }
+            public Maevex.Types.SettingsData MaevexSettings { get; set; }
+            public object MaevexInfo { get; set; }
             public Maevex.Types.DeviceSettingsExtraData MaevexExtraData { get; set; }
-            public List<QUALETRO.Types.NetworkCredentialsInfo> StreamCredentials { get; set; }
+            public MemoryStream FailsafeFile { get; set; }
+            public string FailsafeFileName { get; set; }
+            public Dictionary<string, KVMClient.Credentials> StreamCredentials { get; set; }
             public Dictionary<string, object> AudioRequests { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             public int EjectCount { get; set; }
         }
@@ -36,6 +39,8 @@ namespace DeviceStandIn
             service.On<RetrieveContext>((r, q) => ContextResponse(r.Unit));
             service.On<RetrieveDecoderContext>((r, q) => ContextResponse(r.Unit));
             service.On<RetrieveMaevexContext>((r, q) => ContextResponse(r.Unit));
+            service.On<RetrieveEncoderContext>((r, q) => ContextResponse(r.Unit));
+            EncoderHandlers.Register(service);
 
             service.On<UpdateDecoderSettingsRequest>((r, q) =>
             {
@@ -58,6 +63,40 @@ namespace DeviceStandIn
             });
             service.On<UpdateMaevexDecoderSettingsRequest>((r, q) => UpdateMaevexSettings(r, StandInUnitKind.MaevexDecoder, q.Settings, q.ExtraData));
             service.On<UpdateMaevexEncoderSettingsRequest>((r, q) => UpdateMaevexSettings(r, StandInUnitKind.MaevexEncoder, q.Settings, q.ExtraData));
+            service.On<UpdateMaevexTimeRequest>((r, q) =>
+            {
+                if (q.Time == null)
+                {
+                    return MaevexResult(Maevex.Types.ResultValue.InvalidInput, "No Time given.");
+                }
+                r.Unit.ClockOffset = q.Time.DateTime.ToUniversalTime() - DateTime.UtcNow;
+                return MaevexResult(Maevex.Types.ResultValue.Success, null);
+            });
+            service.On<UploadMaevexFailsafeFilePartRequest>((r, q) =>
+            {
+                if (r.Unit.Kind != StandInUnitKind.MaevexDecoder)
+                {
+                    throw new ServiceError(400, "Bad Request", "NotSupported", $"{r.Unit.Kind} {r.Unit.Uuid} is not a Maevex decoder.");
+                }
+                var state = StateOf(r.Unit);
+                if (q.Offset == 0)
+                {
+                    state.FailsafeFile = new MemoryStream();
+                }
+                var data = q.Data ?? new byte[0];
+                if (state.FailsafeFile == null || q.Offset != state.FailsafeFile.Length || q.Offset + data.Length > q.TotalSize)
+                {
+                    return MaevexResult(Maevex.Types.ResultValue.InvalidInput, $"A part at {q.Offset} does not follow the file's {state.FailsafeFile?.Length ?? 0} bytes.");
+                }
+                state.FailsafeFile.Write(data, 0, data.Length);
+                if (state.FailsafeFile.Length == q.TotalSize)
+                {
+                    state.FailsafeFileName = q.FileName;
+                    ((Maevex.Types.DecoderInfoData)MaevexInfoOf(r.Unit)).IsFailsafeFilePresent = true;
+                    r.Unit.SettingsChanged();
+                }
+                return MaevexResult(Maevex.Types.ResultValue.Success, null);
+            });
 
             service.On<UploadLocalFilePartRequest>((r, q) =>
             {
@@ -129,6 +168,8 @@ namespace DeviceStandIn
             {
                 case StandInUnitKind.Sv2Decoder:
                     return new RetrieveDecoderContextResponse { Context = DecoderContext(unit) };
+                case StandInUnitKind.Sv2Encoder:
+                    return new RetrieveEncoderContextResponse { Context = EncoderHandlers.EncoderContext(unit) };
                 case StandInUnitKind.MaevexEncoder:
                 case StandInUnitKind.MaevexDecoder:
                     return new RetrieveMaevexContextResponse { Context = MaevexContext(unit) };
@@ -142,7 +183,10 @@ namespace DeviceStandIn
         {
             var context = new QUALETRO.Types.Decoder.Context();
             CopyCommonPart(unit, context);
-            context.Settings = StateOf(unit).DecoderSettings;
+            var state = StateOf(unit);
+            context.Settings = state.DecoderSettings ?? (state.DecoderSettings = DecoderDefaults.Settings(unit));
+            context.Info = DecoderDefaults.Info(unit, Path.GetFullPath(Path.Combine(Path.GetDirectoryName(unit.FilesFolder), "local_storage")));
+            context.Statistics = DecoderDefaults.Statistics(context.Settings, context.Info);
             context.MarkMap = new Dictionary<string, ulong>
             {
                 { "General.BootKey", (ulong)unit.General.BootMark },
@@ -154,19 +198,104 @@ namespace DeviceStandIn
             return context;
         }
 
-        /// <summary>A Maevex unit's context: the common part and the settings last applied.</summary>
+        /// <summary>A Maevex unit's context: the common part, its information and the settings last applied.</summary>
         private static Maevex.Types.ContextData MaevexContext(StandInUnit unit)
         {
             var context = new Maevex.Types.ContextData();
             CopyCommonPart(unit, context);
-            var settings = StateOf(unit).MaevexSettings;
-            var property = typeof(Maevex.Types.ContextData).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly).FirstOrDefault(p => p.Name == "Settings" && p.CanWrite);
-            if (settings != null && property != null && property.PropertyType.IsInstanceOfType(settings))
-            {
-                property.SetValue(context, settings, null);
-            }
+            var state = StateOf(unit);
+            state.MaevexSettings = state.MaevexSettings ?? MaevexDefaultSettings(unit);
+            context.Settings = state.MaevexSettings;
+            context.Info = MaevexInfoOf(unit);
             return context;
         }
+
+        /// <summary>The settings a Maevex unit comes with.</summary>
+        private static Maevex.Types.SettingsData MaevexDefaultSettings(StandInUnit unit)
+        {
+            Maevex.Types.SettingsData settings;
+            if (unit.Kind == StandInUnitKind.MaevexEncoder)
+            {
+                settings = new Maevex.Types.EncoderSettingsData
+                {
+                    Action = Maevex.Types.StreamAction.Start,
+                    CaptureData = new Maevex.Types.CaptureData { AudioIn = new Maevex.Types.AudioInData { Port = Maevex.Types.AudioInPort.Hdmi }, NoSignalDelay = 5 },
+                    EncodingData = new Maevex.Types.EncodingData
+                    {
+                        FrameSize = new Maevex.Types.Size { Width = 1280, Height = 720 },
+                        TargetBitrate = 4000,
+                        Preset = Maevex.Types.EncodingPreset.Balanced,
+                        RateControl = new Maevex.Types.RateControlData { AllowFrameSkipping = true, QPMinI = 10, QPMaxI = 40, QPMinP = 10, QPMaxP = 40, QPMinB = 10, QPMaxB = 40 },
+                        Gop = new Maevex.Types.GopData { IFrameInterval = 30, PFrameInterval = 1 },
+                    },
+                    Recording = new Maevex.Types.RecordingData { BaseName = "rec", MaxFileDuration = 3600, DelayedDuration = 600 },
+                    RTSP = new Maevex.Types.RtspData { Path = "stream", Port = 554 },
+                    Multicast = new Maevex.Types.MulticastData { MulticastTimeToLive = 16 },
+                    EncoderVideoOut = new Maevex.Types.EncoderVideoOutData { HdmiSignalPath = Maevex.Types.HdmiSignalPath.PassThrough },
+                };
+            }
+            else
+            {
+                settings = new Maevex.Types.DecoderSettingsData
+                {
+                    StreamDataByStreamId = new Dictionary<Maevex.Types.DecodeStreamId, Maevex.Types.DecodeStreamData>
+                    {
+                        { Maevex.Types.DecodeStreamId.Stream0, new Maevex.Types.DecodeStreamData { StreamAddress = string.Empty, StreamingProtocol = Maevex.Types.StreamingProtocol.Rtsp, Latency = 100, MaxLateness = 500, Viewport = new Maevex.Types.Viewport { Right = 1920, Bottom = 1080 } } },
+                    },
+                    ActionByStreamId = new Dictionary<Maevex.Types.DecodeStreamId, Maevex.Types.StreamAction> { { Maevex.Types.DecodeStreamId.Stream0, Maevex.Types.StreamAction.Stop } },
+                    FailsafeDelay = 5,
+                };
+            }
+            settings.FriendlyName = unit.Spec.FriendlyName;
+            settings.Network = new Maevex.Types.NetworkSettingsData
+            {
+                Ethernet1 = new Maevex.Types.EthernetSettingsData { IPv4Address = unit.Address.ToString(), IPv4NetMask = "255.0.0.0", IPv4Gateway = unit.Address.ToString() },
+                Ethernet2 = new Maevex.Types.EthernetSettingsData { UseDhcp = true },
+            };
+            settings.RS232Settings = new Maevex.Types.RS232SettingsData();
+            settings.LocalOutput = new Maevex.Types.LocalOutputData { Enable = true, Hdmi = true, PassThrough = unit.Kind == StandInUnitKind.MaevexEncoder };
+            settings.HdmiDisplay = new Maevex.Types.HdmiDisplayData { Enable = true };
+            return settings;
+        }
+
+        /// <summary>
+        /// A Maevex unit's information, its state following the settings last applied: an encoder
+        /// records, monitors or is ready; a decoder's stream is started or stopped.
+        /// </summary>
+        private static object MaevexInfoOf(StandInUnit unit)
+        {
+            var state = StateOf(unit);
+            if (unit.Kind == StandInUnitKind.MaevexEncoder)
+            {
+                var info = state.MaevexInfo as Maevex.Types.EncoderInfoData ?? new Maevex.Types.EncoderInfoData { HdmiInVideoPresent = true, HdmiInVideoMode = new Maevex.Types.VideoMode { FrameSize = new Maevex.Types.Size { Width = 1920, Height = 1080 } } };
+                var settings = state.MaevexSettings as Maevex.Types.EncoderSettingsData;
+                info.State = settings?.Action != Maevex.Types.StreamAction.Start ? Maevex.Types.EncoderState.Ready
+                    : settings.Recording?.Enable == true ? Maevex.Types.EncoderState.Recording : Maevex.Types.EncoderState.Monitoring;
+                state.MaevexInfo = info;
+            }
+            else
+            {
+                var info = state.MaevexInfo as Maevex.Types.DecoderInfoData ?? new Maevex.Types.DecoderInfoData
+                {
+                    InfoByStreamId = new Dictionary<Maevex.Types.DecodeStreamId, Maevex.Types.DecodeStreamInfoPair>
+                    {
+                        { Maevex.Types.DecodeStreamId.Stream0, new Maevex.Types.DecodeStreamInfoPair { State = new Maevex.Types.DecodeStreamState(), Information = new Maevex.Types.DecodeStreamInformation { FrameSize = new Maevex.Types.Size() } } },
+                    },
+                };
+                var settings = state.MaevexSettings as Maevex.Types.DecoderSettingsData;
+                var started = settings?.ActionByStreamId != null && settings.ActionByStreamId.TryGetValue(Maevex.Types.DecodeStreamId.Stream0, out var action) && action == Maevex.Types.StreamAction.Start;
+                info.State = started ? Maevex.Types.DecoderState.Started : Maevex.Types.DecoderState.Stopped;
+                var stream = info.InfoByStreamId[Maevex.Types.DecodeStreamId.Stream0];
+                stream.State.State = info.State;
+                stream.Information.FrameSize = started ? new Maevex.Types.Size { Width = 1920, Height = 1080 } : new Maevex.Types.Size();
+                stream.Information.FrameRate = started ? 60 : 0;
+                state.MaevexInfo = info;
+            }
+            return state.MaevexInfo;
+        }
+
+        private static MaevexResultResponse MaevexResult(Maevex.Types.ResultValue value, string details) =>
+            new MaevexResultResponse { Result = new Maevex.Types.Result(value, Maevex.Types.ResultSource.Maevex, details) };
 
         private static void CopyCommonPart(StandInUnit unit, Context context)
         {
@@ -175,7 +304,7 @@ namespace DeviceStandIn
             context.CommonSettings = unit.CommonSettings;
         }
 
-        private static object UpdateMaevexSettings(ServiceRequest r, StandInUnitKind kind, object settings, Maevex.Types.DeviceSettingsExtraData extraData)
+        private static object UpdateMaevexSettings(ServiceRequest r, StandInUnitKind kind, Maevex.Types.SettingsData settings, Maevex.Types.DeviceSettingsExtraData extraData)
         {
             if (r.Unit.Kind != kind)
             {

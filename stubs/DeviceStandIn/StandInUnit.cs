@@ -33,6 +33,10 @@ namespace DeviceStandIn
         /// <summary>The default admin's password, as the client's first-admin path sends it.</summary>
         public const string DefaultAdminPassword = "DEFAULT_ADMIN_PASSWORD_PLACEHOLDER";
 
+        /// <summary>The single account of a Maevex unit, and the password it comes with, as the client's MaevexController sends them.</summary>
+        public const string MaevexUserName = "admin";
+        public const string DefaultMaevexPassword = "DEFAULT_MAEVEX_PASSWORD_PLACEHOLDER";
+
         /// <summary>The public files' sub-folders: the log files and the log packages made of them.</summary>
         public const string LogFilesSubPath = "log_files";
         public const string LogPackagesSubPath = "log_packages";
@@ -47,6 +51,10 @@ namespace DeviceStandIn
             Owner = owner;
 
             Users.Add(new StandInUser { Name = DefaultAdminUserName, Password = DefaultAdminPassword, IsAdmin = true, IsDefaultAdmin = true });
+            if (Kind == StandInUnitKind.MaevexEncoder || Kind == StandInUnitKind.MaevexDecoder)
+            {
+                Users.Add(new StandInUser { Name = MaevexUserName, Password = DefaultMaevexPassword, IsAdmin = true });
+            }
 
             General = new GeneralInformation { BootMark = NewMark(), CommonInfoMark = NewMark(), InfoMark = NewMark(), CommonSettingsMark = NewMark(), SettingsMark = NewMark(), StatisticsMark = NewMark(), EdidSettingsMark = NewMark() };
             CommonInformation = new CommonInformation
@@ -65,9 +73,24 @@ namespace DeviceStandIn
                 AllowedUnits = new HashSet<string>(),
                 SyslogServerSettings = new SyslogServerSettings(),
             };
+            if (IsReceiver || IsTransmitter)
+            {
+                var address = spec.Address.ToString();
+                CommonInformation.EthernetInterfaces = new[]
+                {
+                    new EthernetInterfaceInformation { InterfaceID = "eth0", InUse = true, Ipv4Address = address, IpConfiguration = IpConfiguration.IPv4Only },
+                    new EthernetInterfaceInformation { InterfaceID = "eth1", InUse = false, IpConfiguration = IpConfiguration.IPv4Only },
+                };
+                CommonSettings.EthernetInterface = new EthernetInterface("eth0") { IPv4Mode = IPv4Mode.Static, Ipv4Address = address, Ipv4NetMask = "255.0.0.0", Ipv4Gateway = "127.0.0.1", IpConfiguration = IpConfiguration.IPv4Only, MTU = 1500 };
+                CommonSettings.FirstEthernetInterface = (EthernetInterface)CommonSettings.EthernetInterface.DeepClone();
+                CommonSettings.SecondEthernetInterface = new EthernetInterface("eth1") { IPv4Mode = IPv4Mode.Dhcp, IpConfiguration = IpConfiguration.IPv4Only, MTU = 1500 };
+                CommonSettings.TimeSettings = new TimeSettings { IsNTPEnabled = false, TimeZone = "UTC" };
+            }
             if (IsReceiver)
             {
                 RxInformation = new RxInformation { TransmittersDetected = new HashSet<string>(), TransmittersAuthorizedForLoggedInUser = new HashSet<string>(), AggregationsMark = NewMark() };
+                RxInformation.USBDevices.Add(new USBDeviceInfo { GeneratedID = "usb-kbd-1", VendorId = 0x046D, ProductId = 0xC31C, Class = USBDeviceClass.USB_HID, VendorName = "StandIn", ProductName = "Keyboard" });
+                RxInformation.USBDevices.Add(new USBDeviceInfo { GeneratedID = "usb-disk-1", VendorId = 0x0781, ProductId = 0x5567, Class = USBDeviceClass.MassStorage, VendorName = "StandIn", ProductName = "Drive" });
                 RxSettings = new RxSettings
                 {
                     AutoReconnect = true,

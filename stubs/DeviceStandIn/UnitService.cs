@@ -588,12 +588,8 @@ namespace DeviceStandIn
                 foreach (var edition in q.Users.Where(u => u != null && !string.IsNullOrWhiteSpace(u.Name)))
                 {
                     var existing = r.Unit.FindUser(edition.Name);
+                    // A new user sent without a password cannot log in until one is set for it.
                     var password = !string.IsNullOrEmpty(edition.Password) ? edition.Password : existing?.Password;
-                    if (password == null)
-                    {
-                        results.Add(new Result(ResultValue.INVALIDARGUMENT, edition.Name, "A new user needs a password."));
-                        continue;
-                    }
                     updated.Add(new StandInUser { Name = existing?.Name ?? edition.Name, Password = password, IsAdmin = edition.IsAdmin || (existing?.IsDefaultAdmin ?? false), IsDefaultAdmin = existing?.IsDefaultAdmin ?? false });
                     results.Add(new Result(ResultValue.Success, edition.Name));
                 }

@@ -75,6 +75,26 @@ namespace AppShared
         }
 
         /// <summary>
+        /// The hardware address of the interface that holds <see cref="LocalIP"/>; null when there
+        /// is no local address.
+        /// </summary>
+        public static PhysicalAddress LocalPhysicalAddress
+        {
+            get
+            {
+                var address = LocalIP;
+                if (address == null)
+                {
+                    return null;
+                }
+
+                return NetworkInterface.GetAllNetworkInterfaces()
+                    .FirstOrDefault(netInterface => netInterface.GetIPProperties().UnicastAddresses.Any(unicast => unicast.Address.Equals(address)))
+                    ?.GetPhysicalAddress();
+            }
+        }
+
+        /// <summary>
         /// Returns false for null or non-IPv4 input instead of throwing, so false here does not
         /// mean "lower". IsLowerOrEqual follows the same rule.
         /// </summary>
@@ -107,7 +127,7 @@ namespace AppShared
                 return 0;
             }
 
-            return BitConverter.ToUInt32(address.GetAddressBytes().Reverse().ToArray(), 0);
+            return BitConverter.ToUInt32(Enumerable.Reverse(address.GetAddressBytes()).ToArray(), 0);
         }
 
         public static IPAddress GetBroadcastAddress(this IPAddress address, IPAddress subnetMask)

@@ -1,4 +1,3 @@
-using Shared;
 using System;
 using System.Net;
 using System.Net.NetworkInformation;

@@ -9,6 +9,7 @@ using AppCommon.ViewModels.Decoder;
 using AppCommon.ViewModels.Decoder.Extensions;
 using QUALETRO.Types;
 using QUALETRO.Types.Decoder;
+using Size = System.Windows.Size;
 
 namespace AppWindows.SV2Decoder
 {

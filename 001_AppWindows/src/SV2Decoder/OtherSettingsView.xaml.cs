@@ -141,7 +141,7 @@ namespace AppWindows.SV2Decoder
             AggregateResult result = await fileDownloadViewModel.StartDownloadAsync();
             // A cancelled download shows no message, and directoryFound stays false, so no result
             // dialog follows.
-            if (ResultValue.OperationCanceled != result.Value)
+            if (ResultValue.TaskOperationCancelled != result.Value)
             {
               directoryFound = result.IsSuccess;
               // The saved path is the Details of the first result whose Source contains "package
@@ -262,16 +262,16 @@ namespace AppWindows.SV2Decoder
                     HttpWebResponse response = webException.Response as HttpWebResponse;
                     if (null != response)
                     {
-                      // 401 and 403 become AuthorizationFailed, 408 becomes RequestTimeout, and
+                      // 401 and 403 become WebServiceCallUnauthenticated, 408 becomes WebServiceCallTimeout, and
                       // any other status becomes OperationFailed. With no HTTP response, as on a
                       // connection failure, the result is also OperationFailed.
                       if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.Forbidden)
                       {
-                        result = new Result(ResultValue.AuthorizationFailed, "OnEraseLogsButtonClick", webException.ToString());
+                        result = new Result(ResultValue.WebServiceCallUnauthenticated, "OnEraseLogsButtonClick", webException.ToString());
                       }
                       else if (HttpStatusCode.RequestTimeout == response.StatusCode)
                       {
-                        result = new Result(ResultValue.RequestTimeout, "OnEraseLogsButtonClick", webException.ToString());
+                        result = new Result(ResultValue.WebServiceCallTimeout, "OnEraseLogsButtonClick", webException.ToString());
                       }
                       else
                       {
@@ -286,10 +286,10 @@ namespace AppWindows.SV2Decoder
                   catch (WebServiceException web_ex)
                   {
                     // ServiceStack errors carry the HTTP status as an int; 401 and 403 become
-                    // AuthorizationFailed.
+                    // WebServiceCallUnauthenticated.
                     if (401 == web_ex.StatusCode || 403 == web_ex.StatusCode)
                     {
-                      result = new AggregateResult(ResultValue.AuthorizationFailed, "OnEraseLogsButtonClick", web_ex.ToString());
+                      result = new AggregateResult(ResultValue.WebServiceCallUnauthenticated, "OnEraseLogsButtonClick", web_ex.ToString());
                     }
                     else
                     {
@@ -298,7 +298,7 @@ namespace AppWindows.SV2Decoder
                   }
                   catch (Exception ex)
                   {
-                    result = new Result(ResultValue.GeneralError, "OnEraseLogsButtonClick", ex.ToString());
+                    result = new Result(ResultValue.UnexpectedProgramFlow, "OnEraseLogsButtonClick", ex.ToString());
                   }
                   return new TaskCompletionInfo() { IsSuccess = result.IsSuccess, Details = result.Details };
                 }), new TaskInfo((device.LastSnapshot?.Context as Context)?.Settings?.FriendlyName));
@@ -333,11 +333,11 @@ namespace AppWindows.SV2Decoder
             }
             catch (IOException exception)
             {
-              var errorResult = new Result(ResultValue.GeneralError, "OnEraseLogsButtonClick", exception.ToString());
+              var errorResult = new Result(ResultValue.UnexpectedProgramFlow, "OnEraseLogsButtonClick", exception.ToString());
             }
             catch (UnauthorizedAccessException exception)
             {
-              var errorResult = new Result(ResultValue.GeneralError, "OnEraseLogsButtonClick", exception.ToString());
+              var errorResult = new Result(ResultValue.UnexpectedProgramFlow, "OnEraseLogsButtonClick", exception.ToString());
             }
             catch (SecurityException exception)
             {
@@ -354,7 +354,7 @@ namespace AppWindows.SV2Decoder
                 }
                 else if (HttpStatusCode.RequestTimeout == response.StatusCode)
                 {
-                  var errorResult = new Result(ResultValue.RequestTimeout, "OnEraseLogsButtonClick", exception.ToString());
+                  var errorResult = new Result(ResultValue.WebServiceCallTimeout, "OnEraseLogsButtonClick", exception.ToString());
                 }
                 else
                 {

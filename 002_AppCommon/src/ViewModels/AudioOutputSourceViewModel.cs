@@ -9,16 +9,16 @@ namespace AppCommon.ViewModels
     public class AudioOutputSourceViewModel : ObservableObject
     {
         public AudioOutputSourceViewModel(AudioOutputSource audioOutputSource, string standardDescription,
-            string aggregateDescription, int streamIndex = 0)
+            string aggregateDescription, int visibleScreenIndex = 0)
         {
             AudioOutputSourceEnum = audioOutputSource;
             // A positive stream index is put into the {0} slot of both format strings, so "Stream
             // {0}" with index 2 gives "Stream 2". Zero or a negative index keeps the text as
             // given.
-            if (streamIndex > 0)
+            if (visibleScreenIndex > 0)
             {
-                StandardConnectionDescription = string.Format(standardDescription, streamIndex);
-                AggregatedConnectionDescription = string.Format(aggregateDescription, streamIndex);
+                StandardConnectionDescription = string.Format(standardDescription, visibleScreenIndex);
+                AggregatedConnectionDescription = string.Format(aggregateDescription, visibleScreenIndex);
             }
             else
             {

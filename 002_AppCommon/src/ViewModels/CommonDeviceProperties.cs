@@ -44,9 +44,9 @@ namespace AppCommon.ViewModels
         public event EventHandler<EventArgs> SettingsChanged;
 
         /// <summary>
-        /// Raised when <see cref="Accessibility"/> changes.
+        /// Raised when <see cref="Accessibility"/> of any unit changes; the sender is the unit's properties.
         /// </summary>
-        public event EventHandler<EventArgs> AccessibilityChanged;
+        public static event EventHandler<AccessibilityChangedEventArgs> AccessibilityChanged;
 
         #endregion
 
@@ -174,9 +174,10 @@ namespace AppCommon.ViewModels
             get => accessibility;
             set
             {
+                Accessibility previous = accessibility;
                 if (SetValue(ref accessibility, value))
                 {
-                    AccessibilityChanged?.Invoke(this, EventArgs.Empty);
+                    AccessibilityChanged?.Invoke(this, new AccessibilityChangedEventArgs(Uuid, previous, value));
                 }
             }
         }

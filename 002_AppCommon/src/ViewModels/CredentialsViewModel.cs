@@ -16,7 +16,7 @@ namespace AppCommon.ViewModels
     /// name or a password re-runs validation, so the validity properties always reflect the latest
     /// input.
     /// </summary>
-    public class CredentialsViewModel : ObservableObject
+    public partial class CredentialsViewModel : ObservableObject
     {
         private bool isFirstTime;
         private bool newPasswordsMatch;

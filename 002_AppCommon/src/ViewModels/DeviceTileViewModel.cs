@@ -23,6 +23,7 @@ namespace AppCommon.ViewModels
         private bool isConnectedToDevice;
         private bool isMasterInMultiSelection;
         private UnitSnapshot lastSnapshot;
+        private bool networkBandwidthTestInProgress;
 
         #endregion
 
@@ -61,6 +62,32 @@ namespace AppCommon.ViewModels
         /// Gets the unit's friendly name.
         /// </summary>
         public string Name => CommonDeviceProperties.FriendlyName;
+
+        /// <summary>
+        /// Gets the URIs the unit is reached through.
+        /// </summary>
+        public UnitUri Uri => CommonDeviceProperties.Uri;
+
+        /// <summary>
+        /// Gets whether the unit answers.
+        /// </summary>
+        public Accessibility Accessibility => CommonDeviceProperties.Accessibility;
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the unit takes part in a network bandwidth test.
+        /// </summary>
+        public bool NetworkBandwidthTestInProgress
+        {
+            get => networkBandwidthTestInProgress;
+            set
+            {
+                if (networkBandwidthTestInProgress != value)
+                {
+                    networkBandwidthTestInProgress = value;
+                    SignalPropertyChanged();
+                }
+            }
+        }
 
         /// <summary>
         /// Gets or sets the group the unit is shown in.
@@ -172,8 +199,15 @@ namespace AppCommon.ViewModels
                 !string.IsNullOrEmpty(context?.RxInformation?.ConnectedTransmitterUuid) ||
                 !string.IsNullOrEmpty(context?.RxInformation?.ConnectionId);
 
+            if (context?.CommonInformation != null)
+            {
+                NetworkBandwidthTestInProgress = context.CommonInformation.TemporaryOperationalMode == TemporaryOperationalMode.NetworkBandwidthTest;
+            }
+
             LastSnapshot = snapshot;
             SignalPropertyChanged(nameof(Uuid));
+            SignalPropertyChanged(nameof(Uri));
+            SignalPropertyChanged(nameof(Accessibility));
         }
 
         /// <summary>

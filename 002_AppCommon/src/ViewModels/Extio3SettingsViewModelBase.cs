@@ -103,7 +103,7 @@ namespace AppCommon.ViewModels
 		#region Usb Settings View Models
 
 		[IgnoreDataMember]
-		public USBSettingsViewModel UsbSettingsViewModel { get; } = new();
+		public UsbSettingsViewModel UsbSettingsViewModel { get; } = new();
 
 		#endregion
 
@@ -191,7 +191,7 @@ namespace AppCommon.ViewModels
 
 		#region Abstract members
 
-		public abstract ExportedConfiguration CreateConfigurationToExport(bool defaultConfiguration);
+		public abstract ExportedConfiguration CreateConfigurationToExport(bool defaultConfiguration = false);
 
 		public abstract Task<Result> ApplyAsync();
 

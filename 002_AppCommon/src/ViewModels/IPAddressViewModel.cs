@@ -1,3 +1,4 @@
+using KVMClient;
 using SV2Client;
 using System;
 using System.ComponentModel;

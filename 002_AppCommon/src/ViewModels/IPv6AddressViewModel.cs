@@ -53,7 +53,7 @@ namespace AppCommon.ViewModels
                 if (this.isAddressEmpty != value)
                 {
                     this.isAddressEmpty = value;
-                    SignalPropertyChanged("IsAddressEmpty", null);
+                    SignalPropertyChanged("IsAddressEmpty");
                 }
             }
         }
@@ -73,7 +73,7 @@ namespace AppCommon.ViewModels
                 if (this.isValid != value)
                 {
                     this.isValid = value;
-                    SignalPropertyChanged("IsValid", null);
+                    SignalPropertyChanged("IsValid");
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace AppCommon.ViewModels
                 if (this.errorDetails != value)
                 {
                     this.errorDetails = value;
-                    SignalPropertyChanged("ErrorDetails", null);
+                    SignalPropertyChanged("ErrorDetails");
                 }
             }
         }
@@ -118,7 +118,7 @@ namespace AppCommon.ViewModels
                     // Validation runs before the Address notification, so handlers reacting to
                     // Address already see the updated IsValid, IsAddressEmpty and ErrorDetails.
                     ParseAndValidateAddress();
-                    SignalPropertyChanged("Address", null);
+                    SignalPropertyChanged("Address");
                 }
             }
         }

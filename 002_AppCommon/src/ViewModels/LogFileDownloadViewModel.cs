@@ -70,12 +70,12 @@ namespace AppCommon.ViewModels
                 if (wse.StatusCode == (int)HttpStatusCode.Unauthorized || wse.StatusCode == (int)HttpStatusCode.Forbidden)
                 {
                     // attempting to access protected resource without authorization
-                   result = new AggregateResult(ResultValue.Error_DeviceDownload, "StartDownloadAsync", wse.ToString());
+                   result = new AggregateResult(ResultValue.AuthenticationFailed, "StartDownloadAsync", wse.ToString());
                 }
                 else
                 {
                    // Any other status from the service client is reported as a connection reset.
-                   result = new AggregateResult(ResultValue.Error_DeviceConnectionReset, "StartDownloadAsync", wse.ToString());
+                   result = new AggregateResult(ResultValue.ConnectionError, "StartDownloadAsync", wse.ToString());
                 }
             }
 
@@ -89,22 +89,22 @@ namespace AppCommon.ViewModels
                     if (httpResponse.StatusCode == HttpStatusCode.Unauthorized
                         || httpResponse.StatusCode == HttpStatusCode.Forbidden)
                     {
-                       result = new AggregateResult(ResultValue.Error_DeviceDownload, "StartDownloadAsync", e.ToString());
+                       result = new AggregateResult(ResultValue.AuthenticationFailed, "StartDownloadAsync", e.ToString());
                     }
                     else if (httpResponse.StatusCode == HttpStatusCode.RequestTimeout)
                     {
                        // Only a 408 from the device maps to a response timeout; other timeouts
                        // arrive without a response and become connection resets.
-                       result = new AggregateResult(ResultValue.Error_DeviceResponseTimeout, "StartDownloadAsync", e.ToString());
+                       result = new AggregateResult(ResultValue.UnitTimeout, "StartDownloadAsync", e.ToString());
                     }
                     else
                     {
-                        result = new AggregateResult(ResultValue.Error_DeviceConnectionReset, "StartDownloadAsync", e.ToString());
+                        result = new AggregateResult(ResultValue.ConnectionError, "StartDownloadAsync", e.ToString());
                     }
                 }
                 else
                 {
-                     result = new AggregateResult(ResultValue.Error_DeviceConnectionReset, "StartDownloadAsync", e.ToString());
+                     result = new AggregateResult(ResultValue.ConnectionError, "StartDownloadAsync", e.ToString());
                 }
             }
             finally

@@ -8,6 +8,7 @@ using System.Collections.ObjectModel;
 using Maevex.Types;
 using AppCommon.Util;
 using KVMClient;
+using UserPrivileges = Extio3.Types.UserPrivileges;
 
 namespace AppCommon.ViewModels
 {

@@ -359,7 +359,7 @@ namespace AppCommon.ViewModels
             FriendlyName = settings.FriendlyName ?? string.Empty;
             LoadEthernetInterface(EthernetInterface1, settings.Network?.Ethernet1);
             LoadEthernetInterface(EthernetInterface2, settings.Network?.Ethernet2);
-            Rs232ModeInUse = settings.RS232Settings?.EnableMode ?? default(RS232EnableMode);
+            Rs232ModeInUse = (RS232EnableMode)(settings.RS232Settings?.EnableMode ?? Rs232Mode.Disabled);
             UseSpecificMode = settings.LocalOutput?.UseSpecificMode ?? false;
             DateTimeViewModel.UpdateSnapshot(LatestSnapshot);
 
@@ -429,7 +429,7 @@ namespace AppCommon.ViewModels
             var controller = UnitAccess.Instance.MaevexController;
             if (!controller.AreCredentialsSet)
             {
-                var credentialsViewModel = new CredentialsViewModel(UnitURN.QUALETRO, false, false, true) { IsFirstTime = true };
+                var credentialsViewModel = new CredentialsViewModel(UnitURN.QUALETRO, true, false, true) { IsFirstTime = true, Uuid = Uuid };
                 var credentialsRequested = CredentialsRequested;
                 if (credentialsRequested != null)
                 {
@@ -495,7 +495,7 @@ namespace AppCommon.ViewModels
             bool nameDirty = FriendlyName != (settings.FriendlyName ?? string.Empty);
             bool networkDirty = IsEthernetInterfaceDirty(EthernetInterface1, settings.Network?.Ethernet1)
                                 || IsEthernetInterfaceDirty(EthernetInterface2, settings.Network?.Ethernet2);
-            bool rs232Dirty = settings.RS232Settings != null && settings.RS232Settings.EnableMode != Rs232ModeInUse;
+            bool rs232Dirty = settings.RS232Settings != null && (RS232EnableMode)settings.RS232Settings.EnableMode != Rs232ModeInUse;
             bool localOutputDirty = settings.LocalOutput != null
                                     && (settings.LocalOutput.Enable != localOutputEnabled
                                         || settings.LocalOutput.Hdmi != hdmiOutput
@@ -529,7 +529,7 @@ namespace AppCommon.ViewModels
 
             if (settings.RS232Settings != null)
             {
-                settings.RS232Settings.EnableMode = Rs232ModeInUse;
+                settings.RS232Settings.EnableMode = (Rs232Mode)Rs232ModeInUse;
             }
 
             if (settings.LocalOutput != null)

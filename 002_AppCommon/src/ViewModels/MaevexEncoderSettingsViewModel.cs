@@ -6,6 +6,7 @@ using System.IO;
 using System.Threading.Tasks;
 using Maevex.Types;
 using KVMClient;
+using UserPrivileges = Extio3.Types.UserPrivileges;
 using AppCommon.Util;
 using System.Windows;
 using App.Common;
@@ -2529,7 +2530,7 @@ namespace AppCommon.ViewModels
         /// Ignored while Synchronize loads the durations, so reloading does not mark the view
         /// dirty.
         /// </summary>
-        private void    Recording_TimeSpanChanged(object sender, TimeSpanEventArgs e)
+        private void    Recording_TimeSpanChanged(object sender, AppAndDevice.EventArgs<TimeSpan> e)
         {
             if (!InternalUpdate)
             {

@@ -28,6 +28,11 @@ namespace AppCommon.ViewModels
         private readonly ObservableCollection<UnitPersistedInfo> unitPersistedInfo;
         private readonly string version;
         private readonly Progress<UnitProgressSnapshot> addRemoveProgress;
+        private readonly Sv2DecoderSettingsViewModel sv2DecoderSettingsViewModel = new Sv2DecoderSettingsViewModel();
+        private readonly MaevexEncoderSettingsViewModel maevexEncoderSettingsViewModel = new MaevexEncoderSettingsViewModel();
+        private readonly MaevexDecoderSettingsViewModel maevexDecoderSettingsViewModel = new MaevexDecoderSettingsViewModel();
+        private readonly MaevexMultiEncoderSettingsViewModel maevexMultiEncoderSettingsViewModel = new MaevexMultiEncoderSettingsViewModel();
+        private readonly MaevexMultiDecoderSettingsViewModel maevexMultiDecoderSettingsViewModel = new MaevexMultiDecoderSettingsViewModel();
 
         private IList<DeviceTileViewModel> selectedDevices = new List<DeviceTileViewModel>();
         private List<string> orderedGroups = new List<string>();
@@ -67,7 +72,7 @@ namespace AppCommon.ViewModels
             this.unitPersistedInfo = unitPersistedInfo ?? new ObservableCollection<UnitPersistedInfo>();
             this.version = version ?? string.Empty;
 
-            NetworkBandwidthTestViewModel = new NetworkBandwidthTestViewModel();
+            NetworkBandwidthTestViewModel = new NetworkBandwidthTestViewModel(Devices);
 
             foreach (UnitSnapshot snapshot in UnitDistributionCenter.Instance.Units)
             {
@@ -410,6 +415,8 @@ namespace AppCommon.ViewModels
 
             bool allTx = devices.All(d => d.LastSnapshot.Urn == UnitURN.Extio3Tx);
             bool allRx = devices.All(d => d.LastSnapshot.Urn == UnitURN.Extio3Rx);
+            bool allMaevexEncoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexEncoder);
+            bool allMaevexDecoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexDecoder);
 
             if (devices.Count == 1 && (allTx || allRx))
             {
@@ -432,10 +439,46 @@ namespace AppCommon.ViewModels
                                             allTx ? DeviceType.Transmitter : DeviceType.Receiver,
                                             Devices.Select(d => d.Group).Distinct().ToList());
             }
+            else if (devices.Count == 1 && GetUnitSettingsViewModel(devices[0].LastSnapshot.Urn) is UnitSettingsViewModelBase unitSettings)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.SingleDevice;
+                CurrentSettingsViewModel = unitSettings;
+                unitSettings.ActivateViewModel(devices[0].LastSnapshot, this);
+            }
+            else if (allMaevexEncoders)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
+                CurrentSettingsViewModel = maevexMultiEncoderSettingsViewModel;
+                maevexMultiEncoderSettingsViewModel.ActivateViewModel(devices.Select(d => d.LastSnapshot), this, devices[0].Uuid);
+            }
+            else if (allMaevexDecoders)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
+                CurrentSettingsViewModel = maevexMultiDecoderSettingsViewModel;
+                maevexMultiDecoderSettingsViewModel.ActivateViewModel(devices.Select(d => d.LastSnapshot), this, devices[0].Uuid);
+            }
             else
             {
                 CurrentlyDisplayedSettingPage = SettingPageCategory.None;
             }
+        }
+
+        /// <summary>
+        /// Gets the settings page of one encoder or decoder unit of the kind <paramref name="urn"/>, or null.
+        /// </summary>
+        private UnitSettingsViewModelBase GetUnitSettingsViewModel(string urn)
+        {
+            if (urn == UnitURN.Sv2Decoder)
+            {
+                return sv2DecoderSettingsViewModel;
+            }
+
+            if (urn == UnitURN.MaevexEncoder)
+            {
+                return maevexEncoderSettingsViewModel;
+            }
+
+            return urn == UnitURN.MaevexDecoder ? maevexDecoderSettingsViewModel : null;
         }
 
         private void DeactivateCurrent()

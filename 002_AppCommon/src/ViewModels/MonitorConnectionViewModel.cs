@@ -54,7 +54,7 @@ namespace AppCommon.ViewModels
         public bool IsConnected
         {
             get { return isConnected; }
-            private set
+            set
             {
                 if (value != isConnected)
                 {

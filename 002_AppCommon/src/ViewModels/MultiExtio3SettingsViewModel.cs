@@ -8,9 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using AppAndDevice;
-using AppCommon.Resources;
 using AppCommon.Util;
-using AppCommon.ViewModels.QUALETRO;
 using Extio3.Types;
 using KVMClient;
 using NLog;
@@ -275,7 +273,7 @@ namespace AppCommon.ViewModels
                                     ActiveViewModel = unitSettingsViewModel;
                                 }
 
-                                unitSettingsViewModel.ActivateViewModel(snapshot, MainWindowControl, isMultiUnit: true);
+                                unitSettingsViewModel.ActivateViewModel(snapshot, MainWindowControl, true);
                                 Units.Add(unitSettingsViewModel);
                             }
                         }
@@ -299,7 +297,7 @@ namespace AppCommon.ViewModels
 
                     // This view model is activated on the reference snapshot, so its own
                     // properties start from the master unit.
-                    ActivateViewModel(referenceSnapshot, MainWindowControl, isMultiUnit: true);
+                    ActivateViewModel(referenceSnapshot, MainWindowControl, true);
 
                     if (ActiveDeviceType == DeviceType.Receiver)
                     {
@@ -1054,6 +1052,29 @@ namespace AppCommon.ViewModels
             }
 
             return new Extio3.Types.Result(ResultValue.Success);
+        }
+
+        /// <summary>
+        /// Applies to every unit as <see cref="ApplyAsync(Dictionary{Task{TaskCompletionInfo}, TaskInfo})"/>
+        /// does and waits for all of them.
+        /// </summary>
+        public override async Task<Extio3.Types.Result> ApplyAsync()
+        {
+            var tasksCompletionInfoByTasks = new Dictionary<Task<TaskCompletionInfo>, TaskInfo>(Units.Count);
+            var result = ApplyAsync(tasksCompletionInfoByTasks);
+            return result.IsSuccess ? await WhenAllUnitsDoneAsync(tasksCompletionInfoByTasks) : result;
+        }
+
+        /// <summary>
+        /// Changes the operational mode of every unit as
+        /// <see cref="ChangeOperationalModeAsync(Dictionary{Task{TaskCompletionInfo}, TaskInfo})"/> does
+        /// and waits for all of them.
+        /// </summary>
+        public override async Task<Extio3.Types.Result> ChangeOperationalModeAsync()
+        {
+            var tasksCompletionInfoByTasks = new Dictionary<Task<TaskCompletionInfo>, TaskInfo>(Units.Count);
+            var result = ChangeOperationalModeAsync(tasksCompletionInfoByTasks);
+            return result.IsSuccess ? await WhenAllUnitsDoneAsync(tasksCompletionInfoByTasks) : result;
         }
 
         /// <summary>
@@ -1882,12 +1903,12 @@ namespace AppCommon.ViewModels
             {
                 if (!commonLanguages.IsNullOrEmpty())
                 {
-                    ((ActiveViewModel as RxSettingsViewModel).UpdateAvailableOSDLanguages(commonLanguages));
+                    (ActiveViewModel as RxSettingsViewModel).UpdateAvailableOSDLanguages(commonLanguages);
                 }
 
                 if (!commonKeyboardLayouts.IsNullOrEmpty())
                 {
-                    ((ActiveViewModel as RxSettingsViewModel).UpdateAvailableOSDKeyboards(commonKeyboardLayouts));
+                    (ActiveViewModel as RxSettingsViewModel).UpdateAvailableOSDKeyboards(commonKeyboardLayouts);
                 }
             }
 
@@ -2028,7 +2049,7 @@ namespace AppCommon.ViewModels
                 case nameof(IsDirty):
                 case nameof(HasMultiInvalidSettings):
                 case nameof(IsMultiDirty):
-                case nameof(DhcpEnabledOnBothInterfaces):
+                case "DhcpEnabledOnBothInterfaces":
                 case nameof(ModifyOtherSettings):
                 case nameof(ModifyDateTime):
                 case nameof(ModifyRS232):
@@ -2062,6 +2083,17 @@ namespace AppCommon.ViewModels
                 UpdateIsDirty();
                 UpdateHasMultiInvalidSettings();
             }
+        }
+
+        /// <summary>
+        /// One result for all units: a success, or the failures with each unit's name and details.
+        /// </summary>
+        private static async Task<Extio3.Types.Result> WhenAllUnitsDoneAsync(Dictionary<Task<TaskCompletionInfo>, TaskInfo> tasksCompletionInfoByTasks)
+        {
+            await Task.WhenAll(tasksCompletionInfoByTasks.Keys);
+            return new AggregateResult(tasksCompletionInfoByTasks.Select(pair => pair.Key.Result.IsSuccess
+                ? new Extio3.Types.Result(ResultValue.Success, pair.Value.TaskName)
+                : new Extio3.Types.Result(ResultValue.Failed, pair.Value.TaskName, pair.Key.Result.Details)));
         }
 
         private void SettingsChangedHandler(object sender, EventArgs e)

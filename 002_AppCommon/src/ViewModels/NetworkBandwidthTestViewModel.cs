@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppCommon.Util;
@@ -27,10 +29,23 @@ namespace AppCommon.ViewModels
 
         #region Fields
 
+        private readonly IEnumerable<DeviceTileViewModel> devices;
         private DeviceTileViewModel selectedTx;
         private DeviceTileViewModel selectedRx;
         private bool isTestInProgress;
         private NetworkBandwidthTestResultResponse lastResult;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Creates the view model; the units of the test are chosen among <paramref name="devices"/>.
+        /// </summary>
+        public NetworkBandwidthTestViewModel(IEnumerable<DeviceTileViewModel> devices)
+        {
+            this.devices = devices ?? Enumerable.Empty<DeviceTileViewModel>();
+        }
 
         #endregion
 
@@ -44,6 +59,16 @@ namespace AppCommon.ViewModels
         #endregion
 
         #region Properties
+
+        /// <summary>
+        /// Gets the transmitters listed now.
+        /// </summary>
+        public List<DeviceTileViewModel> Transmitters => devices.Where(d => d.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter).ToList();
+
+        /// <summary>
+        /// Gets the receivers listed now.
+        /// </summary>
+        public List<DeviceTileViewModel> Receivers => devices.Where(d => d.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver).ToList();
 
         /// <summary>
         /// Gets or sets the transmitter of the test.
@@ -133,6 +158,8 @@ namespace AppCommon.ViewModels
             DeviceTileViewModel rx = SelectedRx;
             ClearSelected();
             IsTestInProgress = true;
+            tx.NetworkBandwidthTestInProgress = true;
+            rx.NetworkBandwidthTestInProgress = true;
 
             var args = new NetworkBandwidthTestEventArgs(rx.CommonDeviceProperties.Uuid,
                                                          rx.CommonDeviceProperties.FriendlyName,
@@ -156,6 +183,8 @@ namespace AppCommon.ViewModels
                 {
                     LastResult = result;
                     IsTestInProgress = false;
+                    tx.NetworkBandwidthTestInProgress = false;
+                    rx.NetworkBandwidthTestInProgress = false;
                     NetworkBandwidthTestCompleted?.Invoke(this, args);
                 }
 
@@ -189,6 +218,10 @@ namespace AppCommon.ViewModels
             {
                 CancellationToken token = cancelSource.Token;
 
+                // The unit reports only its latest completed test: a new one has a new time stamp.
+                NetworkBandwidthTestResultResponse previous = await controller.GetNetworkBandwidthTestResultAsync(rxProperties.Uuid, rxProperties.Uri, token).ConfigureAwait(false);
+                DateTime previousTimeStamp = previous?.TimeStamp ?? default(DateTime);
+
                 // The transmitter serves, the receiver measures against it.
                 Result result = await controller.StartNetworkBandwidthTestAsync(txProperties.Uuid, txProperties.Uri, true, null, 0, token).ConfigureAwait(false);
                 if (!result.IsSuccess)
@@ -205,15 +238,16 @@ namespace AppCommon.ViewModels
                         return null;
                     }
 
-                    // The receiver is in its temporary test mode while measuring.
-                    do
+                    while (true)
                     {
+                        NetworkBandwidthTestResultResponse response = await controller.GetNetworkBandwidthTestResultAsync(rxProperties.Uuid, rxProperties.Uri, token).ConfigureAwait(false);
+                        if (response?.Result?.IsSuccess == true && response.TimeStamp != previousTimeStamp)
+                        {
+                            return response;
+                        }
+
                         await Task.Delay(PollInterval, token).ConfigureAwait(false);
                     }
-                    while (UnitDistributionCenter.Instance.GetUnit(rxProperties.Uuid)?.Context?.CommonInformation?.TemporaryOperationalMode
-                           == TemporaryOperationalMode.NetworkBandwidthTest);
-
-                    return await controller.GetNetworkBandwidthTestResultAsync(rxProperties.Uuid, rxProperties.Uri, token).ConfigureAwait(false);
                 }
                 finally
                 {

@@ -1,5 +1,4 @@
 using AppAndDevice;
-using Extio3.Client;
 
 namespace AppCommon.ViewModels
 {
@@ -9,9 +8,9 @@ namespace AppCommon.ViewModels
     public class RectangleViewModel : ObservableObject
     {
 
-        Extio3.Types.Rectangle rectangle;
+        QUALETRO.Types.Rectangle rectangle;
 
-        public RectangleViewModel(Extio3.Types.Rectangle rectangle)
+        public RectangleViewModel(QUALETRO.Types.Rectangle rectangle)
         {
             this.rectangle = rectangle;
         }

@@ -51,7 +51,7 @@ namespace AppCommon.ViewModels
             {
                 var settings = (DecoderSettingsData)((ContextData)decoder.Context).Settings;
                 string address = decoder.Uri.Host;
-                bool conduit = settings.RS232Settings?.EnableMode == RS232EnableMode.Conduit;
+                bool conduit = settings.RS232Settings?.EnableMode == Rs232Mode.Conduit;
 
                 Rs232DecoderTargetViewModel target = Targets.FirstOrDefault(t => t.Uuid == decoder.Uuid);
                 if (target == null)

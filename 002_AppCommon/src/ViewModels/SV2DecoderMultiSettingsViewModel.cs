@@ -52,38 +52,38 @@ namespace AppCommon.ViewModels
             {
                 if (s == Sv2DecNetworkSettingsViewModel)
                 {
-                    SignalPropertyChanged(nameof(IsDirty), null);
-                    SignalPropertyChanged(nameof(HasInvalidSettings), null);
-                    SignalPropertyChanged(nameof(IsNetworkSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsNetworkSettingsInvalid), null);
+                    SignalPropertyChanged(nameof(IsDirty));
+                    SignalPropertyChanged(nameof(HasInvalidSettings));
+                    SignalPropertyChanged(nameof(IsNetworkSettingsDirty));
+                    SignalPropertyChanged(nameof(IsNetworkSettingsInvalid));
                 }
                 if (s == Rs232SettingsViewModel)
                 {
-                    SignalPropertyChanged(nameof(IsDirty), null);
-                    SignalPropertyChanged(nameof(HasInvalidSettings), null);
-                    SignalPropertyChanged(nameof(IsRs232SettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsRs232SettingsInvalid), null);
+                    SignalPropertyChanged(nameof(IsDirty));
+                    SignalPropertyChanged(nameof(HasInvalidSettings));
+                    SignalPropertyChanged(nameof(IsRs232SettingsDirty));
+                    SignalPropertyChanged(nameof(IsRs232SettingsInvalid));
                 }
                 if (s == DateTimeViewModel)
                 {
-                    SignalPropertyChanged(nameof(IsDirty), null);
-                    SignalPropertyChanged(nameof(HasInvalidSettings), null);
-                    SignalPropertyChanged(nameof(IsDateTimeSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsDateTimeSettingsInvalid), null);
+                    SignalPropertyChanged(nameof(IsDirty));
+                    SignalPropertyChanged(nameof(HasInvalidSettings));
+                    SignalPropertyChanged(nameof(IsDateTimeSettingsDirty));
+                    SignalPropertyChanged(nameof(IsDateTimeSettingsInvalid));
                 }
                 if (s == Sv2DecOtherSettingsViewModel)
                 {
-                    SignalPropertyChanged(nameof(IsDirty), null);
-                    SignalPropertyChanged(nameof(HasInvalidSettings), null);
-                    SignalPropertyChanged(nameof(IsOtherSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsOtherSettingsInvalid), null);
+                    SignalPropertyChanged(nameof(IsDirty));
+                    SignalPropertyChanged(nameof(HasInvalidSettings));
+                    SignalPropertyChanged(nameof(IsOtherSettingsDirty));
+                    SignalPropertyChanged(nameof(IsOtherSettingsInvalid));
                 }
                 if (s == Sv2DecEmergencyNotificationsViewModel)
                 {
-                    SignalPropertyChanged(nameof(IsDirty), null);
-                    SignalPropertyChanged(nameof(HasInvalidSettings), null);
-                    SignalPropertyChanged(nameof(IsENSSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsENSSettingsInvalid), null);
+                    SignalPropertyChanged(nameof(IsDirty));
+                    SignalPropertyChanged(nameof(HasInvalidSettings));
+                    SignalPropertyChanged(nameof(IsENSSettingsDirty));
+                    SignalPropertyChanged(nameof(IsENSSettingsInvalid));
                 }
             };
             Sv2DecNetworkSettingsViewModel.PropertyChanged += onSubViewModelPropertyChanged;
@@ -469,7 +469,7 @@ namespace AppCommon.ViewModels
         {
             foreach (var deviceTile in DeviceTiles)
             {
-                if (deviceTile.Accessibility == UnitAccessibility.Accessible)
+                if (deviceTile.Accessibility == Accessibility.Accessible)
                 {
                     var logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Log);
                     logsFileDownloadViewModel.Uuid = deviceTile.Uuid;
@@ -498,7 +498,7 @@ namespace AppCommon.ViewModels
         {
             foreach (var deviceTile in DeviceTiles)
             {
-                if (deviceTile.Accessibility == UnitAccessibility.Accessible)
+                if (deviceTile.Accessibility == Accessibility.Accessible)
                 {
                     var auditsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Audit);
                     auditsFileDownloadViewModel.Uuid = deviceTile.Uuid;
@@ -672,24 +672,24 @@ namespace AppCommon.ViewModels
                 // on the UI thread.
                 System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
                 {
-                    SignalPropertyChanged(nameof(IsDirty), null);
-                    SignalPropertyChanged(nameof(HasInvalidSettings), null);
-                    SignalPropertyChanged(nameof(IsNetworkSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsNetworkSettingsInvalid), null);
-                    SignalPropertyChanged(nameof(IsRs232SettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsRs232SettingsInvalid), null);
-                    SignalPropertyChanged(nameof(IsDateTimeSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsDateTimeSettingsInvalid), null);
-                    SignalPropertyChanged(nameof(IsOtherSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsOtherSettingsInvalid), null);
-                    SignalPropertyChanged(nameof(IsENSSettingsDirty), null);
-                    SignalPropertyChanged(nameof(IsENSSettingsInvalid), null);
+                    SignalPropertyChanged(nameof(IsDirty));
+                    SignalPropertyChanged(nameof(HasInvalidSettings));
+                    SignalPropertyChanged(nameof(IsNetworkSettingsDirty));
+                    SignalPropertyChanged(nameof(IsNetworkSettingsInvalid));
+                    SignalPropertyChanged(nameof(IsRs232SettingsDirty));
+                    SignalPropertyChanged(nameof(IsRs232SettingsInvalid));
+                    SignalPropertyChanged(nameof(IsDateTimeSettingsDirty));
+                    SignalPropertyChanged(nameof(IsDateTimeSettingsInvalid));
+                    SignalPropertyChanged(nameof(IsOtherSettingsDirty));
+                    SignalPropertyChanged(nameof(IsOtherSettingsInvalid));
+                    SignalPropertyChanged(nameof(IsENSSettingsDirty));
+                    SignalPropertyChanged(nameof(IsENSSettingsInvalid));
                 });
             });
 
             // Ok only means the tasks were started; the result for each unit comes from the tasks
             // in applyTaskDictionary.
-            return new Result(ResultValue.Ok);
+            return new Result(ResultValue.Success);
         }
         private async Task<TaskCompletionInfo> ApplyAsync(UnitSnapshot snapshot, Settings settings)
         {
@@ -714,7 +714,7 @@ namespace AppCommon.ViewModels
                     // for this unit, which means the cancel came from a new snapshot arriving
                     // during a network change. Any other OperationCancelled result falls through
                     // and reports the controller's own success flag and details.
-                    if (applyCancellationTokenSources.ContainsKey(snapshot.Uuid) && result.Item1.Value == ResultValue.OperationCancelled)
+                    if (applyCancellationTokenSources.ContainsKey(snapshot.Uuid) && result.Item1.Value == ResultValue.TaskOperationCancelled)
                     {
                         // this measure taken to differentiate cancellation from E910C which seg faults. 
                         completionInfo.IsSuccess = true;

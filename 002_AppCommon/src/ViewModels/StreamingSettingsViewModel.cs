@@ -214,7 +214,9 @@ namespace AppCommon.ViewModels
         /// Writes the view model's values into transmitter settings to send.
         /// </summary>
         /// <param name="settings">Settings to fill; nothing is done when null.</param>
-        public void SetSettingsWithViewModel(TxSettings settings)
+        /// <param name="updateMulticastAddresses">true to write the IPv4 multicast addresses too (one unit's own addresses).</param>
+        /// <param name="updateMulticastAddressesIPv6">true to write the IPv6 multicast addresses too, when the unit uses IPv6.</param>
+        public void SetSettingsWithViewModel(TxSettings settings, bool updateMulticastAddresses, bool updateMulticastAddressesIPv6)
         {
             if (settings == null)
             {
@@ -225,8 +227,11 @@ namespace AppCommon.ViewModels
             settings.IsStreamEncrypted = IsStreamEncrypted;
             settings.EncodingQuality = EncodingQuality;
             settings.NetworkCongestionControl = NetworkCongestionControl;
-            settings.MulticastAddresses = MulticastAddresses.Select(a => a.MulticastAddress).ToList();
-            if (IsIPv6Available)
+            if (updateMulticastAddresses)
+            {
+                settings.MulticastAddresses = MulticastAddresses.Select(a => a.MulticastAddress).ToList();
+            }
+            if (updateMulticastAddressesIPv6 && IsIPv6Available)
             {
                 settings.MulticastAddressesIPv6 = MulticastAddressesIPv6.Select(a => a.MulticastAddress).ToList();
             }

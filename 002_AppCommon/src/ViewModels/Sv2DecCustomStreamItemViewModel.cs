@@ -29,7 +29,7 @@ namespace AppCommon.ViewModels
 						address = null;
 						encoderAddress = Uri?.Host;
 						break;
-					case StreamingProtocol.Srt:
+					case StreamingProtocol.SRT:
 						routingScheme = QUALETRO.Types.RoutingScheme.Unicast;
 						encoderAddress = EncoderAddress;
 						// Caller and rendezvous modes carry no listening address, so the entry's

@@ -17,7 +17,7 @@ namespace AppCommon.ViewModels
     /// items count as equal when their Uri values are equal.
     /// </summary>
     public class Sv2DecLocalStreamItemViewModel : ObservableObject,
-                                                  ISv2DecStreamItemViewModel
+                                                  ISv2DecStreamItemViewModel, IEqualityComparer
 	{
 		private readonly string friendlyName;
 		private readonly string sourceFriendlyName;

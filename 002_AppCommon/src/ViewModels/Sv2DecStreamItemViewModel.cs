@@ -17,7 +17,7 @@ namespace AppCommon.ViewModels
 	/// values are equal.
 	/// </summary>
 	public class Sv2DecStreamItemViewModel : ObservableObject,
-	                                         ISv2DecStreamItemViewModel
+	                                         ISv2DecStreamItemViewModel, IEqualityComparer
 	{
 		private readonly string                        friendlyName;
 		private readonly string                        sourceFriendlyName;

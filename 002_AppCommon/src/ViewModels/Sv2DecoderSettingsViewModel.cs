@@ -1021,7 +1021,7 @@ namespace AppCommon.ViewModels
 
             if (latestSnapshot.UserPrivileges != null && !latestSnapshot.UserPrivileges.CanDoBasicEdit)
             {
-                return new Result(ResultValue.KeyLocked, latestSnapshot.Uuid);
+                return new Result(ResultValue.Insufficient_User_Privileges, latestSnapshot.Uuid);
             }
 
             var newSettings = currentContext.Settings.DeepCloneInferred();
@@ -1086,14 +1086,14 @@ namespace AppCommon.ViewModels
 
                 // When the address changes, a cancelled operation means the unit moved as
                 // requested, so it is reported as success, as is OperationCanceledException below.
-                if (setIpAddressInLocalHost && result.Value == ResultValue.CancelingOperation)
+                if (setIpAddressInLocalHost && result.Value == ResultValue.TaskOperationCancelled)
                 {
-                    result = new Result(ResultValue.OperationSucceeded);
+                    result = new Result(ResultValue.Success);
                 }
             }
             catch (OperationCanceledException)
             {
-                result = new Result(ResultValue.OperationSucceeded);
+                result = new Result(ResultValue.Success);
             }
             finally
             {

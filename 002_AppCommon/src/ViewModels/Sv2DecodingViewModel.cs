@@ -222,7 +222,7 @@ namespace AppCommon.ViewModels
                 foreach (VideoPanel videoPanel in videoLayout.Ins().OfType<VideoPanel>())
                 {
                     var panel = new PanelViewModel(this, layout) { VideoPanel = videoPanel };
-                    Decoder videoDecoder = videoPanel.Ins().OfType<Decoder>().FirstOrDefault();
+                    QUALETRO.Types.Decoder.Decoder videoDecoder = videoPanel.Ins().OfType<QUALETRO.Types.Decoder.Decoder>().FirstOrDefault();
                     if (videoDecoder != null)
                     {
                         panel.VideoDecoder = videoDecoder;
@@ -233,7 +233,7 @@ namespace AppCommon.ViewModels
                 }
 
                 OutputViewModel audioOutput = layout.Outputs.FirstOrDefault(o => o.AudioOut != null);
-                Decoder audioDecoder = audioOutput?.AudioOut.Ins().OfType<Decoder>().FirstOrDefault();
+                QUALETRO.Types.Decoder.Decoder audioDecoder = audioOutput?.AudioOut.Ins().OfType<QUALETRO.Types.Decoder.Decoder>().FirstOrDefault();
                 if (audioDecoder != null)
                 {
                     layout.AudioSourceViewModel.AudioDecoder = audioDecoder;

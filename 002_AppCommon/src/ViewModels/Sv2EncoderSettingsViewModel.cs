@@ -176,7 +176,7 @@ namespace AppCommon.ViewModels
 
         public IMainWindowControl MainWindowControl { get; set; }
 
-        private Context CurrentContext => latestSnapshot?.Context as Context;
+        private EncoderContext CurrentContext => latestSnapshot?.Context as EncoderContext;
 
         #endregion
 
@@ -227,7 +227,7 @@ namespace AppCommon.ViewModels
         public void Synchronize()
         {
             pendingNewSnapshot = null;
-            Context context = CurrentContext;
+            EncoderContext context = CurrentContext;
             if (context?.Settings == null)
             {
                 return;
@@ -243,7 +243,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void SelectConfiguration(ExportedConfiguration configuration)
         {
-            Context context = CurrentContext;
+            EncoderContext context = CurrentContext;
             if (context?.Settings == null || configuration?.SavedSettings?.Pipeline == null)
             {
                 return;
@@ -256,7 +256,7 @@ namespace AppCommon.ViewModels
         /// Shows <paramref name="editedPipeline"/> as the edited pipeline, compared with the
         /// unit's current one in <paramref name="context"/>.
         /// </summary>
-        private void LoadPipeline(Context context, Pipeline editedPipeline)
+        private void LoadPipeline(EncoderContext context, Pipeline editedPipeline)
         {
             Pipeline?.Deactivate();
 
@@ -378,10 +378,10 @@ namespace AppCommon.ViewModels
         /// </summary>
         public async Task<Result> ApplyAsync()
         {
-            Context context = CurrentContext;
+            EncoderContext context = CurrentContext;
             if (context?.Settings == null || Pipeline == null)
             {
-                return new Result(ResultValue.NotReady, nameof(ApplyAsync));
+                return new Result(ResultValue.INVALIDSTATE, nameof(ApplyAsync));
             }
 
             Settings settings = context.Settings.DeepClone() as Settings;
@@ -455,7 +455,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public ExportedConfiguration CreateConfigurationToExport(bool defaultConfiguration)
         {
-            Context context = CurrentContext;
+            EncoderContext context = CurrentContext;
             if (context == null)
             {
                 return null;
@@ -516,7 +516,7 @@ namespace AppCommon.ViewModels
             }
 
             Uri = snapshot.UnitUri;
-            Context newContext = snapshot.Context as Context;
+            EncoderContext newContext = snapshot.Context as EncoderContext;
             Settings latestSettings = CurrentContext?.Settings;
 
             if (newContext?.Settings != null && latestSettings != null && !newContext.Settings.Equals(latestSettings) && progressType == UnitSnapshotProgressType.Changed)

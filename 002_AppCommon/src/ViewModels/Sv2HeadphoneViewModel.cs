@@ -370,11 +370,11 @@ namespace AppCommon.ViewModels
             // Requests queued while the view is still being built are refused.
             if (this.internalUpdate)
             {
-                return new Result(ResultValue.Failure);
+                return new Result(ResultValue.Failed);
             }
 
             // Any request that is not a volume request returns this failure result unchanged.
-            Result result = new Result(ResultValue.Failure, "RequestHandler");
+            Result result = new Result(ResultValue.Failed, "RequestHandler");
 
             if (baseSettingsRequest is AnalogAudioOutputVolumeRequest)
             {

@@ -288,7 +288,7 @@ namespace AppCommon.ViewModels
                 if (recorderModule.Settings.Fmp4Requested != value)
                 {
                     recorderModule.Settings.Fmp4Requested = value;
-                    SignalPropertyChanged("Fmp4Requested", value);
+                    SignalPropertyChanged("Fmp4Requested");
                     UpdateAreSettingsDirty();
                 }
             }
@@ -592,11 +592,11 @@ namespace AppCommon.ViewModels
         /// avoids redundant notifications and re-validation when a child view model raises an event
         /// for an unchanged value.
         /// </summary>
-        private void DurationViewModel_TimeSpanChangedHandler(object sender, TimeSpanEventArgs e)
+        private void DurationViewModel_TimeSpanChangedHandler(object sender, AppAndDevice.EventArgs<TimeSpan> e)
         {
-            if (recorderModule.Settings.MaxFileDuration != e.TimeSpan)
+            if (recorderModule.Settings.MaxFileDuration != e.Value)
             {
-                recorderModule.Settings.MaxFileDuration = e.TimeSpan;
+                recorderModule.Settings.MaxFileDuration = e.Value;
                 SignalPropertyChanged("MaxFileDuration");
                 UpdateAreSettingsDirty();
                 RefreshHasInvalidAndWarningSettings();

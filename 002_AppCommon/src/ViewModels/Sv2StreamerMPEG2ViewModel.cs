@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using QUALETRO.Types;
+using SharedResources.Utilities.Public.Shared;
 using Utilities.Internal.Shared;
 
 namespace AppCommon.ViewModels

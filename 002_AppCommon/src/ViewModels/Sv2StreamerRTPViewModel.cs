@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using QUALETRO.Types;
+using SharedResources.Utilities.Public.Shared;
 using Utilities.Internal.Shared;
 
 namespace AppCommon.ViewModels

@@ -354,7 +354,7 @@ namespace AppCommon.ViewModels
             // A new live stream is only created after any existing one was deleted; when dataOut
             // has no id the delete step returns OK without contacting the service.
             Result result = await DeleteLiveStreamAsync(cancellationTokenSource);
-            if (result == false)
+            if ((bool)result == false)
             {
                 return result;
             }
@@ -511,11 +511,11 @@ namespace AppCommon.ViewModels
                     return result;
                 }
 
-                return new Result(ResultValue.OK, nameof(DeleteLiveStreamAsync));
+                return new Result(ResultValue.Success, nameof(DeleteLiveStreamAsync));
             }
             catch (Exception ex)
             {
-                return new Result(ResultValue.ERR_EXCEPTION, nameof(DeleteLiveStreamAsync), ex.ToString());
+                return new Result(ResultValue.Exception, nameof(DeleteLiveStreamAsync), ex.ToString());
             }
         }
 
@@ -580,7 +580,7 @@ namespace AppCommon.ViewModels
             }
             catch (Exception ex)
             {
-                return new Result(ResultValue.ERR_EXCEPTION, nameof(CreateLiveStreamAsync), ex.ToString());
+                return new Result(ResultValue.Exception, nameof(CreateLiveStreamAsync), ex.ToString());
             }
         }
 

@@ -299,7 +299,7 @@ namespace AppCommon.ViewModels
             await System.Threading.Tasks.Task.Delay(0);
 
             LatestSnapshot = UnitDistributionCenter.Instance.GetUnit(this.CommonDeviceProperties.Uuid);
-            UnitSnapshotUpdateHandler(LatestSnapshot, KVMClient.UnitSnapshotProgressType.Complete);
+            UnitSnapshotUpdateHandler(LatestSnapshot, KVMClient.UnitSnapshotProgressType.Completed);
             EdidManagementViewModel.ProcessPostApply();
             UpdateIsDirty();
         }
@@ -737,7 +737,7 @@ namespace AppCommon.ViewModels
             {
                 base.UnitSnapshotUpdateHandler(snapshot, progressType);
             }
-            else if (progressType == KVMClient.UnitSnapshotProgressType.Complete)
+            else if (progressType == KVMClient.UnitSnapshotProgressType.Completed)
             {
                 // Local edits are replaced without asking when there are none, when the new
                 // snapshot already matches them, or when this screen's own apply is running.

@@ -9,7 +9,7 @@ namespace AppCommon.ViewModels
     /// View model of one USB device of a receiver: a device connected now, or a device kept in
     /// the receiver's white list. The user allows it (puts it in the white list) or not.
     /// </summary>
-    public class USBDeviceViewModel : ObservableObject
+    public class UsbDeviceViewModel : ObservableObject
     {
         #region fields
 

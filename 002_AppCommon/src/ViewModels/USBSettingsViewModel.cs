@@ -11,7 +11,7 @@ namespace AppCommon.ViewModels
     /// <summary>
     /// View model for USB settings.
     /// </summary>
-    public class USBSettingsViewModel : ObservableObject
+    public class UsbSettingsViewModel : ObservableObject
     {
         private static readonly Logger Log = LogManager.GetCurrentClassLogger();
 
@@ -87,7 +87,7 @@ namespace AppCommon.ViewModels
                             // allowed HID device and must pick each one again. Before the first
                             // Synchronize the flags change alone, so the initial values from the
                             // snapshot leave the device selections untouched.
-                            foreach (USBDeviceViewModel device in this.UsbHIDDevices)
+                            foreach (UsbDeviceViewModel device in this.UsbHIDDevices)
                             {
                                 device.IsAllowed = false;
                             }
@@ -123,7 +123,7 @@ namespace AppCommon.ViewModels
                             // Same rule as for HID devices: leaving "allow all non-HID" resets
                             // every non-HID device to not allowed, but only after the first
                             // Synchronize.
-                            foreach (USBDeviceViewModel device in this.UsbNonHIDDevices)
+                            foreach (UsbDeviceViewModel device in this.UsbNonHIDDevices)
                             {
                                 device.IsAllowed = false;
                             }
@@ -158,12 +158,12 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Gets a collection of HID devices to show.
         /// </summary>
-        public ObservableCollection<USBDeviceViewModel> UsbHIDDevices { get; } = new ObservableCollection<USBDeviceViewModel>();
+        public ObservableCollection<UsbDeviceViewModel> UsbHIDDevices { get; } = new ObservableCollection<UsbDeviceViewModel>();
 
         /// <summary>
         /// Gets a collection of non-HID devices to show.
         /// </summary>
-        public ObservableCollection<USBDeviceViewModel> UsbNonHIDDevices { get; } = new ObservableCollection<USBDeviceViewModel>();
+        public ObservableCollection<UsbDeviceViewModel> UsbNonHIDDevices { get; } = new ObservableCollection<UsbDeviceViewModel>();
 
         /// <summary>
         /// Gets count of authorized HID devices.
@@ -227,7 +227,7 @@ namespace AppCommon.ViewModels
             RxInformation rxInformation = initialSnapshot?.Context?.RxInformation;
             RxSettings rxSettings = initialSnapshot?.Context?.RxSettings;
 
-            ObservableCollection<USBDeviceViewModel> tempUsbDevicesWhiteList = new ObservableCollection<USBDeviceViewModel>();
+            ObservableCollection<UsbDeviceViewModel> tempUsbDevicesWhiteList = new ObservableCollection<UsbDeviceViewModel>();
 
             if (rxInformation != null && rxSettings != null)
             {
@@ -237,7 +237,7 @@ namespace AppCommon.ViewModels
                     // A white-listed device counts as present only if the receiver reports it as
                     // connected right now. Absent entries are still shown so they can be managed.
                     bool isPresent = rxInformation.USBDevices.Contains(deviceBase);
-                    USBDeviceViewModel deviceViewModel = new USBDeviceViewModel();
+                    UsbDeviceViewModel deviceViewModel = new UsbDeviceViewModel();
                     deviceViewModel.Activate(deviceBase as USBDeviceInfo, initialSnapshot, isPresent);
                     tempUsbDevicesWhiteList.Add(deviceViewModel);
                 }
@@ -250,7 +250,7 @@ namespace AppCommon.ViewModels
                     if (!rxSettings.UsbDevicesWhiteList.Contains(
                         (USBDeviceInfoBase)deviceConnected))
                     {
-                        USBDeviceViewModel deviceViewModel = new USBDeviceViewModel();
+                        UsbDeviceViewModel deviceViewModel = new UsbDeviceViewModel();
                         deviceViewModel.Activate(deviceConnected, initialSnapshot, true);
                         tempUsbDevicesWhiteList.Add(deviceViewModel);
                     }
@@ -259,7 +259,7 @@ namespace AppCommon.ViewModels
 
             // update UsbHIDDevices and UsbNonHIDDevices
             // add present devices from white list first
-            List<USBDeviceViewModel> presentDevices = tempUsbDevicesWhiteList.Where((USBDeviceViewModel c) => c.IsPresent).ToList();
+            List<UsbDeviceViewModel> presentDevices = tempUsbDevicesWhiteList.Where((UsbDeviceViewModel c) => c.IsPresent).ToList();
             foreach (var device in presentDevices)
             {
                 this.AddDevice(device);
@@ -267,7 +267,7 @@ namespace AppCommon.ViewModels
 
             // add currently absent devices (from white list)
             // to be added at the end
-            List<USBDeviceViewModel> notPresentDevices = tempUsbDevicesWhiteList.Where((USBDeviceViewModel c) => !c.IsPresent).ToList();
+            List<UsbDeviceViewModel> notPresentDevices = tempUsbDevicesWhiteList.Where((UsbDeviceViewModel c) => !c.IsPresent).ToList();
             foreach (var device in notPresentDevices)
             {
                 this.AddDevice(device);
@@ -276,7 +276,7 @@ namespace AppCommon.ViewModels
             // This is a static event, shared by all device view models. Deactivate must take the
             // handler off again, or this instance stays reachable and keeps reacting to changes in
             // other screens' devices.
-            USBDeviceViewModel.DirtyStateChanged += this.UsbDeviceViewModel_DirtyStateChanged;
+            UsbDeviceViewModel.DirtyStateChanged += this.UsbDeviceViewModel_DirtyStateChanged;
             // On a first activation this returns at once, because synchronizationDone is still
             // false.
             this.UpdateUnitSnapshot(initialSnapshot);
@@ -290,12 +290,12 @@ namespace AppCommon.ViewModels
         {
             lock (this.usbDeviceCollectionLock)
             {
-                foreach (USBDeviceViewModel device in this.UsbHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbHIDDevices)
                 {
                     device.Deactivate();
                 }
 
-                foreach (USBDeviceViewModel device in this.UsbNonHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbNonHIDDevices)
                 {
                     device.Deactivate();
                 }
@@ -306,7 +306,7 @@ namespace AppCommon.ViewModels
 
             this.latestSnapshot = null;
 
-            USBDeviceViewModel.DirtyStateChanged -= this.UsbDeviceViewModel_DirtyStateChanged;
+            UsbDeviceViewModel.DirtyStateChanged -= this.UsbDeviceViewModel_DirtyStateChanged;
         }
 
         /// <summary>
@@ -332,13 +332,13 @@ namespace AppCommon.ViewModels
             lock (this.usbDeviceCollectionLock)
             {
                 // update HID devices
-                foreach (USBDeviceViewModel device in this.UsbHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbHIDDevices)
                 {
                     device.Synchronize(snapshot);
                 }
 
                 // update non-HID devices
-                foreach (USBDeviceViewModel device in this.UsbNonHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbNonHIDDevices)
                 {
                     device.Synchronize(snapshot);
                 }
@@ -436,12 +436,12 @@ namespace AppCommon.ViewModels
         {
             lock (this.usbDeviceCollectionLock)
             {
-                foreach (USBDeviceViewModel device in this.UsbHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbHIDDevices)
                 {
                     device.ClearSelection();
                 }
 
-                foreach (USBDeviceViewModel device in this.UsbNonHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbNonHIDDevices)
                 {
                     device.ClearSelection();
                 }
@@ -487,7 +487,7 @@ namespace AppCommon.ViewModels
                     // get selected HID devices which must first be selected manually to be added
                     lock (this.usbDeviceCollectionLock)
                     {
-                        foreach (USBDeviceViewModel deviceViewModel in this.UsbHIDDevices)
+                        foreach (UsbDeviceViewModel deviceViewModel in this.UsbHIDDevices)
                         {
                             if (deviceViewModel.IsAllowed)
                             {
@@ -506,7 +506,7 @@ namespace AppCommon.ViewModels
                     // get selected non-HID devices which must first be selected manually to be added
                     lock (this.usbDeviceCollectionLock)
                     {
-                        foreach (USBDeviceViewModel deviceViewModel in this.UsbNonHIDDevices)
+                        foreach (UsbDeviceViewModel deviceViewModel in this.UsbNonHIDDevices)
                         {
                             if (deviceViewModel.IsAllowed)
                             {
@@ -560,13 +560,13 @@ namespace AppCommon.ViewModels
             lock (this.usbDeviceCollectionLock)
             {
                 // update HID devices
-                foreach (USBDeviceViewModel device in this.UsbHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbHIDDevices)
                 {
                     device.Reset();
                 }
 
                 // update non-HID devices
-                foreach (USBDeviceViewModel device in this.UsbNonHIDDevices)
+                foreach (UsbDeviceViewModel device in this.UsbNonHIDDevices)
                 {
                     device.Reset();
                 }
@@ -629,17 +629,17 @@ namespace AppCommon.ViewModels
                     // flag tested here.
                     if (!alreadyExists)
                     {
-                        USBDeviceViewModel deviceViewModel = new USBDeviceViewModel();
+                        UsbDeviceViewModel deviceViewModel = new UsbDeviceViewModel();
                         deviceViewModel.Activate(device, this.latestSnapshot, true);
                         this.AddDevice(deviceViewModel);
                     }
                 }
 
-                List<USBDeviceViewModel> devicesToBeRemoved = new List<USBDeviceViewModel>();
+                List<UsbDeviceViewModel> devicesToBeRemoved = new List<UsbDeviceViewModel>();
                 lock (this.usbDeviceCollectionLock)
                 {
                     // clean devices from UsbHIDDevices and UsbNonHIDDevices
-                    foreach (USBDeviceViewModel device in this.UsbHIDDevices)
+                    foreach (UsbDeviceViewModel device in this.UsbHIDDevices)
                     {
                         // update device
                         device.UpdateUnitSnapshot(snapshot);
@@ -663,7 +663,7 @@ namespace AppCommon.ViewModels
                     }
 
                     // remove ex-connected non-dirty devices
-                    foreach (USBDeviceViewModel device in devicesToBeRemoved)
+                    foreach (UsbDeviceViewModel device in devicesToBeRemoved)
                     {
                         this.UsbHIDDevices.Remove(device);
                     }
@@ -673,7 +673,7 @@ namespace AppCommon.ViewModels
                     devicesToBeRemoved.Clear();
 
                     // clean devices from UsbHIDDevices and UsbNonHIDDevices
-                    foreach (USBDeviceViewModel device in this.UsbNonHIDDevices)
+                    foreach (UsbDeviceViewModel device in this.UsbNonHIDDevices)
                     {
                         // update device
                         device.UpdateUnitSnapshot(snapshot);
@@ -695,7 +695,7 @@ namespace AppCommon.ViewModels
                     }
 
                     // remove ex-connected non-dirty devices
-                    foreach (USBDeviceViewModel device in devicesToBeRemoved)
+                    foreach (UsbDeviceViewModel device in devicesToBeRemoved)
                     {
                         this.UsbNonHIDDevices.Remove(device);
                     }
@@ -726,13 +726,13 @@ namespace AppCommon.ViewModels
             {
                 // The GeneratedID is searched in both groups, so a device is removed whichever
                 // group holds it. Nothing happens when no row matches.
-                USBDeviceViewModel hidCounterpart = this.UsbHIDDevices.FirstOrDefault(c => c.GeneratedID == uuid);
+                UsbDeviceViewModel hidCounterpart = this.UsbHIDDevices.FirstOrDefault(c => c.GeneratedID == uuid);
                 if (hidCounterpart != null)
                 {
                     this.UsbHIDDevices.Remove(hidCounterpart);
                 }
 
-                USBDeviceViewModel nonHidCounterpart = this.UsbNonHIDDevices.FirstOrDefault(c => c.GeneratedID == uuid);
+                UsbDeviceViewModel nonHidCounterpart = this.UsbNonHIDDevices.FirstOrDefault(c => c.GeneratedID == uuid);
                 if (nonHidCounterpart != null)
                 {
                     this.UsbNonHIDDevices.Remove(nonHidCounterpart);
@@ -746,7 +746,7 @@ namespace AppCommon.ViewModels
         /// Adds device
         /// </summary>
         /// <param name="deviceViewModel">Device view model.</param>
-        private void AddDevice(USBDeviceViewModel deviceViewModel)
+        private void AddDevice(UsbDeviceViewModel deviceViewModel)
         {
             lock (this.usbDeviceCollectionLock)
             {

@@ -26,8 +26,6 @@ namespace AppCommon.ViewModels
             Forbidden,
             /// <summary>Both units name each other.</summary>
             Allowed,
-            /// <summary>Same as <see cref="Allowed"/>.</summary>
-            Permitted = Allowed,
         }
 
         private string rxUuid;

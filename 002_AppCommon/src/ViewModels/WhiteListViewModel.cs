@@ -691,7 +691,7 @@ namespace AppCommon.ViewModels
             bool atLeastOneConnectionSet = false;
             foreach (KeyValuePair<WhiteListItemKey, WhiteListItemViewModel> entry in whiteListViewModels)
             {
-                atLeastOneConnectionSet = (entry.Value.InitialAccess == WhiteListItemViewModel.AccessType.Permitted);
+                atLeastOneConnectionSet = (entry.Value.InitialAccess == WhiteListItemViewModel.AccessType.Allowed);
 
                 if (atLeastOneConnectionSet)
                 {
@@ -736,7 +736,7 @@ namespace AppCommon.ViewModels
                     {
                         rxIsDirty |= viewModel.IsDirty;
 
-                        if (viewModel.Access == WhiteListItemViewModel.AccessType.Permitted)
+                        if (viewModel.Access == WhiteListItemViewModel.AccessType.Allowed)
                         {
                             endpointsAllowedByRx.Add(tx.Uuid);
                         }
@@ -761,7 +761,7 @@ namespace AppCommon.ViewModels
                         // monitor setup is valid. Pairs that are denied or invalid contribute
                         // nothing, so their connection settings are removed on apply.
                         if (viewModel.MonitorManagementViewModel.IsValid &&
-                            viewModel.Access == WhiteListItemViewModel.AccessType.Permitted)
+                            viewModel.Access == WhiteListItemViewModel.AccessType.Allowed)
                         {
                             (string, HashSet<int>) monitorsSetting = (string.Empty, new HashSet<int>());
                             viewModel.MonitorManagementViewModel.SetSettingsWithViewModel(ref monitorsSetting);
@@ -798,7 +798,7 @@ namespace AppCommon.ViewModels
                     {
                         txIsDirty |= viewModel.IsDirty;
 
-                        if (viewModel.Access == WhiteListItemViewModel.AccessType.Permitted)
+                        if (viewModel.Access == WhiteListItemViewModel.AccessType.Allowed)
                         {
                             endpointsAllowedByTx.Add(rx.Uuid);
                         }

@@ -14,5 +14,10 @@ namespace KVMClient
         /// Gets or sets the password.
         /// </summary>
         public string Password { get; set; }
+
+        /// <summary>
+        /// Gets new credentials with an empty user name and password, meaning none are needed.
+        /// </summary>
+        public static Credentials Empty => new Credentials { UserName = string.Empty, Password = string.Empty };
     }
 }

@@ -27,7 +27,43 @@ namespace KVMClient
         /// <summary>
         /// Gets the address as an integer in network order.
         /// </summary>
-        public int IntegerValue { get; }
+        public int IntegerValue { get; private set; }
+
+        /// <summary>
+        /// Gets or sets the first byte: 10 in "10.1.2.3".
+        /// </summary>
+        public byte OctetA
+        {
+            get => GetOctet(24);
+            set => SetOctet(24, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the second byte: 1 in "10.1.2.3".
+        /// </summary>
+        public byte OctetB
+        {
+            get => GetOctet(16);
+            set => SetOctet(16, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the third byte: 2 in "10.1.2.3".
+        /// </summary>
+        public byte OctetC
+        {
+            get => GetOctet(8);
+            set => SetOctet(8, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the last byte: 3 in "10.1.2.3".
+        /// </summary>
+        public byte OctetD
+        {
+            get => GetOctet(0);
+            set => SetOctet(0, value);
+        }
 
         #endregion Public Properties
 
@@ -201,5 +237,20 @@ namespace KVMClient
         }
 
         #endregion Public Methods
+
+        #region Private Methods
+
+        private byte GetOctet(int shift)
+        {
+            return (byte)((unchecked((uint)IntegerValue) >> shift) & 0xFF);
+        }
+
+        private void SetOctet(int shift, byte value)
+        {
+            uint current = unchecked((uint)IntegerValue) & ~(0xFFu << shift);
+            IntegerValue = unchecked((int)(current | ((uint)value << shift)));
+        }
+
+        #endregion Private Methods
     }
 }

@@ -84,7 +84,7 @@ namespace KVMClient
         /// decoder is not monitored or the call failed).
         /// </summary>
         /// <exception cref="OperationCanceledException">When <paramref name="cancelToken"/> is cancelled.</exception>
-        public Task<Tuple<Result, UnitSnapshot>> SetSettingsAsync(string uuid, UnitUri uri, IDictionary<string, ulong> markMap, QUALETRO.Types.Settings settings, CancellationToken cancelToken = default(CancellationToken), IEnumerable<QUALETRO.Types.NetworkCredentialsInfo> streamCredentials = null)
+        public Task<Tuple<Result, UnitSnapshot>> SetSettingsAsync(string uuid, UnitUri uri, IDictionary<string, ulong> markMap, QUALETRO.Types.Settings settings, CancellationToken cancelToken = default(CancellationToken), IDictionary<string, Credentials> streamCredentials = null)
         {
             var invalid = ValidateRequest(uuid, uri);
             if (invalid == null && settings == null)
@@ -123,14 +123,14 @@ namespace KVMClient
 
         #region Private Methods
 
-        private async Task<Tuple<Result, UnitSnapshot>> SetSettingsNoValidationAsync(string uuid, UnitUri uri, IDictionary<string, ulong> markMap, QUALETRO.Types.Settings settings, IEnumerable<QUALETRO.Types.NetworkCredentialsInfo> streamCredentials, CancellationToken cancelToken)
+        private async Task<Tuple<Result, UnitSnapshot>> SetSettingsNoValidationAsync(string uuid, UnitUri uri, IDictionary<string, ulong> markMap, QUALETRO.Types.Settings settings, IDictionary<string, Credentials> streamCredentials, CancellationToken cancelToken)
         {
             Credentials authenticationData = Credentials;
             var request = new UpdateDecoderSettingsRequest
             {
                 Settings = settings,
                 MarkMap = markMap == null ? null : new Dictionary<string, ulong>(markMap),
-                StreamCredentials = streamCredentials?.ToList()
+                StreamCredentials = streamCredentials == null ? null : new Dictionary<string, Credentials>(streamCredentials)
             };
             UpdateDecoderSettingsResponse response;
 

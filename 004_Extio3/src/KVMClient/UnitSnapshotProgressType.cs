@@ -39,6 +39,12 @@ namespace KVMClient
         Completed,
 
         /// <summary>An operation on the Unit has failed.</summary>
-        Failed
+        Failed,
+
+        /// <summary>The Unit no longer answers; the snapshot is its last known state.</summary>
+        Lost,
+
+        /// <summary>The snapshot results from settings this client has just applied.</summary>
+        Apply
     }
 }

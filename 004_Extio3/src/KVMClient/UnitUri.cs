@@ -21,6 +21,9 @@ namespace KVMClient
         [DataMember(Order = 0)]
         private List<Uri> uris;
 
+        [DataMember(Order = 1)]
+        private UriHostNameType preferredHostNameType;
+
         #endregion Private Fields
 
         #region Public Constructors
@@ -54,9 +57,20 @@ namespace KVMClient
         #region Public Properties
 
         /// <summary>
-        /// Gets the primary URI of the Unit.
+        /// Gets the primary URI of the Unit: the first URI whose host is of
+        /// <see cref="PreferredHostNameType"/> when there is one, else the first URI.
         /// </summary>
-        public Uri Primary => Current.FirstOrDefault();
+        public Uri Primary => (PreferredHostNameType == UriHostNameType.Unknown ? null : FirstOfHostType(PreferredHostNameType)) ?? Current.FirstOrDefault();
+
+        /// <summary>
+        /// Gets or sets the kind of host (IPv4, IPv6, DNS) to talk to the Unit through when it
+        /// has several; <see cref="UriHostNameType.Unknown"/> for no preference.
+        /// </summary>
+        public UriHostNameType PreferredHostNameType
+        {
+            get => preferredHostNameType;
+            set => preferredHostNameType = value;
+        }
 
         /// <summary>
         /// Gets every URI of the Unit, the primary one first.
@@ -123,6 +137,14 @@ namespace KVMClient
             {
                 uris = new List<Uri>(current) { uri };
             }
+        }
+
+        /// <summary>
+        /// Gets a copy of this set that prefers hosts of <paramref name="hostNameType"/>.
+        /// </summary>
+        public UnitUri WithPreferredHostNameType(UriHostNameType hostNameType)
+        {
+            return new UnitUri(Current.FirstOrDefault()) { uris = new List<Uri>(Current), preferredHostNameType = hostNameType };
         }
 
         /// <summary>

@@ -750,7 +750,8 @@ namespace KVMClient
 
         /// <summary>
         /// Reads a Unit's context with the request of its kind: an SV2 decoder's as the decoder
-        /// context, a Maevex unit's as the Maevex context, any other as the common context.
+        /// context, a Maevex unit's as the Maevex context, an SV2 encoder's as the encoder context,
+        /// any other as the common context.
         /// </summary>
         private async Task<Context> ReadContextAsync(RestWebServiceClientServiceJson client, string urn, CancellationToken cancellationToken)
         {
@@ -762,6 +763,11 @@ namespace KVMClient
             if (UnitURN.IsMaevex(urn))
             {
                 return (await client.SendRequestAsync("GET", new RetrieveMaevexContext(), cancellationToken, RequestTimeout).ConfigureAwait(false))?.Context;
+            }
+
+            if (string.Equals(urn, UnitURN.Sv2Encoder, StringComparison.OrdinalIgnoreCase))
+            {
+                return (await client.SendRequestAsync("GET", new RetrieveEncoderContext(), cancellationToken, RequestTimeout).ConfigureAwait(false))?.Context;
             }
 
             return (await client.SendRequestAsync("GET", new RetrieveContext(), cancellationToken, RequestTimeout).ConfigureAwait(false))?.Context;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using QUALETRO.Types;
+using Result = Extio3.Types.Result;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System.Text;

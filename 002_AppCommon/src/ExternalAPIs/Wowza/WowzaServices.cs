@@ -7,6 +7,8 @@ using System.Threading.Tasks;
 using AppAndDevice;
 using Newtonsoft.Json;
 using QUALETRO.Types;
+using Result = Extio3.Types.Result;
+using ResultValue = Extio3.Types.ResultValue;
 
 namespace AppCommon.ExternalAPIs.Wowza
 {
@@ -99,13 +101,13 @@ namespace AppCommon.ExternalAPIs.Wowza
                     response.live_stream.source_connection_information = new Source_connection_information();
                 }
 
-                response.result = new Result(ResultValue.OK, nameof(CreateLiveStreamAsync));
+                response.result = new Result(ResultValue.Success, nameof(CreateLiveStreamAsync));
                 return response;
             }
             catch (JsonException ex)
             {
                 Log.Warn(ex, "The Wowza server answered the creation of a live stream with unreadable data.");
-                return new WowzaCreateLiveStreamResponse { result = new Result(ResultValue.ERR_EXCEPTION, nameof(CreateLiveStreamAsync), ex.Message) };
+                return new WowzaCreateLiveStreamResponse { result = new Result(ResultValue.Exception, nameof(CreateLiveStreamAsync), ex.Message) };
             }
         }
 
@@ -117,7 +119,7 @@ namespace AppCommon.ExternalAPIs.Wowza
         {
             if (string.IsNullOrWhiteSpace(liveStreamId))
             {
-                return new Result(ResultValue.OK, nameof(DeleteLiveStreamAsync));
+                return new Result(ResultValue.Success, nameof(DeleteLiveStreamAsync));
             }
 
             var url = liveStreamsUrl + "/" + Uri.EscapeDataString(liveStreamId.Trim());
@@ -171,12 +173,12 @@ namespace AppCommon.ExternalAPIs.Wowza
                     using (var reader = new StreamReader(response.GetResponseStream() ?? Stream.Null, Encoding.UTF8))
                     {
                         var text = await reader.ReadToEndAsync().ConfigureAwait(false);
-                        return Tuple.Create(new Result(ResultValue.OK, method + " " + url), text);
+                        return Tuple.Create(new Result(ResultValue.Success, method + " " + url), text);
                     }
                 }
                 catch (WebException ex) when (cancelToken.IsCancellationRequested)
                 {
-                    return Tuple.Create(new Result(ResultValue.ERR_EXCEPTION, method + " " + url, "Cancelled: " + ex.Message), (string)null);
+                    return Tuple.Create(new Result(ResultValue.Exception, method + " " + url, "Cancelled: " + ex.Message), (string)null);
                 }
                 catch (WebException ex)
                 {
@@ -191,7 +193,7 @@ namespace AppCommon.ExternalAPIs.Wowza
                     }
 
                     Log.Warn($"Wowza request {method} {url} failed: {detail}");
-                    var value = ex.Status == WebExceptionStatus.ProxyNameResolutionFailure ? ResultValue.ERR_PROXY : ResultValue.ERR_EXCEPTION;
+                    var value = ex.Status == WebExceptionStatus.ProxyNameResolutionFailure ? ResultValue.ERR_PROXY : ResultValue.Exception;
                     return Tuple.Create(new Result(value, method + " " + url, detail), (string)null);
                 }
             }

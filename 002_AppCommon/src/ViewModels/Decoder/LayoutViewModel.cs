@@ -678,7 +678,7 @@ namespace AppCommon.ViewModels.Decoder
 		{
 			// Preset panel layouts come before BlendedDisplay1And2 in the enum. Values from there
 			// on are custom or user-defined layouts and go through ModifyCustomVideoPanels.
-			if (newLayoutConfig >= LayoutPanelType.BlendedDisplay1And2)
+			if (newLayoutConfig >= LayoutPanelType.Layout_Custom)
 			{
 				throw new Exception("ModifiyVideoPanels can't be used with Custom or User Defined Layouts!");
 			}
@@ -1105,7 +1105,7 @@ namespace AppCommon.ViewModels.Decoder
 						MonitorLayoutType.Layout2x2 :
 					(!equalLeft || topLeftMonitor == bottomRightMonitor) ?
 						MonitorLayoutType.Horizontal :
-						MonitorLayoutType.Layout1x2;
+						MonitorLayoutType.Vertical;
 
 				bool forceValid = false;
 				// A layout that was 2x2 but now looks like fewer monitors, for example while one
@@ -1347,7 +1347,7 @@ namespace AppCommon.ViewModels.Decoder
 						output.VideoOut.Settings.ForcedVideoOutMode = new VideoOutMode
 						{
 							// Setting video format is the mandatory minimum to perform this operation
-							PixelFormat = default(PixelFormat),
+							PixelFormat = default,
 						};
 					}
 

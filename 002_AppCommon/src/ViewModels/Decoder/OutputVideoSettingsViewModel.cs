@@ -109,9 +109,9 @@ namespace AppCommon.ViewModels.Decoder
             ForcedVideoOutMode = layout.ForcedVideoOutMode;
             IsForcePixelFormatChecked = layout.PixelFormatModeOperation != PixelFormatModeOperation.PixelFormatModeOperationDefault;
 
-            OutputViewModel output = layout.HDMIOutputs.FirstOrDefault();
+            LocalVideoOutSettings output = layout.HDMIOutputs.FirstOrDefault()?.VideoOut?.Settings;
             IsFixedLatencyEnabled = output?.LatencyMode == LatencyMode.Fixed;
-            FixedLatency = (uint)(output?.LatencyInMS ?? 0);
+            FixedLatency = output?.FixedLatency ?? 0;
         }
 
         /// <summary>
@@ -136,12 +136,12 @@ namespace AppCommon.ViewModels.Decoder
                 ? PixelFormatModeOperation.PixelFormatModeOperationForced
                 : PixelFormatModeOperation.PixelFormatModeOperationDefault;
 
-            foreach (OutputViewModel output in layout.HDMIOutputs)
+            foreach (LocalVideoOutSettings output in layout.HDMIOutputs.Select(o => o.VideoOut?.Settings).Where(s => s != null))
             {
                 output.LatencyMode = IsFixedLatencyEnabled ? LatencyMode.Fixed : LatencyMode.Normal;
                 if (IsFixedLatencyEnabled)
                 {
-                    output.LatencyInMS = FixedLatency;
+                    output.FixedLatency = FixedLatency;
                 }
             }
 

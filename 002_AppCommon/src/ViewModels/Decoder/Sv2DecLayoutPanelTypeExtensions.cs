@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Autofac;
 using AppCommon.ViewModels.Utils;
+using AppCommon.ViewModels.Source;
 using QUALETRO.Types;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Extensions;
@@ -187,7 +188,7 @@ namespace AppCommon.ViewModels.Decoder
                 select kvp.Key).FirstOrDefault();
 
             //couldn't find a predefined panellayout type, assume it's custom
-            if (ret == LayoutPanelType.Layout_Unknown && rectangles.Count() > 0)
+            if (ret == LayoutPanelType.Layout_None && rectangles.Count() > 0)
             {
                 // Any non-empty set that matches no system layout starts as Layout_Custom. An
                 // empty set stays Layout_Unknown, and the user-defined layouts are not searched

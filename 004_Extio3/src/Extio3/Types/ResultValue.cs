@@ -92,5 +92,10 @@ namespace Extio3.Types
         Unexpected_Exception = 95,
         UnexpectedProgramFlow = 96,
         UnknownResultError = 97,
+
+        /// <summary>
+        /// The request must go through a web proxy and no proxy address is set.
+        /// </summary>
+        ERR_PROXY = 98,
     }
 }

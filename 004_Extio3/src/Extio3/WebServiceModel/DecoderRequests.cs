@@ -58,7 +58,7 @@ namespace Extio3.WebServiceModel
         /// </summary>
         [ApiMember(Name = nameof(StreamCredentials), Description = "Credentials of the sources that require them.", IsRequired = false)]
         [DataMember]
-        public List<QUALETRO.Types.NetworkCredentialsInfo> StreamCredentials { get; set; }
+        public Dictionary<string, KVMClient.Credentials> StreamCredentials { get; set; }
     }
 
     [Api("Response to the UpdateDecoderSettingsRequest.")]

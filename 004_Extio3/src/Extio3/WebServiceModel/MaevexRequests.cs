@@ -90,3 +90,59 @@ namespace Extio3.WebServiceModel
         public ResponseStatus ResponseStatus { get; set; }
     }
 }
+
+namespace Extio3.WebServiceModel
+{
+    /// <summary>
+    /// Sets the clock of a Maevex encoder or decoder.
+    /// </summary>
+    [DataContract]
+    [Serializable]
+    [Route("/api/maevex/time", "PUT", Summary = "Sets the date and time of the Maevex unit.")]
+    public class UpdateMaevexTimeRequest : IReturn<MaevexResultResponse>
+    {
+        [ApiMember(Name = nameof(Time), Description = "The new date and time.", IsRequired = true)]
+        [DataMember]
+        public SystemTime Time { get; set; }
+    }
+
+    /// <summary>
+    /// Uploads one part of the fail-safe media file of a Maevex decoder; the parts follow each
+    /// other from offset 0, and the file is taken once the part that ends at TotalSize arrived.
+    /// </summary>
+    [DataContract]
+    [Serializable]
+    [Route("/api/maevex/failsafe", "POST", Summary = "Uploads a part of the fail-safe media file of the Maevex decoder.")]
+    public class UploadMaevexFailsafeFilePartRequest : IReturn<MaevexResultResponse>
+    {
+        [ApiMember(Name = nameof(FileName), Description = "Name of the media file.", IsRequired = true)]
+        [DataMember]
+        public string FileName { get; set; }
+
+        [ApiMember(Name = nameof(Offset), Description = "Position of this part in the file.", IsRequired = true)]
+        [DataMember]
+        public long Offset { get; set; }
+
+        [ApiMember(Name = nameof(TotalSize), Description = "Size of the whole file.", IsRequired = true)]
+        [DataMember]
+        public long TotalSize { get; set; }
+
+        [ApiMember(Name = nameof(Data), Description = "The bytes of this part.", IsRequired = true)]
+        [DataMember]
+        public byte[] Data { get; set; }
+    }
+
+    [Api("Response to the Maevex requests that return a single result.")]
+    [DataContract]
+    [Serializable]
+    public class MaevexResultResponse
+    {
+        [ApiMember(Name = nameof(Result), Description = "Result of the operation.", IsRequired = true)]
+        [DataMember]
+        public Result Result { get; set; }
+
+        [ApiMember(Name = nameof(ResponseStatus), Description = "Status of the response.", IsRequired = true)]
+        [DataMember]
+        public ResponseStatus ResponseStatus { get; set; }
+    }
+}

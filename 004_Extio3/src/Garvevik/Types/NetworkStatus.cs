@@ -9,5 +9,22 @@ namespace Garvevik.Types
     [DataContract, Serializable]
     public class NetworkStatus
     {
+        /// <summary>
+        /// Whether the link is up.
+        /// </summary>
+        [DataMember]
+        public bool LinkStatus { get; set; }
+
+        /// <summary>
+        /// Link speed in Mbps.
+        /// </summary>
+        [DataMember]
+        public int Speed { get; set; }
+
+        /// <summary>
+        /// Duplex of the link.
+        /// </summary>
+        [DataMember]
+        public NetworkDuplex Duplex { get; set; }
     }
 }

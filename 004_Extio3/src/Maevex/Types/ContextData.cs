@@ -23,6 +23,6 @@ namespace Maevex.Types
         /// Settings of the unit: an <see cref="EncoderSettingsData"/> or a <see cref="DecoderSettingsData"/>.
         /// </summary>
         [DataMember]
-        public IDeepCloneable Settings { get; set; }
+        public SettingsData Settings { get; set; }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.Serialization;
+using KVMClient;
 
 namespace Maevex.Types
 {
@@ -9,5 +10,10 @@ namespace Maevex.Types
     [DataContract, Serializable]
     public class DeviceSettingsExtraData
     {
+        /// <summary>
+        /// Credentials of the network share an encoder records to.
+        /// </summary>
+        [DataMember]
+        public Credentials NetworkShareCredentials { get; set; }
     }
 }

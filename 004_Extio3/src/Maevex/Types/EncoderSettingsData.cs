@@ -7,14 +7,30 @@ namespace Maevex.Types
     /// Settings of an encoder unit.
     /// </summary>
     [DataContract, Serializable]
-    public class EncoderSettingsData : Extio3.Types.IDeepCloneable
+    public class EncoderSettingsData : SettingsData
     {
         /// <summary>
-        /// Returns a deep copy of these settings.
+        /// Whether the encoder runs (Start) or not (Stop).
         /// </summary>
-        public object DeepClone()
-        {
-            return DataContractCloner.Clone(this);
-        }
+        [DataMember]
+        public StreamAction Action { get; set; }
+
+        [DataMember]
+        public CaptureData CaptureData { get; set; }
+
+        [DataMember]
+        public EncodingData EncodingData { get; set; }
+
+        [DataMember]
+        public RecordingData Recording { get; set; }
+
+        [DataMember]
+        public RtspData RTSP { get; set; }
+
+        [DataMember]
+        public MulticastData Multicast { get; set; }
+
+        [DataMember]
+        public EncoderVideoOutData EncoderVideoOut { get; set; }
     }
 }

@@ -53,21 +53,47 @@ namespace Maevex.Types
         }
 
         /// <summary>
-        /// The results produced by the given source.
+        /// Indicates whether every result is a failure (false for an empty collection).
         /// </summary>
-        /// <param name="source">The source to keep.</param>
-        public ResultCollection Filter(ResultSource source)
+        public bool IsTotalFailure()
         {
-            return new ResultCollection(this.Where(r => r != null && r.Source == source));
+            return Count > 0 && this.All(r => r == null || false == r.IsSuccess);
         }
 
         /// <summary>
-        /// The results not produced by the given source.
+        /// The results produced by any of the given sources.
         /// </summary>
-        /// <param name="source">The source to leave out.</param>
-        public ResultCollection FilterOut(ResultSource source)
+        /// <param name="sources">The sources to keep.</param>
+        public ResultCollection Filter(params ResultSource[] sources)
         {
-            return new ResultCollection(this.Where(r => r != null && r.Source != source));
+            return Filter((IEnumerable<ResultSource>)sources);
+        }
+
+        /// <summary>
+        /// The results produced by any of the given sources.
+        /// </summary>
+        /// <param name="sources">The sources to keep.</param>
+        public ResultCollection Filter(IEnumerable<ResultSource> sources)
+        {
+            return new ResultCollection(this.Where(r => r != null && sources.Contains(r.Source)));
+        }
+
+        /// <summary>
+        /// The results not produced by any of the given sources.
+        /// </summary>
+        /// <param name="sources">The sources to leave out.</param>
+        public ResultCollection FilterOut(params ResultSource[] sources)
+        {
+            return FilterOut((IEnumerable<ResultSource>)sources);
+        }
+
+        /// <summary>
+        /// The results not produced by any of the given sources.
+        /// </summary>
+        /// <param name="sources">The sources to leave out.</param>
+        public ResultCollection FilterOut(IEnumerable<ResultSource> sources)
+        {
+            return new ResultCollection(this.Where(r => r != null && !sources.Contains(r.Source)));
         }
 
         /// <inheritdoc/>

@@ -10,6 +10,21 @@ namespace Maevex.Types
     public class SystemTime
     {
         /// <summary>
+        /// Creates a time of DateTime's default value.
+        /// </summary>
+        public SystemTime()
+        {
+        }
+
+        /// <summary>
+        /// Creates the time <paramref name="dateTime"/>.
+        /// </summary>
+        public SystemTime(DateTime dateTime)
+        {
+            DateTime = dateTime;
+        }
+
+        /// <summary>
         /// Date and time of the unit.
         /// </summary>
         [DataMember]

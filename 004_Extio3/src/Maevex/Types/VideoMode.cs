@@ -9,5 +9,7 @@ namespace Maevex.Types
     [DataContract, Serializable]
     public class VideoMode
     {
+        [DataMember]
+        public Size FrameSize { get; set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using AppShared;
 
 namespace Utilities.Internal.Shared
 {

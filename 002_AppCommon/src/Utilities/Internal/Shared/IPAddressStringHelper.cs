@@ -14,7 +14,7 @@ namespace Utilities.Internal.Shared
         /// True for a dotted IPv4 address that a single host can have: not 0.0.0.0, not multicast
         /// (224.0.0.0/4), not the 240.0.0.0/4 range and not the broadcast address.
         /// </summary>
-        public static bool IsIPv4UnicastAddress(string address)
+        public static bool IsIPv4UnicastAddress(this string address)
         {
             if (!TryParseIPv4(address, out var ip))
             {
@@ -34,7 +34,7 @@ namespace Utilities.Internal.Shared
         /// True for an IPv6 address that a single host can have: not the unspecified address (::)
         /// and not multicast (ff00::/8). A zone index ("%12") is allowed.
         /// </summary>
-        public static bool IsIPv6UnicastAddress(string address)
+        public static bool IsIPv6UnicastAddress(this string address)
         {
             if (!TryParseIPv6(address, out var ip))
             {
@@ -42,6 +42,22 @@ namespace Utilities.Internal.Shared
             }
 
             return !ip.Equals(IPAddress.IPv6Any) && !ip.IsIPv6Multicast;
+        }
+
+        /// <summary>
+        /// True for a dotted IPv4 multicast address (224.0.0.0/4).
+        /// </summary>
+        public static bool IsIPv4MulticastAddress(this string address)
+        {
+            return IsMulticastIPAddress(address, false);
+        }
+
+        /// <summary>
+        /// True for an IPv6 multicast address (ff00::/8).
+        /// </summary>
+        public static bool IsIPv6MulticastAddress(this string address)
+        {
+            return IsMulticastIPAddress(address, true);
         }
 
         /// <summary>
@@ -73,18 +89,22 @@ namespace Utilities.Internal.Shared
         }
 
         /// <summary>
-        /// Fills <paramref name="bytes"/> (16 bytes) with the IPv6 address written in
+        /// Fills <paramref name="bytes"/> (the eight 16-bit groups) with the IPv6 address written in
         /// <paramref name="address"/>.
         /// </summary>
         /// <returns>False, leaving <paramref name="bytes"/> unchanged, if the text is no IPv6 address.</returns>
-        public static bool TryGetIPv6AddressBytes(string address, byte[] bytes)
+        public static bool TryGetIPv6AddressBytes(string address, ushort[] bytes)
         {
-            if (bytes == null || bytes.Length < 16 || !TryParseIPv6(address, out var ip))
+            if (bytes == null || bytes.Length < 8 || !TryParseIPv6(address, out var ip))
             {
                 return false;
             }
 
-            Array.Copy(ip.GetAddressBytes(), bytes, 16);
+            var addressBytes = ip.GetAddressBytes();
+            for (var i = 0; i < 8; i++)
+            {
+                bytes[i] = (ushort)((addressBytes[2 * i] << 8) | addressBytes[2 * i + 1]);
+            }
             return true;
         }
 

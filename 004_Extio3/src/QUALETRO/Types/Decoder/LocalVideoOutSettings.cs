@@ -44,5 +44,18 @@ namespace QUALETRO.Types.Decoder
         /// </summary>
         [DataMember]
         public RectangleDouble OrigLayoutRect { get; set; }
+
+        /// <summary>
+        /// How the output paces its frames; with <see cref="Decoder.LatencyMode.Fixed"/>, at
+        /// <see cref="FixedLatency"/>.
+        /// </summary>
+        [DataMember]
+        public LatencyMode LatencyMode { get; set; }
+
+        /// <summary>
+        /// The fixed latency, in milliseconds.
+        /// </summary>
+        [DataMember]
+        public uint FixedLatency { get; set; }
     }
 }

@@ -12,7 +12,7 @@ namespace SharedResources.Utilities.Public.Shared
         /// (labels of letters, digits and hyphens, at most 63 characters each, 253 in all). The
         /// name is not resolved: the unit, not this computer, looks it up.
         /// </summary>
-        public static bool IsHostValid(string host)
+        public static bool IsHostValid(this string host)
         {
             if (string.IsNullOrWhiteSpace(host))
             {

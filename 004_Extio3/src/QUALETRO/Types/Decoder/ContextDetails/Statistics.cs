@@ -105,5 +105,11 @@ namespace QUALETRO.Types.Decoder.ContextDetails
         /// </summary>
         [DataMember]
         public bool IsTextLineCropped { get; set; }
+
+        [DataMember]
+        public bool IsSourceSlowerThanRealtime { get; set; }
+
+        [DataMember]
+        public List<string> RefusedKSVLinkStreamUris { get; set; }
     }
 }
