@@ -14,12 +14,12 @@ namespace AppWindows {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             // Accepts 2, 3 or 4 bindings: accessibility and active connection, then an optional
             // local-selection flag, then an optional source type. Missing extras default to false
-            // and Default.
+            // and Unknown.
             if (values != null && (values.Length == 2 || values.Length == 3 || values.Length == 4) && values[0] is Accessibility) {
                 Accessibility accessibility = (Accessibility) values[0];
                 bool hasActiveConnection = (bool) values[1];
                 bool isLocallySelected = values.Length != 2 && (bool) values[2];
-                RxSourceType sourceType = values.Length == 2 || values.Length == 3 ? RxSourceType.Default : (RxSourceType) values[3];
+                RxSourceType sourceType = values.Length == 2 || values.Length == 3 ? RxSourceType.Unknown : (RxSourceType) values[3];
 
                 Application app = Application.Current;
 

@@ -30,7 +30,7 @@ namespace AppWindows
                     // MultiViewer is always deletable.
                     return sourceType == RxSourceType.MultiViewer ||
                                   (sourceType != RxSourceType.Transparent &&
-                                    sourceType != RxSourceType.Unset &&
+                                    sourceType != RxSourceType.Unknown &&
                                     id != StreamId.Unused &&
                                   (dragDropMode == DragDropModeType.DragDrop || dragDropMode == DragDropModeType.Drop));
                 }

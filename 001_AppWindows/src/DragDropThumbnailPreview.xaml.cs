@@ -148,8 +148,8 @@ namespace AppWindows
             // on a dynamic tile, since Ctrl would request a copy of a dynamic source.
             if ((DragDropMode == DragDropModeType.None) || 
                 ((this.DataContext is AppCommon.ViewModels.RxThumbnailInfoViewModel vm) && 
-                ( (vm.SourceType == AppCommon.ViewModels.RxSourceType.RxGroup) || 
-                (vm.SourceType == AppCommon.ViewModels.RxSourceType.Empty) ||
+                ( (vm.SourceType == AppCommon.ViewModels.RxSourceType.Tiled) || 
+                (vm.SourceType == AppCommon.ViewModels.RxSourceType.NoSource) ||
                     ((vm.SourceType == AppCommon.ViewModels.RxSourceType.Dynamic) && keyPressed))))
 #pragma warning restore SA1119
             {
@@ -251,7 +251,7 @@ namespace AppWindows
                         AppCommon.ViewModels.RxThumbnailInfoViewModel replacedThumbnailInfoViewModel = null;
                         // Despite the name, true when the target already holds a source; that
                         // source is copied first so a move can swap it back to the origin.
-                        var isNewEntry = (droppedOnVm.SourceType != AppCommon.ViewModels.RxSourceType.Empty);
+                        var isNewEntry = (droppedOnVm.SourceType != AppCommon.ViewModels.RxSourceType.NoSource);
                         if (isNewEntry)
                         {
                             replacedThumbnailInfoViewModel = new AppCommon.ViewModels.RxThumbnailInfoViewModel(droppedOnVm);
@@ -365,7 +365,7 @@ namespace AppWindows
                 {
                     // The border is hidden only for a present, previewable source that is neither
                     // empty nor dynamic; other tiles keep the dashed-off frame.
-                    if ((thumbnailInfoViewModel.SourceType != AppCommon.ViewModels.RxSourceType.Empty) &&
+                    if ((thumbnailInfoViewModel.SourceType != AppCommon.ViewModels.RxSourceType.NoSource) &&
                         (thumbnailInfoViewModel.SourceType != AppCommon.ViewModels.RxSourceType.Dynamic) &&
                         thumbnailInfoViewModel.IsPreviewAllowed &&
                         thumbnailInfoViewModel.IsPresent)
@@ -381,7 +381,7 @@ namespace AppWindows
             if (DataContext is AppCommon.ViewModels.RxThumbnailInfoViewModel thumbnailInfoViewModel)
             {
                 // Captured before Reset, which may change SourceType.
-                var isStreamTile = (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.RxGroup);
+                var isStreamTile = (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.Tiled);
 
                 thumbnailInfoViewModel.Reset();
 
@@ -398,7 +398,7 @@ namespace AppWindows
                     settingsViewModel.AggregationsViewModel.UpdateEdit();
                 }
 
-                if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.Empty)
+                if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.NoSource)
                 {
                     // An emptied tile gets its visible border back.
                     borderRect.StrokeThickness = 2;
@@ -411,7 +411,7 @@ namespace AppWindows
             if (DataContext is AppCommon.ViewModels.RxThumbnailInfoViewModel thumbnailInfoViewModel)
             {
                 // Only a press on an Empty tile can arm a click into a dynamic source.
-                if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.Empty)
+                if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.NoSource)
                 {
                     leftMouseButtonDownWhileEmpty = true;
                     return;
@@ -434,7 +434,7 @@ namespace AppWindows
             {
                 if (ParentView.DataContext is AppCommon.ViewModels.RxSettingsViewModel settingsViewModel)
                 {
-                    if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.Empty)
+                    if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.NoSource)
                     {
                         // A null editing configuration counts as not allowed; tiling mode also
                         // blocks dynamic sources.
@@ -519,7 +519,7 @@ namespace AppWindows
                             {
                                 imageUri = "pack://application:,,,/Images/dynamic_preview.png";
                             }
-                            else if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.RxGroup)
+                            else if (thumbnailInfoViewModel.SourceType == AppCommon.ViewModels.RxSourceType.Tiled)
                             {
                                 imageUri = "pack://application:,,,/Images/tiled_preview.png";
                             }

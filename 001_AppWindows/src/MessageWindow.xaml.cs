@@ -22,6 +22,8 @@ namespace AppWindows
             yesButton.Visibility = yesNo ? Visibility.Visible : Visibility.Collapsed;
             noButton.Visibility = yesNo ? Visibility.Visible : Visibility.Collapsed;
             okButton.Visibility = yesNo ? Visibility.Collapsed : Visibility.Visible;
+            yesButton.IsDefault = yesNo;
+            okButton.IsDefault = !yesNo;
             checkBox.Visibility = showCheckBox ? Visibility.Visible : Visibility.Collapsed;
             checkBox.Content = checkBoxLabel;
             Closing += MessageWindow_Closing;

@@ -88,13 +88,13 @@ namespace AppWindows
                 {
                     case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.All:
                         return true;
-                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Text:
+                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.ByKeyword:
 
                         // Filter based on the item being tested containing the search text, non-case sensitive.
                         bool nameMatches = string.IsNullOrEmpty(searchAggregationsTextBox.Text) || (item as RxSourceViewModel).Name.IndexOf(searchAggregationsTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0;
                         return nameMatches;
 
-                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Selected:
+                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.SelectedOnly:
                         // Assumes every item is an RxAggregationSourceViewModel; any other item
                         // type throws here.
                         return (item as RxAggregationSourceViewModel).IsSelected;
@@ -116,20 +116,20 @@ namespace AppWindows
                 {
                     case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.All:
                         return true;
-                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Group:
+                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.ByGroups:
                         if (comboBoxFilterByGroups.SelectedItem is string groupName && !string.IsNullOrWhiteSpace(groupName))
                         {
                             bool groupMatches = (item as DeviceTileViewModel).Group == groupName;
                             return groupMatches;
                         }
                         break;
-                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Text:
+                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.ByKeyword:
 
                         // Filter based on the item being tested containing the search text, non-case sensitive.
                         bool nameOrUuidMatches = string.IsNullOrEmpty(searchReceiversTextBox.Text) || (item as DeviceTileViewModel).CommonDeviceProperties.FriendlyName.IndexOf(searchReceiversTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0 || (item as DeviceTileViewModel).CommonDeviceProperties.Uuid.IndexOf(searchReceiversTextBox.Text, StringComparison.OrdinalIgnoreCase) >= 0;
                         return nameOrUuidMatches;
 
-                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.Selected:
+                    case AppCommon.ViewModels.MultiRxAggregationsViewModel.FilterMethod.SelectedOnly:
                         return (item as DeviceTileViewModel).IsSelected;
                 }
             }

@@ -18,6 +18,7 @@ namespace AppWindows
             this.viewModel = viewModel;
             DataContext = viewModel;
             InitializeComponent();
+            elementColumn.Header = viewModel.ElementColumnName;
 
             // The element list is a plain List: the view refreshes it when the view model says so.
             viewModel.ResultAddedToList += OnResultAddedToList;

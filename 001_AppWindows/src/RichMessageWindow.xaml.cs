@@ -21,6 +21,8 @@ namespace AppWindows
             yesButton.Visibility = yesNo ? Visibility.Visible : Visibility.Collapsed;
             noButton.Visibility = yesNo ? Visibility.Visible : Visibility.Collapsed;
             okButton.Visibility = yesNo ? Visibility.Collapsed : Visibility.Visible;
+            yesButton.IsDefault = yesNo;
+            okButton.IsDefault = !yesNo;
             Closing += RichMessageWindow_Closing;
         }
 

@@ -290,7 +290,7 @@ namespace AppWindows
                 if (DataContext is RxSettingsViewModel rxSettingsViewModel)
                 {
                     // We are starting an audio selection.
-                    rxSettingsViewModel.AggregationsViewModel.BeginTiledAudioSelection(RxAggregationsViewModel.AudioType.BackChannel);
+                    rxSettingsViewModel.AggregationsViewModel.BeginTiledAudioSelection(RxAggregationsViewModel.AudioType.BackChannelDestination);
 
                     // Launch the region selection window, the result should see the remote update the audio as the user browses video.
                     RegionSelectionWindow regionSelectionWindow = new RegionSelectionWindow(StringProvider.LoadString("RegionSelection_BackChannel_Title"), StringProvider.LoadString("RegionSelection_BackChannel_Instructions"), rxSettingsViewModel.AggregationsViewModel, RegionSelectionWindow.SelectionType.Audio, Application.Current.MainWindow);

@@ -34,6 +34,7 @@ using KVMClient;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Result = Extio3.Types.Result;
 using ResultValue = Extio3.Types.ResultValue;
+using AggregateResult = Extio3.Types.AggregateResult;
 using Button = System.Windows.Controls.Button;
 using TextBox = System.Windows.Controls.TextBox;
 using SV2Client;

@@ -187,7 +187,7 @@ namespace AppWindows
                                     Result result = null;
                                     try
                                     {
-                                        result = await unitVM.SetDeviceSecretAsync(DeviceSecretType.ExtioPrimary, viewModel.Secret);
+                                        result = await unitVM.SetDeviceSecretAsync(DeviceSecretType.ExtioPrimary, viewModel.Secret, System.Threading.CancellationToken.None);
                                     }
                                     catch (Exception exception)
                                     {
@@ -212,7 +212,7 @@ namespace AppWindows
                 {
                     SplashScreenControl.Show<IndeterminateProgressSplashScreen>();
 
-                    var result = await GetViewModel().SetDeviceSecretAsync(DeviceSecretType.ExtioPrimary, viewModel.Secret);
+                    var result = await GetViewModel().SetDeviceSecretAsync(DeviceSecretType.ExtioPrimary, viewModel.Secret, System.Threading.CancellationToken.None);
                     
                     SplashScreenControl.Close();
                     // The Result converts to bool, and false means the unit rejected the change or
@@ -225,7 +225,7 @@ namespace AppWindows
                                        null,
                                        Application.Current.MainWindow,
                                        false,
-                                       details: StringProvider.GetErrorMessageFromResult(result));
+                                       technicalDetails: StringProvider.GetErrorMessageFromResult(result));
                     }
                 }
             }
@@ -254,7 +254,7 @@ namespace AppWindows
                                 Result result = null;
                                 try
                                 {
-                                    result = await unitVM.RemoveDeviceSecretAsync(DeviceSecretType.ExtioPrimary);
+                                    result = await unitVM.RemoveDeviceSecretAsync(DeviceSecretType.ExtioPrimary, System.Threading.CancellationToken.None);
                                 }
                                 catch (Exception exception)
                                 {
@@ -279,7 +279,7 @@ namespace AppWindows
             {
                 SplashScreenControl.Show<IndeterminateProgressSplashScreen>();
 
-                var result = await GetViewModel().RemoveDeviceSecretAsync(DeviceSecretType.ExtioPrimary);
+                var result = await GetViewModel().RemoveDeviceSecretAsync(DeviceSecretType.ExtioPrimary, System.Threading.CancellationToken.None);
 
                 SplashScreenControl.Close();
                 if (!(bool)result)
@@ -290,7 +290,7 @@ namespace AppWindows
                                    null,
                                    Application.Current.MainWindow,
                                    false,
-                                   details: StringProvider.GetErrorMessageFromResult(result));
+                                   technicalDetails: StringProvider.GetErrorMessageFromResult(result));
                 }
             }
         }

@@ -34,7 +34,7 @@ namespace DeviceStandIn
             {
                 FriendlyName = unit.Spec.FriendlyName,
                 Pipeline = pipeline,
-                EthernetInterface = new EthernetInterface { IpConfig = IpConfig.StaticIpv4, Ipv4Address = unit.Address.ToString(), Ipv4NetMask = "255.0.0.0", Ipv4Gateway = unit.Address.ToString() },
+                EthernetInterface = new EthernetInterface { IpConfig = IpConfig.StaticIpv4, IPv4Mode = IPv4Mode.Static, Ipv4Address = unit.Address.ToString(), Ipv4NetMask = "255.0.0.0", Ipv4Gateway = unit.Address.ToString() },
                 TimeSettings = new TimeSettings { TimeZone = "UTC" },
                 Rs232 = new Rs232Settings { BaudRate = 115200, DataBits = 8, StopBits = 1 },
                 PowerRecoveryPolicy = PowerRecoveryPolicy.LastState,

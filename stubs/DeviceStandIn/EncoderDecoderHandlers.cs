@@ -332,6 +332,7 @@ namespace DeviceStandIn
                 return UnitService.Fail(r, ResultValue.NotSupported, $"{r.Unit.Kind} {r.Unit.Uuid} is not an SV2 encoder.");
             }
             StateOf(r.Unit).AudioRequests[r.Path.TrimEnd('/')] = request;
+            EncoderHandlers.TakeAudioRequest(r.Unit, request);
             r.Unit.SettingsChanged();
             return new ResultResponse();
         }

@@ -1,7 +1,7 @@
 // Stands in for the SV2 encoder's own settings requests: its context (information, settings and
-// the live audio settings, read with GET /api/context) and PUT /api/encoder/settings, whose
-// settings are kept in memory and read back in the context, with the credentials of the network
-// folders its recorders write to.
+// the live audio settings that the immediate audio requests set, read with GET /api/context) and
+// PUT /api/encoder/settings, whose settings are kept in memory and read back in the context, with
+// the credentials of the network folders its recorders write to.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,19 +14,26 @@ using QUALETRO.Types;
 namespace DeviceStandIn
 {
     /// <summary>The SV2 encoder handlers of a <see cref="UnitService"/>.</summary>
-    internal static class EncoderHandlers
+    public static class EncoderHandlers
     {
         /// <summary>What an SV2 encoder keeps besides the common unit model.</summary>
-        internal sealed class EncoderState
+        public sealed class EncoderState
         {
             public Settings Settings { get; set; }
             public Dictionary<string, NetworkFolderCredentials> NetworkCredentials { get; } = new Dictionary<string, NetworkFolderCredentials>(StringComparer.OrdinalIgnoreCase);
+
+            /// <summary>The live audio settings: set by the immediate audio requests.</summary>
+            public DynamicSettings DynamicSettings { get; } = new DynamicSettings
+            {
+                InputsSettings = new List<AudioPortSettings> { new AudioPortSettings { PortIndex = 0, Gain = 0 } },
+                OutputsSettings = new List<AudioPortSettings> { new AudioPortSettings { PortIndex = 0, Volume = 50 } },
+            };
         }
 
         private static readonly ConditionalWeakTable<StandInUnit, EncoderState> States = new ConditionalWeakTable<StandInUnit, EncoderState>();
 
         /// <summary>Adds the handlers to <paramref name="service"/>.</summary>
-        public static void Register(UnitService service)
+        internal static void Register(UnitService service)
         {
             service.On<UpdateEncoderSettingsRequest>((r, q) =>
             {
@@ -76,12 +83,40 @@ namespace DeviceStandIn
                 CommonSettings = unit.CommonSettings,
                 Info = Information(),
                 Settings = StateOf(unit).Settings,
-                DynamicSettings = new DynamicSettings
-                {
-                    InputsSettings = new List<AudioPortSettings> { new AudioPortSettings { PortIndex = 0, Gain = 0 } },
-                    OutputsSettings = new List<AudioPortSettings> { new AudioPortSettings { PortIndex = 0, Volume = 50 } },
-                },
+                DynamicSettings = StateOf(unit).DynamicSettings,
             };
+        }
+
+        /// <summary>Keeps an immediate audio request of an encoder in its live audio settings.</summary>
+        internal static void TakeAudioRequest(StandInUnit unit, object request)
+        {
+            var settings = StateOf(unit).DynamicSettings;
+            switch (request)
+            {
+                case UpdateAudioInputMuteRequest q:
+                    Port(settings.InputsSettings, q.PortIndex).Mute = q.Mute;
+                    break;
+                case UpdateAudioInputGainRequest q:
+                    Port(settings.InputsSettings, q.PortIndex).Gain = q.Gain;
+                    break;
+                case UpdateAudioOutputMuteRequest q:
+                    Port(settings.OutputsSettings, q.PortIndex).Mute = q.Mute;
+                    break;
+                case UpdateAudioOutputVolumeRequest q:
+                    Port(settings.OutputsSettings, q.PortIndex).Volume = q.Volume;
+                    break;
+            }
+        }
+
+        private static AudioPortSettings Port(List<AudioPortSettings> ports, int portIndex)
+        {
+            var port = ports.FirstOrDefault(p => p.PortIndex == portIndex);
+            if (port == null)
+            {
+                port = new AudioPortSettings { PortIndex = portIndex };
+                ports.Add(port);
+            }
+            return port;
         }
 
         /// <summary>The settings of a new encoder: its name and a pipeline of its fixed inputs and output only.</summary>

@@ -63,7 +63,7 @@ namespace DeviceStandIn
                 DetailedDeviceType = IsReceiver ? DetailedDeviceType.Receiver | DetailedDeviceType.Appliance | DetailedDeviceType.Quad
                     : IsTransmitter ? DetailedDeviceType.TransmitterKVM : DetailedDeviceType.Unknown,
                 SerialNumber = spec.Uuid,
-                FirmwareRevision = "1.0.0-standin",
+                FirmwareRevision = "3.2.0.0",
                 PCBNumber = "STANDIN-" + spec.Kind,
                 OperationalMode = OperationalMode.Receiver,
             };
@@ -83,7 +83,7 @@ namespace DeviceStandIn
                 };
                 CommonSettings.EthernetInterface = new EthernetInterface("eth0") { IPv4Mode = IPv4Mode.Static, Ipv4Address = address, Ipv4NetMask = "255.0.0.0", Ipv4Gateway = "127.0.0.1", IpConfiguration = IpConfiguration.IPv4Only, MTU = 1500 };
                 CommonSettings.FirstEthernetInterface = (EthernetInterface)CommonSettings.EthernetInterface.DeepClone();
-                CommonSettings.SecondEthernetInterface = new EthernetInterface("eth1") { IPv4Mode = IPv4Mode.Dhcp, IpConfiguration = IpConfiguration.IPv4Only, MTU = 1500 };
+                CommonSettings.SecondEthernetInterface = new EthernetInterface("eth1") { IPv4Mode = IPv4Mode.Dhcp, Ipv4Address = string.Empty, IpConfiguration = IpConfiguration.IPv4Only, MTU = 1500 };
                 CommonSettings.TimeSettings = new TimeSettings { IsNTPEnabled = false, TimeZone = "UTC" };
             }
             if (IsReceiver)
@@ -91,6 +91,13 @@ namespace DeviceStandIn
                 RxInformation = new RxInformation { TransmittersDetected = new HashSet<string>(), TransmittersAuthorizedForLoggedInUser = new HashSet<string>(), AggregationsMark = NewMark() };
                 RxInformation.USBDevices.Add(new USBDeviceInfo { GeneratedID = "usb-kbd-1", VendorId = 0x046D, ProductId = 0xC31C, Class = USBDeviceClass.USB_HID, VendorName = "StandIn", ProductName = "Keyboard" });
                 RxInformation.USBDevices.Add(new USBDeviceInfo { GeneratedID = "usb-disk-1", VendorId = 0x0781, ProductId = 0x5567, Class = USBDeviceClass.MassStorage, VendorName = "StandIn", ProductName = "Drive" });
+                CommonInformation.OutputsInformation = Enumerable.Range(0, 4).Select(i => new OutputInformation
+                {
+                    PortIndex = i,
+                    AVSupport = AVCombination.AudioVideo,
+                    IsConnected = true,
+                    Video = new VideoOutputInformation { IsConnected = true, MonitorManufacturer = "STI", MonitorModel = "StandIn Monitor " + (i + 1), Edid = Enumerable.Range(0, EdidInformation.EdidBlockLength).Select(b => (byte)(b == 0 || b == 7 ? 0x00 : b < 7 ? 0xFF : i)).ToArray() },
+                }).ToArray();
                 RxSettings = new RxSettings
                 {
                     AutoReconnect = true,
@@ -99,6 +106,12 @@ namespace DeviceStandIn
                     IPV4AddressesToScan = new HashSet<string>(),
                     IPV6AddressesToScan = new HashSet<string>(),
                     FastSwitchUnits = new HashSet<string>(),
+                    ConnectionSettingsByTransmitters = new Dictionary<string, ConnectionSettings>(),
+                    HotKeys = new HotKeysSettings(),
+                    Rs232 = new Rs232Settings { IsEnabled = false, BaudRate = 9600, DataBits = 8, Parity = RS232ParityCheck.None, StopBits = 1 },
+                    PhysicalMonitorsLayout = new PhysicalMonitorsLayout(MonitorsLayout.Quad, new[] { RxDisplayOutputId.Top_Left, RxDisplayOutputId.Top_Right, RxDisplayOutputId.Bottom_Left, RxDisplayOutputId.Bottom_Right }),
+                    HeadphoneAudioSource = AudioOutputSource.AVStream_SingleConnection,
+                    LineoutAudioSource = AudioOutputSource.Disabled,
                 };
                 Languages.Add(LocaleDetails.DefaultLocale);
                 Languages.Add(new LocaleDetails { Code = "fr-CA", Name = "Français (Canada)" });

@@ -20,6 +20,7 @@ namespace AppWindows.SV2Decoder
   using QUALETRO.Types.Decoder;
   using Result = Extio3.Types.Result;
   using ResultValue = Extio3.Types.ResultValue;
+  using AggregateResult = Extio3.Types.AggregateResult;
   using System.ComponentModel;
   using System.Diagnostics;
   using Microsoft.WindowsAPICodePack.Dialogs;

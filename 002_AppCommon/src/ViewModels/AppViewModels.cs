@@ -631,7 +631,23 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Generic Tx
         /// </summary>
-        GenericTx
+        GenericTx,
+        /// <summary>
+        /// OEM source
+        /// </summary>
+        OEM,
+        /// <summary>
+        /// Multi-viewer
+        /// </summary>
+        MultiViewer,
+        /// <summary>
+        /// Transparent region
+        /// </summary>
+        Transparent,
+        /// <summary>
+        /// Input selection
+        /// </summary>
+        InputSelection
     }
 
     /// <summary>

@@ -82,6 +82,11 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
+        /// Gets the present time, offered as the starting value of time fields.
+        /// </summary>
+        public DateTimeOffset CurrentDateTime => DateTimeOffset.Now;
+
+        /// <summary>
         /// Gets or sets a value indicating whether the unit takes its time from an NTP server.
         /// </summary>
         public bool IsNtpEnabled

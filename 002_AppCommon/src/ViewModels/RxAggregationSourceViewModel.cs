@@ -376,6 +376,32 @@ namespace AppCommon.ViewModels
         #endregion
 
         /// <summary>
+        /// Equal to another aggregation source with the same id, name and mapping, so an edited copy
+        /// or the baseline copy of an aggregation compares equal while unchanged.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            return obj is RxAggregationSourceViewModel other
+                && other.ConnectionId == ConnectionId
+                && other.Name == Name
+                && other.ConnectionMapping == ConnectionMapping;
+        }
+
+        public override int GetHashCode()
+        {
+            return ConnectionId?.GetHashCode() ?? 0;
+        }
+
+        /// <summary>
+        /// An aggregation has at most one dynamic output, so an empty tile can become dynamic only
+        /// while no output is dynamic yet.
+        /// </summary>
+        public bool CanSetDynamicSource()
+        {
+            return !ThumbnailInfo.Any(t => t.SourceType == RxSourceType.Dynamic);
+        }
+
+        /// <summary>
         /// Takes a new mapping and reads the audio, back-channel and RS-232 routing from it.
         /// </summary>
         public void UpdateConnectionMapping(ConnectionMapping connectionMapping)

@@ -27,10 +27,29 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Describes the stream a receiver module of a pipeline reads.
         /// </summary>
+        /// <summary>
+        /// The item of the stream a network receiver of the pipeline reads, with the protocol of
+        /// the receiver's kind.
+        /// </summary>
         public Sv2DecNetReceiverStreamItemViewModel(NetReceiverSettingsBase settings)
         {
             friendlyName = settings?.FriendlyName;
             uri = settings?.Uri;
+            StreamingProtocol = settings is NetReceiverSettingsSRT ? StreamingProtocol.SRT
+                : settings is NetReceiverSettingsRTSP ? StreamingProtocol.RTSP
+                : settings is NetReceiverSettingsRTP ? StreamingProtocol.Rtp
+                : StreamingProtocol.UDP_MP2TS;
+            RoutingScheme = settings?.RoutingScheme;
+            EncoderUri = settings?.EncoderUri;
+            Address = uri == null || uri.Host == "localhost" ? null : uri.Host;
+            BasePort = uri == null || uri.Port < 0 ? (ushort)0 : (ushort)uri.Port;
+            if (settings is NetReceiverSettingsSRT srt)
+            {
+                SrtMode = srt.SrtMode;
+                Latency = srt.Latency;
+                Passphrase = srt.Passphrase;
+                EncryptionKeyLength = srt.EncryptionKeyLength;
+            }
         }
 
         public IEqualityComparer DefaultComparer => this;

@@ -189,8 +189,8 @@ namespace AppCommon.ViewModels
 
         /// <summary>
         /// Rebuilds the page from a copy of the settings' pipeline (the settings themselves are not
-        /// changed): one layout view model per video layout module, with its outputs, its panels
-        /// and the audio it plays.
+        /// changed): one layout view model per video layout module, with its outputs (described by
+        /// what the unit reports of them), its panels and the audio it plays.
         /// </summary>
         public void Synchronize(Settings settings)
         {
@@ -201,6 +201,7 @@ namespace AppCommon.ViewModels
 
             PipelineBuilder.Pipeline = settings.Pipeline.DeepCloneInferred();
             Layouts.Clear();
+            var context = LatestSnapshot?.Context as Context;
 
             foreach (VideoLayout videoLayout in Pipeline.Modules.OfType<VideoLayout>().ToList())
             {
@@ -208,12 +209,15 @@ namespace AppCommon.ViewModels
 
                 foreach (LocalVideoOut videoOut in videoLayout.Outs().OfType<LocalVideoOut>())
                 {
-                    var output = new OutputViewModel
+                    QUALETRO.Types.Decoder.ContextDetails.OutputInformation information = context?.Info?.PipelineInformation?.OutputsInformation?.FirstOrDefault(i => i.PortIndex == videoOut.Settings.OutputIndex);
+                    var output = information != null ? new OutputViewModel(information) : new OutputViewModel();
+                    output.Index = videoOut.Settings.OutputIndex;
+                    output.VideoOut = videoOut;
+                    output.Layout = layout;
+                    if (context?.Statistics?.FixedLatencyStatuses != null && context.Statistics.FixedLatencyStatuses.TryGetValue((uint)output.Index, out FixedLatencyStatus status))
                     {
-                        Index = videoOut.Settings.OutputIndex,
-                        VideoOut = videoOut,
-                        Layout = layout,
-                    };
+                        output.FixedLatencyStatus = status;
+                    }
 
                     output.AudioOut = Pipeline.Modules.OfType<LocalAudioOut>().FirstOrDefault(a => a.Settings.OutputIndex == output.Index);
                     layout.Outputs.Add(output);

@@ -346,6 +346,14 @@ namespace AppCommon.ViewModels
                                  || (Pipeline?.HasInvalidSettings ?? false)
                                  || dateTimeViewModel.HasInvalidSettings;
 
+            UpdateApplyEnabled();
+        }
+
+        /// <summary>
+        /// Apply is offered when something is edited and nothing is invalid.
+        /// </summary>
+        protected virtual void UpdateApplyEnabled()
+        {
             MainWindowControl?.EnableApply(IsDirty && !HasInvalidSettings);
         }
 
@@ -399,6 +407,14 @@ namespace AppCommon.ViewModels
                 if (!timeResult.IsSuccess)
                 {
                     result = timeResult;
+                }
+
+                // What was applied is the new reference of the page.
+                UnitSnapshot applied = UnitAccess.Instance.Monitor.Units.FirstOrDefault(u => u.Uuid == Uuid);
+                if (applied?.Context is EncoderContext)
+                {
+                    latestSnapshot = applied;
+                    Synchronize();
                 }
             }
 

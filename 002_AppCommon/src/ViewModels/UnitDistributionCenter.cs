@@ -33,6 +33,7 @@ namespace AppCommon.ViewModels
                         AddDevice(progressInfo);
                         break;
                     case UnitSnapshotProgressType.Updated:
+                    case UnitSnapshotProgressType.Changed:
                     case UnitSnapshotProgressType.Replaced:
                         UpdateDevice(progressInfo);
                         break;

@@ -530,6 +530,11 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void Deactivate()
         {
+            if (mainWindowControl == null)
+            {
+                return;
+            }
+
             var dataModel = mainWindowControl as MainWindowViewModel;
             dataModel.AddingNewDevice -= AddingNewDeviceHandler;
             dataModel.DeviceRemoved -= DeviceRemovedHandler;

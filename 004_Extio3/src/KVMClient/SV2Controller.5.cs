@@ -102,7 +102,7 @@ namespace KVMClient
         /// <summary>
         /// Gets the log kinds of the web service for the encoder/decoder log kinds: the log files
         /// are the public (session) logs, the device logs the private (activity) logs, the audits
-        /// the audit logs; the verification file has no package of its own.
+        /// and the verification file (the encoder's audits) the audit logs.
         /// </summary>
         private static LogFileType ToLogFileType(QUALETRO.Types.LogFileType logFileType)
         {
@@ -117,7 +117,7 @@ namespace KVMClient
                 result |= LogFileType.Private;
             }
 
-            if ((logFileType & QUALETRO.Types.LogFileType.Audit) != 0)
+            if ((logFileType & (QUALETRO.Types.LogFileType.Audit | QUALETRO.Types.LogFileType.VerificationFile)) != 0)
             {
                 result |= LogFileType.Audit;
             }

@@ -585,7 +585,7 @@ namespace KVMClient
                 });
 
                 progressType = existing == null ? UnitSnapshotProgressType.Added :
-                    existing.Uri != entry.Uri ? UnitSnapshotProgressType.Replaced : UnitSnapshotProgressType.Updated;
+                    existing.Uri != entry.Uri ? UnitSnapshotProgressType.Replaced : UnitSnapshotProgressType.Changed;
                 if (progressType == UnitSnapshotProgressType.Updated && existing.SameStateAs(updated))
                 {
                     return existing.Snapshot;
@@ -650,7 +650,7 @@ namespace KVMClient
                     return;
                 }
 
-                progressType = current.Uri != uri ? UnitSnapshotProgressType.Replaced : UnitSnapshotProgressType.Updated;
+                progressType = current.Uri != uri ? UnitSnapshotProgressType.Replaced : UnitSnapshotProgressType.Changed;
                 unitsByUuid[record.Uuid] = updated;
             }
 

@@ -69,13 +69,13 @@ namespace AppCommon.ViewModels.Utils
             switch (streamItem.StreamType)
             {
                 case Sv2DecodingViewModel.AStreamType.AStreamTypeNet_Srt:
-                    return new NetReceiver<NetReceiverSettingsSRT> { Settings = new NetReceiverSettingsSRT { FriendlyName = streamItem.FriendlyName, Uri = streamItem.Uri } };
+                    return new NetReceiver<NetReceiverSettingsSRT> { Settings = NetReceiverSettings<NetReceiverSettingsSRT>(streamItem) };
                 case Sv2DecodingViewModel.AStreamType.AStreamTypeNet_Rtsp:
-                    return new NetReceiver<NetReceiverSettingsRTSP> { Settings = new NetReceiverSettingsRTSP { FriendlyName = streamItem.FriendlyName, Uri = streamItem.Uri } };
+                    return new NetReceiver<NetReceiverSettingsRTSP> { Settings = NetReceiverSettings<NetReceiverSettingsRTSP>(streamItem) };
                 case Sv2DecodingViewModel.AStreamType.AStreamTypeNet_RtpUdp:
-                    return new NetReceiver<NetReceiverSettingsRTP> { Settings = new NetReceiverSettingsRTP { FriendlyName = streamItem.FriendlyName, Uri = streamItem.Uri } };
+                    return new NetReceiver<NetReceiverSettingsRTP> { Settings = NetReceiverSettings<NetReceiverSettingsRTP>(streamItem) };
                 case Sv2DecodingViewModel.AStreamType.AStreamTypeNet_Mp2Ts:
-                    return new NetReceiver<NetReceiverSettingsMP2TS> { Settings = new NetReceiverSettingsMP2TS { FriendlyName = streamItem.FriendlyName, Uri = streamItem.Uri } };
+                    return new NetReceiver<NetReceiverSettingsMP2TS> { Settings = NetReceiverSettings<NetReceiverSettingsMP2TS>(streamItem) };
                 case Sv2DecodingViewModel.AStreamType.AStreamTypeUsb:
                     return new FileReader<FileSettingsUSB>
                     {
@@ -87,6 +87,29 @@ namespace AppCommon.ViewModels.Utils
                         Settings = new FileSettingsLocalStorage { FriendlyName = streamItem.FriendlyName, FilePath = Uri.UnescapeDataString(streamItem.Uri.AbsolutePath), NoLoop = false }
                     };
             }
+        }
+
+        /// <summary>
+        /// The receiver settings of a network stream item: its name and address and, for a stream
+        /// entered by hand, how it is routed, the encoder it comes from and its SRT options.
+        /// </summary>
+        private static T NetReceiverSettings<T>(ISv2DecStreamItemViewModel streamItem) where T : NetReceiverSettingsBase, new()
+        {
+            var settings = new T { FriendlyName = streamItem.FriendlyName, Uri = streamItem.Uri };
+            if (streamItem is Sv2DecNetReceiverStreamItemViewModel netItem)
+            {
+                settings.RoutingScheme = netItem.RoutingScheme;
+                settings.EncoderUri = netItem.EncoderUri;
+                if (settings is NetReceiverSettingsSRT srt)
+                {
+                    srt.SrtMode = netItem.SrtMode;
+                    srt.Latency = netItem.Latency;
+                    srt.Passphrase = netItem.Passphrase;
+                    srt.EncryptionKeyLength = netItem.EncryptionKeyLength;
+                }
+            }
+
+            return settings;
         }
 
         public void Connect(IModule from, IModule to)

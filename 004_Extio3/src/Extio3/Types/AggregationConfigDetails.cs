@@ -9,7 +9,7 @@ namespace Extio3.Types
     /// </summary>
     [DataContract, Serializable]
     [Api(Description = "An aggregation configuration of a receiver.")]
-    public class AggregationConfigDetails : IDeepCloneable
+    public partial class AggregationConfigDetails : IDeepCloneable
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="AggregationConfigDetails"/> class.

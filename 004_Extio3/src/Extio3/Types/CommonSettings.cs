@@ -10,7 +10,7 @@ namespace Extio3.Types
     /// </summary>
     [DataContract, Serializable]
     [Api(Description = "Settings common to receivers and transmitters.")]
-    public class CommonSettings : IDeepCloneable
+    public partial class CommonSettings : IDeepCloneable
     {
         /// <summary>
         /// Human-readable name of the unit.

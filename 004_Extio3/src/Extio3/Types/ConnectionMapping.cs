@@ -12,7 +12,7 @@ namespace Extio3.Types
     /// </summary>
     [DataContract, Serializable]
     [Api(Description = "How the sources of a connection are mapped onto the outputs of the receiver.")]
-    public class ConnectionMapping : IDeepCloneable
+    public partial class ConnectionMapping : IDeepCloneable
     {
         /// <summary>
         /// Layout of each output of the receiver that shows something, by output. An output not

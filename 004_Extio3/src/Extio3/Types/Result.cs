@@ -122,6 +122,16 @@ namespace Extio3.Types
 
 
     /// <summary>
+    /// True when the result is a failure (or null).
+    /// </summary>
+    /// <param name="result"></param>
+    public static bool operator !(Result result)
+    {
+      return !(result?.IsSuccess ?? false);
+    }
+
+
+    /// <summary>
     /// Returns the string representation of the result: the value, then the source and the
     /// details when present, for example "WebResponseEmpty (ConnectAsync): No response".
     /// </summary>

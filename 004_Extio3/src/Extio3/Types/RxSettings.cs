@@ -11,7 +11,7 @@ namespace Extio3.Types
     /// </summary>
     [DataContract, Serializable]
     [Api(Description = "Settings specific to receivers.")]
-    public class RxSettings : IDeepCloneable
+    public partial class RxSettings : IDeepCloneable
     {
         /// <summary>
         /// Indicates whether transmitters can be selected only remotely, not from the on-screen display.

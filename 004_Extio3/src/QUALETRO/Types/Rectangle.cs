@@ -4,11 +4,11 @@ using System.Runtime.Serialization;
 namespace QUALETRO.Types
 {
     /// <summary>
-    /// A rectangle in pixels, given by the edges of <see cref="Extio3.Types.Rectangle"/>.
-    /// Rectangles are values: two are equal (also with == and !=) when their edges are.
+    /// A rectangle in pixels, given by its edges. Rectangles are values: two are equal (also with
+    /// == and !=) when their edges are.
     /// </summary>
     [DataContract, Serializable]
-    public class Rectangle : Extio3.Types.Rectangle, Extio3.Types.IDeepCloneable, IEquatable<Rectangle>
+    public class Rectangle : Extio3.Types.IDeepCloneable, IEquatable<Rectangle>
     {
         /// <summary>
         /// The empty rectangle, with every edge at 0. Each read gives a new rectangle.
@@ -19,9 +19,33 @@ namespace QUALETRO.Types
         }
 
         /// <summary>
+        /// Left edge, in pixels.
+        /// </summary>
+        [DataMember]
+        public int Left { get; set; }
+
+        /// <summary>
+        /// Top edge, in pixels.
+        /// </summary>
+        [DataMember]
+        public int Top { get; set; }
+
+        /// <summary>
+        /// Right edge, in pixels.
+        /// </summary>
+        [DataMember]
+        public int Right { get; set; }
+
+        /// <summary>
+        /// Bottom edge, in pixels.
+        /// </summary>
+        [DataMember]
+        public int Bottom { get; set; }
+
+        /// <summary>
         /// Width and height of the rectangle.
         /// </summary>
-        public new Size GetSize()
+        public Size GetSize()
         {
             return new Size { Width = Right - Left, Height = Bottom - Top };
         }

@@ -8,7 +8,7 @@ namespace QUALETRO.Types
     /// The settings of a unit, as read from it and applied to it.
     /// </summary>
     [DataContract, Serializable]
-    public class Settings
+    public partial class Settings
     {
         /// <summary>
         /// Returns a copy of these settings that shares nothing with them.

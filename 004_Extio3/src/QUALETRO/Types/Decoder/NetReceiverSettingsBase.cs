@@ -20,5 +20,18 @@ namespace QUALETRO.Types.Decoder
         /// </summary>
         [DataMember]
         public Uri Uri { get; set; }
+
+        /// <summary>
+        /// How the stream is routed to the decoder; null for the receiver's default.
+        /// </summary>
+        [DataMember]
+        public RoutingScheme? RoutingScheme { get; set; }
+
+        /// <summary>
+        /// The encoder the stream comes from, when the receiver has to reach it (an SRT caller or
+        /// rendezvous) or filter on it (a source-specific multicast); null otherwise.
+        /// </summary>
+        [DataMember]
+        public Uri EncoderUri { get; set; }
     }
 }

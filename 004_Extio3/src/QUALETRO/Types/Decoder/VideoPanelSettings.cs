@@ -32,6 +32,6 @@ namespace QUALETRO.Types.Decoder
         /// Brightness, contrast, hue and saturation of the panel.
         /// </summary>
         [DataMember]
-        public ProcAmps ProcAmps { get; set; }
+        public ProcAmps ProcAmps { get; set; } = new ProcAmps();
     }
 }

@@ -1,0 +1,183 @@
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using AppCommon;
+using AppCommon.Util;
+using AppCommon.ViewModels;
+using DeviceStandIn;
+using Extio3.Types;
+using KVMClient;
+using Xunit;
+
+namespace Tests
+{
+    public class UsersJobsTests
+    {
+        private static readonly Credentials Admin = new Credentials { UserName = "admin", Password = "Adm1n-secret" };
+
+        private sealed class InMemorySecuredSettings : ISecuredSettingsController
+        {
+            public SecuredSettings Saved { get; private set; }
+
+            public SecuredSettings Load() => Saved?.DeepClone() as SecuredSettings ?? new SecuredSettings();
+
+            public bool Save(SecuredSettings settings)
+            {
+                Saved = settings.DeepClone() as SecuredSettings;
+                return true;
+            }
+        }
+
+        private static async Task<List<DeviceTileViewModel>> AddUnitsAsync(params (string urn, string address, string uuid)[] units)
+        {
+            foreach (var (urn, address, uuid) in units)
+            {
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(urn, new UnitUri("http://" + address), CancellationToken.None, true));
+                Assert.True(await StandIn.WaitUntil(() => StandIn.Unit(uuid)?.Responsiveness == UnitResponsiveness.Responding));
+            }
+
+            return units.Select(u => new DeviceTileViewModel(StandIn.Unit(u.uuid))).ToList();
+        }
+
+        private static MainWindowViewModel MainWindow(Sv2UsersManagementViewModel users = null) =>
+            new MainWindowViewModel(users ?? new Sv2UsersManagementViewModel(new InMemorySecuredSettings(), "me@example.test"),
+                new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(),
+                new WhiteListViewModel(), null, "1.0");
+
+        private static string ColumnOf(Sv2UsersManagementViewModel viewModel, string uuid) =>
+            viewModel.ParameterTable.Columns.Cast<DataColumn>()
+                .Select(c => c.ColumnName)
+                .First(c => viewModel.GetUnitViewModelFromColumnName(c)?.CommonDeviceProperties.Uuid == uuid);
+
+        [Fact]
+        public async Task Job5_OwnPasswordIsPushedToUnits_AndAWrongCurrentPasswordIsRefused()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 3", "tx-3", "127.0.0.3"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            await AddUnitsAsync((UnitURN.Extio3Tx, "127.0.0.3", "tx-3"));
+            var viewModel = new CredentialsViewModel(UnitURN.Extio3Tx, true, true, false);
+
+            var wrong = new Credentials { UserName = StandInUnit.DefaultAdminUserName, Password = "Wr0ng-pass" };
+            var refused = await viewModel.ChangePasswordOnDevicesAsync(StandIn.Unit("tx-3"), wrong, "N3w-secret", false, CancellationToken.None, true);
+            Assert.False(refused.IsSuccess);
+            Assert.Equal(StringProvider.LoadString("PasswordUpdateAccessDenied"), refused.Details);
+
+            var tasks = viewModel.ChangePasswordOnDevicesAsync(StandIn.DefaultAdmin, "N3w-secret", true, CancellationToken.None);
+            var results = await Task.WhenAll(tasks.Keys);
+
+            Assert.True(Assert.Single(results).IsSuccess);
+            lock (units["tx-3"].Sync) Assert.Equal("N3w-secret", units["tx-3"].FindUser(StandInUnit.DefaultAdminUserName).Password);
+        }
+
+        [Fact]
+        public async Task Job8_UserIsAddedToAUnitAndApplied_ThenGivenAPassword()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 2", "rx-2", "127.0.0.2"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 3", "tx-3", "127.0.0.3"));
+            UnitAccess.Instance.SV2Credentials = Admin;
+            var devices = await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "rx-2"), (UnitURN.Extio3Tx, "127.0.0.3", "tx-3"));
+            var settings = new InMemorySecuredSettings();
+            var viewModel = new Sv2UsersManagementViewModel(settings, "me@example.test");
+
+            await viewModel.StartMonitoringAsync(null, devices);
+
+            Assert.True(viewModel.AreAllDevicesManaged());
+            lock (units["tx-3"].Sync) Assert.True(units["tx-3"].FindUser("admin").IsAdmin);
+            Assert.False(viewModel.AddUserToTable("bad name"));
+            Assert.True(viewModel.AddUserToTable("bobby"));
+            string column = ColumnOf(viewModel, "tx-3");
+            Assert.True(viewModel.AddUserToSelection(column, "bobby"));
+            viewModel.RebuildTable();
+
+            List<string> summary = null;
+            MultiUnitOperationResultEventArgs ends = null;
+            viewModel.PreApplyRequested += (s, e) => { summary = e.Value.Changes; e.Value.CancelPreApply = false; };
+            viewModel.ChangeEnds += (s, e) => ends = e;
+            viewModel.Apply();
+            var results = await Task.WhenAll(ends.CompletionInfoByTasks.Keys);
+
+            Assert.Contains(summary, line => line.Contains("bobby"));
+            Assert.True(Assert.Single(results).IsSuccess, Assert.Single(results).Details);
+            lock (units["tx-3"].Sync) Assert.False(units["tx-3"].FindUser("bobby").IsAdmin);
+            lock (units["rx-2"].Sync) Assert.Null(units["rx-2"].FindUser("bobby"));
+            Assert.Contains("bobby", settings.Saved.UserManagementUsers.Keys);
+            Assert.True(viewModel.AtLeastOneUserSet());
+
+            Assert.True((await viewModel.SetSelectionPasswordAsync(ColumnOf(viewModel, "tx-3"), "bobby", "B0b-secret")).IsSuccess);
+            lock (units["tx-3"].Sync) Assert.Equal("B0b-secret", units["tx-3"].FindUser("bobby").Password);
+        }
+    
+        [Fact]
+        public async Task Job7_OnBoarding_TakesPossessionOfTheUnits()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 72", "e2-rx-72", "127.0.0.2"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 73", "e2-tx-73", "127.0.0.3"));
+            UnitAccess.Instance.SV2Credentials = Admin;
+            await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "e2-rx-72"), (UnitURN.Extio3Tx, "127.0.0.3", "e2-tx-73"));
+            UnitDistributionCenter.Instance.StartDiscovery();
+            var main = MainWindow();
+            var onBoarding = new OnBoardingViewModel();
+
+            onBoarding.Activate(main);
+            Assert.True(onBoarding.AdminPasswordSet);
+            Assert.False(onBoarding.DevicePossessionCompleted);
+            onBoarding.ProcessUpdate(this, new AppAndDevice.EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.DevicePossession));
+
+            Assert.True(await StandIn.WaitUntil(() => onBoarding.DevicePossessionCompleted));
+            Assert.True(onBoarding.AllDevicesManaged);
+            Assert.False(onBoarding.UsersSet);
+            lock (units["e2-tx-73"].Sync) Assert.True(units["e2-tx-73"].FindUser("admin").IsAdmin);
+            lock (units["e2-rx-72"].Sync) Assert.Null(units["e2-rx-72"].FindUser(StandInUnit.DefaultAdminUserName));
+            onBoarding.Deactivate();
+        }
+
+        [Fact]
+        public async Task Job10And11_WhiteListCellAllowsTheTransmitter_OnOneMonitorOnly()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 12", "e2-rx-12", "127.0.0.2"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 13", "e2-tx-13", "127.0.0.3"));
+            lock (units["e2-rx-12"].Sync)
+            {
+                units["e2-rx-12"].CommonInformation.OutputsInformation = new[]
+                {
+                    new OutputInformation { PortIndex = 0, AVSupport = AVCombination.AudioVideo, Video = new VideoOutputInformation { IsConnected = true } },
+                    new OutputInformation { PortIndex = 1, AVSupport = AVCombination.AudioVideo, Video = new VideoOutputInformation { IsConnected = true } },
+                };
+            }
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "e2-rx-12"), (UnitURN.Extio3Tx, "127.0.0.3", "e2-tx-13"));
+            Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("e2-rx-12")?.Context != null && StandIn.Unit("e2-tx-13")?.Context != null));
+            UnitDistributionCenter.Instance.StartDiscovery();
+            var main = MainWindow();
+            var whiteList = main.WhiteListManagementViewModel;
+
+            main.ActivateWhiteListManagement(new List<string>(), true);
+            var cell = whiteList.DevicesTable.Rows.Cast<DataRow>().First(r => (string)r[0] == "e2-rx-12")["e2-tx-13"] as WhiteListItemViewModel;
+            Assert.Equal(WhiteListItemViewModel.AccessType.Forbidden, cell.Access);
+            cell.Access = WhiteListItemViewModel.AccessType.Allowed;
+            cell.MonitorManagementViewModel.VideoOutputs[1].AllowVideoOutput = false;
+            Assert.True(main.IsApplyEnabled);
+
+            MultiUnitOperationResultEventArgs ends = null;
+            whiteList.ChangeEnds += (s, e) => ends = ends ?? e;
+            main.ExecuteApplyOnUIThread();
+            Assert.True(ends.Exception == null, ends.Exception?.ToString());
+            var results = await Task.WhenAll(ends.CompletionInfoByTasks.Keys);
+
+            Assert.Equal(2, results.Length);
+            Assert.All(results, r => Assert.True(r.IsSuccess, r.Details));
+            lock (units["e2-tx-13"].Sync) Assert.Contains("e2-rx-12", units["e2-tx-13"].CommonSettings.AllowedUnits);
+            lock (units["e2-rx-12"].Sync)
+            {
+                Assert.Contains("e2-tx-13", units["e2-rx-12"].CommonSettings.AllowedUnits);
+                Assert.Equal(new[] { 0 }, units["e2-rx-12"].RxSettings.ConnectionSettingsByTransmitters["e2-tx-13"].AllowedOutputIndexes);
+            }
+            whiteList.Deactivate();
+        }
+    }
+}
