@@ -10,6 +10,7 @@ using DeviceStandIn;
 using Extio3.Types;
 using KVMClient;
 using Xunit;
+using DeviceType = Extio3.Types.DeviceType;
 
 namespace Tests
 {
@@ -23,30 +24,396 @@ namespace Tests
             return UnitDistributionCenter.Instance.GetUnit(uuid);
         }
 
-        private static async Task<(StandInUnits units, TxSettingsViewModel viewModel)> StartTx(string uuid, string address)
+        private static StandInUnits Start(params StandInUnitSpec[] specs)
         {
-            var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", uuid, address));
+            var units = StandIn.Start(specs);
             UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            return units;
+        }
+
+        private static async Task<TxSettingsViewModel> TxViewModel(string uuid, string address)
+        {
             var viewModel = new TxSettingsViewModel(false);
             viewModel.ActivateViewModel(await AddedUnit(UnitURN.Extio3Tx, address, uuid), null);
             viewModel.Synchronize();
-            return (units, viewModel);
+            return viewModel;
+        }
+
+        private static async Task<RxSettingsViewModel> RxViewModel(string uuid, string address)
+        {
+            var viewModel = new RxSettingsViewModel(false);
+            viewModel.ActivateViewModel(await AddedUnit(UnitURN.Extio3Rx, address, uuid), null);
+            Assert.True(await StandIn.WaitUntil(() => !viewModel.LoadingConnectionSourcesInProgress));
+            await Task.Delay(200);
+            viewModel.Synchronize();
+            return viewModel;
+        }
+
+        private static async Task ApplyAsync(Extio3SettingsViewModelBase viewModel)
+        {
+            Assert.True(viewModel.IsDirty);
+            var result = await viewModel.ApplyAsync();
+            Assert.True(result.IsSuccess, result.ToString());
+        }
+
+        /// <summary>A base EDID block: the header, a manufacturer ID, a monitor name and a right checksum.</summary>
+        private static byte[] Edid(string monitorName)
+        {
+            var edid = new byte[EdidInformation.EdidBlockLength];
+            new byte[] { 0x00, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0x00, 0x4C, 0x2D }.CopyTo(edid, 0);
+            edid[57] = 0xFC;
+            System.Text.Encoding.ASCII.GetBytes(monitorName + "\n").CopyTo(edid, 59);
+            edid[127] = (byte)(256 - edid.Take(127).Sum(b => b) % 256);
+            return edid;
         }
 
         [Fact]
         public async Task Job13_UnitIsRenamed()
         {
-            var (units, viewModel) = await StartTx("d1-tx-13", "127.0.0.31");
-            using (units)
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-13", "127.0.0.31"));
+            var viewModel = await TxViewModel("d1-tx-13", "127.0.0.31");
+
+            viewModel.CommonDeviceProperties.FriendlyName = "Rack renamed";
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-tx-13"].Sync) Assert.Equal("Rack renamed", units["d1-tx-13"].CommonSettings.FriendlyName);
+        }
+
+        [Fact]
+        public async Task Job14_InterfaceMtuIsApplied_AndOnlyAReceiverChangesMode()
+        {
+            using var units = Start(
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-14", "127.0.0.32"),
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-14", "127.0.0.33"));
+            var tx = await TxViewModel("d1-tx-14", "127.0.0.32");
+
+            tx.NetworkViewModel.EthernetInterface1ControlViewModel.MTU = 1400;
+            await ApplyAsync(tx);
+
+            lock (units["d1-tx-14"].Sync) Assert.Equal(1400, units["d1-tx-14"].CommonSettings.FirstEthernetInterface.MTU);
+            Assert.Equal(ResultValue.NotSupported, (await tx.ChangeOperationalModeAsync()).Value);
+
+            lock (units["d1-rx-14"].Sync) units["d1-rx-14"].CommonInformation.OperationalMode = OperationalMode.WAN_Side_Receives_LAN_Side_Transmits;
+            var rx = await RxViewModel("d1-rx-14", "127.0.0.33");
+            Assert.True((await rx.ChangeOperationalModeAsync()).IsSuccess);
+            lock (units["d1-rx-14"].Sync) Assert.True(units["d1-rx-14"].IsWanModeEnabled);
+        }
+
+        [Fact]
+        public async Task Job15_OtherSettingsAreApplied()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-15", "127.0.0.34"));
+            var viewModel = await TxViewModel("d1-tx-15", "127.0.0.34");
+
+            viewModel.AllowForceReboot = true;
+            viewModel.DisableAudio = true;
+            viewModel.AllowLocalConsole = true;
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-tx-15"].Sync)
             {
-                viewModel.CommonDeviceProperties.FriendlyName = "Rack renamed";
-                Assert.True(viewModel.IsDirty);
-
-                var result = await viewModel.ApplyAsync();
-
-                Assert.True(result.IsSuccess, result.ToString());
-                lock (units["d1-tx-13"].Sync) Assert.Equal("Rack renamed", units["d1-tx-13"].CommonSettings.FriendlyName);
+                Assert.True(units["d1-tx-15"].CommonSettings.AllowForceReboot);
+                Assert.True(units["d1-tx-15"].CommonSettings.DisableAudio);
+                Assert.True(units["d1-tx-15"].TxSettings.AllowLocalConsole);
             }
+        }
+
+        [Fact]
+        public async Task Job16_LedBlinksAndStops()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-16", "127.0.0.35"));
+            var viewModel = await TxViewModel("d1-tx-16", "127.0.0.35");
+
+            Assert.True((await viewModel.EnableIdentifyBoardLed()).IsSuccess);
+            lock (units["d1-tx-16"].Sync) Assert.True(units["d1-tx-16"].CommonInformation.IsIdentificationModeEnabled);
+            Assert.True((await viewModel.DisableIdentifyBoardLed()).IsSuccess);
+            lock (units["d1-tx-16"].Sync) Assert.False(units["d1-tx-16"].CommonInformation.IsIdentificationModeEnabled);
+        }
+
+        [Fact]
+        public async Task Job17_ExportedSettingsAreImportedForTheChosenGroupsOnly()
+        {
+            using var units = Start(
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack A", "d1-tx-17a", "127.0.0.36"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack B", "d1-tx-17b", "127.0.0.37"));
+            lock (units["d1-tx-17a"].Sync)
+            {
+                units["d1-tx-17a"].TxSettings.GuestConstraint = GuestConnectionConstraint.NoGuests;
+                units["d1-tx-17a"].TxSettings.AllowLocalConsole = true;
+            }
+            var exported = (await TxViewModel("d1-tx-17a", "127.0.0.36")).CreateConfigurationToExport(false);
+            var target = await TxViewModel("d1-tx-17b", "127.0.0.37");
+            var selection = new SettingsSelectionViewModel(DeviceType.Transmitter);
+            selection.DisableAll();
+            selection.SelectedSettings = SettingsSelection.Connection | SettingsSelection.Monitors;
+
+            Assert.Equal(SettingsSelection.Connection, selection.SelectedSettings);
+            target.SelectConfiguration(exported, selection.SelectedSettings);
+            await ApplyAsync(target);
+
+            lock (units["d1-tx-17b"].Sync)
+            {
+                Assert.Equal(GuestConnectionConstraint.NoGuests, units["d1-tx-17b"].TxSettings.GuestConstraint);
+                Assert.False(units["d1-tx-17b"].TxSettings.AllowLocalConsole);
+            }
+        }
+
+        [Fact]
+        public async Task Job18_StreamingIsApplied_AndTheKeyIsSetAndRemoved()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-18", "127.0.0.38"));
+            var viewModel = await TxViewModel("d1-tx-18", "127.0.0.38");
+
+            viewModel.StreamingSettingsViewModel.EncodingQuality = EncodingQualityLevel.High;
+            viewModel.StreamingSettingsViewModel.RoutingScheme = RoutingScheme.Multicast;
+            await ApplyAsync(viewModel);
+            lock (units["d1-tx-18"].Sync)
+            {
+                Assert.Equal(EncodingQualityLevel.High, units["d1-tx-18"].TxSettings.EncodingQuality);
+                Assert.Equal(RoutingScheme.Multicast, units["d1-tx-18"].TxSettings.RoutingScheme);
+            }
+
+            var key = new DeviceSecretViewModel(DeviceSecretType.ExtioPrimary) { Secret = "Str3am-key!" };
+            Assert.Equal(DeviceSecretValididy.NoError, key.SecretValidity);
+            Assert.True((await viewModel.SetDeviceSecretAsync(DeviceSecretType.ExtioPrimary, key.Secret, CancellationToken.None)).IsSuccess);
+            lock (units["d1-tx-18"].Sync) Assert.Equal("Str3am-key!", units["d1-tx-18"].DeviceSecrets[DeviceSecretType.ExtioPrimary]);
+            Assert.True((await viewModel.RemoveDeviceSecretAsync(DeviceSecretType.ExtioPrimary, CancellationToken.None)).IsSuccess);
+            lock (units["d1-tx-18"].Sync) Assert.False(units["d1-tx-18"].DeviceSecrets.ContainsKey(DeviceSecretType.ExtioPrimary));
+        }
+
+        [Fact]
+        public async Task Job19_ConnectionConstraintsAreApplied()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-19", "127.0.0.39"));
+            var viewModel = await TxViewModel("d1-tx-19", "127.0.0.39");
+
+            viewModel.GuestConstraint = GuestConnectionConstraint.AnyContinuous;
+            viewModel.ShowConnectedUserName = false;
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-tx-19"].Sync)
+            {
+                Assert.Equal(GuestConnectionConstraint.AnyContinuous, units["d1-tx-19"].TxSettings.GuestConstraint);
+                Assert.False(units["d1-tx-19"].TxSettings.ShowConnectedUser);
+            }
+        }
+
+        [Fact]
+        public async Task Job20_ImportedEdidIsFixedOnTheSelectedInput()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-20", "127.0.0.40"));
+            var viewModel = await TxViewModel("d1-tx-20", "127.0.0.40");
+            var edidViewModel = viewModel.EdidManagementViewModel;
+            Assert.True(await StandIn.WaitUntil(() => edidViewModel.Items.Single().IsLoaded));
+
+            edidViewModel.Items.Single().Inputs.Single().IsSelected = true;
+            edidViewModel.UpdateSelectedInputsWithImportedEdid("wall.bin", Edid("Wall"));
+            Assert.Equal("SAM Wall", edidViewModel.SelectedPortsByUnit.Single().Item2.EdidName);
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-tx-20"].Sync)
+            {
+                Assert.True(units["d1-tx-20"].FixedEdids[0].IsFixed);
+                Assert.Equal(Edid("Wall"), units["d1-tx-20"].FixedEdids[0].Information.Edid);
+            }
+            Assert.False(edidViewModel.IsDirty);
+        }
+
+        [Fact]
+        public async Task Job20_EdidChangedOnTheUnitWhileEdited_IsTakenOnlyWhenTheUserAccepts()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-20b", "127.0.0.41"));
+            var viewModel = await TxViewModel("d1-tx-20b", "127.0.0.41");
+            await UnitAccess.Instance.StartMonitoringAsync();
+            var edidViewModel = viewModel.EdidManagementViewModel;
+            Assert.True(await StandIn.WaitUntil(() => edidViewModel.Items.Single().IsLoaded));
+            var input = edidViewModel.Items.Single().Inputs.Single();
+            input.IsSelected = true;
+            edidViewModel.UpdateSelectedInputsWithEmptyEdid();
+            var asked = new List<string>();
+            EventHandler<ImportExternalChangesEventArgs> accept = (s, e) => { asked.AddRange(e.AffectedDevices); e.AcceptChanges = true; };
+            EdidManagementViewModel.ImportExternalChangesRequested += accept;
+            try
+            {
+                lock (units["d1-tx-20b"].Sync)
+                {
+                    units["d1-tx-20b"].FixedEdids[0] = new EdidSettings { IsFixed = true, Information = new EdidInformation { Edid = Edid("Other") } };
+                    units["d1-tx-20b"].EdidsChanged();
+                }
+
+                Assert.True(await StandIn.WaitUntil(() => asked.Count > 0 && !edidViewModel.IsDirty));
+            }
+            finally
+            {
+                EdidManagementViewModel.ImportExternalChangesRequested -= accept;
+            }
+
+            Assert.Equal(new[] { "Rack" }, asked);
+            Assert.Equal(Edid("Other"), input.UncommittedEdidSettings.Information.Edid);
+        }
+
+        [Fact]
+        public async Task Job20_EdidEditRules_InvalidBlocks_FixedOrCachedModes_AndBackToCurrent()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-20c", "127.0.0.50"));
+            var viewModel = await TxViewModel("d1-tx-20c", "127.0.0.50");
+            var edidViewModel = viewModel.EdidManagementViewModel;
+            Assert.True(await StandIn.WaitUntil(() => edidViewModel.Items.Single().IsLoaded));
+            var input = edidViewModel.Items.Single().Inputs.Single();
+            edidViewModel.Items.Single().IsSelected = true;
+
+            edidViewModel.UpdateSelectedInputsWithImportedEdid("short.bin", new byte[100]);
+            Assert.False(edidViewModel.IsValid);
+            Assert.True(viewModel.HasInvalidSettings);
+
+            edidViewModel.UpdateSelectedInputsWithCurrentEdid(updateManualFixedEdids: true, updateCachedEdids: false);
+            Assert.True(input.IsFixed && input.IsDirty && edidViewModel.IsValid);
+
+            edidViewModel.UpdateSelectedInputsWithCurrentEdid(updateManualFixedEdids: false, updateCachedEdids: true);
+            Assert.False(input.IsFixed || input.IsDirty || viewModel.IsDirty);
+        }
+
+        [Fact]
+        public async Task ApplyByAUserWhoIsNotAdmin_IsRefusedWithoutReachingTheUnit()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-na", "127.0.0.51"));
+            lock (units["d1-tx-na"].Sync) units["d1-tx-na"].Users.Add(new StandInUser { Name = "operator", Password = "0perator-pass", IsAdmin = false });
+            UnitAccess.Instance.SV2Credentials = new Credentials { UserName = "operator", Password = "0perator-pass" };
+            var viewModel = await TxViewModel("d1-tx-na", "127.0.0.51");
+
+            viewModel.CommonDeviceProperties.FriendlyName = "Renamed";
+            var result = await viewModel.ApplyAsync();
+
+            Assert.Equal(ResultValue.UserPriviligesInsufficient, result.Value);
+            lock (units["d1-tx-na"].Sync) Assert.Equal("Rack", units["d1-tx-na"].CommonSettings.FriendlyName);
+        }
+
+        [Fact]
+        public async Task Job25_OnlyTheAllowedHidDeviceIsWhiteListed()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-25", "127.0.0.42"));
+            var viewModel = await RxViewModel("d1-rx-25", "127.0.0.42");
+            var usb = viewModel.UsbSettingsViewModel;
+
+            usb.AllowAllHIDDevices = false;
+            usb.UsbHIDDevices.Single(d => d.GeneratedID == "usb-kbd-1").IsAllowed = true;
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-rx-25"].Sync)
+            {
+                Assert.False(units["d1-rx-25"].RxSettings.PermitAllUsbHidDevices);
+                Assert.True(units["d1-rx-25"].RxSettings.PermitAllUsbNonHidDevices);
+                Assert.Equal("usb-kbd-1", units["d1-rx-25"].RxSettings.UsbDevicesWhiteList.Single().GeneratedID);
+            }
+        }
+
+        [Fact]
+        public async Task Job27_OsdSettingsAreApplied()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-27", "127.0.0.43"));
+            var viewModel = await RxViewModel("d1-rx-27", "127.0.0.43");
+            var (languages, keyboards) = await UnitAccess.Instance.SV2Controller.GetAvailableLanguagesAndKeyboardsAsync("d1-rx-27", viewModel.CommonDeviceProperties.Uri);
+
+            viewModel.OSDControl = OSDControl.Disabled;
+            viewModel.EnableAutoLogOutWhenIdle = true;
+            viewModel.DefaultOSDLanguage = languages.Single(l => l.Code == "fr-CA");
+            viewModel.DefaultOSDKeyboardLayout = keyboards.Single(k => k.Code == "ca-fr");
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-rx-27"].Sync)
+            {
+                var settings = units["d1-rx-27"].RxSettings;
+                Assert.True(settings.RemoteTransmitterSelectionOnly && settings.MinimizeOSDDetails);
+                Assert.True(settings.EnableAutoLogOutWhenIdle);
+                Assert.Equal("fr-CA", settings.DefaultOSDLanguage.Code);
+                Assert.Equal("ca-fr", settings.DefaultOSDKeyboard.Code);
+            }
+            Assert.False(viewModel.OsdDisplaySelectionViewModel.IsDirty);
+        }
+
+        [Fact]
+        public async Task Job29_ManualDiscoveryAddressesAreApplied()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-29", "127.0.0.44"));
+            var viewModel = await RxViewModel("d1-rx-29", "127.0.0.44");
+            var discovery = viewModel.ManualTransmittersDiscoveryViewModel;
+
+            discovery.DiscreteIPAddressList.Add("127.0.0.99");
+            discovery.IPNetworksList.Add(new IPV4Network("127.0.1.0", 24));
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-rx-29"].Sync)
+            {
+                Assert.Equal(new[] { "127.0.0.99" }, units["d1-rx-29"].RxSettings.IPV4AddressesToScan);
+                Assert.Single(units["d1-rx-29"].RxSettings.IPV4NetworksToScan);
+            }
+        }
+
+        [Fact]
+        public async Task Job30_ChosenTimeAndTimeZoneAreSent()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-30", "127.0.0.45"));
+            var viewModel = await TxViewModel("d1-tx-30", "127.0.0.45");
+
+            viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UserDefined;
+            viewModel.DateTimeViewModel.SpecificDateTime = new DateTime(2031, 5, 6, 7, 8, 9);
+            viewModel.DateTimeViewModel.TimeZone = "Europe/Paris";
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-tx-30"].Sync)
+            {
+                Assert.Equal(2031, units["d1-tx-30"].Now.Year);
+                Assert.Equal("Europe/Paris", units["d1-tx-30"].CommonSettings.TimeSettings.TimeZone);
+            }
+        }
+
+        [Fact]
+        public async Task Job31_SerialPortSettingsAreApplied()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-31", "127.0.0.46"));
+            var viewModel = await RxViewModel("d1-rx-31", "127.0.0.46");
+
+            viewModel.Rs232ViewModel.IsEnabled = true;
+            viewModel.Rs232ViewModel.BaudRate = 115200;
+            viewModel.Rs232ViewModel.Parity = RS232ParityCheck.Odd;
+            await ApplyAsync(viewModel);
+
+            lock (units["d1-rx-31"].Sync)
+            {
+                var rs232 = units["d1-rx-31"].RxSettings.Rs232;
+                Assert.True(rs232.IsEnabled);
+                Assert.Equal(115200, rs232.BaudRate);
+                Assert.Equal(RS232ParityCheck.Odd, rs232.Parity);
+            }
+        }
+
+        [Fact]
+        public async Task Job33_DebugStringIsSentToOneUnit_AndToEveryUnitOfAMultiSelection()
+        {
+            using var units = Start(
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack A", "d1-tx-33a", "127.0.0.47"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack B", "d1-tx-33b", "127.0.0.48"));
+            var single = await TxViewModel("d1-tx-33a", "127.0.0.47");
+
+            await single.ConfigureDebugOptions("{\"trace\":1}");
+            lock (units["d1-tx-33a"].Sync) Assert.Equal("{\"trace\":1}", units["d1-tx-33a"].DebugControlString);
+
+            var tiles = new ObservableCollection<DeviceTileViewModel>
+            {
+                new DeviceTileViewModel(UnitDistributionCenter.Instance.GetUnit("d1-tx-33a")),
+                new DeviceTileViewModel(await AddedUnit(UnitURN.Extio3Tx, "127.0.0.48", "d1-tx-33b")),
+            };
+            var multi = new MultiExtio3SettingsViewModel();
+            multi.ActivateViewModel(tiles, null, "d1-tx-33b", DeviceType.Transmitter, new List<string>());
+            multi.SynchronizeAll();
+            Assert.Equal(2, multi.Units.Count);
+            Assert.Equal("d1-tx-33b", multi.ActiveViewModel.CommonDeviceProperties.Uuid);
+
+            var tasks = multi.GetConfigureDebugOptionsTasks(multi.Units, "{\"trace\":2}");
+            Assert.All(await Task.WhenAll(tasks.Keys), info => Assert.True(info.IsSuccess, info.Details));
+            Assert.Equal(new[] { "Rack A", "Rack B" }, tasks.Values.Select(v => v.TaskName).OrderBy(n => n));
+            lock (units["d1-tx-33a"].Sync) Assert.Equal("{\"trace\":2}", units["d1-tx-33a"].DebugControlString);
+            lock (units["d1-tx-33b"].Sync) Assert.Equal("{\"trace\":2}", units["d1-tx-33b"].DebugControlString);
         }
     }
 }

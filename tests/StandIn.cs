@@ -1,12 +1,13 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using DeviceStandIn;
 using KVMClient;
 
 namespace Tests
 {
-    /// <summary>Starts stand-in units on 127.0.0.x and gives a fresh UnitAccess for each test.</summary>
+    /// <summary>Starts stand-in units on 127.0.0.x and gives a fresh UnitAccess and unit distribution hub for each test.</summary>
     internal static class StandIn
     {
         public const int HttpPort = 18080;
@@ -14,6 +15,7 @@ namespace Tests
         public static StandInUnits Start(params StandInUnitSpec[] specs)
         {
             UnitAccess.Instance.Dispose();
+            typeof(AppCommon.ViewModels.UnitDistributionCenter).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             return StandInUnits.Start(specs, HttpPort);
         }
 

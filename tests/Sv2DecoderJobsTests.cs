@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Autofac;
 using AppCommon.Util;
+using AppCommon.ViewModels.Source;
 using AppCommon.ViewModels;
 using AppCommon.ViewModels.Decoder;
 using DeviceStandIn;
@@ -21,6 +23,9 @@ namespace Tests
         /// <summary>Adds the decoder to the monitor and opens its settings as the settings view does.</summary>
         private static async Task<Sv2DecoderSettingsViewModel> OpenDecoder(string uuid, string address)
         {
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(new NoUserLayouts()).As<CustomLayoutLoaderBase>();
+            AppCommon.IoCContainer.Container = builder.Build();
             UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
             if (StandIn.Unit(uuid) == null)
             {
@@ -35,8 +40,10 @@ namespace Tests
         }
 
         /// <summary>
-        /// Runs a view model call that ends by queueing a preview request on the dispatcher, which
-        /// Mono's WindowsBase does not implement; what the call did before that stands.
+        /// Runs a view model call that ends by queueing a preview request with
+        /// Dispatcher.InvokeAsync, which Mono's WindowsBase does not implement (it throws
+        /// NotImplementedException, whose frame the JIT may inline away); what the call did before
+        /// that stands, and the tests check it.
         /// </summary>
         private static void UpToThePreviewRequest(Action call)
         {
@@ -44,7 +51,7 @@ namespace Tests
             {
                 call();
             }
-            catch (NotImplementedException e) when (e.StackTrace.Contains("Dispatcher.InvokeAsync"))
+            catch (NotImplementedException)
             {
             }
         }
@@ -226,6 +233,16 @@ namespace Tests
             var reopened = await OpenDecoder("dec-6", "127.0.0.10");
             Assert.True(reopened.Sv2DecEmergencyNotificationsViewModel.Enable);
             Assert.Equal("Fire drill", reopened.Sv2DecEmergencyNotificationsViewModel.Message);
+        }
+
+        /// <summary>The application's loader of user-defined layouts, with none defined.</summary>
+        private sealed class NoUserLayouts : CustomLayoutLoaderBase
+        {
+            public override IEnumerable<UserLayout> UserDefinedLayouts => Enumerable.Empty<UserLayout>();
+
+            public override void Refresh(bool force)
+            {
+            }
         }
 
         private sealed class WindowControl : IMainWindowControl

@@ -40,11 +40,9 @@ namespace Tests
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(new NoPersistedInfo()).As<IUserPersistedInfoController>();
-            builder.RegisterInstance(new FolderConfigurations(configurationsFolder ?? Path.GetTempPath())).As<ExportedConfigurationControllerBase>();
+            builder.RegisterInstance(new FolderConfigurations(configurationsFolder ?? Path.Combine(Path.GetTempPath(), "Sv2EncoderJobsTests-none"))).As<ExportedConfigurationControllerBase>();
             AppCommon.IoCContainer.Container = builder.Build();
         }
-
-        private static Settings SettingsOn(StandInUnits units, string uuid) => EncoderHandlers.StateOf(units[uuid]).Settings;
 
         /// <summary>Reads the unit again, as the monitor does, and shows its settings on the page.</summary>
         private static async Task<EncoderContext> Reload(Sv2EncoderSettingsViewModel viewModel)
@@ -99,7 +97,9 @@ namespace Tests
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 2", "enc-2", "127.0.0.8"));
             var viewModel = await OpenEncoder("enc-2", "127.0.0.8");
             var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
+            Assert.IsType<Sv2StreamerRTMPViewModel>(Assert.Single(encoder.Streamers)).PushLocation = "rtmp://127.0.0.9/live";
             var mpeg2 = Assert.IsType<Sv2StreamerMPEG2ViewModel>(encoder.AddStreamer(StreamingProtocol.UDP_MP2TS, new CustomStreamerTargetInfo(null)));
+            mpeg2.IsSelected = true;
             mpeg2.RoutingScheme = RoutingScheme.Unicast;
             mpeg2.UnicastAddress = "not a host!";
             viewModel.UpdateIsDirty();
@@ -124,7 +124,9 @@ namespace Tests
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 3", "enc-3", "127.0.0.10"));
             var viewModel = await OpenEncoder("enc-3", "127.0.0.10");
-            var recorder = viewModel.Pipeline.AddProcessor().AddEncoder(null).AddRecorder();
+            var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
+            Assert.IsType<Sv2StreamerRTMPViewModel>(Assert.Single(encoder.Streamers)).PushLocation = "rtmp://127.0.0.9/live";
+            var recorder = encoder.AddRecorder();
             var editor = viewModel.NetworkCredentialsListEditorViewModel;
             editor.Activate(NetworkCredentialsEditorMode.Create);
             var folder = editor.CreatedNetworkCredentialsInfoList[0];
@@ -310,7 +312,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Apply_WithoutCredentials_IsRefusedAndKeepsTheEdits()
+        public async Task Apply_WithAWrongPassword_IsRefusedAndKeepsTheEdits()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 7", "enc-7", "127.0.0.18"));
             var viewModel = await OpenEncoder("enc-7", "127.0.0.18");
@@ -323,6 +325,71 @@ namespace Tests
             Assert.False(result.IsSuccess);
             Assert.True(viewModel.IsDirty);
             Assert.Empty(EncoderHandlers.StateOf(units["enc-7"]).Settings.Pipeline.Modules.OfType<AVProcessor>());
+        }
+
+        /// <summary>A Wowza streamer added to a new encoder, its server set to the stand-in and its keys filled, as on the page.</summary>
+        private static async Task<(Sv2EncoderSettingsViewModel, Sv2StreamerWowzaViewModel)> OpenWowzaStreamer(string uuid, string address, WowzaStandIn wowza)
+        {
+            var viewModel = await OpenEncoder(uuid, address);
+            var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
+            Assert.Single(encoder.Streamers).RemoveSelf();
+            var target = ContentDeliveryProviderTargetInfo.BuildProviderInfo(CdnProviders.CdnProvider_WowzaVa8, AppCommon.IoCContainer.Container.Resolve<IUserPersistedInfoController>());
+            var streamer = Assert.IsType<Sv2StreamerWowzaViewModel>(encoder.AddStreamer(StreamingProtocol.RTMP, target));
+            streamer.HostServerUrl = wowza.LiveStreamsUrl;
+            streamer.WscApiKey = new string('a', 64);
+            streamer.WscAccessKey = new string('b', 64);
+            streamer.LiveStreamName = "Town hall";
+            Assert.True(streamer.EnableCreateLSButton);
+            return (viewModel, streamer);
+        }
+
+        [Fact]
+        public async Task Wowza_LiveStreamIsCreatedOnTheServerOfTheSettings_PushedToByTheEncoder_ThenDeleted()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 8", "enc-8", "127.0.0.19"));
+            using var wowza = WowzaStandIn.Start(18091);
+            var (viewModel, streamer) = await OpenWowzaStreamer("enc-8", "127.0.0.19", wowza);
+
+            var created = await streamer.PostCreateLiveStreamAsync(new CancellationTokenSource());
+
+            Assert.True(created.IsSuccess, created.ToString());
+            var stream = Assert.Single(wowza.LiveStreams);
+            Assert.Equal("Town hall", stream.Name);
+            Assert.Equal((stream.PrimaryServer, stream.StreamName), (streamer.PushLocation, streamer.PathSuffix));
+            viewModel.UpdateIsDirty();
+            Assert.False(viewModel.HasInvalidSettings);
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+            await Reload(viewModel);
+            var reloaded = viewModel.Pipeline.Processors.SelectMany(p => p.Encoders).SelectMany(e => e.Streamers).OfType<Sv2StreamerWowzaViewModel>();
+            Assert.Equal(stream.PrimaryServer, Assert.Single(reloaded).PushLocation);
+
+            var deleted = await streamer.PostDeleteLiveStreamAsync(new CancellationTokenSource());
+
+            Assert.True(deleted.IsSuccess, deleted.ToString());
+            Assert.Empty(wowza.LiveStreams);
+            Assert.Equal(string.Empty, streamer.PushLocation);
+            Assert.False(streamer.EnableDeleteLSButton);
+        }
+
+        [Fact]
+        public async Task Wowza_StreamTheServerNoLongerHas_FailsTheDeleteAndNoNewStreamIsCreated()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 9", "enc-9", "127.0.0.20"));
+            Sv2StreamerWowzaViewModel streamer;
+            using (var wowza = WowzaStandIn.Start(18091))
+            {
+                (_, streamer) = await OpenWowzaStreamer("enc-9", "127.0.0.20", wowza);
+                Assert.True((await streamer.PostCreateLiveStreamAsync(new CancellationTokenSource())).IsSuccess);
+            }
+            var pushLocation = streamer.PushLocation;
+            using var restarted = WowzaStandIn.Start(18091);
+
+            Assert.False((await streamer.PostDeleteLiveStreamAsync(new CancellationTokenSource())).IsSuccess);
+            Assert.False((await streamer.PostCreateLiveStreamAsync(new CancellationTokenSource())).IsSuccess);
+
+            Assert.Empty(restarted.LiveStreams);
+            Assert.Equal(pushLocation, streamer.PushLocation);
+            Assert.True(streamer.EnableDeleteLSButton);
         }
 
         private sealed class NoPersistedInfo : IUserPersistedInfoController
@@ -364,11 +431,18 @@ namespace Tests
             public override ExportedConfiguration Load(string filePath)
             {
                 var serializer = new System.Runtime.Serialization.DataContractSerializer(typeof(ExportedConfiguration), ConfigurationTypes);
-                using (var file = File.OpenRead(filePath))
+                try
                 {
-                    var configuration = (ExportedConfiguration)serializer.ReadObject(file);
-                    configuration.FileName = filePath;
-                    return configuration;
+                    using (var file = File.OpenRead(filePath))
+                    {
+                        var configuration = (ExportedConfiguration)serializer.ReadObject(file);
+                        configuration.FileName = filePath;
+                        return configuration;
+                    }
+                }
+                catch (Exception ex) when (ex is System.Runtime.Serialization.SerializationException || ex is System.Xml.XmlException)
+                {
+                    return new ExportedConfiguration();
                 }
             }
         }

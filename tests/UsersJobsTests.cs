@@ -111,6 +111,33 @@ namespace Tests
         }
     
         [Fact]
+        public async Task UserRules_LastAdminAndLoggedInUserAreKept_AndACancelledSummarySendsNothing()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 83", "e2-tx-83", "127.0.0.3"));
+            UnitAccess.Instance.SV2Credentials = Admin;
+            var viewModel = new Sv2UsersManagementViewModel(new InMemorySecuredSettings(), "me@example.test");
+            await viewModel.StartMonitoringAsync(null, await AddUnitsAsync((UnitURN.Extio3Tx, "127.0.0.3", "e2-tx-83")));
+            string column = ColumnOf(viewModel, "e2-tx-83");
+
+            Assert.False(viewModel.RemoveUserToSelection(column, "admin", false));
+            Assert.True(viewModel.RemoveUserToSelection(column, "admin", true));
+            Assert.True(viewModel.HasInvalidSettings);
+
+            Assert.True(viewModel.AddUserToSelection(column, "carol"));
+            viewModel.GetUnitViewModelFromColumnName(column).FindUser("carol").IsAdmin = true;
+            Assert.False(viewModel.HasInvalidSettings);
+
+            bool ended = false;
+            viewModel.PreApplyRequested += (s, e) => e.Value.CancelPreApply = true;
+            viewModel.ChangeEnds += (s, e) => ended = true;
+            viewModel.Apply();
+
+            Assert.False(ended);
+            Assert.True(viewModel.IsDirty);
+            lock (units["e2-tx-83"].Sync) Assert.Equal(new[] { "admin" }, units["e2-tx-83"].Users.Select(u => u.Name));
+        }
+
+        [Fact]
         public async Task Job7_OnBoarding_TakesPossessionOfTheUnits()
         {
             using var units = StandIn.Start(

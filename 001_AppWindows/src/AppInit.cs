@@ -50,6 +50,7 @@ namespace AppWindows
             IoCContainer.Builder.Register(c => new ExportedConfigurationController()).SingleInstance().As<ExportedConfigurationControllerBase>();
             IoCContainer.Builder.Register(c => new UserPersistedInfoController()).SingleInstance().As<IUserPersistedInfoController>();
             IoCContainer.Builder.RegisterType<ADHelper>().As<IADHelper>();
+            IoCContainer.Builder.Register(c => new CustomLayoutLoader(System.IO.Path.Combine(FileLocations.LocalDataFilesFolder, "Layouts"))).SingleInstance().As<AppCommon.ViewModels.Source.CustomLayoutLoaderBase>();
 
             // Building the container ends registration, so every app-scope service must be
             // registered above this line.

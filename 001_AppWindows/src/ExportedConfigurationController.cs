@@ -98,7 +98,7 @@ namespace AppWindows
                     }
 
                     // validate
-                    if (ec?.SavedCommonSettings.EthernetInterface != null)
+                    if (ec?.SavedCommonSettings?.EthernetInterface != null || ec?.SavedSettings != null || ec?.DecoderSavedSettings != null)
                     {
                         config = ec;
                     }

@@ -10,7 +10,7 @@ namespace AppCommon
     public class ContentDeliveryAkamaiTargetInfo : ContentDeliveryProviderTargetInfo
     {
         public ContentDeliveryAkamaiTargetInfo(IUserPersistedInfoController userPersistedInfoController)
-            : base(userPersistedInfoController, CdnProviders.Akamai, 1)
+            : base(userPersistedInfoController, CdnProviders.CDN_Akamai, 1)
         {
             SetDefaultHostServerUrl("rtmp://akamaientrypoint.net/EntryPoint");
 

@@ -10,7 +10,7 @@ namespace AppCommon
     public class ContentDeliveryFacebokLiveTargetInfo : ContentDeliveryProviderTargetInfo
     {
         public ContentDeliveryFacebokLiveTargetInfo(IUserPersistedInfoController userPersistedInfoController)
-            : base(userPersistedInfoController, CdnProviders.Facebook, 1)
+            : base(userPersistedInfoController, CdnProviders.CdnProvider_FacebookLive, 1)
         {
             SetDefaultHostServerUrl("rtmps://live-api-s.facebook.com:443/rtmp/");
 

@@ -11,7 +11,7 @@ namespace AppCommon
     public class ContentDeliveryRestreamTargetInfo : ContentDeliveryProviderTargetInfo
     {
         public ContentDeliveryRestreamTargetInfo(IUserPersistedInfoController userPersistedInfoController)
-            : base(userPersistedInfoController, CdnProviders.Restream, 1)
+            : base(userPersistedInfoController, CdnProviders.CdnProvider_Restream, 1)
         {
             SetDefaultHostServerUrl("rtmp://live.restream.io/live");
 

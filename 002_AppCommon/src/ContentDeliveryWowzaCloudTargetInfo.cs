@@ -14,7 +14,7 @@ namespace AppCommon
         private static readonly int MaxKeyCount = 2;
 
         public ContentDeliveryWowzaCloudTargetInfo(IUserPersistedInfoController userPersistedInfoController)
-           : base(userPersistedInfoController, CdnProviders.Wowza, MaxKeyCount)
+           : base(userPersistedInfoController, CdnProviders.CdnProvider_WowzaVa8, MaxKeyCount)
         {
             // This is the API endpoint for live streams, not a stream ingest URL.
             SetDefaultHostServerUrl("https://api.cloud.wowza.com/api/v1.5/live_streams");

@@ -10,7 +10,7 @@ namespace AppCommon
     public class ContentDeliveryYouTubeTargetInfo : ContentDeliveryProviderTargetInfo
     {
         public ContentDeliveryYouTubeTargetInfo(IUserPersistedInfoController userPersistedInfoController)
-            : base(userPersistedInfoController, CdnProviders.Youtube, 1)
+            : base(userPersistedInfoController, CdnProviders.CDN_GoogleYouTubeLive, 1)
         {
             SetDefaultHostServerUrl("rtmp://a.rtmp.youtube.com/live2");
 

@@ -131,7 +131,7 @@ namespace DeviceStandIn
             {
                 FriendlyName = unit.CommonSettings?.FriendlyName,
                 Pipeline = pipeline,
-                EthernetInterface1 = new EthernetInterface { IPv4Mode = IPv4Mode.Static, Ipv4Address = unit.Address.ToString(), Ipv4NetMask = "255.0.0.0" },
+                EthernetInterface1 = new EthernetInterface { IpConfig = IpConfig.StaticIpv4, IPv4Mode = IPv4Mode.Static, Ipv4Address = unit.Address.ToString(), Ipv4NetMask = "255.0.0.0" },
                 ConnectorIdentifiers = new ConnectorIdentifiers { InputHDMI1 = "HDMI 1", AnalogAudioInput1 = "Line in" },
                 TimeSettings = new TimeSettings(),
             };

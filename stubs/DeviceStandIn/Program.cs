@@ -12,9 +12,10 @@ namespace DeviceStandIn
     internal static class Program
     {
         private const string Usage =
-            "mono DeviceStandIn.exe [--port HTTPPORT] [--ssdp-port PORT] --unit KIND:NAME:UUID:127.0.0.X[:URN] ... [--units FILE]\n" +
+            "mono DeviceStandIn.exe [--port HTTPPORT] [--ssdp-port PORT] --unit KIND:NAME:UUID:127.0.0.X[:URN] ... [--units FILE] [--wowza PORT]\n" +
             "  KIND: tx, rx, enc (SV2 encoder), dec (SV2 decoder), maevex-enc, maevex-dec\n" +
             "  FILE: one unit a line in the same form; empty lines and lines starting with # are skipped\n" +
+            "  --wowza PORT: also a Wowza server stand-in on http://127.0.0.1:PORT" + WowzaStandIn.LiveStreamsPath + "\n" +
             "  e.g. mono DeviceStandIn.exe --port 8080 --unit tx:Rack1:uuid-tx-1:127.0.0.2 --unit rx:Desk1:uuid-rx-1:127.0.0.3";
 
         private static int Main(string[] args)
@@ -22,6 +23,7 @@ namespace DeviceStandIn
             var specs = new List<StandInUnitSpec>();
             var httpPort = StandInUnits.DefaultHttpPort;
             var ssdpPort = StandInUnits.DefaultSsdpPort;
+            var wowzaPort = 0;
             try
             {
                 for (int i = 0; i < args.Length; i++)
@@ -43,6 +45,9 @@ namespace DeviceStandIn
                         case "--ssdp-port":
                             ssdpPort = int.Parse(Next(args, ref i), CultureInfo.InvariantCulture);
                             break;
+                        case "--wowza":
+                            wowzaPort = int.Parse(Next(args, ref i), CultureInfo.InvariantCulture);
+                            break;
                         case "-h":
                         case "--help":
                             Console.WriteLine(Usage);
@@ -51,7 +56,7 @@ namespace DeviceStandIn
                             throw new FormatException($"Unknown argument '{args[i]}'.");
                     }
                 }
-                if (specs.Count == 0)
+                if (specs.Count == 0 && wowzaPort == 0)
                 {
                     throw new FormatException("No unit given.");
                 }
@@ -63,8 +68,13 @@ namespace DeviceStandIn
                 return 2;
             }
 
+            using (var wowza = wowzaPort == 0 ? null : WowzaStandIn.Start(wowzaPort))
             using (var units = StandInUnits.Start(specs, httpPort, ssdpPort))
             {
+                if (wowza != null)
+                {
+                    Console.WriteLine($"Wowza server  {wowza.LiveStreamsUrl}");
+                }
                 foreach (var unit in units.Units)
                 {
                     Console.WriteLine($"{unit.Kind,-13} {unit.Spec.FriendlyName,-16} {unit.Uuid}  web {unit.BaseUri}  ssdp {unit.Address}:{ssdpPort} as {unit.Urn}");

@@ -111,6 +111,8 @@ namespace DeviceStandIn
                     Rs232 = new Rs232Settings { IsEnabled = false, BaudRate = 9600, DataBits = 8, Parity = RS232ParityCheck.None, StopBits = 1 },
                     PhysicalMonitorsLayout = new PhysicalMonitorsLayout(MonitorsLayout.Quad, new[] { RxDisplayOutputId.Top_Left, RxDisplayOutputId.Top_Right, RxDisplayOutputId.Bottom_Left, RxDisplayOutputId.Bottom_Right }),
                     HeadphoneAudioSource = AudioOutputSource.AVStream_SingleConnection,
+                    PermitAllUsbHidDevices = true,
+                    PermitAllUsbNonHidDevices = true,
                     LineoutAudioSource = AudioOutputSource.Disabled,
                 };
                 Languages.Add(LocaleDetails.DefaultLocale);
@@ -127,6 +129,7 @@ namespace DeviceStandIn
             {
                 TxInformation = new TxInformation { ConnectedGuestReceiverUuids = new HashSet<string>(), ThumbnailRevisionByInput = new Dictionary<int, ulong> { { 0, 1UL } } };
                 TxSettings = new TxSettings { ShowConnectedUser = true };
+                CommonInformation.InputsInformation = new[] { new InputInformation { PortIndex = 0, AVSupport = AVCombination.AudioVideo, Video = new VideoInputInformation { IsVideoSignalPresent = true } } };
                 FixedEdids[0] = new EdidSettings { IsFixed = false, Information = new EdidInformation { Edid = EdidInformation.EmptyEDID, Manufacturer = "STI", Model = "StandIn Monitor" } };
             }
             foreach (DeviceProcess process in Enum.GetValues(typeof(DeviceProcess)))
@@ -238,7 +241,7 @@ namespace DeviceStandIn
                 General = General,
                 CommonInformation = CommonInformation,
                 CommonSettings = CommonSettings,
-                RxInformation = RxInformation,
+                RxInformation = UnitService.Detected(this),
                 RxSettings = RxSettings,
                 TxInformation = TxInformation,
                 TxSettings = TxSettings,

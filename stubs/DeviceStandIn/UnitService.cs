@@ -304,7 +304,7 @@ namespace DeviceStandIn
         }
 
         /// <summary>The receiver's information with the transmitters it can see: those served alongside it.</summary>
-        private static RxInformation Detected(StandInUnit unit)
+        internal static RxInformation Detected(StandInUnit unit)
         {
             if (unit.RxInformation != null)
             {

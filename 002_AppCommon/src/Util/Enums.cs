@@ -204,12 +204,6 @@ namespace AppCommon.Util
         /// 设置可发现性
         /// </summary>
         DevicePossession,
-        /// <summary>Same value as <see cref="Whitelist"/>, under the name the views use.</summary>
-        DeviceList = Whitelist,
-        /// <summary>Same value as <see cref="SetAdminPassword"/>, under the name the views use.</summary>
-        AdminPassword = SetAdminPassword,
-        /// <summary>Same value as <see cref="DevicePossession"/>, under the name the views use.</summary>
-        DeviceOwnership = DevicePossession,
     }
     /// <summary>
     /// 时间同步操作类型

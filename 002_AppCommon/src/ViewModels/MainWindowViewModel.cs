@@ -29,6 +29,8 @@ namespace AppCommon.ViewModels
         private readonly string version;
         private readonly Progress<UnitProgressSnapshot> addRemoveProgress;
         private readonly Sv2DecoderSettingsViewModel sv2DecoderSettingsViewModel = new Sv2DecoderSettingsViewModel();
+        private readonly Sv2EncoderSettingsViewModel sv2EncoderSettingsViewModel = new Sv2EncoderSettingsViewModel();
+        private readonly Sv2MultiEncoderSettingsViewModel sv2MultiEncoderSettingsViewModel = new Sv2MultiEncoderSettingsViewModel();
         private readonly MaevexEncoderSettingsViewModel maevexEncoderSettingsViewModel = new MaevexEncoderSettingsViewModel();
         private readonly MaevexDecoderSettingsViewModel maevexDecoderSettingsViewModel = new MaevexDecoderSettingsViewModel();
         private readonly MaevexMultiEncoderSettingsViewModel maevexMultiEncoderSettingsViewModel = new MaevexMultiEncoderSettingsViewModel();
@@ -74,6 +76,7 @@ namespace AppCommon.ViewModels
 
             NetworkBandwidthTestViewModel = new NetworkBandwidthTestViewModel(Devices);
 
+            UnitDistributionCenter.Instance.StartDiscovery();
             foreach (UnitSnapshot snapshot in UnitDistributionCenter.Instance.Units)
             {
                 AddDevice(snapshot, false);
@@ -288,6 +291,10 @@ namespace AppCommon.ViewModels
                     {
                         WhiteListManagementViewModel.Apply();
                     }
+                    else if (CurrentlyDisplayedSettingPage == SettingPageCategory.UserManagement)
+                    {
+                        Sv2UsersManagementViewModel.Apply();
+                    }
 
                     break;
             }
@@ -301,6 +308,12 @@ namespace AppCommon.ViewModels
             if (CurrentlyDisplayedSettingPage == SettingPageCategory.WhiteList)
             {
                 ActivateWhiteListManagement(orderedGroups, true);
+                return;
+            }
+
+            if (CurrentlyDisplayedSettingPage == SettingPageCategory.UserManagement)
+            {
+                _ = StartSV2UsersManagementMonitorAsync(true);
                 return;
             }
 
@@ -417,6 +430,7 @@ namespace AppCommon.ViewModels
             bool allRx = devices.All(d => d.LastSnapshot.Urn == UnitURN.Extio3Rx);
             bool allMaevexEncoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexEncoder);
             bool allMaevexDecoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexDecoder);
+            bool allSv2Encoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.Sv2Encoder);
 
             if (devices.Count == 1 && (allTx || allRx))
             {
@@ -445,6 +459,12 @@ namespace AppCommon.ViewModels
                 CurrentSettingsViewModel = unitSettings;
                 unitSettings.ActivateViewModel(devices[0].LastSnapshot, this);
             }
+            else if (allSv2Encoders)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
+                CurrentSettingsViewModel = sv2MultiEncoderSettingsViewModel;
+                sv2MultiEncoderSettingsViewModel.ActivateViewModel(devices.Select(d => d.LastSnapshot), this, devices[0].Uuid);
+            }
             else if (allMaevexEncoders)
             {
                 CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
@@ -471,6 +491,11 @@ namespace AppCommon.ViewModels
             if (urn == UnitURN.Sv2Decoder)
             {
                 return sv2DecoderSettingsViewModel;
+            }
+
+            if (urn == UnitURN.Sv2Encoder)
+            {
+                return sv2EncoderSettingsViewModel;
             }
 
             if (urn == UnitURN.MaevexEncoder)

@@ -631,17 +631,17 @@ namespace AppCommon.ViewModels
             // A null device list leaves the previous counts untouched.
             if (allUsbDevices != null)
             {
-                UsbHidCount = allUsbDevices.Count(i => i.Class.HasFlag(USBDeviceClass.MassStorage));
+                UsbHidCount = allUsbDevices.Count(i => i.Class.HasFlag(USBDeviceClass.USB_HID));
                 UsbNonHidCount = allUsbDevices.Count - UsbHidCount;
 
                 // Blocked equals present devices minus whitelist entries of the same kind that
                 // match a present device by GeneratedID. With 3 present and 1 matching whitelist
                 // entry, 2 are blocked. Permit-all always yields 0.
-                BlockedUsbHidCount = permitAllUsbHidDevices ? 0 : UsbHidCount - (usbDevicesWhiteList?.Count(i => i.Class.HasFlag(USBDeviceClass.MassStorage)
+                BlockedUsbHidCount = permitAllUsbHidDevices ? 0 : UsbHidCount - (usbDevicesWhiteList?.Count(i => i.Class.HasFlag(USBDeviceClass.USB_HID)
                                                                                                                 && allUsbDevices.FirstOrDefault(c => c.GeneratedID == i.GeneratedID) != null ) ?? 0);
 
 
-                BlockedUsbNonHidCount = permitAllUsbNonHidDevices ? 0 : UsbNonHidCount - ( usbDevicesWhiteList?.Count(i => !i.Class.HasFlag(USBDeviceClass.MassStorage)
+                BlockedUsbNonHidCount = permitAllUsbNonHidDevices ? 0 : UsbNonHidCount - ( usbDevicesWhiteList?.Count(i => !i.Class.HasFlag(USBDeviceClass.USB_HID)
                                                                                                                 && allUsbDevices.FirstOrDefault(c => c.GeneratedID == i.GeneratedID) != null) ?? 0) ;
             }
         }

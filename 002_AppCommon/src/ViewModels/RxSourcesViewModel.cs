@@ -186,7 +186,7 @@ namespace AppCommon.ViewModels
                                 // higher.
                                 latestAggregationMark = initialSnapshot?.Context?.RxInformation?.AggregationsMark ?? 0;
                                 AggregationsLoaded = true;
-                                AggregationLoadingCompleted?.Invoke(null, EventArgs.Empty);
+                                AggregationLoadingCompleted?.Invoke(this, EventArgs.Empty);
                             });
                         }
                     }

@@ -320,6 +320,9 @@ namespace AppCommon.ViewModels
                     {
                         SelectedModule = null;
                     }
+
+                    // A module just added is selected: its state now counts.
+                    UpdateState();
                     break;
 
                 case nameof(Sv2ModuleViewModelBase.AreSettingsDirty):
@@ -330,8 +333,8 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// The pipeline is dirty when a module changed or when modules were added or removed; it is
-        /// invalid when any module still in it is invalid.
+        /// The pipeline is dirty when a module (streamers and recorders included) changed or when
+        /// modules were added or removed; it is invalid when any module still in it is invalid.
         /// </summary>
         private void UpdateState()
         {
@@ -356,6 +359,12 @@ namespace AppCommon.ViewModels
                 {
                     dirty |= encoder.AreSettingsDirty;
                     invalid |= encoder.HasInvalidSettings;
+
+                    foreach (Sv2ModuleViewModelBase output in encoder.Streamers.Cast<Sv2ModuleViewModelBase>().Concat(encoder.Recorders))
+                    {
+                        dirty |= output.AreSettingsDirty;
+                        invalid |= output.HasInvalidSettings;
+                    }
                 }
             }
 

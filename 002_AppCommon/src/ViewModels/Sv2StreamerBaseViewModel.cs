@@ -230,11 +230,11 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// The name a new streamer of this protocol gets.
+        /// The name a new streamer of this protocol gets: its resource text, else the protocol's name.
         /// </summary>
         public virtual string GetDefaultFriendlyName()
         {
-            return StringProvider.LoadString(Protocol);
+            return StringProvider.LoadString(Protocol) ?? Protocol.ToString();
         }
 
         /// <summary>

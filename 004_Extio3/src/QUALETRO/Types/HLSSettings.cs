@@ -37,6 +37,6 @@ namespace QUALETRO.Types
         /// The level of the ladder this streamer sends.
         /// </summary>
         [DataMember]
-        public HLSLadderLevelSettings LadderLevelSettings { get; set; }
+        public HLSLadderLevelSettings LadderLevelSettings { get; set; } = new HLSLadderLevelSettings();
     }
 }

@@ -31,6 +31,6 @@ namespace QUALETRO.Types
         /// How many routers a packet may cross.
         /// </summary>
         [DataMember]
-        public int TimeToLive { get; set; }
+        public int TimeToLive { get; set; } = 64;
     }
 }

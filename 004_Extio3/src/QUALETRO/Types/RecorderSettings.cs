@@ -55,7 +55,7 @@ namespace QUALETRO.Types
         /// Longest duration of a file.
         /// </summary>
         [DataMember]
-        public TimeSpan MaxFileDuration { get; set; }
+        public TimeSpan MaxFileDuration { get; set; } = TimeSpan.FromHours(1);
 
         /// <summary>
         /// True to record from <see cref="StartRecordingTime"/> to <see cref="StopRecordingTime"/>.

@@ -37,7 +37,7 @@ namespace QUALETRO.Types
         /// How many routers a packet may cross.
         /// </summary>
         [DataMember]
-        public int TimeToLive { get; set; }
+        public int TimeToLive { get; set; } = 64;
 
         /// <summary>
         /// Type of service of the packets.

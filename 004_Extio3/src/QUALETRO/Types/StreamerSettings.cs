@@ -31,7 +31,7 @@ namespace QUALETRO.Types
         /// First network port of the stream; the streamer uses the ports from it on.
         /// </summary>
         [DataMember]
-        public int BasePort { get; set; }
+        public int BasePort { get; set; } = 5004;
 
         /// <summary>
         /// Address the stream is sent from: an address of the unit, or one of <see cref="StreamSourceAddressAutomatic"/>.

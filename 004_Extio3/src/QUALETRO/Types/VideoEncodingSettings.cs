@@ -13,13 +13,13 @@ namespace QUALETRO.Types
         /// Frame size of the encoded video.
         /// </summary>
         [DataMember]
-        public Size FrameSize { get; set; } = new Size();
+        public Size FrameSize { get; set; } = new Size { Width = 1920, Height = 1080 };
 
         /// <summary>
         /// Bit rate the encoding aims at, in bits per second.
         /// </summary>
         [DataMember]
-        public int TargetBitrate { get; set; }
+        public int TargetBitrate { get; set; } = 6000000;
 
         /// <summary>
         /// The encoder keeps one frame of its processor in this many.

@@ -31,7 +31,7 @@ namespace QUALETRO.Types
         /// The source keeps one frame in this many.
         /// </summary>
         [DataMember]
-        public int FrameRateDivider { get; set; }
+        public int FrameRateDivider { get; set; } = 1;
 
         /// <summary>
         /// How <see cref="FrameRateDivider"/> is chosen.

@@ -1,0 +1,218 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Caching;
+using System.Threading;
+using System.Threading.Tasks;
+using AppCommon;
+using AppCommon.Util;
+using AppCommon.ViewModels;
+using AppWindows;
+using Autofac;
+using DeviceStandIn;
+using Extio3.Types;
+using KVMClient;
+using Xunit;
+using DeviceType = Extio3.Types.DeviceType;
+using IoCContainer = AppCommon.IoCContainer;
+
+namespace Tests
+{
+    /// <summary>
+    /// The program's start as App.OnStartup runs it, up to the main window's view model, and the
+    /// local files it reads: the protected credentials and the exported configurations.
+    /// </summary>
+    public class StartupTests : IDisposable
+    {
+        private static readonly Type PersistedInfoControllerType = typeof(AppInit).Assembly.GetType("AppWindows.UserPersistedInfoController");
+
+        private static readonly string CredentialsFile = (string)typeof(AppInit).Assembly.GetType("AppWindows.FileLocations").GetField("AppCredentialsFilePath").GetValue(null);
+
+        private readonly byte[] savedCredentialsFile = File.Exists(CredentialsFile) ? File.ReadAllBytes(CredentialsFile) : null;
+
+        public void Dispose()
+        {
+            if (savedCredentialsFile != null)
+            {
+                File.WriteAllBytes(CredentialsFile, savedCredentialsFile);
+            }
+            else
+            {
+                File.Delete(CredentialsFile);
+            }
+
+            NewRun();
+        }
+
+        /// <summary>A new run of the program: the persisted information is read from its file again.</summary>
+        private static void NewRun() => MemoryCache.Default.Remove("UserPersistedInfo");
+
+        private static IUserPersistedInfoController PersistedInfoController() => (IUserPersistedInfoController)Activator.CreateInstance(PersistedInfoControllerType);
+
+        /// <summary>The main window's view model, built as App.OnStartup builds it.</summary>
+        private static MainWindowViewModel MainWindow(ClientSettings settings, string version)
+        {
+            var securedSettings = (ISecuredSettingsController)Activator.CreateInstance(typeof(AppInit).Assembly.GetType("AppWindows.SecuredSettingsController"));
+            return new MainWindowViewModel(new Sv2UsersManagementViewModel(securedSettings, AppWindows.Helpers.GetUserNameHelper.GetUserFullName()),
+                new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(),
+                new WhiteListViewModel(), settings.UIUnitPersistedInfo, version + StringProvider.OemVersionSuffix);
+        }
+
+        [Fact]
+        public void Start_LogsInWithThePersistedCredentials_AndTitlesTheWindow()
+        {
+            var previousRun = PersistedInfoController();
+            previousRun.PersistedInfo.Credentials = new Credentials { UserName = "ops@corp.test", Password = "0ps-secret" };
+            Assert.True(previousRun.Save());
+            NewRun();
+            UnitAccess.Instance.SV2Credentials = null;
+            var softwareName = StringProvider.SoftwareName;
+
+            var initialize = new Thread(AppInit.Initialize);
+            initialize.Start();
+            initialize.Join();
+            try
+            {
+                Assert.Equal("0ps-secret", UnitAccess.Instance.SV2Credentials?.Password);
+                Assert.True(IoCContainer.Container.Resolve<IUserPersistedInfoController>().CanLoadPersistedData());
+                Assert.IsType<ExportedConfigurationController>(IoCContainer.Container.Resolve<ExportedConfigurationControllerBase>());
+                StringProvider.SoftwareName = "Brand Central";
+                StringProvider.SoftwareName = null;
+                StringProvider.OemVersionSuffix = " OEM";
+                var viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
+                var requested = 0;
+                viewModel.CredentialsRequested += (s, e) => requested++;
+
+                viewModel.ValidateCredentials();
+                viewModel.UpdateApplicationTitle();
+
+                Assert.True(viewModel.AreSv2CredentialsSet);
+                Assert.False(viewModel.IsSv2UserLocal);
+                Assert.Equal(0, requested);
+                Assert.Equal("Brand Central 2.1.0.7 OEM - ops@corp.test", viewModel.ApplicationTitle);
+            }
+            finally
+            {
+                StringProvider.SoftwareName = softwareName;
+                StringProvider.OemVersionSuffix = null;
+                UnitAccess.Instance.SV2Credentials = null;
+            }
+        }
+
+        [Fact]
+        public void MissingOrUnreadableCredentials_StartSignedOut_AndTheWindowAsksForThem()
+        {
+            File.Delete(CredentialsFile);
+            NewRun();
+            var controller = PersistedInfoController();
+            Assert.True(controller.CanLoadPersistedData());
+            Assert.Null(controller.PersistedInfo.Credentials);
+
+            File.WriteAllBytes(CredentialsFile, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8, 9 });
+            NewRun();
+            Assert.False(controller.CanLoadPersistedData());
+            Assert.Null(controller.PersistedInfo.Credentials);
+
+            UnitAccess.Instance.SV2Credentials = null;
+            var viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
+            var requested = 0;
+            viewModel.CredentialsRequested += (s, e) => requested++;
+            viewModel.ValidateCredentials();
+
+            Assert.False(viewModel.AreSv2CredentialsSet);
+            Assert.Equal(1, requested);
+            Assert.Equal(StringProvider.SoftwareName + " 2.1.0.7", viewModel.ApplicationTitle);
+        }
+
+        [Fact]
+        public void StreamingServiceSettings_AreSavedAndLoadedFromTheirOwnFile()
+        {
+            var controller = PersistedInfoController();
+            var saved = controller.Load();
+            try
+            {
+                Assert.True(controller.Save(new Maevex2UserPersistedInfo
+                {
+                    YouTubeSettings = new ContentDeliveryProviderSettings { HostServerUrl = "rtmp://a.rtmp.youtube.com/live2", ApiKey = "yt-key" },
+                    WowzaSettings = new WowzaSettings { ApiKey = "w-key", AccessKey = "w-access" },
+                }));
+
+                var loaded = PersistedInfoController().Load();
+
+                Assert.Equal("yt-key", loaded.YouTubeSettings.ApiKey);
+                Assert.Equal("w-access", loaded.WowzaSettings.AccessKey);
+                Assert.Null(loaded.FacebookSettings);
+            }
+            finally
+            {
+                controller.Save(saved ?? new Maevex2UserPersistedInfo());
+            }
+        }
+
+        [Fact]
+        public async Task Discovery_AtStart_FillsTheDeviceList_InTheSavedGroups()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 52", "st-rx-52", "127.0.0.72"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 53", "st-tx-53", "127.0.0.73"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 54", "st-tx-54", "127.0.0.74"));
+            var settings = new ClientSettings();
+            settings.KnownUnits.Add(new KnownUnit(UnitURN.Extio3Rx, "st-rx-52", StandIn.UriOf("127.0.0.72").Primary, null, DeviceType.Receiver, "Desk 52") { LastKnownUnitUri = StandIn.UriOf("127.0.0.72") });
+            settings.KnownUnits.Add(new KnownUnit(UnitURN.Extio3Tx, "st-tx-53", StandIn.UriOf("127.0.0.73").Primary, null, DeviceType.Transmitter, "Rack 53") { LastKnownUnitUri = StandIn.UriOf("127.0.0.73") });
+            settings.KnownUnits.Add(new KnownUnit(UnitURN.Extio3Tx, "st-tx-54", StandIn.UriOf("127.0.0.74").Primary, null, DeviceType.Transmitter, "Rack 54") { LastKnownUnitUri = StandIn.UriOf("127.0.0.74") });
+            settings.ExcludedUuids.Add("st-tx-54");
+            settings.UIUnitPersistedInfo.Add(new UnitPersistedInfo("st-rx-52", "Room A", 0));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+
+            AppInit.SetOptionsFromCommandLineArgs(new string[0]);
+            await AppInit.StartDiscoveryAsync(settings);
+            var viewModel = MainWindow(settings, "2.1.0.7");
+
+            var tiles = viewModel.Devices.Where(d => d.Uuid.StartsWith("st-")).ToDictionary(d => d.Uuid);
+            Assert.Equal(new[] { "st-rx-52", "st-tx-53" }, tiles.Keys.OrderBy(u => u));
+            Assert.Equal("Room A", tiles["st-rx-52"].Group);
+            Assert.Equal(DeviceTileViewModel.NewUnitGroupName, tiles["st-tx-53"].Group);
+            Assert.Contains(settings.UIUnitPersistedInfo, i => i.Uuid == "st-tx-53");
+            Assert.True(await StandIn.WaitUntil(() => tiles["st-tx-53"].LastSnapshot?.Context != null));
+            UnitAccess.Instance.SV2Credentials = null;
+        }
+
+        [Fact]
+        public void ExportedConfiguration_SurvivesASaveAndLoad_AndASecondSaveTakesAFreeName()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "StartupTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var controller = new ExportedConfigurationController();
+                var common = new CommonSettings { FriendlyName = "Rack 3", EthernetInterface = new EthernetInterface { Ipv4Address = "127.0.0.3" } };
+                var configuration = new ExportedConfiguration(common, new TxSettings { GuestConstraint = GuestConnectionConstraint.NoGuests, AllowLocalConsole = true }, null) { Name = "Rack backup" };
+                var path = Path.Combine(folder, "rack.cfg");
+
+                Assert.Equal(path, controller.Save(configuration, path));
+                Assert.Equal(Path.Combine(folder, "rack (2).cfg"), controller.Save(configuration, path));
+                var loaded = controller.Load(path);
+
+                Assert.Equal("Rack backup", loaded.Name);
+                Assert.Equal(DeviceType.Transmitter, loaded.Type);
+                Assert.Equal(GuestConnectionConstraint.NoGuests, loaded.SavedTxSettings.GuestConstraint);
+                Assert.True(loaded.SavedTxSettings.AllowLocalConsole);
+                Assert.Null(loaded.SavedCommonSettings.FriendlyName);
+                Assert.Null(loaded.SavedCommonSettings.EthernetInterface.Ipv4Address);
+                Assert.Equal(path, loaded.FileName);
+
+                var encoder = new ExportedConfiguration { Name = "One encoder", SavedSettings = new QUALETRO.Types.Settings { FriendlyName = "Cam 5" } };
+                var encoderPath = Path.Combine(folder, "cam.fav");
+                Assert.Equal(encoderPath, controller.Save(encoder, encoderPath));
+                Assert.Equal("One encoder", Assert.Single(controller.LoadFromSelectedFiles(new[] { encoderPath, Path.Combine(folder, "none.fav") })).Name);
+
+                File.WriteAllText(path, "not a configuration");
+                Assert.Null(controller.Load(path).SavedCommonSettings);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+    }
+}
