@@ -284,7 +284,7 @@ namespace Tests
             viewModel.CommonDeviceProperties.FriendlyName = "Renamed";
             var result = await viewModel.ApplyAsync();
 
-            Assert.Equal(ResultValue.UserPriviligesInsufficient, result.Value);
+            Assert.Equal(ResultValue.Insufficient_User_Privileges, result.Value);
             lock (units["d1-tx-na"].Sync) Assert.Equal("Rack", units["d1-tx-na"].CommonSettings.FriendlyName);
         }
 
@@ -385,6 +385,28 @@ namespace Tests
                 Assert.Equal(115200, rs232.BaudRate);
                 Assert.Equal(RS232ParityCheck.Odd, rs232.Parity);
             }
+        }
+
+        [Fact]
+        public async Task AppliedSettingsAreShownAfterTheApply_AndTheViewIsClean()
+        {
+            using var units = Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-49", "127.0.0.49"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-49", "127.0.0.29"));
+            var rx = await RxViewModel("d1-rx-49", "127.0.0.49");
+            var tx = await TxViewModel("d1-tx-49", "127.0.0.29");
+
+            rx.MaximizeMonitorCompatibility = !rx.MaximizeMonitorCompatibility;
+            var applied = rx.MaximizeMonitorCompatibility;
+            await ApplyAsync(rx);
+            tx.AllowForceReboot = !tx.AllowForceReboot;
+            var appliedTx = tx.AllowForceReboot;
+            await ApplyAsync(tx);
+
+            Assert.Equal(applied, rx.MaximizeMonitorCompatibility);
+            Assert.False(rx.IsDirty);
+            Assert.Equal(appliedTx, tx.AllowForceReboot);
+            Assert.False(tx.IsDirty);
         }
 
         [Fact]

@@ -35,11 +35,11 @@ namespace AppWindows {
                         return hasActiveConnection || isLocallySelected
                             ? app.TryFindResource("OEM.DeviceTile.ConnectedBackgroundBrush.Key") as SolidColorBrush
                             : app.TryFindResource("OEM.DeviceTile.AccessibleBackgroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.SlowToRespond:
+                    case Accessibility.PresentSlowToRespond:
                         return app.TryFindResource("OEM.DeviceTile.SlowToRespondBackgroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.NotAccessible:
+                    case Accessibility.PresentUnresponsive:
                         return app.TryFindResource("OEM.DeviceTile.UnresponsiveBackgroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.InError:
+                    case Accessibility.PresentInError:
                         return app.TryFindResource("OEM.DeviceTile.InErrorBackgroundBrush.Key") as SolidColorBrush;
                     case Accessibility.Lost:
                         return app.TryFindResource("OEM.DeviceTile.LostBackgroundBrush.Key") as SolidColorBrush;

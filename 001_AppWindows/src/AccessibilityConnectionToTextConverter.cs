@@ -23,11 +23,11 @@ namespace AppWindows {
                             return isStatusConnected
                                 ? StringProvider.LoadString("Device_ConnectionEstablished")
                                 : StringProvider.LoadString("DeviceAccessibilityAccessible");
-                        case Accessibility.SlowToRespond:
+                        case Accessibility.PresentSlowToRespond:
                             return StringProvider.LoadString("Accessibility_PresentSlowToRespond");
-                        case Accessibility.NotAccessible:
+                        case Accessibility.PresentUnresponsive:
                             return StringProvider.LoadString("Accessibility_PresentUnresponsive");
-                        case Accessibility.InError:
+                        case Accessibility.PresentInError:
                             return StringProvider.LoadString("Accessibility_PresentInError");
                         case Accessibility.Lost:
                             return StringProvider.LoadString("Accessibility_Lost");

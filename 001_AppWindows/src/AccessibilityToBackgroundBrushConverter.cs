@@ -19,11 +19,11 @@ namespace AppWindows {
                 switch ((Accessibility) value) {
                     case Accessibility.Accessible:
                         return app.TryFindResource("OEM.DeviceTile.AccessibleBackgroundBrush.Key");
-                    case Accessibility.SlowToRespond:
+                    case Accessibility.PresentSlowToRespond:
                         return app.TryFindResource("OEM.DeviceTile.SlowToRespondBackgroundBrush.Key");
-                    case Accessibility.NotAccessible:
+                    case Accessibility.PresentUnresponsive:
                         return app.TryFindResource("OEM.DeviceTile.UnresponsiveBackgroundBrush.Key");
-                    case Accessibility.InError:
+                    case Accessibility.PresentInError:
                         return app.TryFindResource("OEM.DeviceTile.InErrorBackgroundBrush.Key");
                     case Accessibility.Lost:
                         return app.TryFindResource("OEM.DeviceTile.LostBackgroundBrush.Key");

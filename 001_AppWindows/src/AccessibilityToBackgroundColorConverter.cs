@@ -23,11 +23,11 @@ namespace AppWindows
                         // A missing key or a non-SolidColorBrush resource yields null here rather
                         // than the black fallback.
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.AccessibleBackgroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.SlowToRespond:
+                    case Accessibility.PresentSlowToRespond:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.SlowToRespondBackgroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.Unresponsive:
+                    case Accessibility.PresentUnresponsive:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.UnresponsiveBackgroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.InError:
+                    case Accessibility.PresentInError:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.InErrorBackgroundBrush.Key") as SolidColorBrush;
                     case Accessibility.Lost:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.LostBackgroundBrush.Key") as SolidColorBrush;

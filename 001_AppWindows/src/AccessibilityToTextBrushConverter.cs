@@ -19,11 +19,11 @@ namespace AppWindows {
                 switch ((Accessibility) value) {
                     case Accessibility.Accessible:
                         return app.TryFindResource("OEM.DeviceTile.AccessibleForegroundBrush.Key");
-                    case Accessibility.SlowToRespond:
+                    case Accessibility.PresentSlowToRespond:
                         return app.TryFindResource("OEM.DeviceTile.SlowToRespondForegroundBrush.Key");
-                    case Accessibility.NotAccessible:
+                    case Accessibility.PresentUnresponsive:
                         return app.TryFindResource("OEM.DeviceTile.UnresponsiveForegroundBrush.Key");
-                    case Accessibility.InError:
+                    case Accessibility.PresentInError:
                         return app.TryFindResource("OEM.DeviceTile.InErrorForegroundBrush.Key");
                     case Accessibility.Lost:
                         return app.TryFindResource("OEM.DeviceTile.LostForegroundBrush.Key");

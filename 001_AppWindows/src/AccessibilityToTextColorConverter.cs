@@ -24,11 +24,11 @@ namespace AppWindows
                         // resources, and so does the "as" cast when the resource is not a
                         // SolidColorBrush, so the binding receives null, not the white fallback.
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.AccessibleForegroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.SlowToRespond:
+                    case Accessibility.PresentSlowToRespond:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.SlowToRespondForegroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.Unresponsive:
+                    case Accessibility.PresentUnresponsive:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.UnresponsiveForegroundBrush.Key") as SolidColorBrush;
-                    case Accessibility.InError:
+                    case Accessibility.PresentInError:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.InErrorForegroundBrush.Key") as SolidColorBrush;
                     case Accessibility.Lost:
                         return System.Windows.Application.Current.TryFindResource("OEM.DeviceTile.LostForegroundBrush.Key") as SolidColorBrush;

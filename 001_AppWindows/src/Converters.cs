@@ -214,10 +214,10 @@ namespace AppWindows
 
             switch((RS232EnableMode)value)
             {
-                case RS232EnableMode.DISABLED: return DisabledText;
-                case RS232EnableMode.CONDUIT : return Rs232ConduitModeText;
-                case RS232EnableMode.TCP     : return Rs232TcpModeText;
-                case RS232EnableMode.LOCALPC : return Rs232LocalModeText;
+                case RS232EnableMode.Disabled: return DisabledText;
+                case RS232EnableMode.Conduit : return Rs232ConduitModeText;
+                case RS232EnableMode.Tcp_Server     : return Rs232TcpModeText;
+                case RS232EnableMode.Local : return Rs232LocalModeText;
             }
 
             // Unlisted modes display as disabled.
@@ -233,13 +233,13 @@ namespace AppWindows
 
             String text = value as String;
 
-            if (text == DisabledText) { return RS232EnableMode.DISABLED; }
-            if (text == Rs232ConduitModeText) { return RS232EnableMode.CONDUIT; }
-            if (text == Rs232TcpModeText) { return RS232EnableMode.TCP; }
+            if (text == DisabledText) { return RS232EnableMode.Disabled; }
+            if (text == Rs232ConduitModeText) { return RS232EnableMode.Conduit; }
+            if (text == Rs232TcpModeText) { return RS232EnableMode.Tcp_Server; }
 
             // LOCALPC is the fallback, so any unmatched or non-string input becomes LOCALPC, not
             // DISABLED.
-            return RS232EnableMode.LOCALPC;
+            return RS232EnableMode.Local;
         }
     }
 

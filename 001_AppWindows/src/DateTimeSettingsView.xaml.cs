@@ -81,14 +81,14 @@ namespace AppWindows
 
                 // Same routing as the keep-current handler: only the active unit in multi-unit
                 // mode, otherwise this view's own model.
-                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UpdateFromPC;
+                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.System;
 
             }
             else
             {
                 var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
 
-                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UpdateFromPC;
+                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.System;
             }
         }
 
@@ -107,14 +107,14 @@ namespace AppWindows
 
                 // The picked date and time come from the date editor; this line records only the
                 // operation.
-                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.SetManually;
+                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UserDefined;
 
             }
             else
             {
                 var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
 
-                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.SetManually;
+                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UserDefined;
             }
         }
 
@@ -133,13 +133,13 @@ namespace AppWindows
 
                 // Enabling and disabling network time are separate values of the same operation,
                 // so choosing one replaces any earlier clock choice.
-                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.NTPEnable;
+                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
             }
             else
             {
                 var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
 
-                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.NTPEnable;
+                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
             }
         }
 
@@ -156,13 +156,13 @@ namespace AppWindows
             {
                 var multiExtio3SettingsViewModel = parentView.DataContext as MultiExtio3SettingsViewModel;
 
-                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.NTPDisable;
+                multiExtio3SettingsViewModel.ActiveViewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.DisableNetworkTimeProtocolServer;
             }
             else
             {
                 var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
 
-                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.NTPDisable;
+                viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.DisableNetworkTimeProtocolServer;
             }
         }
 

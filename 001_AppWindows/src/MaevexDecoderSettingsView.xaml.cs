@@ -610,31 +610,31 @@ namespace AppWindows
         private void RadioKeepCurrent_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as MaevexDecoderSettingsViewModel;
-            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.TAO_KeepCurrent;
+            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.KeepCurrent;
         }
 
         private void RadioSystem_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as MaevexDecoderSettingsViewModel;
-            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.TAO_UsePcSystemTime;
+            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.System;
         }
 
         private void RadioSpecificTime_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as MaevexDecoderSettingsViewModel;
-            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.TAO_UseSpecific;
+            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UserDefined;
         }
 
         private void RadioNtpEnable_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as MaevexDecoderSettingsViewModel;
-            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.TAO_EnableNTPServer;
+            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
         }
 
         private void RadioNtpDisable_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as MaevexDecoderSettingsViewModel;
-            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.TAO_DisableNTPServer;
+            vm.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.DisableNetworkTimeProtocolServer;
         }
 
         /// <summary>

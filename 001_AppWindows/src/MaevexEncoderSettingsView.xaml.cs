@@ -158,7 +158,7 @@ namespace AppWindows
                 {
                     if (webEx.Status == WebExceptionStatus.Timeout)
                     {
-                        result.Add(new Result(ResultValue.TIMEOUT, ResultSource.HTTP));
+                        result.Add(new Result(ResultValue.Timeout, ResultSource.HTTP));
                     }
                     else
                     {
@@ -415,7 +415,7 @@ namespace AppWindows
                 // Under ABR the floor is 2. Otherwise the floor is the encoder's minimum I-frame
                 // interval, but never below 2. With a minimum interval of 30, spinning down from
                 // 30 stays at 30; the ceiling is always 600.
-                var minGopLength = viewModel.EncodingBitRateType == BitRateEncodingType.ABR
+                var minGopLength = viewModel.EncodingBitRateType == BitRateEncodingType.ConstantBitRate
                                ? 2
                                : Math.Max(2, viewModel.EncodingMinimumIFrameInterval);
                 const int stepSize = 1;
@@ -510,27 +510,27 @@ namespace AppWindows
         /// </summary>
         private void RadioKeepCurrent_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.KEEP_CURRENT;
+            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.KeepCurrent;
         }
 
         private void RadioSystem_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.USE_PC_TIME;
+            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.System;
         }
 
         private void RadioSpecificTime_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.USE_SPECIFIC_TIME;
+            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.UserDefined;
         }
 
         private void RadioNtpEnable_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.ENABLE_NTP;
+            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
         }
 
         private void RadioNtpDisable_Click(object sender, RoutedEventArgs e)
         {
-            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.DISABLE_NTP;
+            ((DataContext as MaevexEncoderSettingsViewModel).DateTimeViewModel).DateTimeOperation = TimeAdjustOperation.DisableNetworkTimeProtocolServer;
         }
 
         private void MultiUnitLeftButtonDownHandler(object sender, MouseButtonEventArgs e)

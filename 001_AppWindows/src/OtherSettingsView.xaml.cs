@@ -754,7 +754,7 @@ namespace AppWindows
                     foreach (Extio3SettingsViewModelBase unit in multiModel)
                     {
                         // Only units whose accessibility is OK are erased. The others get no row.
-                        if (unit.CommonDeviceProperties.Accessibility == Accessibility.OK)
+                        if (unit.CommonDeviceProperties.Accessibility == Accessibility.Accessible)
                         {
                             var task = Task.Run<TaskCompletionInfo>(async () =>
                             {

@@ -82,7 +82,7 @@ namespace AppWindows
 
         private async void DisconnectButtonClick(object sender, RoutedEventArgs e)
         {
-            var result = new Result(ResultValue.INTERNALERROR, "Disconnect", "Viewmodel is null.");
+            var result = new Result(ResultValue.InternalError, "Disconnect", "Viewmodel is null.");
             var vm = GetViewModel();
             var rxVm = GetViewModel() as RxSettingsViewModel;
             if (rxVm != null)
@@ -142,7 +142,7 @@ namespace AppWindows
 
         private async void ConnectButtonClick(object sender, RoutedEventArgs e)
         {
-            var result = new Result(ResultValue.INTERNALERROR, "Connect", "Viewmodel is null.");
+            var result = new Result(ResultValue.InternalError, "Connect", "Viewmodel is null.");
 
             var rxVm = GetViewModel() as RxSettingsViewModel;
             if (rxVm != null)

@@ -844,31 +844,31 @@ namespace AppWindows
         private void RadioKeepCurrent_Click(object sender, RoutedEventArgs e)
         {
             Sv2EncoderSettingsViewModel settingsVM = DataContext as Sv2EncoderSettingsViewModel;
-            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.Send_PC_Time_To_Device;
+            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.KeepCurrent;
         }
 
         private void RadioSystem_Click(object sender, RoutedEventArgs e)
         {
             Sv2EncoderSettingsViewModel settingsVM = DataContext as Sv2EncoderSettingsViewModel;
-            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.Set_Device_Clock_From_PC_Time;
+            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.System;
         }
 
         private void RadioSpecificTime_Click(object sender, RoutedEventArgs e)
         {
             Sv2EncoderSettingsViewModel settingsVM = DataContext as Sv2EncoderSettingsViewModel;
-            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.Set_Device_Clock_To_Chosen_Time;
+            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UserDefined;
         }
 
         private void RadioNtpEnable_Click(object sender, RoutedEventArgs e)
         {
             Sv2EncoderSettingsViewModel settingsVM = DataContext as Sv2EncoderSettingsViewModel;
-            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.Enable_NTP;
+            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
         }
 
         private void RadioNtpDisable_Click(object sender, RoutedEventArgs e)
         {
             Sv2EncoderSettingsViewModel settingsVM = DataContext as Sv2EncoderSettingsViewModel;
-            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.Disable_NTP;
+            settingsVM.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.DisableNetworkTimeProtocolServer;
         }
 
         /// <summary>

@@ -28,20 +28,7 @@ namespace AppCommon.Util
         Tcp_Server,
 
         /// <summary>Rs232 passthrough into streams</summary>
-        Local,
-
-        // The same modes under the names the settings converter of the views uses.
-        /// <summary>Same value as <see cref="Disabled"/>.</summary>
-        DISABLED = Disabled,
-
-        /// <summary>Same value as <see cref="Conduit"/>.</summary>
-        CONDUIT = Conduit,
-
-        /// <summary>Same value as <see cref="Tcp_Server"/>.</summary>
-        TCP = Tcp_Server,
-
-        /// <summary>Same value as <see cref="Local"/>.</summary>
-        LOCALPC = Local
+        Local
     }
 }
 

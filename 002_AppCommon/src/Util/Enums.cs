@@ -29,18 +29,6 @@ namespace AppCommon.Util
         /// 离线
         /// </summary>
         Unknown,
-        /// <summary>Same value as <see cref="Accessible"/>, under the name the views use.</summary>
-        OK = Accessible,
-        /// <summary>Same value as <see cref="Accessible"/>, under the name the views use.</summary>
-        Present = Accessible,
-        /// <summary>Same value as <see cref="PresentSlowToRespond"/>, under the name the views use.</summary>
-        SlowToRespond = PresentSlowToRespond,
-        /// <summary>Same value as <see cref="PresentUnresponsive"/>, under the name the views use.</summary>
-        Unresponsive = PresentUnresponsive,
-        /// <summary>Same value as <see cref="PresentUnresponsive"/>, under the name the views use.</summary>
-        NotAccessible = PresentUnresponsive,
-        /// <summary>Same value as <see cref="PresentInError"/>, under the name the views use.</summary>
-        InError = PresentInError,
     }
     /// <summary>
     /// 码率编码类型
@@ -54,9 +42,7 @@ namespace AppCommon.Util
         /// <summary>
         /// CBR
         /// </summary>
-        ConstantBitRate,
-        /// <summary>Average bit rate: same value as <see cref="VariableBitRate"/>, under the name the encoder view uses.</summary>
-        ABR = VariableBitRate
+        ConstantBitRate
     }
     /// <summary>
     /// 解码源类型
@@ -229,46 +215,6 @@ namespace AppCommon.Util
         /// <summary>
         /// 保持当前状态
         /// </summary>
-        KeepCurrent,
-        // The same operations under the names the settings views of the different unit families
-        // use: the same values, so any of them can be given to the date/time view models.
-        /// <summary>Same value as <see cref="System"/>.</summary>
-        UpdateFromPC = System,
-        /// <summary>Same value as <see cref="UserDefined"/>.</summary>
-        SetManually = UserDefined,
-        /// <summary>Same value as <see cref="EnableNetworkTimeProtocolServer"/>.</summary>
-        NTPEnable = EnableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="DisableNetworkTimeProtocolServer"/>.</summary>
-        NTPDisable = DisableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="KeepCurrent"/>.</summary>
-        TAO_KeepCurrent = KeepCurrent,
-        /// <summary>Same value as <see cref="System"/>.</summary>
-        TAO_UsePcSystemTime = System,
-        /// <summary>Same value as <see cref="UserDefined"/>.</summary>
-        TAO_UseSpecific = UserDefined,
-        /// <summary>Same value as <see cref="EnableNetworkTimeProtocolServer"/>.</summary>
-        TAO_EnableNTPServer = EnableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="DisableNetworkTimeProtocolServer"/>.</summary>
-        TAO_DisableNTPServer = DisableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="KeepCurrent"/>.</summary>
-        KEEP_CURRENT = KeepCurrent,
-        /// <summary>Same value as <see cref="System"/>.</summary>
-        USE_PC_TIME = System,
-        /// <summary>Same value as <see cref="UserDefined"/>.</summary>
-        USE_SPECIFIC_TIME = UserDefined,
-        /// <summary>Same value as <see cref="EnableNetworkTimeProtocolServer"/>.</summary>
-        ENABLE_NTP = EnableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="DisableNetworkTimeProtocolServer"/>.</summary>
-        DISABLE_NTP = DisableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="KeepCurrent"/>: the encoder view's "keep current" choice gives this name.</summary>
-        Send_PC_Time_To_Device = KeepCurrent,
-        /// <summary>Same value as <see cref="System"/>.</summary>
-        Set_Device_Clock_From_PC_Time = System,
-        /// <summary>Same value as <see cref="UserDefined"/>.</summary>
-        Set_Device_Clock_To_Chosen_Time = UserDefined,
-        /// <summary>Same value as <see cref="EnableNetworkTimeProtocolServer"/>.</summary>
-        Enable_NTP = EnableNetworkTimeProtocolServer,
-        /// <summary>Same value as <see cref="DisableNetworkTimeProtocolServer"/>.</summary>
-        Disable_NTP = DisableNetworkTimeProtocolServer
+        KeepCurrent
     }
 }

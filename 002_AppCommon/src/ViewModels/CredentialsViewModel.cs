@@ -616,7 +616,7 @@ namespace AppCommon.ViewModels
                 case ResultValue.Success:
                     return PasswordChangeResults.PasswordSucessfullyUpdated;
                 
-                case ResultValue.AuthenticationFailure:
+                case ResultValue.AuthenticationFailed:
                     return PasswordChangeResults.DeviceAccessDenied;
                 
                 case ResultValue.ConnectionError:
@@ -625,7 +625,7 @@ namespace AppCommon.ViewModels
                 case ResultValue.IOError:
                 case ResultValue.OperationAborted:
                 case ResultValue.OperationInProgressError:
-                case ResultValue.TimeoutError:
+                case ResultValue.Timeout:
                 case ResultValue.UploadFailure:
                 case ResultValue.NotEnoughSpace:
                 case ResultValue.UnknownOperation:

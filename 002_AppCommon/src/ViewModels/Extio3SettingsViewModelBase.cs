@@ -2497,7 +2497,7 @@ namespace AppCommon.ViewModels
 			//
 			// If any value suggests, aborted operation, close the dialog.
 			//
-			if (CommonDeviceProperties.Accessibility != Accessibility.Present &&
+			if (CommonDeviceProperties.Accessibility != Accessibility.Accessible &&
 				CommonDeviceProperties.Accessibility != Accessibility.PresentSlowToRespond)
 			{
 				MainWindowControl?.InvokeCancel();

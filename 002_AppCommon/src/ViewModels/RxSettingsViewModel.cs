@@ -1423,7 +1423,7 @@ namespace AppCommon.ViewModels
                     Context uCPortContext = LatestSnapshot.Context;
                     if (uCPortContext == null)
                     {
-                        return new Result(ResultValue.Operation_Failed);
+                        return new Result(ResultValue.OperationFailed);
                     }
 
                     if ((LatestSnapshot.UserPrivileges != null) && !LatestSnapshot.UserPrivileges.IsAdmin)
@@ -1643,7 +1643,7 @@ namespace AppCommon.ViewModels
             var uCPortContext = LatestSnapshot.Context;
             if (uCPortContext == null)
             {
-                return new Result(ResultValue.Operation_Failed);
+                return new Result(ResultValue.OperationFailed);
             }
 
             if ((LatestSnapshot.UserPrivileges != null) && !LatestSnapshot.UserPrivileges.IsAdmin)

@@ -48,7 +48,7 @@ namespace AppCommon.ViewModels
             DownloadViewModel.CurrentUri = snapshot.UnitUri;
 
             var files = context.Info?.StreamsInformation?.DiscoveredStreamInformationList?
-                .Where(s => s?.Uri != null && s.Uri.ToSv2DecStreamType() == Sv2DecodingViewModel.AStreamType.InternalMemory)
+                .Where(s => s?.Uri != null && s.Uri.ToSv2DecStreamType() == Sv2DecodingViewModel.AStreamType.AStreamTypeMemory)
                 .ToList();
 
             Files.Clear();

@@ -31,7 +31,7 @@ namespace AppCommon.ViewModels
 			// Passing null for friendlyName falls back to the file name of uri without its
 			// extension, so uri must not be null even when a name is given.
 			this.friendlyName       = friendlyName==null ? Path.GetFileNameWithoutExtension(uri.LocalPath) : friendlyName;
-			this.streamType         = Sv2DecodingViewModel.AStreamType.InternalMemory;
+			this.streamType         = Sv2DecodingViewModel.AStreamType.AStreamTypeMemory;
             this.uri = uri;
 			this.sourceFriendlyName = sourceFriendlyName;
 		    this.isComplete = isComplete;
@@ -43,7 +43,7 @@ namespace AppCommon.ViewModels
         {
             // This check reads streamInfo.Uri before the null check below, so a null streamInfo or
             // a null Uri fails here first.
-            if( streamInfo.Uri.ToSv2DecStreamType() != Sv2DecodingViewModel.AStreamType.InternalMemory)
+            if( streamInfo.Uri.ToSv2DecStreamType() != Sv2DecodingViewModel.AStreamType.AStreamTypeMemory)
             {
                 throw new Exception("Invalid stream");
             }
@@ -51,7 +51,7 @@ namespace AppCommon.ViewModels
 			if( streamInfo?.Uri != null ) 
 	        { 
 				this.friendlyName       = Path.GetFileNameWithoutExtension(streamInfo.Uri.LocalPath);
-				this.streamType         = Sv2DecodingViewModel.AStreamType.InternalMemory;
+				this.streamType         = Sv2DecodingViewModel.AStreamType.AStreamTypeMemory;
 				// When no snapshot or no last known name is available, "(unknown)" is shown.
 				this.sourceFriendlyName = snapshot?.LastKnownFriendlyName ?? "(unknown)";
 				this.uri                = streamInfo.Uri;

@@ -333,7 +333,7 @@ namespace AppCommon.ViewModels
 
             switch (type)
             {
-                case Sv2DecodingViewModel.AStreamType.InternalMemory:
+                case Sv2DecodingViewModel.AStreamType.AStreamTypeMemory:
                     return new FileReader<FileSettingsLocalStorage>
                     {
                         Settings = new FileSettingsLocalStorage
@@ -343,7 +343,7 @@ namespace AppCommon.ViewModels
                             NoLoop = false
                         }
                     };
-                case Sv2DecodingViewModel.AStreamType.USB:
+                case Sv2DecodingViewModel.AStreamType.AStreamTypeUsb:
                     return new FileReader<FileSettingsUSB>
                     {
                         Settings = new FileSettingsUSB
@@ -461,11 +461,11 @@ namespace AppCommon.ViewModels
         private void AssignFileToList(DiscoveredStreamInformation file, IList<DiscoveredStreamInformation> listUsb, IList<DiscoveredStreamInformation> listInternal)
         {
             Sv2DecodingViewModel.AStreamType fileType = file.Uri.ToSv2DecStreamType();
-            if (fileType == Sv2DecodingViewModel.AStreamType.USB)
+            if (fileType == Sv2DecodingViewModel.AStreamType.AStreamTypeUsb)
             {
                 listUsb.Add(file);
             }
-            else if (fileType == Sv2DecodingViewModel.AStreamType.InternalMemory)
+            else if (fileType == Sv2DecodingViewModel.AStreamType.AStreamTypeMemory)
             {
                 listInternal.Add(file);
             }

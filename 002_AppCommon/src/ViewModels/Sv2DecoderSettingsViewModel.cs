@@ -1033,7 +1033,7 @@ namespace AppCommon.ViewModels
 
             // The URI host type follows the IPv4 automatic flag of the current settings, read
             // before the view model values are copied in.
-            var uriHostNameType = newSettings.EthernetInterface.IpConfig.HasFlag(IpConfig.AutomaticIPv4) ? UriHostNameType.IPv4 : UriHostNameType.IPv6;
+            var uriHostNameType = newSettings.EthernetInterface.IpConfig.HasFlag(IpConfig.Dhcpv4) ? UriHostNameType.IPv4 : UriHostNameType.IPv6;
             var updatedUri = Uri.WithPreferredHostNameType(uriHostNameType);
 
             // The view model network values overwrite the cloned settings only after

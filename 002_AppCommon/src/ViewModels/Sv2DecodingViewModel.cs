@@ -34,8 +34,7 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Where a decoder reads a stream from. The names with and without prefix are the same
-        /// values.
+        /// Where a decoder reads a stream from.
         /// </summary>
         public enum AStreamType
         {
@@ -45,8 +44,6 @@ namespace AppCommon.ViewModels
             AStreamTypeNet_Srt,
             AStreamTypeNet_Rtsp,
             AStreamTypeNet_RtpUdp,
-            InternalMemory = AStreamTypeMemory,
-            USB = AStreamTypeUsb,
         }
 
         /// <summary>

@@ -421,7 +421,7 @@ namespace AppCommon.ViewModels
                     // apply go on.
                     if (LatestSnapshot != null && LatestSnapshot.UserPrivileges != null && !LatestSnapshot.UserPrivileges.IsAdmin)
                     {
-                        return new Extio3.Types.Result(Extio3.Types.ResultValue.UserPriviligesInsufficient, LatestSnapshot.Uuid);
+                        return new Extio3.Types.Result(Extio3.Types.ResultValue.Insufficient_User_Privileges, LatestSnapshot.Uuid);
                     }
                     // Changes go into clones so the snapshot stays the baseline for dirty checks
                     // until the device reports back.

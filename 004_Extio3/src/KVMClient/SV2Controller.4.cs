@@ -54,6 +54,14 @@ namespace KVMClient
 
             if (response.Context != null)
             {
+                var monitoredContext = unitsMonitor.GetLatestContext(uuid);
+                if (monitoredContext != null)
+                {
+                    monitoredContext.CommonSettings = response.Context.CommonSettings;
+                    monitoredContext.RxSettings = response.Context.RxSettings;
+                    monitoredContext.TxSettings = response.Context.TxSettings;
+                }
+
                 await unitsMonitor.NotifyUnitChangedAsync(uuid, uri, response.Context).ConfigureAwait(false);
             }
 

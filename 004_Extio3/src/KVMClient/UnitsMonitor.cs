@@ -586,7 +586,7 @@ namespace KVMClient
 
                 progressType = existing == null ? UnitSnapshotProgressType.Added :
                     existing.Uri != entry.Uri ? UnitSnapshotProgressType.Replaced : UnitSnapshotProgressType.Changed;
-                if (progressType == UnitSnapshotProgressType.Updated && existing.SameStateAs(updated))
+                if (progressType == UnitSnapshotProgressType.Changed && existing.SameStateAs(updated))
                 {
                     return existing.Snapshot;
                 }

@@ -38,7 +38,6 @@ namespace Extio3.Types
         Torn_Down_By_The_Other_End = 20,
         LinkDown = 21,
         Timeout = 22,
-        TimeoutError = 23,
         ConnectionError = 24,
         ConnectionRefused = 25,
         ConnectionTimeout = 26,
@@ -47,7 +46,6 @@ namespace Extio3.Types
 
         // Authentication and permissions.
         AuthenticationFailed = 40,
-        AuthenticationFailure = 41,
         AuthenticationPermissionDenied = 42,
         AuthenticationRejected = 43,
         DummyAuthenticationFailure = 44,
@@ -55,7 +53,6 @@ namespace Extio3.Types
         AccessDenied = 46,
         AccessDeniedForRole = 47,
         Insufficient_User_Privileges = 48,
-        UserPriviligesInsufficient = 49,
         Operation_Denied = 50,
         Rejected_UserNotAllowed = 51,
 
@@ -63,7 +60,6 @@ namespace Extio3.Types
         Failed = 60,
         Error = 61,
         OperationFailed = 62,
-        Operation_Failed = 63,
         OperationAborted = 64,
         OperationInProgressError = 65,
         TaskOperationCancelled = 66,
@@ -85,7 +81,6 @@ namespace Extio3.Types
 
         // Internal errors of the application.
         InternalError = 90,
-        INTERNALERROR = 91,
         ERROR_INTERNAL_APPLICATION_ERROR = 92,
         AppError = 93,
         Exception = 94,

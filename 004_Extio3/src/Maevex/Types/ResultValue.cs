@@ -11,7 +11,6 @@ namespace Maevex.Types
         Error_Other,
         GENERAL_ERROR,
         Timeout,
-        TIMEOUT,
         RequestTimeout,
         ConnectionFailed,
         NetworkCommunicationError,

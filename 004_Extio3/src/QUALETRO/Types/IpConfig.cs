@@ -19,6 +19,5 @@ namespace QUALETRO.Types
         StaticIpv4 = 8 | IPv4,
         Dhcpv6 = 16 | IPv6,
         StaticIpv6 = 32 | IPv6,
-        AutomaticIPv4 = Dhcpv4,
     }
 }

@@ -27,9 +27,9 @@ namespace AppCommon.ViewModels.Extensions
                 case "mp2ts":
                     return Sv2DecodingViewModel.AStreamType.AStreamTypeNet_Mp2Ts;
                 case "usb":
-                    return Sv2DecodingViewModel.AStreamType.USB;
+                    return Sv2DecodingViewModel.AStreamType.AStreamTypeUsb;
                 default:
-                    return Sv2DecodingViewModel.AStreamType.InternalMemory;
+                    return Sv2DecodingViewModel.AStreamType.AStreamTypeMemory;
             }
         }
     }
