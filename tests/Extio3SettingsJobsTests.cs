@@ -437,5 +437,36 @@ namespace Tests
             lock (units["d1-tx-33a"].Sync) Assert.Equal("{\"trace\":2}", units["d1-tx-33a"].DebugControlString);
             lock (units["d1-tx-33b"].Sync) Assert.Equal("{\"trace\":2}", units["d1-tx-33b"].DebugControlString);
         }
+
+        [Fact]
+        public async Task UnitChangedElsewhereWhileEdited_IsPromptedThenDiscardedOrImported()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-ext", "127.0.0.61"));
+            var viewModel = await RxViewModel("d1-rx-ext", "127.0.0.61");
+            await UnitAccess.Instance.StartMonitoringAsync();
+            var prompts = 0;
+            viewModel.PromptExternalSettingsChanged += (s, e) => prompts++;
+            viewModel.CommonDeviceProperties.FriendlyName = "Local";
+            Action<string> renameOnTheUnit = name =>
+            {
+                lock (units["d1-rx-ext"].Sync)
+                {
+                    units["d1-rx-ext"].CommonSettings.FriendlyName = name;
+                    units["d1-rx-ext"].CommonSettingsChanged();
+                }
+            };
+
+            renameOnTheUnit("Remote");
+            Assert.True(await StandIn.WaitUntil(() => prompts == 1));
+            viewModel.UpdateExternalChanges(false);
+            Assert.Equal("Local", viewModel.CommonDeviceProperties.FriendlyName);
+            Assert.True(viewModel.IsDirty);
+
+            renameOnTheUnit("Remote 2");
+            Assert.True(await StandIn.WaitUntil(() => prompts == 2));
+            viewModel.UpdateExternalChanges(true);
+            Assert.Equal("Remote 2", viewModel.CommonDeviceProperties.FriendlyName);
+            Assert.False(viewModel.IsDirty);
+        }
     }
 }

@@ -884,7 +884,7 @@ namespace AppWindows
                 CommonOpenFileDialog dlg = new CommonOpenFileDialog();
                 string typeOfLogDownloadRequest = string.Empty;
 
-                if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.LogFile))
+                if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.Log))
                 {
                     dlg.Title = StringProvider.LoadString("SelectLogDownloadFolderTitle");
                     typeOfLogDownloadRequest = StringProvider.LoadString("DownloadLogsTitle");
@@ -963,7 +963,7 @@ namespace AppWindows
                     string dlgTitle = string.Empty;
                     string dlgMessage = string.Empty;
 
-                    if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.LogFile))
+                    if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.Log))
                     {
                         dlgTitle = StringProvider.LoadString("SelectLogDownloadFolderTitle");
                         dlgMessage = string.Format(StringProvider.LoadString("DeviceLogsDownloadedResultFormat"),
@@ -1079,7 +1079,7 @@ namespace AppWindows
                                 try
                                 {
                                     result = await UnitAccess.Instance.SV2Controller.
-                                        DeleteLogFilesAsync(item.Uuid, item.Uri, LogFileType.LogFile);
+                                        DeleteLogFilesAsync(item.Uuid, item.Uri, LogFileType.Log);
                                 }
                                 catch (WebException wx)
                                 {
@@ -1185,7 +1185,7 @@ namespace AppWindows
                     try
                     {
                         Result result = await UnitAccess.Instance.SV2Controller.
-                            DeleteLogFilesAsync(viewModel.Uuid, viewModel.Uri, LogFileType.LogFile);
+                            DeleteLogFilesAsync(viewModel.Uuid, viewModel.Uri, LogFileType.Log);
 
                         if (result.IsSuccess)
                         {
@@ -1892,7 +1892,7 @@ namespace AppWindows
                 encoderVM.UnusedProtocols.Remove(StreamingProtocol.Dash);
                 encoderVM.UnusedProtocols.Remove(StreamingProtocol.Integration_Api);
                 encoderVM.UnusedProtocols.Remove(StreamingProtocol.Udp);
-                encoderVM.UnusedProtocols.Remove(StreamingProtocol.Hls);
+                encoderVM.UnusedProtocols.Remove(StreamingProtocol.HLS);
             }
         }
 

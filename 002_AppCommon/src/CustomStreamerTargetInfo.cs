@@ -10,7 +10,7 @@ namespace AppCommon
     public class CustomStreamerTargetInfo : ContentDeliveryProviderTargetInfo
     {
         public CustomStreamerTargetInfo(IUserPersistedInfoController userPersistedInfoController)
-           : base(userPersistedInfoController, CdnProviders.Unknown, 1)
+           : base(userPersistedInfoController, CdnProviders.CDN_Unknown, 1)
         {
         }
 

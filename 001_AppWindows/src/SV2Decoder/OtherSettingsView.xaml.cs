@@ -120,7 +120,7 @@ namespace AppWindows.SV2Decoder
           dlg.Title = StringProvider.LoadString("SelectLogDownloadFolderTitle");
           typeOfLogDownloadRequest = StringProvider.LoadString("DownloadLogsTitle");
         }
-        else if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.Audits))
+        else if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.Audit))
         {
           dlg.Title = StringProvider.LoadString("SelectAuditDownloadFolderTitle");
           typeOfLogDownloadRequest = StringProvider.LoadString("DownloadAuditsTitle");
@@ -178,7 +178,7 @@ namespace AppWindows.SV2Decoder
             title = StringProvider.LoadString("SelectLogDownloadFolderTitle");
             messageContent = string.Format(StringProvider.LoadString("DeviceLogsDownloadedResultFormat"), downloadFilePath + Environment.NewLine);
           }
-          else if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.Audits))
+          else if (fileDownloadViewModel.PackageType.HasFlag(LogFileType.Audit))
           {
             title = StringProvider.LoadString("SelectAuditDownloadFolderTitle");
             messageContent = string.Format(StringProvider.LoadString("DeviceAuditsDownloadedResultFormat"), downloadFilePath + Environment.NewLine);

@@ -26,7 +26,7 @@ namespace AppCommon.ViewModels
         /// so it must stay one static instance and never be added to the file lists.
         /// </summary>
         private static readonly DiscoveredStreamInformation NoFailsafe = new DiscoveredStreamInformation();
-        private readonly LogFileDownloadViewModel logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Current);
+        private readonly LogFileDownloadViewModel logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Device);
         private readonly LogFileDownloadViewModel auditsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Audit);
         private PowerRecoveryPolicy powerRecoveryPolicy;
         private bool disposedValue;

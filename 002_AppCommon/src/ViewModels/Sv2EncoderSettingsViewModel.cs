@@ -23,7 +23,7 @@ namespace AppCommon.ViewModels
     {
         private readonly Sv2RecorderDestinationsViewModel recorderDestinationsViewModel = new Sv2RecorderDestinationsViewModel();
         private readonly NetworkCredentialsListEditorViewModel networkCredentialsListEditorViewModel = new NetworkCredentialsListEditorViewModel();
-        private readonly LogFileDownloadViewModel logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.LogFile);
+        private readonly LogFileDownloadViewModel logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Log);
         private readonly LogFileDownloadViewModel auditsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.VerificationFile);
         private readonly DateTimeViewModel dateTimeViewModel = new DateTimeViewModel();
         private UnitSnapshot latestSnapshot;

@@ -193,7 +193,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void InitiateLogsDownload(string folder, Dictionary<Task<TaskCompletionInfo>, TaskInfo> completionInfoByTasks, string fileSuffix)
         {
-            StartDownloads(LogFileType.LogFile, folder, null, completionInfoByTasks);
+            StartDownloads(LogFileType.Log, folder, null, completionInfoByTasks);
         }
 
         /// <summary>

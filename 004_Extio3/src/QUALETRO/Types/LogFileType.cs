@@ -10,11 +10,8 @@ namespace QUALETRO.Types
     {
         None = 0,
         Log = 1,
-        LogFile = Log,
-        Current = Log,
         Device = 4,
         Audit = 8,
-        Audits = Audit,
         VerificationFile = 16,
     }
 }

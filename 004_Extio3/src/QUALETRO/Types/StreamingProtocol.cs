@@ -1,7 +1,7 @@
 namespace QUALETRO.Types
 {
     /// <summary>
-    /// Protocols streams are sent or received with. Several names stand for the same kind of stream, as the callers name them.
+    /// Protocols streams are sent or received with.
     /// </summary>
     public enum StreamingProtocol
     {
@@ -16,9 +16,7 @@ namespace QUALETRO.Types
         WowzaRTSP,
         RTMP,
         SRT,
-        Srt,
         HLS,
-        Hls,
         Dash,
         Integration_Api,
     }

@@ -32,10 +32,8 @@ namespace QUALETRO.Types.Decoder.Extensions
                 case StreamingProtocol.RTMP:
                     return "rtmp";
                 case StreamingProtocol.SRT:
-                case StreamingProtocol.Srt:
                     return "srt";
                 case StreamingProtocol.HLS:
-                case StreamingProtocol.Hls:
                 case StreamingProtocol.Dash:
                     return "http";
                 default:
