@@ -30,9 +30,17 @@ namespace Tests
         {
             Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(urn, new UnitUri("http://" + address), CancellationToken.None, true));
             Assert.True(await StandIn.WaitUntil(() => StandIn.Unit(uuid)?.Context != null));
-            UnitDistributionCenter.Instance.StartDiscovery();
+            if (started != UnitDistributionCenter.Instance)
+            {
+                // Started once per hub, as the program does: a second start would race its own reports.
+                started = UnitDistributionCenter.Instance;
+                started.StartDiscovery();
+            }
+            Assert.True(await StandIn.WaitUntil(() => UnitDistributionCenter.Instance.GetUnit(uuid) != null));
             return UnitDistributionCenter.Instance.GetUnit(uuid);
         }
+
+        private static UnitDistributionCenter started;
 
         private static async Task<RxSettingsViewModel> ActiveRx()
         {

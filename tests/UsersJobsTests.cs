@@ -145,7 +145,6 @@ namespace Tests
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 73", "e2-tx-73", "127.0.0.3"));
             UnitAccess.Instance.SV2Credentials = Admin;
             await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "e2-rx-72"), (UnitURN.Extio3Tx, "127.0.0.3", "e2-tx-73"));
-            UnitDistributionCenter.Instance.StartDiscovery();
             var main = MainWindow();
             var onBoarding = new OnBoardingViewModel();
 
@@ -179,7 +178,6 @@ namespace Tests
             UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
             await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "e2-rx-12"), (UnitURN.Extio3Tx, "127.0.0.3", "e2-tx-13"));
             Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("e2-rx-12")?.Context != null && StandIn.Unit("e2-tx-13")?.Context != null));
-            UnitDistributionCenter.Instance.StartDiscovery();
             var main = MainWindow();
             var whiteList = main.WhiteListManagementViewModel;
 

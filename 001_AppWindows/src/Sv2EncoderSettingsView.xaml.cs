@@ -1891,7 +1891,7 @@ namespace AppWindows
             {
                 encoderVM.UnusedProtocols.Remove(StreamingProtocol.Dash);
                 encoderVM.UnusedProtocols.Remove(StreamingProtocol.Integration_Api);
-                encoderVM.UnusedProtocols.Remove(StreamingProtocol.Udp);
+                encoderVM.UnusedProtocols.Remove(StreamingProtocol.UDP_MP2TS);
                 encoderVM.UnusedProtocols.Remove(StreamingProtocol.HLS);
             }
         }

@@ -471,7 +471,7 @@ namespace AppCommon.ViewModels
             {
                 if (deviceTile.Accessibility == Accessibility.Accessible)
                 {
-                    var logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Log);
+                    var logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Device);
                     logsFileDownloadViewModel.Uuid = deviceTile.Uuid;
                     logsFileDownloadViewModel.CurrentUri = deviceTile.Uri;
                     logsFileDownloadViewModel.LocalPath = folder;

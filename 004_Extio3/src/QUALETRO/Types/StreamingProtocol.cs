@@ -8,7 +8,6 @@ namespace QUALETRO.Types
         ProtocolAuto,
         ProtocolTs,
         ProtocolRtpUdp,
-        Udp,
         UDP_MP2TS,
         Tcp,
         Rtp,

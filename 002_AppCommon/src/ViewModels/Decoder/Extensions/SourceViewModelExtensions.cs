@@ -42,7 +42,7 @@ namespace AppCommon.ViewModels.Decoder.Extensions
                         // no change.
                         switch (temp.StreamingProtocol)
                         {
-                            case StreamingProtocol.Udp:
+                            case StreamingProtocol.UDP_MP2TS:
                                 newCredentials =
                                     (sourceViewModel.Credentials?.UserName != temp.Username) ||
                                     (sourceViewModel.Credentials?.Password != temp.Password);
@@ -85,7 +85,7 @@ namespace AppCommon.ViewModels.Decoder.Extensions
                 {
                     switch (temp.StreamingProtocol)
                     {
-                        case StreamingProtocol.Udp:
+                        case StreamingProtocol.UDP_MP2TS:
                             // A credentials object is only created when at least one field has
                             // text, so empty user input keeps the value null.
                             if (!string.IsNullOrEmpty(temp.Username) || !string.IsNullOrEmpty(temp.Password))

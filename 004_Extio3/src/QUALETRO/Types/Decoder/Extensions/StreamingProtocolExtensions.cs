@@ -18,7 +18,6 @@ namespace QUALETRO.Types.Decoder.Extensions
             {
                 case StreamingProtocol.ProtocolAuto:
                 case StreamingProtocol.ProtocolTs:
-                case StreamingProtocol.Udp:
                 case StreamingProtocol.UDP_MP2TS:
                     return "udp";
                 case StreamingProtocol.ProtocolRtpUdp:
