@@ -447,6 +447,31 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Job14_AnEmptyOrMalformedStaticAddress_BlocksApplyUntilMended()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-bad", "127.0.0.62"));
+            var window = new MaevexJobsTests.WindowControl();
+            var viewModel = new TxSettingsViewModel(false);
+            viewModel.ActivateViewModel(await AddedUnit(UnitURN.Extio3Tx, "127.0.0.62", "d1-tx-bad"), window);
+            viewModel.Synchronize();
+            var nic = viewModel.NetworkViewModel.EthernetInterface1ControlViewModel;
+
+            nic.IPv4UseDhcp = false;
+            nic.Ipv4NetMask = "255.255.255.0";
+            nic.Ipv4Address = string.Empty;
+            Assert.Equal(InvalidProperty.Network_HasInvalidSettings, viewModel.InvalidProperties);
+            Assert.False(window.IsApplyEnabled);
+            nic.Ipv4Address = "10.1.2";
+            Assert.True(viewModel.HasInvalidSettings);
+            Assert.False(window.IsApplyEnabled);
+
+            nic.Ipv4Address = "10.1.2.3";
+            Assert.False(viewModel.HasInvalidSettings);
+            Assert.True(window.IsApplyEnabled);
+            viewModel.DeactivateViewModel();
+        }
+
+        [Fact]
         public async Task UnitChangedElsewhereWhileEdited_IsPromptedThenDiscardedOrImported()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-ext", "127.0.0.61"));

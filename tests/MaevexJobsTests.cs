@@ -179,6 +179,48 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Job42_ABadMulticastAddressOrAnEmptySharePath_BlocksApplyUntilMended()
+        {
+            using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M8", "mxenc-8", "127.0.0.48"));
+            var window = new WindowControl();
+            var vm = new MaevexEncoderSettingsViewModel(new ObservableCollection<VideoParameters>());
+            vm.ActivateViewModel(StandIn.Unit("mxenc-8"), window);
+            vm.Synchronize();
+
+            vm.MulticastIpAddress = "239.1.2";
+            Assert.Equal(MaevexEncoderSettingsViewModel.InvalidProperty.MulticastAddress_InvalidFormat, vm.InvalidProperties);
+            Assert.Equal(AppCommon.Resource.InvalidProperty_MulticastAddress_InvalidFormat ?? "missing", AppCommon.StringProvider.LoadString(vm.InvalidProperties));
+            Assert.True(vm.HasInvalidSettings);
+            Assert.False(window.IsApplyEnabled);
+            vm.MulticastIpAddress = "239.1.2.3";
+            Assert.False(vm.HasInvalidSettings);
+            Assert.True(window.IsApplyEnabled);
+
+            vm.RecordingEnable = true;
+            vm.RecordingNetworkPath = " ";
+            Assert.Equal(MaevexEncoderSettingsViewModel.InvalidProperty.RecordingPath_Empty, vm.InvalidProperties);
+            Assert.Equal(AppCommon.Resource.InvalidProperty_RecordingPath_Empty ?? "missing", AppCommon.StringProvider.LoadString(vm.InvalidProperties));
+            Assert.False(window.IsApplyEnabled);
+            vm.RecordingNetworkPath = "//store/share";
+            Assert.False(vm.HasInvalidSettings);
+            Assert.True(window.IsApplyEnabled);
+            vm.DeactivateViewModel();
+        }
+
+        internal sealed class WindowControl : IMainWindowControl
+        {
+            public event EventHandler<AppAndDevice.EventArgs<string>> AddingNewDevice { add { } remove { } }
+            public event EventHandler<AppAndDevice.EventArgs<string>> DeviceRemoved { add { } remove { } }
+            public bool IsApplyEnabled { get; set; }
+            public bool IsUndoChangesEnabled { get; set; }
+            public bool IsCancelEnabled { get; set; }
+            public SettingPageCategory CurrentlyDisplayedSettingPage { get; set; } = SettingPageCategory.SingleDevice;
+            public void InvokeCancel() { }
+            public void EnableApply(bool enable) => IsApplyEnabled = enable;
+            public void EnableCancel(bool enable) => IsCancelEnabled = enable;
+        }
+
+        [Fact]
         public async Task MaevexController_RefusesWithoutOrWithAWrongPassword()
         {
             using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexDecoder, "Wall M7", "mxdec-7", "127.0.0.47"));

@@ -322,7 +322,8 @@ namespace AppCommon.ViewModels
         {
             return !string.IsNullOrWhiteSpace(text) &&
                    IPAddress.TryParse(text.Trim(), out IPAddress address) &&
-                   address.AddressFamily == family;
+                   address.AddressFamily == family &&
+                   (family != AddressFamily.InterNetwork || KVMClient.IPV4Address.TryParse(text.Trim(), out KVMClient.IPV4Address _));
         }
 
         private void Set<T>(ref T field, T value, bool isSetting = true, [CallerMemberName] string propertyName = "")
