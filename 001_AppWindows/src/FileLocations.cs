@@ -46,12 +46,6 @@ namespace AppWindows
         public static readonly string Garvevik1CredentialsFilePath;
 
         /// <summary>
-        /// The same file as <see cref="Garvevik1CredentialsFilePath"/>: the password of the older
-        /// units is saved and read in one place under either name.
-        /// </summary>
-        public static readonly string Maevex1CredentialsFilePath;
-
-        /// <summary>
         /// Fully qualified file path for the encrypted list of the user's decoder streams.
         /// </summary>
         public static readonly string Garvevik2UserStreamFilePath;
@@ -134,8 +128,6 @@ namespace AppWindows
             Garvevik1CredentialsFilePath = Path.Combine(
                LocalDataFilesFolder,
                    deploymentFolderName + ".Maevex1.dat");
-
-            Maevex1CredentialsFilePath = Garvevik1CredentialsFilePath;
 
             Garvevik2UserStreamFilePath = Path.Combine(
                LocalDataFilesFolder,

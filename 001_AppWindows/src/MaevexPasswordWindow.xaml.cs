@@ -89,7 +89,7 @@ namespace AppWindows
                 }
                 else
                 {
-                    Credentials localPassword = userPersistedInfo.Load(FileLocations.Maevex1CredentialsFilePath);
+                    Credentials localPassword = userPersistedInfo.Load(FileLocations.Garvevik1CredentialsFilePath);
 
                     // A missing credentials file counts as a wrong password. The access-denied
                     // message is shown, and nothing is changed or saved.
@@ -219,7 +219,7 @@ namespace AppWindows
             else
             {
                 // With no stored credentials this branch does nothing and the window just closes.
-                var localCredentials = userPersistedInfo.Load(FileLocations.Maevex1CredentialsFilePath);
+                var localCredentials = userPersistedInfo.Load(FileLocations.Garvevik1CredentialsFilePath);
                 if (localCredentials != null)
                 {
                     // The typed current password is the old value and the stored password is the

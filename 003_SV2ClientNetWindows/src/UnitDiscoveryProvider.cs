@@ -243,16 +243,10 @@ namespace SV2Client.Net.Windows
                 progress = null;
 
                 // Release the underlying COM objects.
-                if (Marshal.IsComObject(upnpDeviceFinderIPv4))
-                {
-                    Marshal.FinalReleaseComObject(upnpDeviceFinderIPv4);
-                }
+                Marshal.FinalReleaseComObject(upnpDeviceFinderIPv4);
                 upnpDeviceFinderIPv4 = null;
 
-                if (Marshal.IsComObject(upnpDeviceFinderIPv6))
-                {
-                    Marshal.FinalReleaseComObject(upnpDeviceFinderIPv6);
-                }
+                Marshal.FinalReleaseComObject(upnpDeviceFinderIPv6);
                 upnpDeviceFinderIPv6 = null;
             }
         }

@@ -28,7 +28,7 @@ namespace AppCommon.Util
         /// With every state hidden, the filter reports itself inactive, even though
         /// IsItemVisibleThroughFilter still hides every tile.
         /// </summary>
-        public bool IsAccessibilityFilterActive => (this.accessibilityFilters.Count > 0) && (this.accessibilityFilters.Count != new HashSet<Accessibility>((Accessibility[])Enum.GetValues(typeof(Accessibility))).Count); //at least ONE, and not all all...
+        public bool IsAccessibilityFilterActive => (this.accessibilityFilters.Count > 0) && (this.accessibilityFilters.Count != Enum.GetNames(typeof(Accessibility)).Length); //at least ONE, and not all all...
 
         public void AddAccessibilityFilter(Accessibility accessibility)
         {
