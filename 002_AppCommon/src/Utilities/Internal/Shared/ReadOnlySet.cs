@@ -5,7 +5,8 @@ using System.Collections.Generic;
 namespace Utilities.Internal.Shared
 {
     /// <summary>
-    /// A read-only view over a live set, so changes to the wrapped set show through.
+    /// A read-only view over a live set, so changes to the wrapped set show through. Only Remove
+    /// exists as a mutator, and it always throws.
     /// </summary>
     internal class ReadOnlySet<T> : IReadOnlyCollection<T>
     {
@@ -13,15 +14,39 @@ namespace Utilities.Internal.Shared
 
         public ReadOnlySet(ISet<T> set)
         {
-            this.set = set ?? throw new ArgumentNullException(nameof(set));
+            this.set = set;
         }
 
-        public int Count => set.Count;
+        public bool IsReadOnly => true;
 
-        public bool Contains(T item) => set.Contains(item);
+        public int Count => set.Count;
 
         public IEnumerator<T> GetEnumerator() => set.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => ((IEnumerable)set).GetEnumerator();
+
+        public bool IsSubsetOf(IEnumerable<T> other) => set.IsSubsetOf(other);
+
+        public bool IsSupersetOf(IEnumerable<T> other) => set.IsSupersetOf(other);
+
+        public bool IsProperSupersetOf(IEnumerable<T> other) => set.IsProperSupersetOf(other);
+
+        public bool IsProperSubsetOf(IEnumerable<T> other) => set.IsProperSubsetOf(other);
+
+        public bool Overlaps(IEnumerable<T> other) => set.Overlaps(other);
+
+        public bool SetEquals(IEnumerable<T> other) => set.SetEquals(other);
+
+        public bool Contains(T item) => set.Contains(item);
+
+        public void CopyTo(T[] array, int arrayIndex)
+        {
+            set.CopyTo(array, arrayIndex);
+        }
+
+        public bool Remove(T item)
+        {
+            throw new NotSupportedException("this class is a read only set.");
+        }
     }
 }
