@@ -207,6 +207,34 @@ namespace Tests
             vm.DeactivateViewModel();
         }
 
+        [Fact]
+        public async Task Job42_MultiEncoderApply_CopiesTheMarkedSectionAndKeepsEachUnitsNameAndAddress()
+        {
+            using var units = await StartMonitoredAsync(
+                new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M9", "mxenc-9", "127.0.0.49"),
+                new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M10", "mxenc-10", "127.0.0.50"));
+            var vm = new MaevexMultiEncoderSettingsViewModel();
+            vm.ActivateViewModel(new[] { StandIn.Unit("mxenc-9"), StandIn.Unit("mxenc-10") }, new WindowControl(), "mxenc-10");
+            vm.SynchronizeAll();
+            MultiUnitOperationResultEventArgs ended = null;
+            vm.MultiApplyEnds += (s, e) => ended = e;
+
+            vm.ModifyEncoding = true;
+            vm.EncodingTargetBitRate = 6.5;
+            vm.ExecuteApplyOnUIThread();
+
+            Assert.True(await StandIn.WaitUntil(() => ended != null));
+            Assert.All(await Task.WhenAll(ended.CompletionInfoByTasks.Keys), r => Assert.True(r.IsSuccess, r.Details));
+            vm.DeactivateViewModel();
+            foreach (var (uuid, name, address) in new[] { ("mxenc-9", "Cam M9", "127.0.0.49"), ("mxenc-10", "Cam M10", "127.0.0.50") })
+            {
+                var settings = (EncoderSettingsData)ContextOf(uuid).Settings;
+                Assert.Equal(6500, settings.EncodingData.TargetBitrate);
+                Assert.Equal(name, settings.FriendlyName);
+                Assert.Equal(address, settings.Network.Ethernet1.IPv4Address);
+            }
+        }
+
         internal sealed class WindowControl : IMainWindowControl
         {
             public event EventHandler<AppAndDevice.EventArgs<string>> AddingNewDevice { add { } remove { } }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
-using System.Threading.Tasks;
 using AppCommon.Util;
 using KVMClient;
-using Maevex.Types;
 
 namespace AppCommon.ViewModels
 {
@@ -17,7 +14,7 @@ namespace AppCommon.ViewModels
     /// </summary>
     public class MaevexMultiDecoderSettingsViewModel : MaevexDecoderSettingsViewModel
     {
-        private readonly Dictionary<string, UnitSnapshot> snapshots = new Dictionary<string, UnitSnapshot>();
+        private readonly MaevexMultiUnits<MaevexDecoderSettingsViewModel> units = new MaevexMultiUnits<MaevexDecoderSettingsViewModel>();
 
         public event EventHandler<EventArgs> MultiApplyBegins;
 
@@ -26,40 +23,17 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// The page of each unit edited together.
         /// </summary>
-        public ObservableCollection<MaevexDecoderSettingsViewModel> Units { get; } = new ObservableCollection<MaevexDecoderSettingsViewModel>();
+        public ObservableCollection<MaevexDecoderSettingsViewModel> Units => units.Units;
 
         /// <summary>
         /// Opens the page on <paramref name="units"/>, showing the values of <paramref name="uuidMaster"/>
         /// (the first unit when it is not among them).
         /// </summary>
-        public void ActivateViewModel(IEnumerable<UnitSnapshot> units, IMainWindowControl windowControl, string uuidMaster)
-        {
-            snapshots.Clear();
-            Units.Clear();
-            foreach (UnitSnapshot snapshot in units)
-            {
-                snapshots[snapshot.Uuid] = snapshot;
-                var unit = new MaevexDecoderSettingsViewModel();
-                unit.ActivateViewModel(snapshot, null, false);
-                Units.Add(unit);
-            }
-
-            string master = snapshots.ContainsKey(uuidMaster ?? string.Empty) ? uuidMaster : Units.FirstOrDefault()?.Uuid;
-            if (master != null)
-            {
-                MarkMaster(master);
-                ActivateViewModel(snapshots[master], windowControl);
-            }
-        }
+        public void ActivateViewModel(IEnumerable<UnitSnapshot> units, IMainWindowControl windowControl, string uuidMaster) => this.units.Open(this, units, windowControl, uuidMaster, () => new MaevexDecoderSettingsViewModel());
 
         public override void DeactivateViewModel()
         {
-            foreach (MaevexDecoderSettingsViewModel unit in Units)
-            {
-                unit.DeactivateViewModel();
-                unit.Reset();
-            }
-
+            units.Close();
             base.DeactivateViewModel();
             Reset();
         }
@@ -69,12 +43,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void SynchronizeAll()
         {
-            foreach (MaevexDecoderSettingsViewModel unit in Units)
-            {
-                unit.Synchronize();
-            }
-
-            Synchronize();
+            units.SynchronizeAll(this);
             MasterFriendlyName = FriendlyName;
         }
 
@@ -83,8 +52,8 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void UpdateMaster(string uuid)
         {
-            UnitSnapshot snapshot = UnitAccess.Instance.Monitor.Units.FirstOrDefault(u => u.Uuid == uuid);
-            if (snapshot == null && !snapshots.TryGetValue(uuid ?? string.Empty, out snapshot))
+            UnitSnapshot snapshot = units.MarkMaster(uuid);
+            if (snapshot == null)
             {
                 return;
             }
@@ -92,7 +61,6 @@ namespace AppCommon.ViewModels
             IMainWindowControl windowControl = MainWindowControl;
             base.DeactivateViewModel();
             Reset();
-            MarkMaster(uuid);
             ActivateViewModel(snapshot, windowControl);
             Synchronize();
             MasterFriendlyName = FriendlyName;
@@ -119,26 +87,10 @@ namespace AppCommon.ViewModels
         /// </summary>
         public override async void ExecuteApplyOnUIThread()
         {
-            if (!await EnsureCredentialsPresentAsync())
+            if (await EnsureCredentialsPresentAsync())
             {
-                return;
-            }
-
-            MultiApplyBegins?.Invoke(this, EventArgs.Empty);
-            try
-            {
-                var tasks = new Dictionary<Task<TaskCompletionInfo>, TaskInfo>();
-                foreach (MaevexDecoderSettingsViewModel unit in Units)
-                {
-                    CopyMarkedSections(unit);
-                    tasks.Add(ApplyUnitAsync(unit), new TaskInfo(string.IsNullOrWhiteSpace(unit.FriendlyName) ? unit.Uuid : unit.FriendlyName));
-                }
-
-                MultiApplyEnds?.Invoke(this, new MultiUnitOperationResultEventArgs(tasks));
-            }
-            catch (Exception ex)
-            {
-                MultiApplyEnds?.Invoke(this, new MultiUnitOperationResultEventArgs(ex));
+                MultiApplyBegins?.Invoke(this, EventArgs.Empty);
+                MultiApplyEnds?.Invoke(this, units.ApplyAll(CopyMarkedSections));
             }
         }
 
@@ -156,14 +108,6 @@ namespace AppCommon.ViewModels
             IsMultiFailsafeDirty = ModifyFailsafe;
             IsMultiDirty = IsMultiDecodingDirty || IsMultiLocalOutputDirty || IsMultiNetworkDirty || IsMultiRS232Dirty || IsMultiDateTimeDirty || IsMultiFailsafeDirty;
             IsDirty = IsMultiDirty;
-        }
-
-        private void MarkMaster(string uuid)
-        {
-            foreach (MaevexDecoderSettingsViewModel unit in Units)
-            {
-                unit.IsMultiUnitMaster = unit.Uuid == uuid;
-            }
         }
 
         private void CopyMarkedSections(MaevexDecoderSettingsViewModel unit)
@@ -216,13 +160,6 @@ namespace AppCommon.ViewModels
                 unit.FailSafeViewModel.IsFileToUploadValid = FailSafeViewModel.IsFileToUploadValid;
                 unit.FailSafeViewModel.IsFileToUploadCompatible = FailSafeViewModel.IsFileToUploadCompatible;
             }
-        }
-
-        private static async Task<TaskCompletionInfo> ApplyUnitAsync(MaevexDecoderSettingsViewModel unit)
-        {
-            ResultCollection results = await unit.ApplyAsync();
-            bool success = results.IsCompleteSuccess();
-            return new TaskCompletionInfo { IsSuccess = success, Details = success ? StringProvider.LoadString("Success") : StringProvider.GetErrorMessageFromResult(results) };
         }
     }
 }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
-using System.Threading.Tasks;
 using AppCommon.Util;
 using KVMClient;
-using Maevex.Types;
 
 namespace AppCommon.ViewModels
 {
@@ -17,7 +14,7 @@ namespace AppCommon.ViewModels
     /// </summary>
     public class MaevexMultiEncoderSettingsViewModel : MaevexEncoderSettingsViewModel
     {
-        private readonly Dictionary<string, UnitSnapshot> snapshots = new Dictionary<string, UnitSnapshot>();
+        private readonly MaevexMultiUnits<MaevexEncoderSettingsViewModel> units = new MaevexMultiUnits<MaevexEncoderSettingsViewModel>();
 
         public event EventHandler<EventArgs> MultiApplyBegins;
 
@@ -26,40 +23,17 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// The page of each unit edited together.
         /// </summary>
-        public ObservableCollection<MaevexEncoderSettingsViewModel> Units { get; } = new ObservableCollection<MaevexEncoderSettingsViewModel>();
+        public ObservableCollection<MaevexEncoderSettingsViewModel> Units => units.Units;
 
         /// <summary>
         /// Opens the page on <paramref name="units"/>, showing the values of <paramref name="uuidMaster"/>
         /// (the first unit when it is not among them).
         /// </summary>
-        public void ActivateViewModel(IEnumerable<UnitSnapshot> units, IMainWindowControl windowControl, string uuidMaster)
-        {
-            snapshots.Clear();
-            Units.Clear();
-            foreach (UnitSnapshot snapshot in units)
-            {
-                snapshots[snapshot.Uuid] = snapshot;
-                var unit = new MaevexEncoderSettingsViewModel();
-                unit.ActivateViewModel(snapshot, null, false);
-                Units.Add(unit);
-            }
-
-            string master = snapshots.ContainsKey(uuidMaster ?? string.Empty) ? uuidMaster : Units.FirstOrDefault()?.Uuid;
-            if (master != null)
-            {
-                MarkMaster(master);
-                ActivateViewModel(snapshots[master], windowControl);
-            }
-        }
+        public void ActivateViewModel(IEnumerable<UnitSnapshot> units, IMainWindowControl windowControl, string uuidMaster) => this.units.Open(this, units, windowControl, uuidMaster, () => new MaevexEncoderSettingsViewModel());
 
         public override void DeactivateViewModel()
         {
-            foreach (MaevexEncoderSettingsViewModel unit in Units)
-            {
-                unit.DeactivateViewModel();
-                unit.Reset();
-            }
-
+            units.Close();
             base.DeactivateViewModel();
             Reset();
         }
@@ -69,12 +43,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void SynchronizeAll()
         {
-            foreach (MaevexEncoderSettingsViewModel unit in Units)
-            {
-                unit.Synchronize();
-            }
-
-            Synchronize();
+            units.SynchronizeAll(this);
             MasterFriendlyName = FriendlyName;
         }
 
@@ -83,8 +52,8 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void UpdateMaster(string uuid)
         {
-            UnitSnapshot snapshot = UnitAccess.Instance.Monitor.Units.FirstOrDefault(u => u.Uuid == uuid);
-            if (snapshot == null && !snapshots.TryGetValue(uuid ?? string.Empty, out snapshot))
+            UnitSnapshot snapshot = units.MarkMaster(uuid);
+            if (snapshot == null)
             {
                 return;
             }
@@ -92,7 +61,6 @@ namespace AppCommon.ViewModels
             IMainWindowControl windowControl = MainWindowControl;
             base.DeactivateViewModel();
             Reset();
-            MarkMaster(uuid);
             ActivateViewModel(snapshot, windowControl);
             Synchronize();
             MasterFriendlyName = FriendlyName;
@@ -118,26 +86,10 @@ namespace AppCommon.ViewModels
         /// </summary>
         public override async void ExecuteApplyOnUIThread()
         {
-            if (!await EnsureCredentialsPresentAsync())
+            if (await EnsureCredentialsPresentAsync())
             {
-                return;
-            }
-
-            MultiApplyBegins?.Invoke(this, EventArgs.Empty);
-            try
-            {
-                var tasks = new Dictionary<Task<TaskCompletionInfo>, TaskInfo>();
-                foreach (MaevexEncoderSettingsViewModel unit in Units)
-                {
-                    CopyMarkedSections(unit);
-                    tasks.Add(ApplyUnitAsync(unit), new TaskInfo(string.IsNullOrWhiteSpace(unit.FriendlyName) ? unit.Uuid : unit.FriendlyName));
-                }
-
-                MultiApplyEnds?.Invoke(this, new MultiUnitOperationResultEventArgs(tasks));
-            }
-            catch (Exception ex)
-            {
-                MultiApplyEnds?.Invoke(this, new MultiUnitOperationResultEventArgs(ex));
+                MultiApplyBegins?.Invoke(this, EventArgs.Empty);
+                MultiApplyEnds?.Invoke(this, units.ApplyAll(CopyMarkedSections));
             }
         }
 
@@ -154,14 +106,6 @@ namespace AppCommon.ViewModels
             IsMultiDateTimeDirty = ModifyDateTime;
             IsMultiDirty = IsMultiEncodingDirty || IsMultiLocalOutputDirty || IsMultiNetworkDirty || IsMultiRS232Dirty || IsMultiDateTimeDirty;
             IsDirty = IsMultiDirty;
-        }
-
-        private void MarkMaster(string uuid)
-        {
-            foreach (MaevexEncoderSettingsViewModel unit in Units)
-            {
-                unit.IsMultiUnitMaster = unit.Uuid == uuid;
-            }
         }
 
         private void CopyMarkedSections(MaevexEncoderSettingsViewModel unit)
@@ -227,13 +171,6 @@ namespace AppCommon.ViewModels
                 unit.DateTimeViewModel.DateTimeOperation = DateTimeViewModel.DateTimeOperation;
                 unit.DateTimeViewModel.SpecificDateTime = DateTimeViewModel.SpecificDateTime;
             }
-        }
-
-        private static async Task<TaskCompletionInfo> ApplyUnitAsync(MaevexEncoderSettingsViewModel unit)
-        {
-            ResultCollection results = await unit.ApplyAsync();
-            bool success = results.IsCompleteSuccess();
-            return new TaskCompletionInfo { IsSuccess = success, Details = success ? StringProvider.LoadString("Success") : StringProvider.GetErrorMessageFromResult(results) };
         }
     }
 }
