@@ -58,7 +58,7 @@ namespace AppCommon.ViewModels
         public string Uuid
         {
             get => uuid;
-            set => SetValue(ref uuid, value);
+            set => SetField(ref uuid, value);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace AppCommon.ViewModels
         public UnitUri Uri
         {
             get => uri;
-            set => SetValue(ref uri, value);
+            set => SetField(ref uri, value);
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace AppCommon.ViewModels
         public string Urn
         {
             get => urn;
-            set => SetValue(ref urn, value);
+            set => SetField(ref urn, value);
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace AppCommon.ViewModels
             get => friendlyName;
             set
             {
-                if (SetValue(ref friendlyName, value))
+                if (SetField(ref friendlyName, value))
                 {
                     SettingsChanged?.Invoke(this, EventArgs.Empty);
                 }
@@ -100,7 +100,7 @@ namespace AppCommon.ViewModels
         public string ProductName
         {
             get => productName;
-            set => SetValue(ref productName, value);
+            set => SetField(ref productName, value);
         }
 
         /// <summary>
@@ -109,7 +109,7 @@ namespace AppCommon.ViewModels
         public string IPAddress
         {
             get => ipAddress;
-            set => SetValue(ref ipAddress, value);
+            set => SetField(ref ipAddress, value);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace AppCommon.ViewModels
         public string FirmwareVersion
         {
             get => firmwareVersion;
-            set => SetValue(ref firmwareVersion, value);
+            set => SetField(ref firmwareVersion, value);
         }
 
         /// <summary>
@@ -127,7 +127,7 @@ namespace AppCommon.ViewModels
         public string DecoratedFirmwareVersion
         {
             get => decoratedFirmwareVersion;
-            set => SetValue(ref decoratedFirmwareVersion, value);
+            set => SetField(ref decoratedFirmwareVersion, value);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace AppCommon.ViewModels
         public string Time
         {
             get => time;
-            set => SetValue(ref time, value);
+            set => SetField(ref time, value);
         }
 
         /// <summary>
@@ -145,7 +145,7 @@ namespace AppCommon.ViewModels
         public int AVProcRevision
         {
             get => avProcRevision;
-            set => SetValue(ref avProcRevision, value);
+            set => SetField(ref avProcRevision, value);
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace AppCommon.ViewModels
         public DeviceType DeviceType
         {
             get => deviceType;
-            set => SetValue(ref deviceType, value);
+            set => SetField(ref deviceType, value);
         }
 
         /// <summary>
@@ -163,7 +163,7 @@ namespace AppCommon.ViewModels
         public DetailedDeviceType DetailedDeviceType
         {
             get => detailedDeviceType;
-            set => SetValue(ref detailedDeviceType, value);
+            set => SetField(ref detailedDeviceType, value);
         }
 
         /// <summary>
@@ -175,7 +175,7 @@ namespace AppCommon.ViewModels
             set
             {
                 Accessibility previous = accessibility;
-                if (SetValue(ref accessibility, value))
+                if (SetField(ref accessibility, value))
                 {
                     AccessibilityChanged?.Invoke(this, new AccessibilityChangedEventArgs(Uuid, previous, value));
                 }
@@ -188,7 +188,7 @@ namespace AppCommon.ViewModels
         public UnitResponsiveness UnitResponsiveness
         {
             get => unitResponsiveness;
-            set => SetValue(ref unitResponsiveness, value);
+            set => SetField(ref unitResponsiveness, value);
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace AppCommon.ViewModels
         public DevicePermissions Permissions
         {
             get => permissions;
-            set => SetValue(ref permissions, value);
+            set => SetField(ref permissions, value);
         }
 
         /// <summary>
@@ -206,7 +206,7 @@ namespace AppCommon.ViewModels
         public bool IsAdmin
         {
             get => isAdmin;
-            set => SetValue(ref isAdmin, value);
+            set => SetField(ref isAdmin, value);
         }
 
         /// <summary>
@@ -215,7 +215,7 @@ namespace AppCommon.ViewModels
         public float ProcessUsage
         {
             get => processUsage;
-            set => SetValue(ref processUsage, value);
+            set => SetField(ref processUsage, value);
         }
 
         /// <summary>
@@ -224,7 +224,7 @@ namespace AppCommon.ViewModels
         public float CpuUsage
         {
             get => cpuUsage;
-            set => SetValue(ref cpuUsage, value);
+            set => SetField(ref cpuUsage, value);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace AppCommon.ViewModels
         public double MostExtremeTemperatureInCelcius
         {
             get => mostExtremeTemperatureInCelcius;
-            set => SetValue(ref mostExtremeTemperatureInCelcius, value);
+            set => SetField(ref mostExtremeTemperatureInCelcius, value);
         }
 
         /// <summary>
@@ -316,12 +316,20 @@ namespace AppCommon.ViewModels
                 return Accessibility.Unknown;
             }
 
-            if (!snapshot.IsPresent)
+            return GetAccessibility(snapshot.IsPresent, snapshot.Responsiveness);
+        }
+
+        /// <summary>
+        /// Lost when the unit is absent, else the value matching its responsiveness.
+        /// </summary>
+        public static Accessibility GetAccessibility(bool isPresent, UnitResponsiveness responsiveness)
+        {
+            if (!isPresent)
             {
                 return Accessibility.Lost;
             }
 
-            switch (snapshot.Responsiveness)
+            switch (responsiveness)
             {
                 case UnitResponsiveness.Responding:
                     return Accessibility.Accessible;
@@ -332,18 +340,6 @@ namespace AppCommon.ViewModels
                 default:
                     return Accessibility.PresentInError;
             }
-        }
-
-        private bool SetValue<T>(ref T field, T value, [System.Runtime.CompilerServices.CallerMemberName] string propertyName = "")
-        {
-            if (Equals(field, value))
-            {
-                return false;
-            }
-
-            field = value;
-            SignalPropertyChanged(propertyName);
-            return true;
         }
 
         #endregion

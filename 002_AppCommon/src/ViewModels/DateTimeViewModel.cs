@@ -368,13 +368,11 @@ namespace AppCommon.ViewModels
 
         private bool Set<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
         {
-            if (Equals(field, value))
+            if (!SetField(ref field, value, propertyName))
             {
                 return false;
             }
 
-            field = value;
-            SignalPropertyChanged(propertyName);
             SignalPropertyChanged(nameof(HasInvalidSettings));
 
             if (!internalUpdate)

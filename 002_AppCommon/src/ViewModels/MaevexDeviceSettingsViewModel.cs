@@ -556,29 +556,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         protected void UpdateAccessibility(bool isPresent, UnitResponsiveness responsiveness)
         {
-            Accessibility newAccessibility;
-            if (!isPresent)
-            {
-                newAccessibility = Accessibility.Lost;
-            }
-            else
-            {
-                switch (responsiveness)
-                {
-                    case UnitResponsiveness.Responding:
-                        newAccessibility = Accessibility.Accessible;
-                        break;
-                    case UnitResponsiveness.Timeout:
-                        newAccessibility = Accessibility.PresentSlowToRespond;
-                        break;
-                    case UnitResponsiveness.Unreachable:
-                        newAccessibility = Accessibility.PresentUnresponsive;
-                        break;
-                    default:
-                        newAccessibility = Accessibility.PresentInError;
-                        break;
-                }
-            }
+            Accessibility newAccessibility = CommonDeviceProperties.GetAccessibility(isPresent, responsiveness);
 
             if (newAccessibility != Accessibility.Accessible && newAccessibility != Accessibility.PresentSlowToRespond)
             {

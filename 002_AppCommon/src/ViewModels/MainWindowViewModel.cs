@@ -159,7 +159,7 @@ namespace AppCommon.ViewModels
         public bool IsApplyEnabled
         {
             get => isApplyEnabled;
-            set => Set(ref isApplyEnabled, value, nameof(IsApplyEnabled));
+            set => SetField(ref isApplyEnabled, value, nameof(IsApplyEnabled));
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace AppCommon.ViewModels
         public bool IsUndoChangesEnabled
         {
             get => isUndoChangesEnabled;
-            set => Set(ref isUndoChangesEnabled, value, nameof(IsUndoChangesEnabled));
+            set => SetField(ref isUndoChangesEnabled, value, nameof(IsUndoChangesEnabled));
         }
 
         /// <summary>
@@ -177,7 +177,7 @@ namespace AppCommon.ViewModels
         public bool IsCancelEnabled
         {
             get => isCancelEnabled;
-            set => Set(ref isCancelEnabled, value, nameof(IsCancelEnabled));
+            set => SetField(ref isCancelEnabled, value, nameof(IsCancelEnabled));
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace AppCommon.ViewModels
         public SettingPageCategory CurrentlyDisplayedSettingPage
         {
             get => currentlyDisplayedSettingPage;
-            set => Set(ref currentlyDisplayedSettingPage, value, nameof(CurrentlyDisplayedSettingPage));
+            set => SetField(ref currentlyDisplayedSettingPage, value, nameof(CurrentlyDisplayedSettingPage));
         }
 
         /// <summary>
@@ -195,7 +195,7 @@ namespace AppCommon.ViewModels
         public bool AreSv2CredentialsSet
         {
             get => areSv2CredentialsSet;
-            set => Set(ref areSv2CredentialsSet, value, nameof(AreSv2CredentialsSet));
+            set => SetField(ref areSv2CredentialsSet, value, nameof(AreSv2CredentialsSet));
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace AppCommon.ViewModels
         public bool IsSv2UserLocal
         {
             get => isSv2UserLocal;
-            set => Set(ref isSv2UserLocal, value, nameof(IsSv2UserLocal));
+            set => SetField(ref isSv2UserLocal, value, nameof(IsSv2UserLocal));
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace AppCommon.ViewModels
         public string WarningMessage
         {
             get => warningMessage;
-            set => Set(ref warningMessage, value ?? string.Empty, nameof(WarningMessage));
+            set => SetField(ref warningMessage, value ?? string.Empty, nameof(WarningMessage));
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace AppCommon.ViewModels
         public string ApplicationTitle
         {
             get => applicationTitle;
-            private set => Set(ref applicationTitle, value, nameof(ApplicationTitle));
+            private set => SetField(ref applicationTitle, value, nameof(ApplicationTitle));
         }
 
         #endregion
@@ -605,15 +605,6 @@ namespace AppCommon.ViewModels
             }
 
             return true;
-        }
-
-        private void Set<T>(ref T field, T value, string propertyName)
-        {
-            if (!Equals(field, value))
-            {
-                field = value;
-                SignalPropertyChanged(propertyName);
-            }
         }
 
         #endregion

@@ -184,13 +184,11 @@ namespace AppCommon.ViewModels
 
         private void Set<T>(ref T field, T value, [CallerMemberName] string propertyName = "")
         {
-            if (Equals(field, value))
+            if (!SetField(ref field, value, propertyName))
             {
                 return;
             }
 
-            field = value;
-            SignalPropertyChanged(propertyName);
             SignalPropertyChanged(nameof(HasInvalidSettings));
 
             if (!internalUpdate)
