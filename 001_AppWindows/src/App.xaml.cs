@@ -107,12 +107,23 @@ namespace AppWindows
 			forceGarbageCollectionTimer = new Timer(60000);
 			forceGarbageCollectionTimer.Elapsed += ForceGarbageCollectionTimer_Elapsed;
 			forceGarbageCollectionTimer.Start();
-			AppInit.SetOptionsFromCommandLineArgs(e.Args);
+			try
+			{
+				AppInit.SetOptionsFromCommandLineArgs(e.Args);
+			}
+			catch (ArgumentException ex)
+			{
+				// A refused command line ends the program, with the refusal shown.
+				Log.Error(ex, "Invalid command line");
+				UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"), StringProvider.LoadString("ApplicationErrorTitle"), ex.Message, UIHelper.ImageSourceError, null);
+				Shutdown(-1);
+				return;
+			}
 			// The main window is created only after discovery start completes.
 			await AppInit.StartDiscoveryAsync(currentClientSettings);
 
 			var fileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            mainWindow = new MainWindow(new MainWindowViewModel(new Sv2UsersManagementViewModel(new SecuredSettingsController(), Helpers.GetUserNameHelper.GetUserFullName()), new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(), currentClientSettings.UIUnitPersistedInfo, fileVersionInfo.FileVersion + StringProvider.OemVersionSuffix), currentClientSettings);
+            mainWindow = new MainWindow(new MainWindowViewModel(new Sv2UsersManagementViewModel(new SecuredSettingsController(), Helpers.GetUserNameHelper.GetUserFullName()), new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(), currentClientSettings.UIUnitPersistedInfo, fileVersionInfo.FileVersion + StringProvider.OemVersionSuffix, currentClientSettings), currentClientSettings);
             mainWindow.Show();
 
             var mainWindowViewModel = mainWindow.DataContext as MainWindowViewModel;
@@ -347,8 +358,8 @@ namespace AppWindows
 
         private void LoadOEMResources()
         {
-            // A relative path, resolved against the current working directory.
-            string themeFilePath = "OEM.xaml";
+            // Looked up in the program's folder, as the help file is.
+            string themeFilePath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OEM.xaml");
             try
             {
                 if (System.IO.File.Exists(themeFilePath))

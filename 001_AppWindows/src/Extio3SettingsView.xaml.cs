@@ -279,7 +279,7 @@ namespace AppWindows
             }
         }
 
-        private void OnCredentialsRequested(object sender, EventArgs<CredentialsViewModel> e)
+        internal void OnCredentialsRequested(object sender, EventArgs<CredentialsViewModel> e)
         {
             Sv2PasswordWindow passwordDialog = new Sv2PasswordWindow(e.Value, Application.Current.MainWindow);
             passwordDialog.ShowDialog();

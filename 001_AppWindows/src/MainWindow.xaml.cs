@@ -34,6 +34,9 @@ namespace AppWindows
             this.clientSettings = clientSettings;
             DataContext = viewModel;
 
+            // The password window opens for each request, owned by this window.
+            viewModel.CredentialsRequested += extio3SettingsView.OnCredentialsRequested;
+
             // The last geometry, when one was saved, is restored.
             if (clientSettings.LastWindowPositionSaved)
             {

@@ -167,11 +167,15 @@ namespace AppWindows
                 Password = this.newPasswordBox.Text
             };
 
+            // A first login, or another user logging in, sets the credentials: there are no
+            // credentials of that user to compare with or to change on the units.
+            bool isLogin = viewModel.UpdateLocalPassword && (viewModel.IsFirstTime || !string.Equals(enteredUserName, UnitAccess.Instance.SV2Controller.UserName, StringComparison.OrdinalIgnoreCase));
+
             // One branch updates the stored password and may push it to devices. The other branch
             // only unlocks a device using the current password and the saved credentials.
             if (viewModel.UpdateLocalPassword)
             {
-                if (viewModel.UpdateUnitsPassword)
+                if (viewModel.UpdateUnitsPassword && !isLogin)
                 {
                     // These are the old credentials that devices must accept before the push can
                     // run.
@@ -205,7 +209,7 @@ namespace AppWindows
                         MessageBox.Show(StringProvider.LoadString("PasswordUpdateAccessDenied") + "\n" + StringProvider.LoadString("PasswordChangeResult_OldPasswordInvalid"), StringProvider.LoadString("PasswordInvalid_Msg"));
                     }
                 }
-                else if (viewModel.DisplayResult)
+                else if (viewModel.DisplayResult && !isLogin)
                 {
                     // Reports a local-only change because devices were not updated in this path.
                     var list = new List();
@@ -213,8 +217,8 @@ namespace AppWindows
                     UIHelper.ShowRichMessage(StringProvider.LoadString("PasswordChangeTitle"), StringProvider.LoadString("PasswordChangeResult_Heading"), list, null, this, false);
                 }
 
-                // only save the new password if its the same as local credentials
-                if (UnitAccess.Instance.SV2Controller.DoCredentialsMatch(newCredentials))
+                // only save the new password if its the same as local credentials, or the login's
+                if (isLogin || UnitAccess.Instance.SV2Controller.DoCredentialsMatch(newCredentials))
                 {
                     // Persists the credentials and makes them the live ones, in that order, only
                     // when the check above succeeds.
@@ -242,6 +246,12 @@ namespace AppWindows
             this.Close();
             viewModel.TaskCompletion.TrySetResult(true);
             viewModel.InvokeCredentialsUpdate();
+            if (isLogin)
+            {
+                // The units are read again with the new credentials (SV2Credentials), and the
+                // window asks again when none were given.
+                mainWindowVM.ValidateCredentials();
+            }
             mainWindowVM.UpdateApplicationTitle();
             changeButton.IsEnabled = true;
         }

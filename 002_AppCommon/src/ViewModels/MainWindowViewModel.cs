@@ -27,6 +27,7 @@ namespace AppCommon.ViewModels
         private readonly MultiExtio3SettingsViewModel multiRxSettingsViewModel;
         private readonly ObservableCollection<UnitPersistedInfo> unitPersistedInfo;
         private readonly string version;
+        private readonly ClientSettings clientSettings;
         private readonly Progress<UnitProgressSnapshot> addRemoveProgress;
         private readonly Sv2DecoderSettingsViewModel sv2DecoderSettingsViewModel = new Sv2DecoderSettingsViewModel();
         private readonly Sv2EncoderSettingsViewModel sv2EncoderSettingsViewModel = new Sv2EncoderSettingsViewModel();
@@ -54,7 +55,9 @@ namespace AppCommon.ViewModels
         #region Constructor
 
         /// <summary>
-        /// Creates the main window view model and starts listing the units found.
+        /// Creates the main window view model and starts listing the units found. The units listed
+        /// are kept in <paramref name="clientSettings"/>' known units, and their groups in its
+        /// group order.
         /// </summary>
         public MainWindowViewModel(Sv2UsersManagementViewModel sv2UsersManagementViewModel,
                                    TxSettingsViewModel txSettingsViewModel,
@@ -63,8 +66,10 @@ namespace AppCommon.ViewModels
                                    MultiExtio3SettingsViewModel multiRxSettingsViewModel,
                                    WhiteListViewModel whiteListViewModel,
                                    ObservableCollection<UnitPersistedInfo> unitPersistedInfo,
-                                   string version)
+                                   string version,
+                                   ClientSettings clientSettings = null)
         {
+            this.clientSettings = clientSettings;
             Sv2UsersManagementViewModel = sv2UsersManagementViewModel;
             this.txSettingsViewModel = txSettingsViewModel;
             this.rxSettingsViewModel = rxSettingsViewModel;
@@ -90,6 +95,11 @@ namespace AppCommon.ViewModels
                 Log.Warn("Another listener already receives the units added and removed.");
             }
 
+            // The controller asks for this from any thread when a request needs credentials and
+            // none are set; the check runs on the thread that created this view model.
+            var validateCredentialsProgress = new Progress<EventArgs>(e => ValidateCredentials());
+            UnitAccess.Instance.SV2Controller.ValidateCredentialsRequested += (sender, e) => ((IProgress<EventArgs>)validateCredentialsProgress).Report(e);
+
             UpdateApplicationTitle();
         }
 
@@ -108,9 +118,10 @@ namespace AppCommon.ViewModels
         public event EventHandler<AppAndDevice.EventArgs<string>> DeviceRemoved;
 
         /// <summary>
-        /// Raised when the user must enter credentials (the window then shows the password window).
+        /// Raised when the user must enter credentials; the window shows the password window for
+        /// the view model carried.
         /// </summary>
-        public event EventHandler<EventArgs> CredentialsRequested;
+        public event EventHandler<AppAndDevice.EventArgs<CredentialsViewModel>> CredentialsRequested;
 
         #endregion
 
@@ -346,7 +357,10 @@ namespace AppCommon.ViewModels
         /// </summary>
         public void RequestCredentials()
         {
-            CredentialsRequested?.Invoke(this, EventArgs.Empty);
+            // With no credentials set the view model is a first login; otherwise the user's
+            // password is changed (and pushed to the units) or another user logs in.
+            var credentialsViewModel = new CredentialsViewModel(UnitURN.Extio3Tx, true, true);
+            CredentialsRequested?.Invoke(this, new AppAndDevice.EventArgs<CredentialsViewModel>(credentialsViewModel));
         }
 
         /// <summary>
@@ -559,6 +573,12 @@ namespace AppCommon.ViewModels
 
                 case UnitSnapshotProgressType.Removed:
                     DeviceTileViewModel tile = Devices.FirstOrDefault(d => d.Uuid == snapshot.Uuid);
+                    KnownUnit knownUnit = clientSettings?.KnownUnits.FirstOrDefault(k => k.Uuid == snapshot.Uuid);
+                    if (knownUnit != null)
+                    {
+                        clientSettings.KnownUnits.Remove(knownUnit);
+                    }
+
                     if (tile != null)
                     {
                         UnitDistributionCenter.Instance.UnregisterUpdate(snapshot.Uuid, tile.UpdateFromDistribution);
@@ -587,12 +607,24 @@ namespace AppCommon.ViewModels
                 unitPersistedInfo.Add(info);
             }
 
+            // The next start adds the unit again from the known units.
+            if (clientSettings != null && !clientSettings.KnownUnits.Any(k => k.Uuid == snapshot.Uuid))
+            {
+                clientSettings.KnownUnits.Add(new KnownUnit(snapshot));
+            }
+
+            KeepGroupOrder(info.Group);
+
             var tile = new DeviceTileViewModel(snapshot, info.Group);
             tile.PropertyChanged += (sender, e) =>
             {
                 if (e.PropertyName == nameof(DeviceTileViewModel.Group))
                 {
                     info.Group = tile.Group;
+                    // A change inside an item of UIUnitPersistedInfo, which the settings' counter
+                    // does not see.
+                    clientSettings?.NotifyChange();
+                    KeepGroupOrder(tile.Group);
                 }
             };
 
@@ -605,6 +637,17 @@ namespace AppCommon.ViewModels
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// Adds a group that is new to the saved group order, after the groups already there.
+        /// </summary>
+        private void KeepGroupOrder(string group)
+        {
+            if (clientSettings != null && !clientSettings.UIGroupOrder.Contains(group))
+            {
+                clientSettings.UIGroupOrder.Add(group);
+            }
         }
 
         #endregion
