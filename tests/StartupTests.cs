@@ -55,7 +55,7 @@ namespace Tests
             var securedSettings = (ISecuredSettingsController)Activator.CreateInstance(typeof(AppInit).Assembly.GetType("AppWindows.SecuredSettingsController"));
             return new MainWindowViewModel(new Sv2UsersManagementViewModel(securedSettings, AppWindows.Helpers.GetUserNameHelper.GetUserFullName()),
                 new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(),
-                new WhiteListViewModel(), settings.UIUnitPersistedInfo, version + StringProvider.OemVersionSuffix);
+                new WhiteListViewModel(), settings.UIUnitPersistedInfo, version + StringProvider.OemVersionSuffix, settings);
         }
 
         [Fact]
@@ -116,12 +116,58 @@ namespace Tests
             UnitAccess.Instance.SV2Credentials = null;
             var viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
             var requested = 0;
-            viewModel.CredentialsRequested += (s, e) => requested++;
+            CredentialsViewModel login = null;
+            viewModel.CredentialsRequested += (s, e) => { requested++; login = e.Value; };
             viewModel.ValidateCredentials();
 
             Assert.False(viewModel.AreSv2CredentialsSet);
             Assert.Equal(1, requested);
+            Assert.True(login.IsFirstTime && login.EditUsername && login.UpdateLocalPassword);
             Assert.Equal(StringProvider.SoftwareName + " 2.1.0.7", viewModel.ApplicationTitle);
+        }
+
+        [Fact]
+        public async Task ARequestToAUnitWithNoLogin_AsksTheWindowForCredentials()
+        {
+            UnitAccess.Instance.SV2Credentials = null;
+            var viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
+            var requested = new TaskCompletionSource<CredentialsViewModel>();
+            viewModel.CredentialsRequested += (s, e) => requested.TrySetResult(e.Value);
+
+            var result = await UnitAccess.Instance.SV2Controller.SetSettingsAsync("st-tx-60", StandIn.UriOf("127.0.0.80"), UnitURN.Extio3Tx, new CommonSettings(), null, new TxSettings());
+
+            Assert.Equal(ResultValue.AuthenticationFailed, result.Item1.Value);
+            Assert.Same(requested.Task, await Task.WhenAny(requested.Task, Task.Delay(TimeSpan.FromSeconds(10))));
+            Assert.True(requested.Task.Result.IsFirstTime);
+        }
+
+        [Fact]
+        public async Task UnitsListed_AreKeptAsKnownUnits_AndAMoveToANewGroupIsSaved()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 61", "st-tx-61", "127.0.0.81"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            try
+            {
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Tx, new UnitUri("http://127.0.0.81"), CancellationToken.None, true));
+                var settings = new ClientSettings();
+                var viewModel = MainWindow(settings, "2.1.0.7");
+
+                var known = Assert.Single(settings.KnownUnits, k => k.Uuid == "st-tx-61");
+                Assert.Equal(UnitURN.Extio3Tx, known.Urn);
+                Assert.Equal("127.0.0.81", known.LastKnownUnitUri.Primary.Host);
+                Assert.Contains(DeviceTileViewModel.NewUnitGroupName, settings.UIGroupOrder);
+
+                var counter = settings.ChangesCounter;
+                viewModel.Devices.Single(d => d.Uuid == "st-tx-61").Group = "Room 61";
+
+                Assert.True(settings.ChangesCounter > counter);
+                Assert.Equal("Room 61", settings.UIUnitPersistedInfo.Single(i => i.Uuid == "st-tx-61").Group);
+                Assert.Equal("Room 61", settings.UIGroupOrder.Last());
+            }
+            finally
+            {
+                UnitAccess.Instance.SV2Credentials = null;
+            }
         }
 
         [Fact]
@@ -175,6 +221,35 @@ namespace Tests
             Assert.Contains(settings.UIUnitPersistedInfo, i => i.Uuid == "st-tx-53");
             Assert.True(await StandIn.WaitUntil(() => tiles["st-tx-53"].LastSnapshot?.Context != null));
             UnitAccess.Instance.SV2Credentials = null;
+        }
+
+        [Fact]
+        public async Task TheOneUnitSelected_IsFollowedInTheDetailsPane_UntilTheSelectionChanges()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 62", "st-tx-62", "127.0.0.82"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            try
+            {
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Tx, new UnitUri("http://127.0.0.82"), CancellationToken.None, true));
+                Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("st-tx-62")?.Context?.Statistics != null));
+                var viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
+                var tile = viewModel.Devices.Single(d => d.Uuid == "st-tx-62");
+
+                viewModel.SelectDevices(new[] { tile });
+
+                var details = Assert.IsType<TxDetailsViewModel>(viewModel.CurrentDetailsViewModel);
+                Assert.Equal("Rack 62", details.CommonDeviceProperties.FriendlyName);
+                Assert.Equal(41.5, details.CommonDeviceProperties.MostExtremeTemperatureInCelcius);
+
+                viewModel.SelectDevices(new DeviceTileViewModel[0]);
+
+                Assert.Null(viewModel.CurrentDetailsViewModel);
+                Assert.Equal(string.Empty, details.CommonDeviceProperties.FriendlyName);
+            }
+            finally
+            {
+                UnitAccess.Instance.SV2Credentials = null;
+            }
         }
 
         [Fact]

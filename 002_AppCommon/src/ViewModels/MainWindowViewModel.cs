@@ -37,9 +37,15 @@ namespace AppCommon.ViewModels
         private readonly MaevexMultiEncoderSettingsViewModel maevexMultiEncoderSettingsViewModel = new MaevexMultiEncoderSettingsViewModel();
         private readonly MaevexMultiDecoderSettingsViewModel maevexMultiDecoderSettingsViewModel = new MaevexMultiDecoderSettingsViewModel();
 
+        private readonly TxDetailsViewModel txDetailsViewModel = new TxDetailsViewModel();
+        private readonly RxDetailsViewModel rxDetailsViewModel = new RxDetailsViewModel();
+        private readonly Sv2DecoderDetailsViewModel sv2DecoderDetailsViewModel = new Sv2DecoderDetailsViewModel();
+        private readonly GarvevikUnknownDetailsViewModel unknownDetailsViewModel = new GarvevikUnknownDetailsViewModel();
+
         private IList<DeviceTileViewModel> selectedDevices = new List<DeviceTileViewModel>();
         private List<string> orderedGroups = new List<string>();
         private object currentSettingsViewModel;
+        private object currentDetailsViewModel;
         private bool isApplyEnabled;
         private bool isUndoChangesEnabled;
         private bool isCancelEnabled;
@@ -165,6 +171,23 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
+        /// Gets the view model of the details pane: the live status of the one unit selected, or
+        /// null.
+        /// </summary>
+        public object CurrentDetailsViewModel
+        {
+            get => currentDetailsViewModel;
+            private set
+            {
+                if (!ReferenceEquals(currentDetailsViewModel, value))
+                {
+                    currentDetailsViewModel = value;
+                    SignalPropertyChanged();
+                }
+            }
+        }
+
+        /// <summary>
         /// Gets or sets a value indicating whether the apply button is enabled.
         /// </summary>
         public bool IsApplyEnabled
@@ -283,8 +306,10 @@ namespace AppCommon.ViewModels
         public void SelectDevices(IList<DeviceTileViewModel> devices)
         {
             DeactivateCurrent();
+            StopDetails();
             selectedDevices = devices?.ToList() ?? new List<DeviceTileViewModel>();
             ActivateSelection();
+            StartDetails();
         }
 
         /// <summary>
@@ -495,6 +520,59 @@ namespace AppCommon.ViewModels
             {
                 CurrentlyDisplayedSettingPage = SettingPageCategory.None;
             }
+        }
+
+        /// <summary>
+        /// Follows the one unit selected in the details pane, with the details view model of its kind.
+        /// </summary>
+        private void StartDetails()
+        {
+            UnitSnapshot snapshot = selectedDevices.Count == 1 ? selectedDevices[0].LastSnapshot : null;
+            if (snapshot == null)
+            {
+                return;
+            }
+
+            if (snapshot.Urn == UnitURN.Extio3Tx)
+            {
+                txDetailsViewModel.StartMonitoring(snapshot);
+                CurrentDetailsViewModel = txDetailsViewModel;
+            }
+            else if (snapshot.Urn == UnitURN.Extio3Rx)
+            {
+                rxDetailsViewModel.StartMonitoring(snapshot);
+                CurrentDetailsViewModel = rxDetailsViewModel;
+            }
+            else if (snapshot.Urn == UnitURN.Sv2Decoder)
+            {
+                sv2DecoderDetailsViewModel.StartMonitoring(snapshot, Devices);
+                CurrentDetailsViewModel = sv2DecoderDetailsViewModel;
+            }
+            else if (unknownDetailsViewModel.StartMonitoring(snapshot))
+            {
+                CurrentDetailsViewModel = unknownDetailsViewModel;
+            }
+        }
+
+        private void StopDetails()
+        {
+            switch (CurrentDetailsViewModel)
+            {
+                case TxDetailsViewModel tx:
+                    tx.StopMonitoring();
+                    break;
+                case RxDetailsViewModel rx:
+                    rx.StopMonitoring();
+                    break;
+                case Sv2DecoderDetailsViewModel decoder:
+                    decoder.StopMonitoring();
+                    break;
+                case GarvevikUnknownDetailsViewModel unknown:
+                    unknown.StopMonitoring();
+                    break;
+            }
+
+            CurrentDetailsViewModel = null;
         }
 
         /// <summary>

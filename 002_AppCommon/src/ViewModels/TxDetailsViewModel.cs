@@ -242,11 +242,37 @@ namespace AppCommon.ViewModels
                 }
                 CommonDeviceProperties.ProcessUsage = processUsage / context.Statistics.Length;
                 CommonDeviceProperties.CpuUsage = cpuUsage / context.Statistics.Length;
+
+                // As the receiver does: each thermometer is averaged over the entries, and the
+                // average farther past its safe threshold is reported; NaN without thermometers.
+                var temps = new Dictionary<string, List<double>>();
+                foreach (var thermometer in context.Statistics.Where(s => s?.CommonStatistics?.Thermometers != null).SelectMany(s => s.CommonStatistics.Thermometers))
+                {
+                    if (!temps.ContainsKey(thermometer.Name))
+                        temps.Add(thermometer.Name, new List<double>());
+
+                    temps[thermometer.Name].Add(thermometer.Temperature);
+                }
+
+                var tempInCelcius = Double.NaN;
+                if (temps.Any())
+                {
+                    var avgTemps = temps.Values.Select(t => t.Average()).ToList();
+                    var minTempInCelcius = avgTemps.Min();
+                    var maxTempInCelcius = avgTemps.Max();
+                    var minTempDistance = Math.Abs(minTempInCelcius - CommonDeviceProperties.MinSafeTemperatureInCelcius);
+                    tempInCelcius = maxTempInCelcius - CommonDeviceProperties.MaxSafeTemperatureInCelcius > minTempDistance
+                        ? maxTempInCelcius
+                        : minTempInCelcius;
+                }
+
+                CommonDeviceProperties.MostExtremeTemperatureInCelcius = tempInCelcius;
             }
             else
             {
                 CommonDeviceProperties.ProcessUsage = Single.NaN;
                 CommonDeviceProperties.CpuUsage = Single.NaN;
+                CommonDeviceProperties.MostExtremeTemperatureInCelcius = Double.NaN;
             }
 
             SignalPropertyChanged("AreStreamingStatisticsAvailable");
