@@ -51,8 +51,8 @@ namespace AppWindows
 
         public Brush OutlineBrush
         {
-            get => (Brush)GetValue(BorderBrushProperty);
-            set => SetValue(BorderBrushProperty, value);
+            get => (Brush)GetValue(OutlineBrushProperty);
+            set => SetValue(OutlineBrushProperty, value);
         }
 
         public Brush FillBrush

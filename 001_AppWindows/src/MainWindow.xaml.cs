@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using AppAndDevice;
 using AppCommon.Util;
 using AppCommon.ViewModels;
@@ -36,6 +37,11 @@ namespace AppWindows
 
             // The password window opens for each request, owned by this window.
             viewModel.CredentialsRequested += extio3SettingsView.OnCredentialsRequested;
+
+            if (clientSettings.DetailsViewHeight > 0)
+            {
+                detailsRow.Height = new GridLength(clientSettings.DetailsViewHeight);
+            }
 
             // The last geometry, when one was saved, is restored.
             if (clientSettings.LastWindowPositionSaved)
@@ -98,6 +104,7 @@ namespace AppWindows
             HidePages();
             viewModel.SelectDevices(selectedDevices);
             ShowSettingsView(viewModel.CurrentSettingsViewModel, selectedDevices);
+            ShowDetailsView(viewModel.CurrentDetailsViewModel);
         }
 
         /// <summary>
@@ -143,18 +150,71 @@ namespace AppWindows
                     extio3SettingsView.IsMultiUnit = false;
                     ShowPage(extio3SettingsView, settingsViewModel);
                     return;
+                default:
+                    return;
+            }
+        }
+
+        /// <summary>
+        /// Shows the details pane's view of <paramref name="detailsViewModel"/>, or the
+        /// no-selection view when there is none; the pane is expanded as the settings keep it.
+        /// </summary>
+        private void ShowDetailsView(object detailsViewModel)
+        {
+            foreach (UIElement view in detailsHost.Children)
+            {
+                view.Visibility = Visibility.Collapsed;
+            }
+
+            switch (detailsViewModel)
+            {
                 case TxDetailsViewModel _:
-                    ShowPage(txDetailsView, settingsViewModel);
+                    ShowDetails(txDetailsView, TxDetailsView.IsExpandedProperty, detailsViewModel);
+                    return;
+                case RxDetailsViewModel _:
+                    ShowDetails(rxDetailsView, RxDetailsView.IsExpandedProperty, detailsViewModel);
                     return;
                 case Sv2DecoderDetailsViewModel _:
-                    ShowPage(maevexDecoderDetailsView, settingsViewModel);
+                    ShowDetails(maevexDecoderDetailsView, MaevexDecoderDetailsView.IsExpandedProperty, detailsViewModel);
                     return;
                 case GarvevikUnknownDetailsViewModel _:
-                    ShowPage(maevexUnknownDetailsView, settingsViewModel);
+                    ShowDetails(maevexUnknownDetailsView, MaevexUnknownDetailsView.IsExpandedProperty, detailsViewModel);
                     return;
                 default:
-                    noSelectionDetailsView.Visibility = Visibility.Visible;
+                    ShowDetails(noSelectionDetailsView, NoSelectionDetailsView.IsExpandedProperty, null);
                     return;
+            }
+        }
+
+        private void ShowDetails(FrameworkElement view, DependencyProperty isExpandedProperty, object detailsViewModel)
+        {
+            // Bound anew each time, so the view reads the state another view may have changed.
+            BindingOperations.SetBinding(view, isExpandedProperty, new Binding(nameof(ClientSettings.IsDetailsExpanded)) { Source = clientSettings, Mode = BindingMode.TwoWay });
+            ShowPage(view, detailsViewModel);
+        }
+
+        /// <summary>
+        /// A group's expander takes the state the settings keep for its group (the group name).
+        /// </summary>
+        private void GroupExpanderLoaded(object sender, RoutedEventArgs e)
+        {
+            var expander = (Expander)sender;
+            object group = (expander.DataContext as CollectionViewGroup)?.Name;
+            if (group != null && clientSettings.UIGroupExpandedState.TryGetValue(group, out bool isExpanded))
+            {
+                expander.IsExpanded = isExpanded;
+            }
+        }
+
+        private void GroupExpanderExpandedOrCollapsed(object sender, RoutedEventArgs e)
+        {
+            var expander = (Expander)sender;
+            object group = (expander.DataContext as CollectionViewGroup)?.Name;
+            if (group != null)
+            {
+                clientSettings.UIGroupExpandedState[group] = expander.IsExpanded;
+                // A change the settings' counter does not see.
+                clientSettings.NotifyChange();
             }
         }
 
@@ -290,6 +350,7 @@ namespace AppWindows
             clientSettings.LastWindowWidth = RestoreBounds.Width;
             clientSettings.LastWindowHeight = RestoreBounds.Height;
             clientSettings.LastWindowPositionSaved = true;
+            clientSettings.DetailsViewHeight = detailsRow.ActualHeight;
 
             onBoardingView?.CloseWindow();
         }
