@@ -402,7 +402,7 @@ namespace AppWindows
 
 
                 // Add user to all Sv2UnitUsersManagementViewModel independently of grid selection
-                if (!string.IsNullOrEmpty(name) && !viewModel.AddUserToTable(name))
+                if (!viewModel.AddUserToTable(name))
                 {
                     UIHelper.ShowMessage(StringProvider.LoadString("AddUserTitle"),
                                          StringProvider.LoadString("AddUserFailed"),
@@ -869,10 +869,10 @@ namespace AppWindows
             }
 
 
-            // Overwriting a password requires exactly one distinct, non-domain user who is not the
-            // logged-in user. That user must exist on every selected unit, and the current user
-            // must be admin on at least one selected unit.
-            buttonOverwriteUserPassword.IsEnabled = !isUserMissingOnUnit && isColumnValidForCheckEdit && !modalusernames.Contains(loginUserName) && modalusernames.Count == 1 && !modalusernames.Any(u => u.IsDomainUser());
+            // Overwriting a password requires exactly one distinct, non-domain user; the logged-in
+            // user gets the own-password window. That user must exist on every selected unit, and
+            // the current user must be admin on at least one selected unit.
+            buttonOverwriteUserPassword.IsEnabled = !isUserMissingOnUnit && isColumnValidForCheckEdit && modalusernames.Count == 1 && !modalusernames.Any(u => u.IsDomainUser());
 
             //update admin notificaion UI state
             viewModel.UpdatePasswordChangeEligibility(isColumnValidForCheckEdit && buttonOverwriteUserPassword.IsEnabled, modalusernames.Contains(loginUserName),

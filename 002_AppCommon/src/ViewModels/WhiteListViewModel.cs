@@ -390,8 +390,7 @@ namespace AppCommon.ViewModels
 
             List<DeviceTileViewModel> orderedDevicesList = new List<DeviceTileViewModel>();
             // With a group order given, only devices in a listed group are taken, in group order.
-            // Group membership is recorded only in this branch, so group-based hiding in
-            // RebuildTable applies only to units added this way.
+            // Each unit's group is recorded for the group-based hiding in RebuildTable.
             if (orderedGroupsList.Count > 0)
             {
                 foreach (var group in orderedGroupsList)
@@ -412,6 +411,7 @@ namespace AppCommon.ViewModels
                 {
                     if (device != null)
                     {
+                        this.uuidToGroup[device.CommonDeviceProperties.Uuid] = device.Group;
                         orderedDevicesList.Add(device);
                     }
                 }
@@ -1481,9 +1481,10 @@ namespace AppCommon.ViewModels
                         }
 
                         whiteListWarningManager.AddUnit(snapshot);
-                        // New units go to the new-unit group so the group filter can show or hide
-                        // them.
-                        this.uuidToGroup[snapshot.Uuid] = DeviceTileViewModel.NewUnitGroupName ;
+                        // The unit goes to the group of its tile (the new-unit group when it has
+                        // none yet), so the group filter shows or hides it with its group.
+                        this.uuidToGroup[snapshot.Uuid] = (mainWindowControl as MainWindowViewModel)?.Devices
+                            .FirstOrDefault(d => d.CommonDeviceProperties.Uuid == snapshot.Uuid)?.Group ?? DeviceTileViewModel.NewUnitGroupName;
                     }
 
                     UnitsFilter.FilterDevices(false);
