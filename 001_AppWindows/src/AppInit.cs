@@ -70,6 +70,20 @@ namespace AppWindows
             {
                 Log.Info("ECM starts with no user logged in.");
             }
+
+            LoadMaevexPassword();
+        }
+
+        /// <summary>
+        /// Gives the older encoders and decoders the password saved for them, when one was saved.
+        /// </summary>
+        public static void LoadMaevexPassword()
+        {
+            var maevexCredentials = new UserPersistedInfo().Load(FileLocations.Garvevik1CredentialsFilePath);
+            if (maevexCredentials != null)
+            {
+                UnitAccess.Instance.MaevexPassword = maevexCredentials.Password;
+            }
         }
 
         /// <summary>

@@ -73,6 +73,16 @@ namespace AppWindows
             // The user name is fixed; only the password comes from the dialog.
             Credentials credentials = new Credentials() { UserName = "admin", Password = newPasswordBox.Password };
 
+            if (newPasswordBox.Password != retypePasswordBox.Password)
+            {
+                UIHelper.ShowMessage(
+                    StringProvider.LoadString("DialogTitle"),
+                    StringProvider.LoadString("PasswordChangeTitle"),
+                    StringProvider.LoadString("PasswordError_NotMatching"),
+                    UIHelper.ImageSourceError, this);
+                return;
+            }
+
             // The button stays disabled until the window closes, so a second click cannot start a
             // second update while the awaits below are pending.
             changeButton.IsEnabled = false;
@@ -191,9 +201,14 @@ namespace AppWindows
                         }
                         else if (selection == TaskWindowCommonButtonID.No)
                         {
-                            // Choosing Cancel changes no unit, but execution still falls through
-                            // to save the new password locally below.
                             await viewModel.UpdateMaevex1PasswordIfDefaultAsync(viewModel.Uuid, credentials.Password, CancellationToken.None);
+                        }
+                        else
+                        {
+                            // Cancel changes no unit and stores no password.
+                            Close();
+                            viewModel.TaskCompletion.TrySetResult(true);
+                            return;
                         }
                     }
                     else if (viewModel.UpdateUnitsPassword && !viewModel.IsFirstTime)

@@ -260,10 +260,11 @@ namespace AppWindows
                 case OnBoardingSettingsType.SetAdminPassword:
                     viewModel.RequestCredentials();
                     break;
-                case OnBoardingSettingsType.DevicePossession:
                 case OnBoardingSettingsType.UserManagement:
                     ShowUsersManagement();
                     break;
+                // Taking possession ends on the white list, which the onboarding view model activates.
+                case OnBoardingSettingsType.DevicePossession:
                 case OnBoardingSettingsType.Whitelist:
                     ShowWhiteList();
                     break;

@@ -422,23 +422,28 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// True when the unit password is known, asking for it first when it is not.
+        /// True when the unit password is known, asking for it first when it is not, or for a
+        /// change when the unit refused the known one (false when the window left it as it was).
         /// </summary>
         public async Task<bool> EnsureCredentialsPresentAsync()
         {
             var controller = UnitAccess.Instance.MaevexController;
-            if (!controller.AreCredentialsSet)
+            bool refused = controller.AreCredentialsSet && LatestSnapshot?.UserPrivileges?.IsAuthorized == false;
+            if (!controller.AreCredentialsSet || refused)
             {
-                var credentialsViewModel = new CredentialsViewModel(UnitURN.QUALETRO, true, false, true) { IsFirstTime = true, Uuid = Uuid };
+                string knownPassword = UnitAccess.Instance.MaevexPassword;
+                var credentialsViewModel = new CredentialsViewModel(UnitURN.QUALETRO, true, false, true) { IsFirstTime = !refused, Uuid = Uuid };
                 var credentialsRequested = CredentialsRequested;
                 if (credentialsRequested != null)
                 {
                     credentialsRequested(this, new CredentialsRequestedEventArgs(credentialsViewModel));
                     await credentialsViewModel.TaskCompletion.Task.ConfigureAwait(true);
                 }
+
+                return controller.AreCredentialsSet && UnitAccess.Instance.MaevexPassword != knownPassword;
             }
 
-            return controller.AreCredentialsSet;
+            return true;
         }
 
         #endregion

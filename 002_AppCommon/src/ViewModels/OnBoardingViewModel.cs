@@ -254,12 +254,15 @@ namespace AppCommon.ViewModels
             {
                 UsersSet = false;
                 AllDevicesManaged = false;
+                CanShowWhitelist = CanShowUserManagement = false;
                 return;
             }
 
             UsersSet = mainWindowViewModel.Sv2UsersManagementViewModel.AtLeastOneUserSet();
             AllDevicesManaged = mainWindowViewModel.Sv2UsersManagementViewModel.AreAllDevicesManaged();
             DevicePossessionCompleted = mainWindowViewModel.Sv2UsersManagementViewModel.AtLeastOneDeviceIsManaged();
+            // The white list and the users are defined on the units taken in possession.
+            CanShowWhitelist = CanShowUserManagement = DevicePossessionCompleted;
         }
 
         public void UpdateWhiteList()

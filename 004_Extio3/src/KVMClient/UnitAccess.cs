@@ -138,12 +138,19 @@ namespace KVMClient
         }
 
         /// <summary>
-        /// Gets or sets the password with which requests are made to the Maevex Units.
+        /// Gets or sets the password with which requests are made to the Maevex Units. Setting it
+        /// reads the user's privileges on the monitored Units again.
         /// </summary>
         public string MaevexPassword
         {
             get => MaevexController.Password;
-            set => MaevexController.Password = value;
+            set
+            {
+                MaevexController.Password = value;
+                Monitor.RefreshAllAsync(CancellationToken.None).ContinueWith(
+                    t => Log.Warn("Refreshing the units after a password change failed", t.Exception),
+                    TaskContinuationOptions.OnlyOnFaulted);
+            }
         }
 
         /// <summary>
