@@ -12,6 +12,7 @@ namespace AppWindows
         public IPGroupListWindow()
         {
             InitializeComponent();
+            buttonClipboardCopy.Content = AppCommon.StringProvider.LoadString("CopyToClipboard");
         }
 
         /// <summary>
@@ -31,9 +32,8 @@ namespace AppWindows
             if (sender is System.Windows.Controls.Button) 
             {
                 var textRange = new System.Windows.Documents.TextRange(groupNetworkAddressText.Document.ContentStart, groupNetworkAddressText.Document.ContentEnd);
-                // Line breaks are stripped, so the addresses land on the clipboard run together as
-                // one string.
-                SafeClipboard.SetText(textRange.Text.Replace(System.Environment.NewLine, string.Empty));
+                // One address a line; only the paragraph's closing line break is dropped.
+                SafeClipboard.SetText(textRange.Text.TrimEnd());
             }
         }
 

@@ -33,6 +33,7 @@ namespace AppWindows
             this.viewModel = viewModel;
             this.clientSettings = clientSettings;
             DataContext = viewModel;
+            viewModel.NetworkBandwidthTestViewModel.NetworkBandwidthTestCompleted += NetworkBandwidthTestCompleted;
 
             // The last geometry, when one was saved, is restored.
             if (clientSettings.LastWindowPositionSaved)
@@ -234,6 +235,22 @@ namespace AppWindows
         private void BandwidthTestButtonClick(object sender, RoutedEventArgs e)
         {
             ShowModalDialog(new NetworkBandwidthTestView(this) { DataContext = viewModel.NetworkBandwidthTestViewModel }, this);
+        }
+
+        /// <summary>
+        /// The test window closes when the test starts; its result is shown when the test ends.
+        /// </summary>
+        private void NetworkBandwidthTestCompleted(object sender, NetworkBandwidthTestEventArgs e)
+        {
+            var result = viewModel.NetworkBandwidthTestViewModel.LastResult;
+            UIHelper.ShowMessage(AppCommon.StringProvider.LoadString("NetworkBandwidthWindowTitle"),
+                                 e.TransmitterName + " - " + e.ReceiverName,
+                                 result == null
+                                     ? AppCommon.StringProvider.LoadString("NetworkBandwidthTestAbortedTitle")
+                                     : string.Format(AppCommon.StringProvider.LoadString("NetworkBandwidthTestResults_Format"),
+                                                     $"{result.MaximumMeasuredBandwidth} MB/s, {result.MeasuredPing} ms"),
+                                 result == null ? UIHelper.ImageSourceError : UIHelper.ImageSourceInfo,
+                                 this);
         }
 
         private void OnBoardingButtonClick(object sender, RoutedEventArgs e)

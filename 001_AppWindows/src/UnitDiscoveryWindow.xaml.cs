@@ -93,6 +93,12 @@ namespace AppWindows
     private void StartScanButton_ClickHandler(object sender, RoutedEventArgs e)
     {
       var discoveryViewModel = this.DataContext as UnitDiscoveryViewModel;
+      if (!discoveryViewModel.IsRangeFirstIPAddressValid || !discoveryViewModel.IsRangeLastIPAddressValid ||
+          !discoveryViewModel.IsSubnetMaskValid || !discoveryViewModel.IsIPRangeOrderValid)
+      {
+        return;
+      }
+
       try
       {
         // The 2048 and 15-second values are passed to SearchIPAddressRange as given. An

@@ -417,8 +417,8 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Tries to add the address as a Tx and as a Rx unit at once. The first success decides the
-        /// result, and the other attempt is then cancelled.
+        /// Tries to add the address as each monitored kind of unit at once. The first success
+        /// decides the result, and the other attempts are then cancelled.
         /// </summary>
         private async Task<TaskCompletionInfo> SearchIPAddressAsync(UnitUri ipAddress, TimeSpan contactTimeout, CancellationToken cancelToken)
         {
@@ -426,17 +426,20 @@ namespace AppCommon.ViewModels
             // Snapshot taken before the add attempts, so the result can tell new, moved, recovered
             // and already added apart.
             UnitSnapshot[] lastKnownUnitList = UnitAccess.Instance.Monitor.Units;
-            // The timeout applies to this address alone and is linked with the caller's token. Tx
-            // and Rx each get their own child token, so finishing one does not cancel the other.
+            // The timeout applies to this address alone and is linked with the caller's token. Each
+            // kind of unit gets its own child token, so finishing one does not cancel the others.
             using (var ipSearchTimeoutCancelTokenSource = new CancellationTokenSource(contactTimeout))
             using (var linkedCancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, ipSearchTimeoutCancelTokenSource.Token))
-            using (var extio3TxCancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(linkedCancelTokenSource.Token))
-            using (var extio3RxCancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(linkedCancelTokenSource.Token))
             {
-                // Create runnable tasks for both Rx and Tx devices
-                Task<bool> searchForExtio3Tx = UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Tx, ipAddress, extio3TxCancelTokenSource.Token, true);
-                Task<bool> searchForExtio3Rx = UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Rx, ipAddress, extio3RxCancelTokenSource.Token, true);
-                var searchTaskList = new List<Task<bool>>() { searchForExtio3Tx, searchForExtio3Rx };
+                // Create runnable tasks for every monitored kind of unit, as the range scan contacts
+                var searchCancelTokenSources = new Dictionary<Task<bool>, CancellationTokenSource>();
+                foreach (string urn in UnitURN.MonitoredUrns)
+                {
+                    var urnCancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(linkedCancelTokenSource.Token);
+                    searchCancelTokenSources.Add(UnitAccess.Instance.Monitor.TryAddUnitAsync(urn, ipAddress, urnCancelTokenSource.Token, true), urnCancelTokenSource);
+                }
+
+                var searchTaskList = searchCancelTokenSources.Keys.ToList();
                 while (searchTaskList.Count > 0)
                 {
                     // As each task completes analyze the results to provide a response
@@ -446,16 +449,7 @@ namespace AppCommon.ViewModels
                     {
                         // Cancels the finished attempt's own token so its linked source stops
                         // listening to the parent tokens.
-                        if (completedTask == searchForExtio3Tx)
-                        {
-                            // Tx search finished, cancel its token
-                            extio3TxCancelTokenSource.Cancel();
-                        }
-                        else
-                        {
-                            // Rx search finished, cancel its token
-                            extio3RxCancelTokenSource.Cancel();
-                        }
+                        searchCancelTokenSources[completedTask].Cancel();
 
                         if (await completedTask.ConfigureAwait(false))
                         {
@@ -469,7 +463,7 @@ namespace AppCommon.ViewModels
                             // reports no unit found with an empty uuid.
                             if (uuid != string.Empty)
                             {
-                                // A valid Tx or Rx uuid found, now look at saved list to understand what changed
+                                // A valid uuid found, now look at saved list to understand what changed
                                 UnitSnapshot lastKnownUnit = lastKnownUnitList.FirstOrDefault(unit => unit.Uuid == uuid);
                                 if (lastKnownUnit == null)
                                 {
@@ -502,6 +496,11 @@ namespace AppCommon.ViewModels
                     catch (Exception ex) when (ex.GetType().FullName == "ServiceStack.WebServiceException")
                     {
                     }
+                }
+
+                foreach (var urnCancelTokenSource in searchCancelTokenSources.Values)
+                {
+                    urnCancelTokenSource.Dispose();
                 }
             }
 
