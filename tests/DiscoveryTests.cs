@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using System.Linq;
 using System.Threading.Tasks;
+using AppCommon.ViewModels;
 using DeviceStandIn;
 using Extio3.Types;
 using KVMClient;
@@ -55,6 +57,30 @@ namespace Tests
 
             Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Rx, new UnitUri("http://127.0.0.2"), CancellationToken.None, true));
             Assert.Equal("Desk 2", StandIn.Unit("rx-2").LastKnownFriendlyName);
+        }
+
+        [Fact]
+        public async Task AddUnitsWindow_ContactsAnEncoderByAddress_AndScansTheRangeOfItsFields()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 61", "enc-61", "127.0.0.61"),
+                new StandInUnitSpec(StandInUnitKind.MaevexDecoder, "Wall 63", "mxdec-63", "127.0.0.63"));
+            var viewModel = new UnitDiscoveryViewModel();
+            viewModel.DiscreteIPAddressList.Add("127.0.0.61");
+
+            var contact = Assert.Single(await Task.WhenAll(viewModel.SearchDiscreteIPAddressList(TimeSpan.FromSeconds(10), CancellationToken.None).Keys));
+
+            Assert.True(contact.IsSuccess, contact.Details);
+            Assert.Equal(UnitURN.Sv2Encoder, StandIn.Unit("enc-61").Urn);
+
+            viewModel.RangeFirstIPAddress = "127.0.0.62";
+            viewModel.RangeLastIPAddress = "127.0.0.64";
+            Assert.True(viewModel.IsRangeFirstIPAddressValid && viewModel.IsRangeLastIPAddressValid && viewModel.IsSubnetMaskValid && viewModel.IsIPRangeOrderValid);
+            var progress = viewModel.SearchIPAddressRange(4, TimeSpan.FromSeconds(3), CancellationToken.None);
+
+            Assert.True(await StandIn.WaitUntil(() => progress.ElementInfoListCount == 1));
+            Assert.Equal("127.0.0.63", progress.ElementInfoList.Single().TaskName);
+            Assert.Equal(UnitURN.MaevexDecoder, StandIn.Unit("mxdec-63").Urn);
         }
 
         private sealed class SynchronousProgress<T> : IProgress<T>

@@ -151,14 +151,94 @@ namespace Tests
             onBoarding.Activate(main);
             Assert.True(onBoarding.AdminPasswordSet);
             Assert.False(onBoarding.DevicePossessionCompleted);
+            Assert.False(onBoarding.CanShowWhitelist || onBoarding.CanShowUserManagement);
             onBoarding.ProcessUpdate(this, new AppAndDevice.EventArgs<OnBoardingSettingsType>(OnBoardingSettingsType.DevicePossession));
 
-            Assert.True(await StandIn.WaitUntil(() => onBoarding.DevicePossessionCompleted));
+            Assert.True(await StandIn.WaitUntil(() => onBoarding.DevicePossessionCompleted && onBoarding.CanShowWhitelist));
+            Assert.True(onBoarding.CanShowUserManagement);
+            Assert.Equal(SettingPageCategory.WhiteList, main.CurrentlyDisplayedSettingPage);
             Assert.True(onBoarding.AllDevicesManaged);
             Assert.False(onBoarding.UsersSet);
             lock (units["e2-tx-73"].Sync) Assert.True(units["e2-tx-73"].FindUser("admin").IsAdmin);
             lock (units["e2-rx-72"].Sync) Assert.Null(units["e2-rx-72"].FindUser(StandInUnit.DefaultAdminUserName));
             onBoarding.Deactivate();
+        }
+
+        [Fact]
+        public async Task Job10_WhiteListGroupFilter_HidesTheUncheckedGroups_AndAUnitAddedLaterKeepsItsGroup()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 91", "wl-rx-91", "127.0.0.2"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 92", "wl-tx-92", "127.0.0.3"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 93", "wl-tx-93", "127.0.0.4"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 94", "wl-tx-94", "127.0.0.5"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "wl-rx-91"), (UnitURN.Extio3Tx, "127.0.0.3", "wl-tx-92"), (UnitURN.Extio3Tx, "127.0.0.4", "wl-tx-93"));
+            Assert.True(await StandIn.WaitUntil(() => new[] { "wl-rx-91", "wl-tx-92", "wl-tx-93" }.All(u => StandIn.Unit(u)?.Context != null)));
+            var groups = new System.Collections.ObjectModel.ObservableCollection<UnitPersistedInfo>
+            {
+                new UnitPersistedInfo("wl-rx-91", "Desks", 0), new UnitPersistedInfo("wl-tx-92", "Racks", 1), new UnitPersistedInfo("wl-tx-94", "Racks", 2),
+            };
+            var main = new MainWindowViewModel(new Sv2UsersManagementViewModel(new InMemorySecuredSettings(), "me@example.test"), new TxSettingsViewModel(false),
+                new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(), groups, "1.0");
+            var whiteList = main.WhiteListManagementViewModel;
+            string[] Columns() => whiteList.DevicesTable.Columns.Cast<DataColumn>().Skip(1).Select(c => c.ColumnName).OrderBy(c => c).ToArray();
+
+            main.ActivateWhiteListManagement(new List<string>(), true);
+            Assert.Equal(new[] { "wl-tx-92", "wl-tx-93" }, Columns());
+            Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Tx, new UnitUri("http://127.0.0.5"), CancellationToken.None, true));
+            Assert.True(await StandIn.WaitUntil(() => Columns().Contains("wl-tx-94")));
+
+            whiteList.UnitsFilter.GroupNameFilters.Single(f => f.Item1 == DeviceTileViewModel.NewUnitGroupName).Item2 = false;
+            whiteList.ApplyFilters();
+            Assert.Equal(new[] { "wl-tx-92", "wl-tx-94" }, Columns());
+
+            whiteList.UnitsFilter.GroupNameFilters.Single(f => f.Item1 == "Racks").Item2 = false;
+            whiteList.UnitsFilter.GroupNameFilters.Single(f => f.Item1 == DeviceTileViewModel.NewUnitGroupName).Item2 = true;
+            whiteList.ApplyFilters();
+            Assert.Equal(new[] { "wl-tx-93" }, Columns());
+            whiteList.Deactivate();
+        }
+
+        [Fact]
+        public async Task Job06_OlderFamilyPassword_IsLoadedAtStart_ARefusedOneIsChangedOrLeft_AndANewOneRefreshesTheUnit()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam 81", "mx-81", "127.0.0.81"));
+            var appWindows = typeof(AppWindows.AppInit).Assembly;
+            var file = (string)appWindows.GetType("AppWindows.FileLocations").GetField("Garvevik1CredentialsFilePath").GetValue(null);
+            var saved = System.IO.File.Exists(file) ? System.IO.File.ReadAllBytes(file) : null;
+            var persisted = System.Activator.CreateInstance(appWindows.GetType("AppWindows.UserPersistedInfo"), true);
+            try
+            {
+                Assert.True((bool)persisted.GetType().GetMethod("Save").Invoke(persisted, new object[] { new Credentials { UserName = "admin", Password = "Wr0ng-81" } }));
+                AppWindows.AppInit.LoadMaevexPassword();
+                Assert.Equal("Wr0ng-81", UnitAccess.Instance.MaevexPassword);
+            }
+            finally
+            {
+                if (saved != null) System.IO.File.WriteAllBytes(file, saved); else System.IO.File.Delete(file);
+            }
+
+            Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.MaevexEncoder, new UnitUri("http://127.0.0.81"), CancellationToken.None, true));
+            Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("mx-81")?.UserPrivileges?.IsAuthorized == false));
+            var viewModel = new MaevexEncoderSettingsViewModel(new System.Collections.ObjectModel.ObservableCollection<Maevex.Types.VideoParameters>());
+            viewModel.ActivateViewModel(StandIn.Unit("mx-81"), null);
+            CredentialsViewModel asked = null;
+            string typed = null;
+            viewModel.CredentialsRequested += (s, e) =>
+            {
+                asked = e.ViewModel;
+                if (typed != null) UnitAccess.Instance.MaevexPassword = typed;
+                asked.TaskCompletion.TrySetResult(true);
+            };
+
+            Assert.False(await viewModel.EnsureCredentialsPresentAsync());
+            Assert.False(asked.IsFirstTime);
+            Assert.Equal("Wr0ng-81", UnitAccess.Instance.MaevexPassword);
+
+            typed = StandInUnit.DefaultMaevexPassword;
+            Assert.True(await viewModel.EnsureCredentialsPresentAsync());
+            Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("mx-81").UserPrivileges?.CanDoBasicEdit == true));
         }
 
         [Fact]
