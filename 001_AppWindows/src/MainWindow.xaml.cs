@@ -34,6 +34,7 @@ namespace AppWindows
             this.viewModel = viewModel;
             this.clientSettings = clientSettings;
             DataContext = viewModel;
+            viewModel.NetworkBandwidthTestViewModel.NetworkBandwidthTestCompleted += NetworkBandwidthTestCompleted;
 
             // The password window opens for each request, owned by this window.
             viewModel.CredentialsRequested += extio3SettingsView.OnCredentialsRequested;
@@ -299,6 +300,22 @@ namespace AppWindows
             ShowModalDialog(new NetworkBandwidthTestView(this) { DataContext = viewModel.NetworkBandwidthTestViewModel }, this);
         }
 
+        /// <summary>
+        /// The test window closes when the test starts; its result is shown when the test ends.
+        /// </summary>
+        private void NetworkBandwidthTestCompleted(object sender, NetworkBandwidthTestEventArgs e)
+        {
+            var result = viewModel.NetworkBandwidthTestViewModel.LastResult;
+            UIHelper.ShowMessage(AppCommon.StringProvider.LoadString("NetworkBandwidthWindowTitle"),
+                                 e.TransmitterName + " - " + e.ReceiverName,
+                                 result == null
+                                     ? AppCommon.StringProvider.LoadString("NetworkBandwidthTestAbortedTitle")
+                                     : string.Format(AppCommon.StringProvider.LoadString("NetworkBandwidthTestResults_Format"),
+                                                     $"{result.MaximumMeasuredBandwidth} MB/s, {result.MeasuredPing} ms"),
+                                 result == null ? UIHelper.ImageSourceError : UIHelper.ImageSourceInfo,
+                                 this);
+        }
+
         private void OnBoardingButtonClick(object sender, RoutedEventArgs e)
         {
             if (onBoardingView == null)
@@ -323,10 +340,11 @@ namespace AppWindows
                 case OnBoardingSettingsType.SetAdminPassword:
                     viewModel.RequestCredentials();
                     break;
-                case OnBoardingSettingsType.DevicePossession:
                 case OnBoardingSettingsType.UserManagement:
                     ShowUsersManagement();
                     break;
+                // Taking possession ends on the white list, which the onboarding view model activates.
+                case OnBoardingSettingsType.DevicePossession:
                 case OnBoardingSettingsType.Whitelist:
                     ShowWhiteList();
                     break;
