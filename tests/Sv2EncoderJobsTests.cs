@@ -92,6 +92,27 @@ namespace Tests
         }
 
         [Fact]
+        public async Task DateTime_NtpServerAndZone_AreWrittenToTheEncodersTimeSettings_AndLoadedBack()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 10", "enc-10", "127.0.0.21"));
+            var viewModel = await OpenEncoder("enc-10", "127.0.0.21");
+            viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
+            viewModel.DateTimeViewModel.NtpServerAddress = "127.0.4.9";
+            viewModel.DateTimeViewModel.TimeZone = "America/Toronto";
+            Assert.True(viewModel.IsDirty);
+            Assert.False(viewModel.HasInvalidSettings);
+
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+
+            var time = EncoderHandlers.StateOf(units["enc-10"]).Settings.TimeSettings;
+            Assert.Equal(("127.0.4.9", "America/Toronto"), (time.NTPServerAddress, time.TimeZone));
+            await Reload(viewModel);
+            Assert.True(viewModel.DateTimeViewModel.IsNtpEnabled);
+            Assert.Equal(("127.0.4.9", "America/Toronto"), (viewModel.DateTimeViewModel.NtpServerAddress, viewModel.DateTimeViewModel.TimeZone));
+            Assert.False(viewModel.IsDirty);
+        }
+
+        [Fact]
         public async Task Streaming_UnicastTransportStreamIsCheckedThenApplied_AndHlsLadderGetsItsEncoders()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 2", "enc-2", "127.0.0.8"));

@@ -223,6 +223,44 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
+        /// Loads the view model from an encoder's own time settings, where NTP is on when a
+        /// server is named.
+        /// </summary>
+        /// <param name="settings">The encoder's time settings.</param>
+        public void Synchronize(QUALETRO.Types.TimeSettings settings)
+        {
+            internalUpdate = true;
+            try
+            {
+                LoadTimeSettings(settings == null ? null : new TimeSettings { IsNTPEnabled = !string.IsNullOrWhiteSpace(settings.NTPServerAddress), NTPServerAddress = settings.NTPServerAddress, TimeZone = settings.TimeZone });
+                DateTimeOperation = TimeAdjustOperation.KeepCurrent;
+                TimeZoneOperation = false;
+            }
+            finally
+            {
+                internalUpdate = false;
+            }
+
+            IsDirty = false;
+        }
+
+        /// <summary>
+        /// Writes the view model's values into an encoder's time settings; the server is left
+        /// empty when NTP is off.
+        /// </summary>
+        /// <param name="settings">Settings to fill; nothing is done when null.</param>
+        public void SetTimeSettingsWithViewModel(QUALETRO.Types.TimeSettings settings)
+        {
+            if (settings == null)
+            {
+                return;
+            }
+
+            settings.NTPServerAddress = IsNtpEnabled ? NtpServerAddress?.Trim() ?? string.Empty : string.Empty;
+            settings.TimeZone = TimeZone;
+        }
+
+        /// <summary>
         /// Loads time settings from an imported configuration; the view model becomes dirty.
         /// </summary>
         /// <param name="settings">Settings to load.</param>

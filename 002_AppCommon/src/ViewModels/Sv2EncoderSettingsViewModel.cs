@@ -37,6 +37,11 @@ namespace AppCommon.ViewModels
         private bool hasInvalidSettings;
         private bool isActivated;
 
+        public Sv2EncoderSettingsViewModel()
+        {
+            dateTimeViewModel.SettingsChanged += (s, e) => UpdateIsDirty();
+        }
+
         #region Events
 
         public event EventHandler<CredentialsRequestedEventArgs> CredentialsRequested;
@@ -291,7 +296,7 @@ namespace AppCommon.ViewModels
             Pipeline.PropertyChanged += (s, e) => UpdateIsDirty();
 
             networkCredentialsListEditorViewModel.Synchronize(Pipeline);
-            dateTimeViewModel.Synchronize(latestSnapshot);
+            dateTimeViewModel.Synchronize(settings.TimeSettings);
 
             UpdateIsDirty();
         }
@@ -396,6 +401,7 @@ namespace AppCommon.ViewModels
             settings.FriendlyName = FriendlyName;
             settings.Pipeline = Pipeline.PipelineModel.DeepCloneInferred();
             settings.Pipeline.Prune();
+            WriteTimeSettings(settings);
 
             SV2Controller controller = UnitAccess.Instance.SV2Controller;
             Result result = await controller.SetEncoderSettingsAsync(Uuid, Uri, settings, networkCredentialsListEditorViewModel.GenerateNetworkCredentialsDictionary(), CancellationToken.None);
@@ -419,6 +425,18 @@ namespace AppCommon.ViewModels
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Puts the edited NTP server and time zone into the encoder's own time settings.
+        /// </summary>
+        protected void WriteTimeSettings(Settings settings)
+        {
+            if (dateTimeViewModel.IsDirty)
+            {
+                settings.TimeSettings = settings.TimeSettings ?? new TimeSettings();
+                dateTimeViewModel.SetTimeSettingsWithViewModel(settings.TimeSettings);
+            }
         }
 
         /// <summary>
