@@ -247,6 +247,41 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Configurations_ExportOfALibraryConfiguration_WritesTheChosenFile_AndLeavesTheLibraryFileAlone()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 11", "enc-11", "127.0.0.22"));
+            var folder = Path.Combine(Path.GetTempPath(), "Sv2EncoderJobsTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "chosen"));
+            try
+            {
+                var viewModel = await OpenEncoder("enc-11", "127.0.0.22");
+                var controller = new AppWindows.ExportedConfigurationController();
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(controller).As<ExportedConfigurationControllerBase>();
+                AppCommon.IoCContainer.Container = builder.Build();
+                var configuration = viewModel.CreateConfigurationToExport(false);
+                configuration.Name = "Library one";
+                var libraryFile = controller.Save(configuration, Path.Combine(folder, "library.fav"));
+                var libraryText = File.ReadAllText(libraryFile);
+                var library = new Sv2AllExportedConfigurationViewModel(viewModel) { TargetPath = Path.Combine(folder, "chosen", "out.fav") };
+                var loaded = new Sv2ExportedConfigurationViewModel(controller.Load(libraryFile), Sv2ExportedConfigurationViewModel.UserDefinedGroup, true, true, false,
+                                                                   Sv2ExportedConfigurationInvalidSettings.None, library.UserDefinedConfigurations);
+                File.SetLastWriteTimeUtc(libraryFile, new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+
+                Assert.True(library.ExportConfigurations(loaded));
+
+                Assert.Equal("Library one", controller.Load(library.TargetPath).Name);
+                Assert.Equal(libraryText, File.ReadAllText(libraryFile));
+                Assert.Equal(2020, File.GetLastWriteTimeUtc(libraryFile).Year);
+                Assert.Equal(libraryFile, loaded.Configuration.FileName);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public async Task LogsAuditsAndDebugString_ReachTheEncoder()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 6", "enc-6", "127.0.0.13"));

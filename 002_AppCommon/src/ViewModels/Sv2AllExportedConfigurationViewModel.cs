@@ -133,7 +133,9 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Writes <paramref name="configuration"/> to <see cref="TargetPath"/>.
+        /// Writes <paramref name="configuration"/> to <see cref="TargetPath"/>. Its file name is
+        /// cleared while it is written, as the import does, so that the controller writes to the
+        /// target and not over the library file.
         /// </summary>
         /// <returns>True when the file was written.</returns>
         public bool ExportConfigurations(Sv2ExportedConfigurationViewModel configuration)
@@ -144,7 +146,16 @@ namespace AppCommon.ViewModels
             }
 
             var controller = IoCContainer.Container.Resolve<ExportedConfigurationControllerBase>();
-            return !string.IsNullOrEmpty(controller.Save(configuration.Configuration, TargetPath));
+            var libraryFileName = configuration.Configuration.FileName;
+            configuration.Configuration.FileName = string.Empty;
+            try
+            {
+                return !string.IsNullOrEmpty(controller.Save(configuration.Configuration, TargetPath));
+            }
+            finally
+            {
+                configuration.Configuration.FileName = libraryFileName;
+            }
         }
 
         private bool IsOfThisKind(ExportedConfiguration configuration)
