@@ -141,6 +141,33 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Streaming_ServicePickedInTheAddEncoderList_GivesANamedRtmpStreamerWithItsKey_AppliedAndReadBack()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 12", "enc-12", "127.0.0.23"));
+            var viewModel = await OpenEncoder("enc-12", "127.0.0.23");
+            var processor = viewModel.Pipeline.AddProcessor();
+            var persisted = AppCommon.IoCContainer.Container.Resolve<IUserPersistedInfoController>();
+            var services = processor.AvailableEncoders.Select(p => ContentDeliveryProviderTargetInfo.BuildProviderInfo(p, persisted)).Where(t => t != null).ToList();
+            Assert.Equal(8, services.Count);
+            Assert.All(services, t => Assert.False(string.IsNullOrEmpty(t.GetProviderName())));
+
+            var encoder = processor.AddEncoder(services.First(t => t.GetProvider() == CdnProviders.CDN_Twitch));
+            var streamer = Assert.IsType<Sv2StreamerCdnGenericViewModel>(Assert.Single(encoder.Streamers));
+            Assert.Equal("Twitch", streamer.CdnProviderName);
+            Assert.NotEmpty(encoder.AvailableFastEncodingPresets);
+            streamer.PushLocation = "rtmp://127.0.0.9/app";
+            streamer.PathSuffix = "live_key_1";
+            viewModel.UpdateIsDirty();
+            Assert.False(viewModel.HasInvalidSettings);
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+
+            var rtmp = Assert.Single((await Reload(viewModel)).Settings.Pipeline.Modules.OfType<Streamer<RTMPSettings>>());
+            Assert.Equal(CdnProviders.CDN_Twitch, rtmp.Settings.CdnProvider);
+            var reloaded = Assert.IsType<Sv2StreamerCdnGenericViewModel>(Assert.Single(viewModel.Pipeline.Processors.Single().Encoders.Single().Streamers));
+            Assert.Equal("live_key_1", reloaded.PathSuffix);
+        }
+
+        [Fact]
         public async Task Recording_NetworkFolderWithCredentialsAndSchedule_ReachTheUnit_AndTheFolderIsForgotten()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 3", "enc-3", "127.0.0.10"));

@@ -111,6 +111,14 @@ namespace AppCommon.ViewModels
 			AvailableEncoders.Add(CdnProviders.LimeHD);
 			AvailableEncoders.Add(CdnProviders.SamsungMediaHub);
 			AvailableEncoders.Add(CdnProviders.StreamingCloudS3);
+			AvailableEncoders.Add(CdnProviders.CDN_GoogleYouTubeLive);
+			AvailableEncoders.Add(CdnProviders.CdnProvider_FacebookLive);
+			AvailableEncoders.Add(CdnProviders.CDN_Twitch);
+			AvailableEncoders.Add(CdnProviders.CDN_Akamai);
+			AvailableEncoders.Add(CdnProviders.CdnProvider_Restream);
+			AvailableEncoders.Add(CdnProviders.CdnProvider_Ustream);
+			AvailableEncoders.Add(CdnProviders.CdnProvider_Vimeo);
+			AvailableEncoders.Add(CdnProviders.CdnProvider_WowzaVa8);
 
 			#endregion //Avaliable Encoders
 
@@ -495,8 +503,8 @@ namespace AppCommon.ViewModels
 		}
 
 		/// <summary>
-		/// A provider target gets an HLS streamer. A null target gets an RTMP streamer with no
-		/// target.
+		/// The encoder gets an RTMP streamer to the provider target (the streaming service picked
+		/// in the add-encoder list), or with no target when it is null.
 		/// </summary>
 		public Sv2EncoderViewModel AddEncoder(ContentDeliveryProviderTargetInfo streamerTarget)
 		{
@@ -507,14 +515,7 @@ namespace AppCommon.ViewModels
 			Sv2EncoderViewModel encoderViewModel = new Sv2EncoderViewModel(newEncoder, null, Pipeline, unitAddress, availableStreamingNetworkInterfaces, recordingDestinationsViewModel, CurrentDeviceTime, streamerTarget);
 			encoderViewModel.RemovedSelf += EncoderViewModel_RemovedSelfHandler;
 
-			if (streamerTarget != null)
-			{
-				encoderViewModel.AddStreamer(StreamingProtocol.HLS, streamerTarget);
-			}
-			else
-			{
-				encoderViewModel.AddStreamer(StreamingProtocol.RTMP, null);
-			}
+			encoderViewModel.AddStreamer(StreamingProtocol.RTMP, streamerTarget);
 			encoders.Add(encoderViewModel);
 
 			return encoderViewModel;
