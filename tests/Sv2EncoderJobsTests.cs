@@ -208,6 +208,26 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Recording_DriveOfALocalRecorderIsListed_EjectedOnTheUnit_AndRescanned()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 13", "enc-13", "127.0.0.24"));
+            var viewModel = await OpenEncoder("enc-13", "127.0.0.24");
+            var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
+            encoder.AddRecorder().CurrentRecordingDestination = viewModel.RecorderDestinationsViewModel.AddRecordingDestination("/media/usb0", true);
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+            await Reload(viewModel);
+
+            var pipeline = Assert.IsType<Sv2PipelineLocalViewModel>(viewModel.RecorderDestinationsViewModel.Pipeline);
+            var drive = Assert.Single(pipeline.RecorderSource.Devices);
+            Assert.Equal("/media/usb0", drive.FileSystemFolder.Path);
+            Assert.True(await SV2Client.StorageProvider.Instance.TryEjectDriveAsync(UnitAccess.Instance.SV2Controller, drive.Uuid, drive.Uri));
+
+            viewModel.RecorderDestinationsViewModel.Destinations.Single(d => d.Id == "/media/usb0").WillBeDeleted = true;
+            await Sv2EncoderViewModel.ScanAttachDevices(pipeline.RecorderSource, (RecorderSource)drive.FileSystemFolder.Tag);
+            Assert.Empty(pipeline.RecorderSource.Devices);
+        }
+
+        [Fact]
         public async Task LiveAudio_InputMuteAndGain_HeadphoneMuteAndVolume_AreSentAtOnce()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 4", "enc-4", "127.0.0.11"));

@@ -279,19 +279,19 @@ namespace AppCommon.ViewModels
             }
 
             var unitInfo = this;
-            Pipeline = new Sv2PipelineViewModel(editedPipeline,
-                                                settings.Pipeline,
-                                                unitInfo,
-                                                Uri?.Primary?.Host,
-                                                context.DynamicSettings,
-                                                connectorIdentifiers,
-                                                settings.ConnectorIdentifiers,
-                                                new List<StreamingNetworkInterfaceViewModel>(),
-                                                recorderDestinationsViewModel,
-                                                IoCContainer.Container.Resolve<IUserPersistedInfoController>(),
-                                                DateTime.Now,
-                                                context.Info?.IsAudioDisabled ?? false,
-                                                (context.Info?.Components ?? 0).HasFlag(UnitComponents.Capture4K60_422));
+            Pipeline = new Sv2PipelineLocalViewModel(editedPipeline,
+                                                     settings.Pipeline,
+                                                     unitInfo,
+                                                     Uri?.Primary?.Host,
+                                                     context.DynamicSettings,
+                                                     connectorIdentifiers,
+                                                     settings.ConnectorIdentifiers,
+                                                     new List<StreamingNetworkInterfaceViewModel>(),
+                                                     recorderDestinationsViewModel,
+                                                     IoCContainer.Container.Resolve<IUserPersistedInfoController>(),
+                                                     DateTime.Now,
+                                                     context.Info?.IsAudioDisabled ?? false,
+                                                     (context.Info?.Components ?? 0).HasFlag(UnitComponents.Capture4K60_422));
             Pipeline.UpdateInformation(context.Info, DateTime.Now);
             Pipeline.PropertyChanged += (s, e) => UpdateIsDirty();
 
