@@ -81,7 +81,7 @@ namespace AppWindows
 
             if (item is Sv2StreamerSRTViewModel)
             {
-                return StreamerMPEG2TSSettingsTemplate;
+                return StreamerSRTSettingsTemplate;
             }
 
             // The Wowza and CDN checks are reached only for items that also pass the RTMP test.

@@ -26,6 +26,7 @@ namespace AppCommon.ViewModels
         private readonly LogFileDownloadViewModel logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Log);
         private readonly LogFileDownloadViewModel auditsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.VerificationFile);
         private readonly DateTimeViewModel dateTimeViewModel = new DateTimeViewModel();
+        private readonly Sv2DecRs232SettingsViewModel rs232SettingsViewModel = new Sv2DecRs232SettingsViewModel();
         private UnitSnapshot latestSnapshot;
         private UnitSnapshot pendingNewSnapshot;
         private Sv2PipelineViewModel pipeline;
@@ -40,6 +41,7 @@ namespace AppCommon.ViewModels
         public Sv2EncoderSettingsViewModel()
         {
             dateTimeViewModel.SettingsChanged += (s, e) => UpdateIsDirty();
+            rs232SettingsViewModel.PropertyChanged += (s, e) => UpdateIsDirty();
         }
 
         #region Events
@@ -132,6 +134,11 @@ namespace AppCommon.ViewModels
         public NetworkCredentialsListEditorViewModel NetworkCredentialsListEditorViewModel => networkCredentialsListEditorViewModel;
 
         public DateTimeViewModel DateTimeViewModel => dateTimeViewModel;
+
+        /// <summary>
+        /// The RS-232 port of an appliance (the same port settings as a decoder's).
+        /// </summary>
+        public Sv2DecRs232SettingsViewModel Rs232SettingsViewModel => rs232SettingsViewModel;
 
         public LogFileDownloadViewModel LogsFileDownloadViewModel => logsFileDownloadViewModel;
 
@@ -297,6 +304,7 @@ namespace AppCommon.ViewModels
 
             networkCredentialsListEditorViewModel.Synchronize(Pipeline);
             dateTimeViewModel.Synchronize(settings.TimeSettings);
+            rs232SettingsViewModel.Synchronize(settings.Rs232);
 
             UpdateIsDirty();
         }
@@ -345,11 +353,13 @@ namespace AppCommon.ViewModels
                       && (FriendlyName != (settings.FriendlyName ?? string.Empty)
                           || (Pipeline?.AreSettingsDirty ?? false)
                           || dateTimeViewModel.IsDirty
+                          || rs232SettingsViewModel.IsDirty(settings)
                           || networkCredentialsListEditorViewModel.AreCredentialsEdited);
 
             HasInvalidSettings = string.IsNullOrWhiteSpace(FriendlyName)
                                  || (Pipeline?.HasInvalidSettings ?? false)
-                                 || dateTimeViewModel.HasInvalidSettings;
+                                 || dateTimeViewModel.HasInvalidSettings
+                                 || rs232SettingsViewModel.HasInvalidSettings;
 
             UpdateApplyEnabled();
         }
@@ -402,6 +412,7 @@ namespace AppCommon.ViewModels
             settings.Pipeline = Pipeline.PipelineModel.DeepCloneInferred();
             settings.Pipeline.Prune();
             WriteTimeSettings(settings);
+            rs232SettingsViewModel.CopyToRs232Settings(settings);
 
             SV2Controller controller = UnitAccess.Instance.SV2Controller;
             Result result = await controller.SetEncoderSettingsAsync(Uuid, Uri, settings, networkCredentialsListEditorViewModel.GenerateNetworkCredentialsDictionary(), CancellationToken.None);
