@@ -92,6 +92,27 @@ namespace Tests
         }
 
         [Fact]
+        public async Task DateTime_NtpServerAndZone_AreWrittenToTheEncodersTimeSettings_AndLoadedBack()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 10", "enc-10", "127.0.0.21"));
+            var viewModel = await OpenEncoder("enc-10", "127.0.0.21");
+            viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
+            viewModel.DateTimeViewModel.NtpServerAddress = "127.0.4.9";
+            viewModel.DateTimeViewModel.TimeZone = "America/Toronto";
+            Assert.True(viewModel.IsDirty);
+            Assert.False(viewModel.HasInvalidSettings);
+
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+
+            var time = EncoderHandlers.StateOf(units["enc-10"]).Settings.TimeSettings;
+            Assert.Equal(("127.0.4.9", "America/Toronto"), (time.NTPServerAddress, time.TimeZone));
+            await Reload(viewModel);
+            Assert.True(viewModel.DateTimeViewModel.IsNtpEnabled);
+            Assert.Equal(("127.0.4.9", "America/Toronto"), (viewModel.DateTimeViewModel.NtpServerAddress, viewModel.DateTimeViewModel.TimeZone));
+            Assert.False(viewModel.IsDirty);
+        }
+
+        [Fact]
         public async Task Streaming_UnicastTransportStreamIsCheckedThenApplied_AndHlsLadderGetsItsEncoders()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 2", "enc-2", "127.0.0.8"));
@@ -117,6 +138,33 @@ namespace Tests
             Assert.Equal("127.0.0.9", Assert.Single(modules.OfType<Streamer<MPEG2TSSettings>>()).Settings.UnicastAddress);
             Assert.Equal(3, modules.OfType<Streamer<HLSSettings>>().Count());
             Assert.Equal(new[] { 540, 720 }, modules.OfType<Encoder>().Select(e => e.Settings.Video.FrameSize.Height).Where(h => h < 1080).OrderBy(h => h));
+        }
+
+        [Fact]
+        public async Task Streaming_ServicePickedInTheAddEncoderList_GivesANamedRtmpStreamerWithItsKey_AppliedAndReadBack()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 12", "enc-12", "127.0.0.23"));
+            var viewModel = await OpenEncoder("enc-12", "127.0.0.23");
+            var processor = viewModel.Pipeline.AddProcessor();
+            var persisted = AppCommon.IoCContainer.Container.Resolve<IUserPersistedInfoController>();
+            var services = processor.AvailableEncoders.Select(p => ContentDeliveryProviderTargetInfo.BuildProviderInfo(p, persisted)).Where(t => t != null).ToList();
+            Assert.Equal(8, services.Count);
+            Assert.All(services, t => Assert.False(string.IsNullOrEmpty(t.GetProviderName())));
+
+            var encoder = processor.AddEncoder(services.First(t => t.GetProvider() == CdnProviders.CDN_Twitch));
+            var streamer = Assert.IsType<Sv2StreamerCdnGenericViewModel>(Assert.Single(encoder.Streamers));
+            Assert.Equal("Twitch", streamer.CdnProviderName);
+            Assert.NotEmpty(encoder.AvailableFastEncodingPresets);
+            streamer.PushLocation = "rtmp://127.0.0.9/app";
+            streamer.PathSuffix = "live_key_1";
+            viewModel.UpdateIsDirty();
+            Assert.False(viewModel.HasInvalidSettings);
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+
+            var rtmp = Assert.Single((await Reload(viewModel)).Settings.Pipeline.Modules.OfType<Streamer<RTMPSettings>>());
+            Assert.Equal(CdnProviders.CDN_Twitch, rtmp.Settings.CdnProvider);
+            var reloaded = Assert.IsType<Sv2StreamerCdnGenericViewModel>(Assert.Single(viewModel.Pipeline.Processors.Single().Encoders.Single().Streamers));
+            Assert.Equal("live_key_1", reloaded.PathSuffix);
         }
 
         [Fact]
@@ -157,6 +205,26 @@ namespace Tests
             Assert.True(viewModel.IsDirty);
             Assert.True((await viewModel.ApplyAsync()).IsSuccess);
             Assert.Empty(stored.NetworkCredentials);
+        }
+
+        [Fact]
+        public async Task Recording_DriveOfALocalRecorderIsListed_EjectedOnTheUnit_AndRescanned()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 13", "enc-13", "127.0.0.24"));
+            var viewModel = await OpenEncoder("enc-13", "127.0.0.24");
+            var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
+            encoder.AddRecorder().CurrentRecordingDestination = viewModel.RecorderDestinationsViewModel.AddRecordingDestination("/media/usb0", true);
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+            await Reload(viewModel);
+
+            var pipeline = Assert.IsType<Sv2PipelineLocalViewModel>(viewModel.RecorderDestinationsViewModel.Pipeline);
+            var drive = Assert.Single(pipeline.RecorderSource.Devices);
+            Assert.Equal("/media/usb0", drive.FileSystemFolder.Path);
+            Assert.True(await SV2Client.StorageProvider.Instance.TryEjectDriveAsync(UnitAccess.Instance.SV2Controller, drive.Uuid, drive.Uri));
+
+            viewModel.RecorderDestinationsViewModel.Destinations.Single(d => d.Id == "/media/usb0").WillBeDeleted = true;
+            await Sv2EncoderViewModel.ScanAttachDevices(pipeline.RecorderSource, (RecorderSource)drive.FileSystemFolder.Tag);
+            Assert.Empty(pipeline.RecorderSource.Devices);
         }
 
         [Fact]
@@ -218,6 +286,41 @@ namespace Tests
                 Assert.Equal(2, library.UserDefinedConfigurations.Count);
                 library.Delete(library.UserDefinedConfigurations.First(c => c.Name == "One encoder"));
                 Assert.Equal("One encoder(2)", Assert.Single(library.UserDefinedConfigurations).Name);
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public async Task Configurations_ExportOfALibraryConfiguration_WritesTheChosenFile_AndLeavesTheLibraryFileAlone()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 11", "enc-11", "127.0.0.22"));
+            var folder = Path.Combine(Path.GetTempPath(), "Sv2EncoderJobsTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(folder, "chosen"));
+            try
+            {
+                var viewModel = await OpenEncoder("enc-11", "127.0.0.22");
+                var controller = new AppWindows.ExportedConfigurationController();
+                var builder = new ContainerBuilder();
+                builder.RegisterInstance(controller).As<ExportedConfigurationControllerBase>();
+                AppCommon.IoCContainer.Container = builder.Build();
+                var configuration = viewModel.CreateConfigurationToExport(false);
+                configuration.Name = "Library one";
+                var libraryFile = controller.Save(configuration, Path.Combine(folder, "library.fav"));
+                var libraryText = File.ReadAllText(libraryFile);
+                var library = new Sv2AllExportedConfigurationViewModel(viewModel) { TargetPath = Path.Combine(folder, "chosen", "out.fav") };
+                var loaded = new Sv2ExportedConfigurationViewModel(controller.Load(libraryFile), Sv2ExportedConfigurationViewModel.UserDefinedGroup, true, true, false,
+                                                                   Sv2ExportedConfigurationInvalidSettings.None, library.UserDefinedConfigurations);
+                File.SetLastWriteTimeUtc(libraryFile, new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc));
+
+                Assert.True(library.ExportConfigurations(loaded));
+
+                Assert.Equal("Library one", controller.Load(library.TargetPath).Name);
+                Assert.Equal(libraryText, File.ReadAllText(libraryFile));
+                Assert.Equal(2020, File.GetLastWriteTimeUtc(libraryFile).Year);
+                Assert.Equal(libraryFile, loaded.Configuration.FileName);
             }
             finally
             {

@@ -26,6 +26,7 @@ namespace AppCommon.ViewModels
         private readonly LogFileDownloadViewModel logsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.Log);
         private readonly LogFileDownloadViewModel auditsFileDownloadViewModel = new LogFileDownloadViewModel(LogFileType.VerificationFile);
         private readonly DateTimeViewModel dateTimeViewModel = new DateTimeViewModel();
+        private readonly Sv2DecRs232SettingsViewModel rs232SettingsViewModel = new Sv2DecRs232SettingsViewModel();
         private UnitSnapshot latestSnapshot;
         private UnitSnapshot pendingNewSnapshot;
         private Sv2PipelineViewModel pipeline;
@@ -36,6 +37,12 @@ namespace AppCommon.ViewModels
         private bool isDirty;
         private bool hasInvalidSettings;
         private bool isActivated;
+
+        public Sv2EncoderSettingsViewModel()
+        {
+            dateTimeViewModel.SettingsChanged += (s, e) => UpdateIsDirty();
+            rs232SettingsViewModel.PropertyChanged += (s, e) => UpdateIsDirty();
+        }
 
         #region Events
 
@@ -127,6 +134,11 @@ namespace AppCommon.ViewModels
         public NetworkCredentialsListEditorViewModel NetworkCredentialsListEditorViewModel => networkCredentialsListEditorViewModel;
 
         public DateTimeViewModel DateTimeViewModel => dateTimeViewModel;
+
+        /// <summary>
+        /// The RS-232 port of an appliance (the same port settings as a decoder's).
+        /// </summary>
+        public Sv2DecRs232SettingsViewModel Rs232SettingsViewModel => rs232SettingsViewModel;
 
         public LogFileDownloadViewModel LogsFileDownloadViewModel => logsFileDownloadViewModel;
 
@@ -274,24 +286,25 @@ namespace AppCommon.ViewModels
             }
 
             var unitInfo = this;
-            Pipeline = new Sv2PipelineViewModel(editedPipeline,
-                                                settings.Pipeline,
-                                                unitInfo,
-                                                Uri?.Primary?.Host,
-                                                context.DynamicSettings,
-                                                connectorIdentifiers,
-                                                settings.ConnectorIdentifiers,
-                                                new List<StreamingNetworkInterfaceViewModel>(),
-                                                recorderDestinationsViewModel,
-                                                IoCContainer.Container.Resolve<IUserPersistedInfoController>(),
-                                                DateTime.Now,
-                                                context.Info?.IsAudioDisabled ?? false,
-                                                (context.Info?.Components ?? 0).HasFlag(UnitComponents.Capture4K60_422));
+            Pipeline = new Sv2PipelineLocalViewModel(editedPipeline,
+                                                     settings.Pipeline,
+                                                     unitInfo,
+                                                     Uri?.Primary?.Host,
+                                                     context.DynamicSettings,
+                                                     connectorIdentifiers,
+                                                     settings.ConnectorIdentifiers,
+                                                     new List<StreamingNetworkInterfaceViewModel>(),
+                                                     recorderDestinationsViewModel,
+                                                     IoCContainer.Container.Resolve<IUserPersistedInfoController>(),
+                                                     DateTime.Now,
+                                                     context.Info?.IsAudioDisabled ?? false,
+                                                     (context.Info?.Components ?? 0).HasFlag(UnitComponents.Capture4K60_422));
             Pipeline.UpdateInformation(context.Info, DateTime.Now);
             Pipeline.PropertyChanged += (s, e) => UpdateIsDirty();
 
             networkCredentialsListEditorViewModel.Synchronize(Pipeline);
-            dateTimeViewModel.Synchronize(latestSnapshot);
+            dateTimeViewModel.Synchronize(settings.TimeSettings);
+            rs232SettingsViewModel.Synchronize(settings.Rs232);
 
             UpdateIsDirty();
         }
@@ -340,11 +353,13 @@ namespace AppCommon.ViewModels
                       && (FriendlyName != (settings.FriendlyName ?? string.Empty)
                           || (Pipeline?.AreSettingsDirty ?? false)
                           || dateTimeViewModel.IsDirty
+                          || rs232SettingsViewModel.IsDirty(settings)
                           || networkCredentialsListEditorViewModel.AreCredentialsEdited);
 
             HasInvalidSettings = string.IsNullOrWhiteSpace(FriendlyName)
                                  || (Pipeline?.HasInvalidSettings ?? false)
-                                 || dateTimeViewModel.HasInvalidSettings;
+                                 || dateTimeViewModel.HasInvalidSettings
+                                 || rs232SettingsViewModel.HasInvalidSettings;
 
             UpdateApplyEnabled();
         }
@@ -396,6 +411,8 @@ namespace AppCommon.ViewModels
             settings.FriendlyName = FriendlyName;
             settings.Pipeline = Pipeline.PipelineModel.DeepCloneInferred();
             settings.Pipeline.Prune();
+            WriteTimeSettings(settings);
+            rs232SettingsViewModel.CopyToRs232Settings(settings);
 
             SV2Controller controller = UnitAccess.Instance.SV2Controller;
             Result result = await controller.SetEncoderSettingsAsync(Uuid, Uri, settings, networkCredentialsListEditorViewModel.GenerateNetworkCredentialsDictionary(), CancellationToken.None);
@@ -419,6 +436,18 @@ namespace AppCommon.ViewModels
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Puts the edited NTP server and time zone into the encoder's own time settings.
+        /// </summary>
+        protected void WriteTimeSettings(Settings settings)
+        {
+            if (dateTimeViewModel.IsDirty)
+            {
+                settings.TimeSettings = settings.TimeSettings ?? new TimeSettings();
+                dateTimeViewModel.SetTimeSettingsWithViewModel(settings.TimeSettings);
+            }
         }
 
         /// <summary>
