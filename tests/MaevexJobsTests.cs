@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
@@ -232,6 +233,35 @@ namespace Tests
                 Assert.Equal(6500, settings.EncodingData.TargetBitrate);
                 Assert.Equal(name, settings.FriendlyName);
                 Assert.Equal(address, settings.Network.Ethernet1.IPv4Address);
+            }
+        }
+
+        [Fact]
+        public async Task MainWindow_TwoDecodersSelected_ApplyThroughTheMultiPage_KeepsEachUnitsName()
+        {
+            using var units = await StartMonitoredAsync(
+                new StandInUnitSpec(StandInUnitKind.MaevexDecoder, "Wall M18a", "mxdec-18a", "127.0.18.11"),
+                new StandInUnitSpec(StandInUnitKind.MaevexDecoder, "Wall M18b", "mxdec-18b", "127.0.18.12"));
+            var main = new MainWindowViewModel(new Sv2UsersManagementViewModel(null, "me"), new TxSettingsViewModel(false), new RxSettingsViewModel(false),
+                new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(), null, "1.0");
+
+            main.SelectDevices(new[] { new DeviceTileViewModel(StandIn.Unit("mxdec-18a")), new DeviceTileViewModel(StandIn.Unit("mxdec-18b")) });
+
+            var multi = Assert.IsType<MaevexMultiDecoderSettingsViewModel>(main.CurrentSettingsViewModel);
+            MultiUnitOperationResultEventArgs ended = null;
+            multi.MultiApplyEnds += (s, e) => ended = e;
+            multi.ModifyDecoding = true;
+            multi.Latency = 300;
+            main.ExecuteApplyOnUIThread();
+
+            Assert.True(await StandIn.WaitUntil(() => ended != null));
+            Assert.All(await Task.WhenAll(ended.CompletionInfoByTasks.Keys), r => Assert.True(r.IsSuccess, r.Details));
+            main.SelectDevices(new List<DeviceTileViewModel>());
+            foreach (var (uuid, name) in new[] { ("mxdec-18a", "Wall M18a"), ("mxdec-18b", "Wall M18b") })
+            {
+                var settings = (DecoderSettingsData)ContextOf(uuid).Settings;
+                Assert.Equal(300, settings.StreamDataByStreamId[DecodeStreamId.Stream0].Latency);
+                Assert.Equal(name, settings.FriendlyName);
             }
         }
 

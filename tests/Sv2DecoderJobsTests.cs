@@ -119,6 +119,22 @@ namespace Tests
         }
 
         [Fact]
+        public async Task CustomRtspStream_OnAPanel_KeepsTheTypedUri()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 18", "dec-18", "127.0.18.1"));
+            var viewModel = await OpenDecoder("dec-18", "127.0.18.1");
+            var custom = new Sv2DecCustomStreamItemViewModel { FriendlyName = "Door", StreamingProtocol = StreamingProtocol.RTSP, Uri = new Uri("rtsp://127.0.5.21:554/door") };
+
+            UpToThePreviewRequest(() => viewModel.Sv2DecodingViewModel.Layouts[0].Panels[0].UpdateStream(custom.StreamItem));
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+
+            var reopened = await OpenDecoder("dec-18", "127.0.18.1");
+            var stream = Assert.IsType<Sv2DecNetReceiverStreamItemViewModel>(reopened.Sv2DecodingViewModel.Layouts[0].Panels[0].StreamItem);
+            Assert.Equal(("Door", StreamingProtocol.RTSP), (stream.FriendlyName, stream.StreamingProtocol));
+            Assert.Equal(new Uri("rtsp://127.0.5.21:554/door"), stream.Uri);
+        }
+
+        [Fact]
         public async Task LocalMediaFile_UploadedAndShownOnAPanel_AndChosenAsFailsafe()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 3", "dec-3", "127.0.0.7"));
@@ -233,6 +249,38 @@ namespace Tests
             var reopened = await OpenDecoder("dec-6", "127.0.0.10");
             Assert.True(reopened.Sv2DecEmergencyNotificationsViewModel.Enable);
             Assert.Equal("Fire drill", reopened.Sv2DecEmergencyNotificationsViewModel.Message);
+        }
+
+        [Fact]
+        public async Task MainWindow_TwoDecodersSelected_ShowTheMultiDecoderPage_ThatAppliesAndIsClosed()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 18a", "dec-18a", "127.0.18.2"),
+                new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 18b", "dec-18b", "127.0.18.3"));
+            await OpenDecoder("dec-18a", "127.0.18.2");
+            await OpenDecoder("dec-18b", "127.0.18.3");
+            var main = new MainWindowViewModel(new Sv2UsersManagementViewModel(null, "me"), new TxSettingsViewModel(false), new RxSettingsViewModel(false),
+                new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(), null, "1.0");
+
+            main.SelectDevices(new[] { new DeviceTileViewModel(StandIn.Unit("dec-18a")), new DeviceTileViewModel(StandIn.Unit("dec-18b")) });
+
+            var multi = Assert.IsType<Sv2DecoderMultiSettingsViewModel>(main.CurrentSettingsViewModel);
+            Assert.Equal(SettingPageCategory.MultipleDevice, main.CurrentlyDisplayedSettingPage);
+            MultiUnitOperationResultEventArgs ended = null;
+            multi.ApplyEnds += (sender, e) => ended = e;
+            multi.IsENSSettingsModifiable = true;
+            multi.Sv2DecEmergencyNotificationsViewModel.Enable = true;
+            multi.Sv2DecEmergencyNotificationsViewModel.Message = "Evacuate";
+            Assert.True(main.IsApplyEnabled);
+            main.ExecuteApplyOnUIThread();
+
+            Assert.Equal(2, ended.CompletionInfoByTasks.Count);
+            Assert.All(await Task.WhenAll(ended.CompletionInfoByTasks.Keys), r => Assert.True(r.IsSuccess, r.Details));
+            main.SelectDevices(new List<DeviceTileViewModel>());
+            Assert.Null(main.CurrentSettingsViewModel);
+            Assert.Empty(multi.DeviceTiles);
+            await UnitAccess.Instance.Monitor.RefreshAllAsync(CancellationToken.None);
+            Assert.Equal("Evacuate", (await OpenDecoder("dec-18b", "127.0.18.3")).Sv2DecEmergencyNotificationsViewModel.Message);
         }
 
         /// <summary>The application's loader of user-defined layouts, with none defined.</summary>

@@ -119,6 +119,7 @@ namespace AppWindows
             switch (settingsViewModel)
             {
                 case Sv2DecoderSettingsViewModel _:
+                case Sv2DecoderMultiSettingsViewModel _:
                     sv2DecoderSettingsView.DataContext = settingsViewModel;
                     ((ISv2DecoderSettingsView)sv2DecoderSettingsView).OpenView(selectedDevices[0]);
                     return;
@@ -127,9 +128,11 @@ namespace AppWindows
                     ShowPage(sv2EncoderSettingsView, settingsViewModel);
                     return;
                 case MaevexEncoderSettingsViewModel _:
+                    maevexEncoderSettingsView.IsMultiUnit = settingsViewModel is MaevexMultiEncoderSettingsViewModel;
                     ShowPage(maevexEncoderSettingsView, settingsViewModel);
                     return;
                 case MaevexDecoderSettingsViewModel _:
+                    maevexDecoderSettingsView.IsMultiUnit = settingsViewModel is MaevexMultiDecoderSettingsViewModel;
                     ShowPage(maevexDecoderSettingsView, settingsViewModel);
                     return;
                 case MultiExtio3SettingsViewModel _:

@@ -23,7 +23,8 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Opens a page made by <paramref name="createUnit"/> on each of <paramref name="units"/>, marks the
         /// master (<paramref name="uuidMaster"/>, or the first unit when it is not among them) and opens
-        /// <paramref name="page"/> on it.
+        /// <paramref name="page"/> on it. Each unit's page is loaded from its unit, so that an apply
+        /// keeps what is not copied to it (its name, its address).
         /// </summary>
         public void Open(TUnit page, IEnumerable<UnitSnapshot> units, IMainWindowControl windowControl, string uuidMaster, Func<TUnit> createUnit)
         {
@@ -34,6 +35,7 @@ namespace AppCommon.ViewModels
                 snapshots[snapshot.Uuid] = snapshot;
                 TUnit unit = createUnit();
                 unit.ActivateViewModel(snapshot, null, false);
+                unit.Synchronize();
                 Units.Add(unit);
             }
 

@@ -35,6 +35,7 @@ namespace AppCommon.ViewModels
         private readonly MaevexDecoderSettingsViewModel maevexDecoderSettingsViewModel = new MaevexDecoderSettingsViewModel();
         private readonly MaevexMultiEncoderSettingsViewModel maevexMultiEncoderSettingsViewModel = new MaevexMultiEncoderSettingsViewModel();
         private readonly MaevexMultiDecoderSettingsViewModel maevexMultiDecoderSettingsViewModel = new MaevexMultiDecoderSettingsViewModel();
+        private readonly Sv2DecoderMultiSettingsViewModel sv2DecoderMultiSettingsViewModel = new Sv2DecoderMultiSettingsViewModel();
 
         private IList<DeviceTileViewModel> selectedDevices = new List<DeviceTileViewModel>();
         private List<string> orderedGroups = new List<string>();
@@ -286,6 +287,9 @@ namespace AppCommon.ViewModels
                 case UnitSettingsViewModelBase unitSettings:
                     unitSettings.ExecuteApplyOnUIThread();
                     break;
+                case Sv2DecoderMultiSettingsViewModel multiDecoders:
+                    multiDecoders.ExecuteApplyOnUIThread();
+                    break;
                 default:
                     if (CurrentlyDisplayedSettingPage == SettingPageCategory.WhiteList)
                     {
@@ -431,6 +435,7 @@ namespace AppCommon.ViewModels
             bool allMaevexEncoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexEncoder);
             bool allMaevexDecoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexDecoder);
             bool allSv2Encoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.Sv2Encoder);
+            bool allSv2Decoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.Sv2Decoder);
 
             if (devices.Count == 1 && (allTx || allRx))
             {
@@ -464,6 +469,12 @@ namespace AppCommon.ViewModels
                 CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
                 CurrentSettingsViewModel = sv2MultiEncoderSettingsViewModel;
                 sv2MultiEncoderSettingsViewModel.ActivateViewModel(devices.Select(d => d.LastSnapshot), this, devices[0].Uuid);
+            }
+            else if (allSv2Decoders)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
+                CurrentSettingsViewModel = sv2DecoderMultiSettingsViewModel;
+                sv2DecoderMultiSettingsViewModel.ActivateViewModel(devices, this, devices[0].Uuid);
             }
             else if (allMaevexEncoders)
             {
@@ -519,6 +530,9 @@ namespace AppCommon.ViewModels
                     break;
                 case UnitSettingsViewModelBase other:
                     other.DeactivateViewModel();
+                    break;
+                case Sv2DecoderMultiSettingsViewModel multiDecoders:
+                    multiDecoders.DeactivateViewModel();
                     break;
             }
 

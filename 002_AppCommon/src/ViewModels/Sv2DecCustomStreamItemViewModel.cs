@@ -22,9 +22,9 @@ namespace AppCommon.ViewModels
 				string encoderAddress = null;
 				switch (StreamingProtocol)
 				{
-					case StreamingProtocol.Tcp:
+					case StreamingProtocol.RTSP:
 						routingScheme = RoutingScheme;
-						// TCP takes its address from Uri, so the typed address is dropped and the
+						// RTSP takes its address from Uri, so the typed address is dropped and the
 						// encoder host comes from Uri, which may be null.
 						address = null;
 						encoderAddress = Uri?.Host;
@@ -64,7 +64,7 @@ namespace AppCommon.ViewModels
 					}.Uri;
 
 				Uri uri;
-				if (StreamingProtocol == StreamingProtocol.Tcp)
+				if (StreamingProtocol == StreamingProtocol.RTSP)
 					uri = Uri;
 				else if (string.IsNullOrEmpty(address))
 					uri = new UriBuilder(StreamingProtocol.ToScheme(), "localhost", BasePort).Uri;
