@@ -48,6 +48,26 @@ namespace AppWindows
 
         public void OpenView(DeviceTileViewModel deviceTileViewModel)
         {
+            // Several decoders: the multi-unit view model, activated by the main window, has the
+            // network, RS-232, date and time, other and emergency pages only.
+            if (DataContext is Sv2DecoderMultiSettingsViewModel multiViewModel)
+            {
+                multiViewModel.ApplyBegins += ApplyBeginsHandler;
+                multiViewModel.ApplyEnds += MultiApplyEndsHandler;
+                ShowMultiUnitPages(true);
+                if (activeView == decodingPanel || activeView == layoutPanel || activeView == localStoragePanel)
+                {
+                    activeView = networkPanel;
+                    pageViews.ForEach(p => p.CloseView());
+                }
+
+                Visibility = Visibility.Visible;
+                activeView.OpenView();
+                settingsList.SelectedItem = GetListViewItemByName(((FrameworkElement)activeView).Name.Replace("Panel", "Item"));
+                return;
+            }
+
+            ShowMultiUnitPages(false);
             var viewModel = DataContext as Sv2DecoderSettingsViewModel;
             if (viewModel != null)
             {
@@ -79,6 +99,15 @@ namespace AppWindows
         public void CloseView()
         {
             Visibility = Visibility.Collapsed;
+
+            if (DataContext is Sv2DecoderMultiSettingsViewModel multiViewModel)
+            {
+                multiViewModel.ApplyBegins -= ApplyBeginsHandler;
+                multiViewModel.ApplyEnds -= MultiApplyEndsHandler;
+                activeView.CloseView();
+                SplashScreenControl.Close();
+                return;
+            }
 
             var viewModel = DataContext as Sv2DecoderSettingsViewModel;
             if (viewModel != null)
@@ -176,6 +205,147 @@ namespace AppWindows
                     Application.Current.MainWindow);
             }
         }
+
+        /// <summary>
+        /// Hides the pages the multi-unit view model does not have, or shows them again.
+        /// </summary>
+        private void ShowMultiUnitPages(bool isMultiUnit)
+        {
+            Visibility singleOnly = isMultiUnit ? Visibility.Collapsed : Visibility.Visible;
+            decodingItem.Visibility = singleOnly;
+            layoutItem.Visibility = singleOnly;
+            localStorageItem.Visibility = singleOnly;
+        }
+
+        /// <summary>
+        /// Closes the progress splash; a failure is reported, else the result of each unit is listed.
+        /// </summary>
+        private void MultiApplyEndsHandler(object sender, MultiUnitOperationResultEventArgs e)
+        {
+            SplashScreenControl.Close();
+
+            if (e.Exception != null || e.SV2Result != null)
+            {
+                UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"),
+                    StringProvider.LoadString("ApplyFailed"),
+                    e.SV2Result != null ? StringProvider.GetErrorMessageFromResult(e.SV2Result) : e.Exception.Message,
+                    UIHelper.ImageSourceWarning,
+                    Application.Current.MainWindow);
+            }
+            else
+            {
+                MainWindow.ShowModalDialog(new MultipleProgressMonitorView(new MultipleProgressMonitorViewModel(e.CompletionInfoByTasks,
+                    StringProvider.LoadString("ProgressListHeader_AffectedDevices"), false, false), Application.Current.MainWindow));
+            }
+        }
+
+        #region Layouts, panels and outputs
+
+        private void LayoutTypeSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is LayoutViewModel layout && ((ComboBox)sender).SelectedItem is LayoutPanelType layoutType
+                && layoutType != layout.LayoutPanelType)
+            {
+                layout.ModifyVideoPanels(layoutType);
+                (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
+            }
+        }
+
+        private void AudioSourceSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is LayoutViewModel layout && ((ComboBox)sender).SelectedItem is PanelViewModel panel)
+            {
+                layout.AudioSourceViewModel.UpdateStream(panel.StreamItem);
+                (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
+            }
+        }
+
+        private void PanelLocalFileSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is PanelViewModel panel && ((ComboBox)sender).SelectedItem is QUALETRO.Types.Decoder.ContextDetails.DiscoveredStreamInformation file)
+            {
+                panel.UpdateStream(new Sv2DecStreamItemViewModel(panel.Sv2DecodingViewModel.LatestSnapshot, file));
+                (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
+            }
+        }
+
+        private void CustomStreamButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is PanelViewModel panel)
+            {
+                var customStream = new Sv2DecCustomStreamItemViewModel { StreamingProtocol = QUALETRO.Types.StreamingProtocol.RTSP };
+                if (MainWindow.ShowModalDialog(new SV2Decoder.CustomStreamWindow(Application.Current.MainWindow) { DataContext = customStream }) == true)
+                {
+                    panel.UpdateStream(customStream.StreamItem);
+                    (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
+                }
+            }
+        }
+
+        private void PanelSettingsButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is PanelViewModel panel)
+            {
+                MainWindow.ShowModalDialog(new SV2Decoder.PanelSettingsWindow { PanelViewModel = panel, DataContext = new StreamVideoSettingsViewModel() });
+                (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
+            }
+        }
+
+        private void OutputSettingsButtonClick(object sender, RoutedEventArgs e)
+        {
+            if (((FrameworkElement)sender).DataContext is LayoutViewModel layout)
+            {
+                MainWindow.ShowModalDialog(new SV2Decoder.OutputSettingsWindow { LayoutViewModel = layout, DataContext = new OutputVideoSettingsViewModel() });
+                (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
+            }
+        }
+
+        #endregion
+
+        #region Local storage
+
+        private async void LocalStorageUploadButtonClick(object sender, RoutedEventArgs e)
+        {
+            var localStorage = ((FrameworkElement)sender).DataContext as Sv2DecLocalStorageViewModel;
+            var dialog = new Microsoft.Win32.OpenFileDialog { Multiselect = true };
+            if (localStorage != null && !localStorage.UploadViewModel.FileTransferInProgress && dialog.ShowDialog(Application.Current.MainWindow) == true)
+            {
+                var files = dialog.FileNames.Select(f => new KVMClient.SV2DecController.FileUploadInfo(f, "media/" + System.IO.Path.GetFileName(f))).ToList();
+                ShowTransferResult(await localStorage.UploadViewModel.StartUploadAsync(files, LocalStoragePartSize));
+                localStorage.ParentSettingsViewModel.Synchronize();
+            }
+        }
+
+        private async void LocalStorageDownloadButtonClick(object sender, RoutedEventArgs e)
+        {
+            var localStorage = ((FrameworkElement)sender).DataContext as Sv2DecLocalStorageViewModel;
+            var picked = (((FrameworkElement)sender).Tag as ListBox)?.SelectedItems.Cast<QUALETRO.Types.Decoder.ContextDetails.DiscoveredStreamInformation>().ToList();
+            if (localStorage == null || picked == null || picked.Count == 0 || localStorage.DownloadViewModel.FileTransferInProgress)
+            {
+                return;
+            }
+
+            var dialog = new Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog { IsFolderPicker = true };
+            if (dialog.ShowDialog() == Microsoft.WindowsAPICodePack.Dialogs.CommonFileDialogResult.Ok)
+            {
+                var files = picked.Select(f => new KVMClient.SV2DecController.FileDownloadInfo(f.Uri.AbsolutePath.TrimStart('/'),
+                    System.IO.Path.Combine(dialog.FileName, System.IO.Path.GetFileName(f.Uri.AbsolutePath)))).ToList();
+                ShowTransferResult(await localStorage.DownloadViewModel.StartDownloadAsync(files, LocalStoragePartSize));
+            }
+        }
+
+        private const ulong LocalStoragePartSize = 1024 * 1024;
+
+        private static void ShowTransferResult(Extio3.Types.Result result)
+        {
+            if (result != null && !result.IsSuccess)
+            {
+                UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"), StringProvider.LoadString("ResultValue_OperationFailed"),
+                    StringProvider.GetErrorMessageFromResult(result), UIHelper.ImageSourceWarning, Application.Current.MainWindow);
+            }
+        }
+
+        #endregion
 
         private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
