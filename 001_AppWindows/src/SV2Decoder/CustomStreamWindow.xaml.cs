@@ -27,6 +27,7 @@ namespace AppWindows.SV2Decoder
         internal System.Windows.Controls.Grid CommonGrid;
         internal ComboBoxEdit ComboBoxStreamingProtocol;
         internal System.Windows.Controls.Grid RtspGrid;
+        internal TextEdit UriTextEdit;
         internal TextEdit UsernameTextEdit;
         internal PasswordBoxEdit PasswordTextEdit;
         internal System.Windows.Controls.Grid Mp2tsGrid;
@@ -328,6 +329,13 @@ namespace AppWindows.SV2Decoder
 
         private void AddNewStream_Click(object sender, RoutedEventArgs e)
         {
+            // An RTSP stream needs its URL: an empty or unreadable one (ValidateUri) is refused.
+            if (this.DataContext is Sv2DecCustomStreamItemViewModel rtspItem && rtspItem.StreamingProtocol == StreamingProtocol.RTSP
+                && (!this.UriTextEdit.DoValidate() || rtspItem.Uri == null))
+            {
+                return;
+            }
+
             this.UpdateRoutingScheme();
 
             if (this.DataContext is Sv2DecCustomStreamItemViewModel streamItem && streamItem.StreamingProtocol == StreamingProtocol.SRT)
@@ -416,6 +424,7 @@ namespace AppWindows.SV2Decoder
                     this.RtspGrid = ((System.Windows.Controls.Grid)(target));
                     return;
                 case 6:
+                    this.UriTextEdit = ((DevExpress.Xpf.Editors.TextEdit)(target));
                     ((DevExpress.Xpf.Editors.TextEdit)(target)).Validate += new DevExpress.Xpf.Editors.Validation.ValidateEventHandler(this.ValidateUri);
                     return;
                 case 7:
