@@ -253,7 +253,8 @@ namespace AppWindows
 
         private void AudioSourceSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (((FrameworkElement)sender).DataContext is LayoutViewModel layout && ((ComboBox)sender).SelectedItem is PanelViewModel panel)
+            if (((FrameworkElement)sender).DataContext is LayoutViewModel layout && ((ComboBox)sender).SelectedItem is PanelViewModel panel
+                && panel.StreamItem != null)
             {
                 layout.AudioSourceViewModel.UpdateStream(panel.StreamItem);
                 (DataContext as Sv2DecoderSettingsViewModel)?.UpdateIsDirty();
