@@ -207,7 +207,8 @@ namespace AppWindows
         }
 
         /// <summary>
-        /// Hides the pages the multi-unit view model does not have, or shows them again.
+        /// Hides the pages (and the configurations, which are a single unit's) that the multi-unit
+        /// view model does not have, or shows them again.
         /// </summary>
         private void ShowMultiUnitPages(bool isMultiUnit)
         {
@@ -215,6 +216,7 @@ namespace AppWindows
             decodingItem.Visibility = singleOnly;
             layoutItem.Visibility = singleOnly;
             localStorageItem.Visibility = singleOnly;
+            configurationButton.Visibility = singleOnly;
         }
 
         /// <summary>
