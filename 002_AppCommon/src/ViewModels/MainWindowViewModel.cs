@@ -36,6 +36,7 @@ namespace AppCommon.ViewModels
         private readonly MaevexDecoderSettingsViewModel maevexDecoderSettingsViewModel = new MaevexDecoderSettingsViewModel();
         private readonly MaevexMultiEncoderSettingsViewModel maevexMultiEncoderSettingsViewModel = new MaevexMultiEncoderSettingsViewModel();
         private readonly MaevexMultiDecoderSettingsViewModel maevexMultiDecoderSettingsViewModel = new MaevexMultiDecoderSettingsViewModel();
+        private readonly Sv2DecoderMultiSettingsViewModel sv2DecoderMultiSettingsViewModel = new Sv2DecoderMultiSettingsViewModel();
 
         private readonly TxDetailsViewModel txDetailsViewModel = new TxDetailsViewModel();
         private readonly RxDetailsViewModel rxDetailsViewModel = new RxDetailsViewModel();
@@ -322,6 +323,9 @@ namespace AppCommon.ViewModels
                 case UnitSettingsViewModelBase unitSettings:
                     unitSettings.ExecuteApplyOnUIThread();
                     break;
+                case Sv2DecoderMultiSettingsViewModel multiDecoders:
+                    multiDecoders.ExecuteApplyOnUIThread();
+                    break;
                 default:
                     if (CurrentlyDisplayedSettingPage == SettingPageCategory.WhiteList)
                     {
@@ -470,6 +474,7 @@ namespace AppCommon.ViewModels
             bool allMaevexEncoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexEncoder);
             bool allMaevexDecoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.MaevexDecoder);
             bool allSv2Encoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.Sv2Encoder);
+            bool allSv2Decoders = devices.All(d => d.LastSnapshot.Urn == UnitURN.Sv2Decoder);
 
             if (devices.Count == 1 && (allTx || allRx))
             {
@@ -503,6 +508,12 @@ namespace AppCommon.ViewModels
                 CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
                 CurrentSettingsViewModel = sv2MultiEncoderSettingsViewModel;
                 sv2MultiEncoderSettingsViewModel.ActivateViewModel(devices.Select(d => d.LastSnapshot), this, devices[0].Uuid);
+            }
+            else if (allSv2Decoders)
+            {
+                CurrentlyDisplayedSettingPage = SettingPageCategory.MultipleDevice;
+                CurrentSettingsViewModel = sv2DecoderMultiSettingsViewModel;
+                sv2DecoderMultiSettingsViewModel.ActivateViewModel(devices, this, devices[0].Uuid);
             }
             else if (allMaevexEncoders)
             {
@@ -611,6 +622,9 @@ namespace AppCommon.ViewModels
                     break;
                 case UnitSettingsViewModelBase other:
                     other.DeactivateViewModel();
+                    break;
+                case Sv2DecoderMultiSettingsViewModel multiDecoders:
+                    multiDecoders.DeactivateViewModel();
                     break;
             }
 
