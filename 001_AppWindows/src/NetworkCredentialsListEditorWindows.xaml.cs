@@ -27,7 +27,9 @@ namespace AppWindows
 
             Closing += NetworkCredentialsListEditorWindows_Closing;
 
-            (CollectionViewSource.GetDefaultView(credentialsListView.ItemsSource)).Filter = CredentialsFilter;
+            // Set on the list's items, which pass it to the view of whichever list the style's
+            // ItemsSource binding or its create-mode trigger supplies, whenever that is bound.
+            credentialsListView.Items.Filter = CredentialsFilter;
         }
 
         /// <summary>
