@@ -142,6 +142,53 @@ namespace Tests
         }
 
         [Fact]
+        public async Task RequestsToUnitsWithNoLogin_WhileThePasswordWindowIsOpen_OpenNoSecondWindow()
+        {
+            UnitAccess.Instance.SV2Credentials = null;
+            var uiThread = new QueuedContext();
+            SynchronizationContext.SetSynchronizationContext(uiThread);
+            MainWindowViewModel viewModel;
+            try
+            {
+                viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+
+            var requested = 0;
+            // The password window is modal: while it is open the UI thread runs what is posted to it.
+            viewModel.CredentialsRequested += (s, e) => { requested++; uiThread.Run(); };
+
+            // One apply to two transmitters: each request is refused and asks for the login.
+            foreach (var (uuid, host) in new[] { ("st-tx-63", "127.0.0.83"), ("st-tx-64", "127.0.0.84") })
+            {
+                var result = await UnitAccess.Instance.SV2Controller.SetSettingsAsync(uuid, StandIn.UriOf(host), UnitURN.Extio3Tx, new CommonSettings(), null, new TxSettings());
+                Assert.Equal(ResultValue.AuthenticationFailed, result.Item1.Value);
+            }
+
+            uiThread.Run();
+            Assert.Equal(1, requested);
+        }
+
+        /// <summary>A UI thread's queue: what is posted runs when <see cref="Run"/> is called.</summary>
+        private sealed class QueuedContext : SynchronizationContext
+        {
+            private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)> posted = new System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object)>();
+
+            public override void Post(SendOrPostCallback d, object state) => posted.Enqueue((d, state));
+
+            public void Run()
+            {
+                while (posted.TryDequeue(out var item))
+                {
+                    item.Item1(item.Item2);
+                }
+            }
+        }
+
+        [Fact]
         public async Task UnitsListed_AreKeptAsKnownUnits_AndAMoveToANewGroupIsSaved()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 61", "st-tx-61", "127.0.0.81"));

@@ -56,6 +56,7 @@ namespace AppCommon.ViewModels
         private string warningMessage = string.Empty;
         private string applicationTitle = string.Empty;
         private bool isWhiteListActive;
+        private bool isRequestingCredentials;
 
         #endregion
 
@@ -103,8 +104,15 @@ namespace AppCommon.ViewModels
             }
 
             // The controller asks for this from any thread when a request needs credentials and
-            // none are set; the check runs on the thread that created this view model.
-            var validateCredentialsProgress = new Progress<EventArgs>(e => ValidateCredentials());
+            // none are set; the check runs on the thread that created this view model. Requests
+            // made while the password window is open (it runs what is posted meanwhile) ask nothing more.
+            var validateCredentialsProgress = new Progress<EventArgs>(e =>
+            {
+                if (!isRequestingCredentials)
+                {
+                    ValidateCredentials();
+                }
+            });
             UnitAccess.Instance.SV2Controller.ValidateCredentialsRequested += (sender, e) => ((IProgress<EventArgs>)validateCredentialsProgress).Report(e);
 
             UpdateApplicationTitle();
@@ -389,7 +397,16 @@ namespace AppCommon.ViewModels
             // With no credentials set the view model is a first login; otherwise the user's
             // password is changed (and pushed to the units) or another user logs in.
             var credentialsViewModel = new CredentialsViewModel(UnitURN.Extio3Tx, true, true);
-            CredentialsRequested?.Invoke(this, new AppAndDevice.EventArgs<CredentialsViewModel>(credentialsViewModel));
+            bool wasRequesting = isRequestingCredentials;
+            isRequestingCredentials = true;
+            try
+            {
+                CredentialsRequested?.Invoke(this, new AppAndDevice.EventArgs<CredentialsViewModel>(credentialsViewModel));
+            }
+            finally
+            {
+                isRequestingCredentials = wasRequesting;
+            }
         }
 
         /// <summary>
