@@ -77,6 +77,8 @@ namespace Tests
             outputSettings.LoadFrom(layout);
             outputSettings.IsFixedLatencyEnabled = true;
             outputSettings.FixedLatency = 120;
+            outputSettings.IsForcePixelFormatChecked = true;
+            outputSettings.ForcedVideoOutMode.PixelFormat = outputSettings.PixelFormats[1];
             outputSettings.SaveTo(layout);
             layout.Outputs[0].IsAudioMuted = true;
             viewModel.UpdateIsDirty();
@@ -96,6 +98,8 @@ namespace Tests
             reloadedOutput.LoadFrom(applied);
             Assert.True(reloadedOutput.IsFixedLatencyEnabled);
             Assert.Equal(120u, reloadedOutput.FixedLatency);
+            Assert.True(reloadedOutput.IsForcePixelFormatChecked);
+            Assert.Equal(outputSettings.PixelFormats[1], reloadedOutput.ForcedVideoOutMode.PixelFormat);
             Assert.False(reopened.IsDirty);
         }
     

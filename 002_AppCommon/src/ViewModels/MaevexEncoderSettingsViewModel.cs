@@ -145,6 +145,7 @@ namespace AppCommon.ViewModels
         private int                                 encodingMinimumIFrameInterval;
 
         private DisplayOutputPort                   displayOutputPortInUse;
+        private VideoParameters                     outputVideoParameters;
 
         private bool                                recordingEnable;
         private bool                                recordingHasBeenScheduled;
@@ -737,6 +738,23 @@ namespace AppCommon.ViewModels
                 {
                     displayOutputPortInUse = value;
                     SignalPropertyChanged("DisplayOutputPortInUse");
+                    UpdateDirtiness();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The video mode of the HDMI output when the local output uses a specific mode.
+        /// </summary>
+        public VideoParameters OutputVideoParameters
+        {
+            get { return outputVideoParameters; }
+            set
+            {
+                if (value != outputVideoParameters)
+                {
+                    outputVideoParameters = value;
+                    SignalPropertyChanged("OutputVideoParameters");
                     UpdateDirtiness();
                 }
             }
@@ -1663,6 +1681,7 @@ namespace AppCommon.ViewModels
                         DisplayOutputPortInUse = DisplayOutputPort.None;
                     }
 
+                    OutputVideoParameters = settings.HdmiDisplay.VideoParameters;
                     RtspStreamAddressPath = settings.RTSP.Path;
                     RtspStreamAddressPort = settings.RTSP.Port;
 
@@ -1865,6 +1884,11 @@ namespace AppCommon.ViewModels
 
                 settings.HdmiDisplay.Enable = (outPort == DisplayOutputPort.Hdmi || outPort == DisplayOutputPort.Both);
                 settings.EncoderVideoOut.EnableVgaOut = (outPort == DisplayOutputPort.Vga || outPort == DisplayOutputPort.Both);
+                // As on the decoder, the mode is sent only for a specific mode on the HDMI output.
+                if (UseSpecificMode && settings.HdmiDisplay.Enable)
+                {
+                    settings.HdmiDisplay.VideoParameters = OutputVideoParameters;
+                }
             }
 
             DeviceSettingsExtraData  extraData = new DeviceSettingsExtraData();
@@ -2217,6 +2241,8 @@ namespace AppCommon.ViewModels
                 {
                     localOutputChanges = DisplayOutputPortInUse != DisplayOutputPort.None;
                 }
+
+                localOutputChanges |= OutputVideoParameters != settings.HdmiDisplay.VideoParameters;
             }
 
             bool rs232Changes = false;

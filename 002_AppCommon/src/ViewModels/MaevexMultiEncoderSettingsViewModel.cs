@@ -154,6 +154,7 @@ namespace AppCommon.ViewModels
                 unit.VideoOutUseCustomSettings = VideoOutUseCustomSettings;
                 unit.DisplayOutputPortInUse = DisplayOutputPortInUse;
                 unit.UseSpecificMode = UseSpecificMode;
+                unit.OutputVideoParameters = OutputVideoParameters;
             }
 
             if (ModifyNetwork)

@@ -1,5 +1,6 @@
 namespace AppCommon.ViewModels.Decoder
 {
+    using System.Collections.Generic;
     using System.Linq;
     using QUALETRO.Types;
     using QUALETRO.Types.Decoder;
@@ -40,6 +41,19 @@ namespace AppCommon.ViewModels.Decoder
             set { IsForceDisplayModeChecked = !value; }
         }
 
+        /// <summary>
+        /// The modes the layout's first HDMI output supports, offered as the forced video mode.
+        /// </summary>
+        public List<VideoMode> VideoModes { get; private set; } = new List<VideoMode>();
+
+        /// <summary>
+        /// The pixel formats a decoder output can be forced to.
+        /// </summary>
+        public List<QUALETRO.Types.Decoder.PixelFormat> PixelFormats { get; } = new App.Common.ViewModels.Sv2PixelFormatValuesProvider().GetDecoderOutputValues().ToList();
+
+        /// <summary>
+        /// The forced mode edited here: a copy of the layout's, written back by SaveTo.
+        /// </summary>
         public VideoOutMode ForcedVideoOutMode
         {
             get { return forcedVideoOutMode; }
@@ -106,7 +120,10 @@ namespace AppCommon.ViewModels.Decoder
             }
 
             IsForceDisplayModeChecked = layout.VideoOutModeOperation == VideoOutModeOperation.VideoOutModeOperationForced;
-            ForcedVideoOutMode = layout.ForcedVideoOutMode;
+            VideoModes = layout.HDMIOutputs.FirstOrDefault()?.SupportedVideoParameters?.Select(p => p.Mode).Where(m => m != null).ToList() ?? new List<VideoMode>();
+            SignalPropertyChanged(nameof(VideoModes));
+            VideoOutMode forced = layout.ForcedVideoOutMode;
+            ForcedVideoOutMode = new VideoOutMode { VideoMode = forced?.VideoMode, PixelFormat = forced?.PixelFormat ?? default };
             IsForcePixelFormatChecked = layout.PixelFormatModeOperation != PixelFormatModeOperation.PixelFormatModeOperationDefault;
 
             LocalVideoOutSettings output = layout.HDMIOutputs.FirstOrDefault()?.VideoOut?.Settings;
@@ -127,7 +144,8 @@ namespace AppCommon.ViewModels.Decoder
             layout.VideoOutModeOperation = IsForceDisplayModeChecked
                 ? VideoOutModeOperation.VideoOutModeOperationForced
                 : VideoOutModeOperation.VideoOutModeOperationDefault;
-            if (IsForceDisplayModeChecked)
+            // The forced mode carries both the video mode and the pixel format.
+            if (IsForceDisplayModeChecked || IsForcePixelFormatChecked)
             {
                 layout.ForcedVideoOutMode = ForcedVideoOutMode;
             }
