@@ -167,6 +167,32 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Job17_ReceiverExportCarriesHotKeysAndSerialPort_AndIsImported()
+        {
+            using var units = Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk A", "h19-rx-17a", "127.0.19.1"),
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk B", "h19-rx-17b", "127.0.19.2"));
+            lock (units["h19-rx-17a"].Sync)
+            {
+                units["h19-rx-17a"].RxSettings.Rs232.IsEnabled = true;
+                units["h19-rx-17a"].RxSettings.Rs232.BaudRate = 19200;
+                units["h19-rx-17a"].RxSettings.HotKeys.OSDInvoke = new KeyCombination(Key.F9, new[] { Key.LEFT_CONTROL });
+            }
+            var exported = (await RxViewModel("h19-rx-17a", "127.0.19.1")).CreateConfigurationToExport(false);
+            var target = await RxViewModel("h19-rx-17b", "127.0.19.2");
+
+            Assert.Equal(19200, exported.SavedRxSettings.Rs232.BaudRate);
+            target.SelectConfiguration(exported, SettingsSelection.RS232 | SettingsSelection.KeyboardShortcuts);
+            await ApplyAsync(target);
+
+            lock (units["h19-rx-17b"].Sync)
+            {
+                Assert.Equal(19200, units["h19-rx-17b"].RxSettings.Rs232.BaudRate);
+                Assert.Equal(new KeyCombination(Key.F9, new[] { Key.LEFT_CONTROL }), units["h19-rx-17b"].RxSettings.HotKeys.OSDInvoke);
+            }
+        }
+
+        [Fact]
         public async Task Job18_StreamingIsApplied_AndTheKeyIsSetAndRemoved()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-18", "127.0.0.38"));
@@ -354,6 +380,27 @@ namespace Tests
             {
                 Assert.Equal(new[] { "127.0.0.99" }, units["d1-rx-29"].RxSettings.IPV4AddressesToScan);
                 Assert.Single(units["d1-rx-29"].RxSettings.IPV4NetworksToScan);
+            }
+        }
+
+        [Fact]
+        public async Task Job29_SubnetTypedAsAnAddressAndMaskIsStoredAsItsNetwork()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "h19-rx-29", "127.0.19.3"));
+            lock (units["h19-rx-29"].Sync) units["h19-rx-29"].RxSettings.IPV4NetworksToScan = new HashSet<IPV4Network>();
+            var viewModel = await RxViewModel("h19-rx-29", "127.0.19.3");
+            var discovery = viewModel.ManualTransmittersDiscoveryViewModel;
+
+            discovery.IPAddress = "127.0.3.77";
+            discovery.SubnetMaskBits = 24;
+            // As ManualTransmittersDiscoveryView's Add button does.
+            discovery.IPNetworksList.Add(new IPV4Network(discovery.SubnetIPAddress, discovery.SubnetMaskBits));
+            await ApplyAsync(viewModel);
+
+            lock (units["h19-rx-29"].Sync)
+            {
+                var network = units["h19-rx-29"].RxSettings.IPV4NetworksToScan.Single();
+                Assert.Equal(("127.0.3.0", 24), (network.Address, network.MaskBits));
             }
         }
 

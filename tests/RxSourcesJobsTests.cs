@@ -207,6 +207,33 @@ namespace Tests
             Assert.Equal((string.Empty, string.Empty), (details.CommonDeviceProperties.FriendlyName, unknown.Uuid));
         }
         [Fact]
+        public async Task Job24_TwoReceiversWithoutUsbFocusKeys_AggregationSelectionMakesTheSelectionDirty()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk A", "h19-rx-24a", "127.0.19.4"),
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk B", "h19-rx-24b", "127.0.19.5"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            lock (units["h19-rx-24a"].Sync) units["h19-rx-24a"].Aggregations.Add(new AggregationConfigDetails("Wall", Guid.NewGuid().ToString(), new ConnectionMapping()));
+            var a = new DeviceTileViewModel(await Added(UnitURN.Extio3Rx, "127.0.19.4", "h19-rx-24a"));
+            var b = new DeviceTileViewModel(await Added(UnitURN.Extio3Rx, "127.0.19.5", "h19-rx-24b"));
+            var multi = new MultiExtio3SettingsViewModel();
+            multi.ActivateViewModel(new ObservableCollection<DeviceTileViewModel> { a, b }, null, a.Uuid, Extio3.Types.DeviceType.Receiver, new List<string>());
+            multi.SynchronizeAll();
+            var aggregations = multi.MultiRxAggregationsViewModel;
+            // The load is handed to the dispatcher (InvokeAsync, which Mono lacks); the same call is made here.
+            await aggregations.LoadAggregationsAsync(a.Uuid, await UnitAccess.Instance.SV2Controller.GetAggregationsListingAsync(a.Uuid, a.CommonDeviceProperties.Uri), null);
+
+            multi.ActiveViewModel.ModifyRXAggregationsSettings = true;
+            aggregations.AggregationsCollection.Single().IsSelected = true;
+            b.IsSelected = true;
+            aggregations.UpdateDirtyAndInvalidStates();
+            multi.UpdateIsDirty();
+
+            Assert.True(multi.ActiveViewModel.IsMultiRXAggregationsDirty);
+            Assert.True(multi.IsMultiDirty);
+        }
+
+        [Fact]
         public async Task MultiRx_SameMappingIsListedOnce_AndSameNamesAreToldApartByReceiver()
         {
             using var units = StandIn.Start(

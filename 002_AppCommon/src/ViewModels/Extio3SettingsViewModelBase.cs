@@ -1807,6 +1807,7 @@ namespace AppCommon.ViewModels
 															 settings.SecondEthernetInterface.IpConfiguration);
 					NetworkViewModel.EnableNetworkBonding = settings.EnableNetworkBonding;
 
+					NetworkViewModel.EthernetInterface1ControlViewModel.MTU = settings.FirstEthernetInterface?.MTU;
 					NetworkViewModel.EthernetInterface2ControlViewModel.MTU = settings.SecondEthernetInterface?.MTU;
 				}
 

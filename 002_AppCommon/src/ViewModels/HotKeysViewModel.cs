@@ -512,18 +512,25 @@ namespace AppCommon.ViewModels
                 // This section checks for changes that have come from outside of the Device Setting Window (DSW).
                 // e.g. Changes could have been made in the HWC.
 
+                // As in the snapshot overload, a missing output entry compares as the default key
+                // combination.
+                KeyCombination StoredKey(RxDisplayOutputId output)
+                {
+                    hotKeysSettings.UsbFocusHotkeyPerDisplayOutput.TryGetValue(output, out var keyCombination);
+                    return keyCombination;
+                }
+
                 dirty = ((!IsUsbFocusDisplay2And3Hidden || hotKeysSettings.UsbFocusHotkeyPerDisplayOutput.Count == 2)&& 
                         (UsbFocusDisplay0Invoke.IsDirty || UsbFocusDisplay1Invoke.IsDirty
-                        || UsbFocusDisplay0Invoke.InvokeKeyCombination != hotKeysSettings.UsbFocusHotkeyPerDisplayOutput[RxDisplayOutputId.Output0]
-                        || UsbFocusDisplay1Invoke.InvokeKeyCombination != hotKeysSettings.UsbFocusHotkeyPerDisplayOutput[RxDisplayOutputId.Output1]));
+                        || UsbFocusDisplay0Invoke.InvokeKeyCombination != StoredKey(RxDisplayOutputId.Output0)
+                        || UsbFocusDisplay1Invoke.InvokeKeyCombination != StoredKey(RxDisplayOutputId.Output1)));
 
-                // Output2 and Output3 are indexed only when the map has more than two entries.
-                // Even so, the map must actually contain those two keys or the lookup throws.
+                // Output2 and Output3 are compared only when the map has more than two entries.
                 if (!dirty && !IsUsbFocusDisplay2And3Hidden && hotKeysSettings.UsbFocusHotkeyPerDisplayOutput.Count > 2)
                 {
                     dirty = UsbFocusDisplay2Invoke.IsDirty || UsbFocusDisplay3Invoke.IsDirty
-                        || UsbFocusDisplay2Invoke.InvokeKeyCombination != hotKeysSettings.UsbFocusHotkeyPerDisplayOutput[RxDisplayOutputId.Output2]
-                        || UsbFocusDisplay3Invoke.InvokeKeyCombination != hotKeysSettings.UsbFocusHotkeyPerDisplayOutput[RxDisplayOutputId.Output3];
+                        || UsbFocusDisplay2Invoke.InvokeKeyCombination != StoredKey(RxDisplayOutputId.Output2)
+                        || UsbFocusDisplay3Invoke.InvokeKeyCombination != StoredKey(RxDisplayOutputId.Output3);
                 }
             }
 

@@ -444,7 +444,7 @@ namespace AppCommon.ViewModels
 
         void UpdateSubnetMask()
         {
-            int prefixMask = ~KVMClient.IPV4Address.CreateHostMask(32 - SubnetMaskBits);
+            int prefixMask = ~KVMClient.IPV4Address.CreateHostMask(SubnetMaskBits);
             SubnetMask = KVMClient.IPV4Address.ToStringAddress(prefixMask);
         }
 
@@ -455,7 +455,7 @@ namespace AppCommon.ViewModels
                 // The parse result is not checked here because IsIPValid has already confirmed the
                 // address parses.
                 KVMClient.IPV4Address.TryParse(IPAddress, out int ipV4Int);
-                int prefixMask = ~KVMClient.IPV4Address.CreateHostMask(32 - SubnetMaskBits);
+                int prefixMask = ~KVMClient.IPV4Address.CreateHostMask(SubnetMaskBits);
                 int firstHost = (ipV4Int & prefixMask) | 1;
                 int lastHost = (ipV4Int & prefixMask) | ~(prefixMask | 1);
 

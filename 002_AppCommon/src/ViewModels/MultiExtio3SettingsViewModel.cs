@@ -482,6 +482,9 @@ namespace AppCommon.ViewModels
             {
                 var currentlyActiveViewModel = GetActiveViewModel();
                 bool updateAggregations = false;
+                // ApplyInternalAsync sets the aggregations on every selected receiver and then clears
+                // the selection, so it runs once, from the first selected receiver's task.
+                bool aggregationsApplyScheduled = false;
 
                 foreach (var unit in Units)
                 {
@@ -812,6 +815,9 @@ namespace AppCommon.ViewModels
                             }
                         }
 
+                        var applyAggregations = updateAggregations && !aggregationsApplyScheduled && this.MultiRxAggregationsViewModel.IsUnitSelected(unit.LatestSnapshot.Uuid);
+                        aggregationsApplyScheduled |= applyAggregations;
+
                         // This is reset for every unit. updateAggregations, by contrast, is
                         // declared outside the loop and recomputed for each Rx unit, and each
                         // unit's task captures the value it had when that task was created.
@@ -902,11 +908,11 @@ namespace AppCommon.ViewModels
                                     });
                                 }
 
-                                if (result.IsSuccess && updateAggregations)
+                                if (result.IsSuccess && applyAggregations)
                                 {
                                     // As with EDID, this awaits the aggregation apply to
-                                    // completion. The same MultiRxAggregationsViewModel is applied
-                                    // once per unit, addressed by that unit's Uuid and Uri.
+                                    // completion. It is addressed by this selected unit's Uuid and
+                                    // Uri and reaches every selected receiver.
                                     await dispatcher.Invoke<Task>(async () =>
                                     {
                                         result = await this.MultiRxAggregationsViewModel.ApplyInternalAsync(unit.CommonDeviceProperties.Uuid,

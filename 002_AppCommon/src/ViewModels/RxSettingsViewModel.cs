@@ -1672,9 +1672,10 @@ namespace AppCommon.ViewModels
                 ApplyNetTrackingData1 = new ApplyTracking { NewMTU = mtu };
                 ApplyNetTrackingData2 = new ApplyTracking { NewMTU = mtu };
 
-                // Only these two operational modes can be toggled. For any other mode the method
+                // Only the WAN modes and the LAN modes can be toggled. For any other mode the method
                 // returns Device_Did_Not_Respond without contacting the unit.
-                if (originalOpMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits || originalOpMode == OperationalMode.LAN_Over_WAN)
+                if (originalOpMode == OperationalMode.SingleWan || originalOpMode == OperationalMode.DualWan ||
+                    originalOpMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits || originalOpMode == OperationalMode.LAN_Over_WAN)
                 {
                     try
                     {

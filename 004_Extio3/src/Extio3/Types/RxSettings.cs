@@ -172,7 +172,7 @@ namespace Extio3.Types
         /// </summary>
         [DataMember]
         [ApiMember(Name = nameof(HotKeys), Description = "Hot keys of the receiver.", IsRequired = true)]
-        public HotKeysSettings HotKeys { get; set; }
+        public HotKeysSettings HotKeys { get; set; } = new HotKeysSettings();
 
         /// <summary>
         /// Layout of the monitors and the outputs that show it.
@@ -249,7 +249,7 @@ namespace Extio3.Types
         /// </summary>
         [DataMember]
         [ApiMember(Name = nameof(Rs232), Description = "Settings of the RS-232 port.", IsRequired = false)]
-        public Rs232Settings Rs232 { get; set; }
+        public Rs232Settings Rs232 { get; set; } = new Rs232Settings();
 
         /// <summary>
         /// USB devices permitted when not every device of their kind (HID or non-HID) is.
