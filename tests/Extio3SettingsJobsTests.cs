@@ -182,7 +182,11 @@ namespace Tests
             var target = await RxViewModel("h19-rx-17b", "127.0.19.2");
 
             Assert.Equal(19200, exported.SavedRxSettings.Rs232.BaudRate);
-            target.SelectConfiguration(exported, SettingsSelection.RS232 | SettingsSelection.KeyboardShortcuts);
+            var selection = new SettingsSelectionViewModel(DeviceType.Receiver);
+            selection.DisableAll();
+            // As SettingsSelectionWindow's check boxes do, one group at a time.
+            selection.Groups.Where(g => g.Setting == SettingsSelection.RS232 || g.Setting == SettingsSelection.KeyboardShortcuts).ToList().ForEach(g => g.IsSelected = true);
+            target.SelectConfiguration(exported, selection.SelectedSettings);
             await ApplyAsync(target);
 
             lock (units["h19-rx-17b"].Sync)

@@ -1,3 +1,6 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
 using Extio3.Types;
 
 namespace AppCommon.ViewModels
@@ -26,7 +29,15 @@ namespace AppCommon.ViewModels
                               : deviceType == DeviceType.Receiver ? ReceiverSettings
                               : SettingsSelection.None;
             selectedSettings = AvailableSettings;
+            Groups = Enum.GetValues(typeof(SettingsSelection)).Cast<SettingsSelection>()
+                .Where(setting => setting != SettingsSelection.None && AvailableSettings.HasFlag(setting))
+                .Select(setting => new Group(this, setting)).ToList();
         }
+
+        /// <summary>
+        /// Gets the groups that the unit's type has, each to be chosen on its own.
+        /// </summary>
+        public List<Group> Groups { get; }
 
         /// <summary>
         /// Gets the groups that the unit's type has.
@@ -39,7 +50,13 @@ namespace AppCommon.ViewModels
         public SettingsSelection SelectedSettings
         {
             get => selectedSettings;
-            set => SetField(ref selectedSettings, value & AvailableSettings);
+            set
+            {
+                if (SetField(ref selectedSettings, value & AvailableSettings))
+                {
+                    Groups.ForEach(group => group.Refresh());
+                }
+            }
         }
 
         public void EnableAll()
@@ -50,6 +67,30 @@ namespace AppCommon.ViewModels
         public void DisableAll()
         {
             SelectedSettings = SettingsSelection.None;
+        }
+
+        /// <summary>
+        /// One group of settings, selected when SelectedSettings holds it.
+        /// </summary>
+        public class Group : ObservableObject
+        {
+            private readonly SettingsSelectionViewModel owner;
+
+            internal Group(SettingsSelectionViewModel owner, SettingsSelection setting)
+            {
+                this.owner = owner;
+                Setting = setting;
+            }
+
+            public SettingsSelection Setting { get; }
+
+            public bool IsSelected
+            {
+                get => owner.SelectedSettings.HasFlag(Setting);
+                set => owner.SelectedSettings = value ? owner.SelectedSettings | Setting : owner.SelectedSettings & ~Setting;
+            }
+
+            internal void Refresh() => SignalPropertyChanged(nameof(IsSelected));
         }
     }
 }
