@@ -32,9 +32,15 @@ namespace AppWindows
         /// </summary>
         private void ApplyButtonClicked(object sender, RoutedEventArgs e)
         {
-            (DataContext as AppCommon.ViewModels.DeviceSecretViewModel).Secret = encryptionKeyBox.Text;
+            var viewModel = DataContext as AppCommon.ViewModels.DeviceSecretViewModel;
             // Secret is copied to the view model only on Apply. The view model's Secret is not
             // changed by any other path here.
+            viewModel.Secret = encryptionKeyBox.Text;
+            // A key the view model finds invalid is not sent: the window stays open and shows why.
+            if (viewModel.SecretValidity != Extio3.Types.DeviceSecretValididy.NoError)
+            {
+                return;
+            }
             DialogResult = true;
             Close();
         }
