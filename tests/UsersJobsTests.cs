@@ -236,9 +236,19 @@ namespace Tests
             Assert.False(asked.IsFirstTime);
             Assert.Equal("Wr0ng-81", UnitAccess.Instance.MaevexPassword);
 
+            // Without a password the settings are read but edits refused; the apply right after
+            // the password is given goes through.
+            UnitAccess.Instance.MaevexPassword = null;
+            Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("mx-81")?.Context != null));
+            viewModel.DeactivateViewModel();
+            viewModel.ActivateViewModel(StandIn.Unit("mx-81"), null);
+            viewModel.Synchronize();
+            viewModel.EncodingTargetBitRate = 6.5;
             typed = StandInUnit.DefaultMaevexPassword;
             Assert.True(await viewModel.EnsureCredentialsPresentAsync());
-            Assert.True(await StandIn.WaitUntil(() => StandIn.Unit("mx-81").UserPrivileges?.CanDoBasicEdit == true));
+            var results = await viewModel.ApplyAsync();
+            viewModel.DeactivateViewModel();
+            Assert.True(results.IsCompleteSuccess(), results.ToString());
         }
 
         [Fact]

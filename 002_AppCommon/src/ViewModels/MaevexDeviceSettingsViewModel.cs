@@ -440,7 +440,16 @@ namespace AppCommon.ViewModels
                     await credentialsViewModel.TaskCompletion.Task.ConfigureAwait(true);
                 }
 
-                return controller.AreCredentialsSet && UnitAccess.Instance.MaevexPassword != knownPassword;
+                bool changed = controller.AreCredentialsSet && UnitAccess.Instance.MaevexPassword != knownPassword;
+                if (changed)
+                {
+                    // The apply that follows reads the user's privileges from the unit as read
+                    // again with the new password (a page with edits keeps its snapshot otherwise).
+                    await Task.WhenAny(UnitAccess.Instance.MaevexPasswordRefresh).ConfigureAwait(true);
+                    LatestSnapshot = Array.Find(UnitAccess.Instance.Monitor.Units, u => u.Uuid == Uuid) ?? LatestSnapshot;
+                }
+
+                return changed;
             }
 
             return true;

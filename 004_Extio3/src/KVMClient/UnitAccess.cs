@@ -147,11 +147,18 @@ namespace KVMClient
             set
             {
                 MaevexController.Password = value;
-                Monitor.RefreshAllAsync(CancellationToken.None).ContinueWith(
+                MaevexPasswordRefresh = Monitor.RefreshAllAsync(CancellationToken.None);
+                MaevexPasswordRefresh.ContinueWith(
                     t => Log.Warn("Refreshing the units after a password change failed", t.Exception),
                     TaskContinuationOptions.OnlyOnFaulted);
             }
         }
+
+        /// <summary>
+        /// Gets the reading of the monitored Units again that the last setting of
+        /// <see cref="MaevexPassword"/> started (completed when none was started).
+        /// </summary>
+        public Task MaevexPasswordRefresh { get; private set; } = Task.CompletedTask;
 
         /// <summary>
         /// Gets the video parameters (output modes) offered for the Maevex units' outputs.
