@@ -12,6 +12,8 @@ namespace AppWindows
         {
             InitializeComponent();
             DataContext = viewModel;
+            // The switch starts on the kind of user the view model starts with.
+            toggleIsDomainUser.IsChecked = viewModel.IsDomainUser;
             Owner = owner;
             Loaded += Sv2AddUserWindow_Loaded;
         }
