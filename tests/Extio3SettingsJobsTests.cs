@@ -95,16 +95,36 @@ namespace Tests
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-14", "127.0.0.33"));
             var tx = await TxViewModel("d1-tx-14", "127.0.0.32");
 
+            await UnitAccess.Instance.StartMonitoringAsync();
+            Assert.False(tx.NetworkViewModel.EnableEapTls);
             tx.NetworkViewModel.EthernetInterface1ControlViewModel.MTU = 1400;
+            tx.NetworkViewModel.EnableEapTls = true;
+            tx.NetworkViewModel.EapolVersion = EapolVersion.EAPOLv1;
             await ApplyAsync(tx);
 
-            lock (units["d1-tx-14"].Sync) Assert.Equal(1400, units["d1-tx-14"].CommonSettings.FirstEthernetInterface.MTU);
+            lock (units["d1-tx-14"].Sync)
+            {
+                Assert.Equal(1400, units["d1-tx-14"].CommonSettings.FirstEthernetInterface.MTU);
+                Assert.True(units["d1-tx-14"].CommonSettings.EnableEapTls);
+                Assert.Equal(EapolVersion.EAPOLv1, units["d1-tx-14"].CommonSettings.EapolVersion);
+            }
+            Assert.True(await StandIn.WaitUntil(() => UnitDistributionCenter.Instance.GetUnit("d1-tx-14").Context.CommonSettings.EapolVersion == EapolVersion.EAPOLv1));
+            tx.NetworkViewModel.Reset();
+            tx.NetworkViewModel.Synchronize(UnitDistributionCenter.Instance.GetUnit("d1-tx-14"));
+            Assert.True(tx.NetworkViewModel.EnableEapTls);
+            Assert.Equal(EapolVersion.EAPOLv1, tx.NetworkViewModel.EapolVersion);
             Assert.Equal(ResultValue.NotSupported, (await tx.ChangeOperationalModeAsync()).Value);
 
-            lock (units["d1-rx-14"].Sync) units["d1-rx-14"].CommonInformation.OperationalMode = OperationalMode.WAN_Side_Receives_LAN_Side_Transmits;
+            // A fresh receiver reports Receiver mode: the single-unit change switches it to WAN, as the multi-unit one does.
             var rx = await RxViewModel("d1-rx-14", "127.0.0.33");
+            Assert.False(rx.NetworkViewModel.IsWanModeEnabled);
             Assert.True((await rx.ChangeOperationalModeAsync()).IsSuccess);
             lock (units["d1-rx-14"].Sync) Assert.True(units["d1-rx-14"].IsWanModeEnabled);
+            Assert.True(await StandIn.WaitUntil(() => { rx.NetworkViewModel.Synchronize(UnitDistributionCenter.Instance.GetUnit("d1-rx-14")); return rx.NetworkViewModel.IsWanModeEnabled; }));
+
+            lock (units["d1-rx-14"].Sync) { units["d1-rx-14"].CommonInformation.OperationalMode = OperationalMode.WAN_Side_Receives_LAN_Side_Transmits; units["d1-rx-14"].CommonInfoChanged(); }
+            Assert.True(await StandIn.WaitUntil(() => rx.LatestSnapshot.Context.CommonInformation.OperationalMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits));
+            Assert.True((await rx.ChangeOperationalModeAsync()).IsSuccess);
         }
 
         [Fact]

@@ -28,10 +28,12 @@ namespace AppWindows
             var vm = GetViewModel(dc);
             var operationalMode = vm.LatestSnapshot?.Context?.CommonInformation?.OperationalMode;
 
-            // Only the WAN modes and the LAN modes can be toggled; any other or unknown mode,
-            // including a missing snapshot, leaves the click without effect.
+            // Only the WAN modes, the LAN modes and the receiver modes (as the multi-unit change
+            // switches) can be toggled; any other or unknown mode, including a missing snapshot,
+            // leaves the click without effect.
             if (operationalMode == OperationalMode.SingleWan || operationalMode == OperationalMode.DualWan ||
-                operationalMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits || operationalMode == OperationalMode.LAN_Over_WAN)
+                operationalMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits || operationalMode == OperationalMode.LAN_Over_WAN ||
+                operationalMode == OperationalMode.Receiver || operationalMode == OperationalMode.CasterReceiver)
             {
                 // isWan is true when currently single WAN, so the dialog describes the mode being
                 // switched to, not the current one.

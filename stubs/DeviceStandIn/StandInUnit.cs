@@ -85,6 +85,8 @@ namespace DeviceStandIn
                 CommonSettings.FirstEthernetInterface = (EthernetInterface)CommonSettings.EthernetInterface.DeepClone();
                 CommonSettings.SecondEthernetInterface = new EthernetInterface("eth1") { IPv4Mode = IPv4Mode.Dhcp, Ipv4Address = string.Empty, IpConfiguration = IpConfiguration.IPv4Only, MTU = 1500 };
                 CommonSettings.TimeSettings = new TimeSettings { IsNTPEnabled = false, TimeZone = "UTC" };
+                CommonSettings.EnableEapTls = false;
+                CommonSettings.EapolVersion = EapolVersion.EAPOLv2;
             }
             if (IsReceiver)
             {

@@ -1809,6 +1809,8 @@ namespace AppCommon.ViewModels
 
 					NetworkViewModel.EthernetInterface1ControlViewModel.MTU = settings.FirstEthernetInterface?.MTU;
 					NetworkViewModel.EthernetInterface2ControlViewModel.MTU = settings.SecondEthernetInterface?.MTU;
+					NetworkViewModel.EnableEapTls = settings.EnableEapTls;
+					NetworkViewModel.EapolVersion = settings.EapolVersion;
 				}
 
 				if (selectedSettings.HasFlag(SettingsSelection.Other))

@@ -584,6 +584,9 @@ namespace AppCommon.ViewModels
                                 {
                                     commonSettings.EnableNetworkBonding = currentlyActiveViewModel.NetworkViewModel.EnableNetworkBonding;
                                 }
+
+                                commonSettings.EnableEapTls = currentlyActiveViewModel.NetworkViewModel.EnableEapTls;
+                                commonSettings.EapolVersion = currentlyActiveViewModel.NetworkViewModel.EapolVersion;
                             }
 
                             if (currentlyActiveViewModel.ModifyDateTime && currentlyActiveViewModel.IsMultiDateTimeDirty)
@@ -1297,6 +1300,9 @@ namespace AppCommon.ViewModels
                                 lanDirty = true;
                             }
                         }
+
+                        lanDirty |= commonSettings.EnableEapTls != currentlyActiveViewModel.NetworkViewModel.EnableEapTls ||
+                                    commonSettings.EapolVersion != currentlyActiveViewModel.NetworkViewModel.EapolVersion;
                     }
 
                     // The view model's time settings are rendered into a fresh object, so the

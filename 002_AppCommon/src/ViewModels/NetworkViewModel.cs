@@ -21,6 +21,8 @@ namespace AppCommon.ViewModels
         private bool isInternetLinkHighBandwidth;
         private NetworkCongestionControlLevel networkCongestionControl;
         private IGMPv3 igmpv3;
+        private bool? enableEapTls;
+        private EapolVersion? eapolVersion;
         private bool isActive;
         private bool internalUpdate;
 
@@ -116,6 +118,24 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
+        /// Gets or sets a value indicating whether 802.1X EAP-TLS is enabled; null when the unit does not report it.
+        /// </summary>
+        public bool? EnableEapTls
+        {
+            get => enableEapTls;
+            set => Set(ref enableEapTls, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the EAPOL version of 802.1X; null when the unit does not report it.
+        /// </summary>
+        public EapolVersion? EapolVersion
+        {
+            get => eapolVersion;
+            set => Set(ref eapolVersion, value);
+        }
+
+        /// <summary>
         /// Gets a value indicating whether an interface holds invalid values.
         /// </summary>
         public bool HasInvalidSettings =>
@@ -186,6 +206,8 @@ namespace AppCommon.ViewModels
                 }
 
                 EnableNetworkBonding = settings.EnableNetworkBonding;
+                EnableEapTls = settings.EnableEapTls;
+                EapolVersion = settings.EapolVersion;
 
                 RxSettings rxSettings = context.RxSettings;
                 if (rxSettings != null)
@@ -244,6 +266,8 @@ namespace AppCommon.ViewModels
                 }
 
                 settings.EnableNetworkBonding = EnableNetworkBonding;
+                settings.EnableEapTls = EnableEapTls;
+                settings.EapolVersion = EapolVersion;
             }
 
             if (rxSettings != null)
@@ -268,7 +292,8 @@ namespace AppCommon.ViewModels
             }
 
             bool dirty = EthernetInterface1ControlViewModel.AreSettingsDirty(settings.FirstEthernetInterface ?? settings.EthernetInterface) ||
-                         EthernetInterface2ControlViewModel.AreSettingsDirty(settings.SecondEthernetInterface);
+                         EthernetInterface2ControlViewModel.AreSettingsDirty(settings.SecondEthernetInterface) ||
+                         EnableEapTls != settings.EnableEapTls || EapolVersion != settings.EapolVersion;
 
             RxSettings rxSettings = snapshot.Context.RxSettings;
             if (!dirty && rxSettings != null)
@@ -295,6 +320,8 @@ namespace AppCommon.ViewModels
             IsInternetLinkHighBandwidth = false;
             NetworkCongestionControl = default(NetworkCongestionControlLevel);
             IGMPv3 = default(IGMPv3);
+            EnableEapTls = null;
+            EapolVersion = null;
             internalUpdate = false;
             latestSnapshot = null;
         }

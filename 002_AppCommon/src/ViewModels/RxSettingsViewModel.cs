@@ -1672,10 +1672,12 @@ namespace AppCommon.ViewModels
                 ApplyNetTrackingData1 = new ApplyTracking { NewMTU = mtu };
                 ApplyNetTrackingData2 = new ApplyTracking { NewMTU = mtu };
 
-                // Only the WAN modes and the LAN modes can be toggled. For any other mode the method
-                // returns Device_Did_Not_Respond without contacting the unit.
+                // Only the WAN modes, the LAN modes and the receiver modes (as the multi-unit change
+                // switches) can be toggled. For any other mode the method returns
+                // Device_Did_Not_Respond without contacting the unit.
                 if (originalOpMode == OperationalMode.SingleWan || originalOpMode == OperationalMode.DualWan ||
-                    originalOpMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits || originalOpMode == OperationalMode.LAN_Over_WAN)
+                    originalOpMode == OperationalMode.WAN_Side_Receives_LAN_Side_Transmits || originalOpMode == OperationalMode.LAN_Over_WAN ||
+                    originalOpMode == OperationalMode.Receiver || originalOpMode == OperationalMode.CasterReceiver)
                 {
                     try
                     {

@@ -105,6 +105,20 @@ namespace Extio3.Types
         public EthernetInterface SecondEthernetInterface { get; set; }
 
         /// <summary>
+        /// Indicates whether 802.1X EAP-TLS authentication is enabled; null when the unit does not report it.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableEapTls), Description = "Indicates whether 802.1X EAP-TLS authentication is enabled; null when the unit does not report it.", IsRequired = false)]
+        public bool? EnableEapTls { get; set; }
+
+        /// <summary>
+        /// EAPOL version used by 802.1X authentication; null when the unit does not report it.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EapolVersion), Description = "EAPOL version used by 802.1X authentication; null when the unit does not report it.", IsRequired = false)]
+        public EapolVersion? EapolVersion { get; set; }
+
+        /// <summary>
         /// Time settings of the unit: NTP synchronization and time zone.
         /// </summary>
         [DataMember]
@@ -132,6 +146,8 @@ namespace Extio3.Types
                 target.FriendlyName = FriendlyName;
                 target.AllowedUnits = AllowedUnits != null ? new HashSet<string>(AllowedUnits) : null;
                 target.EnableNetworkBonding = EnableNetworkBonding;
+                target.EnableEapTls = EnableEapTls;
+                target.EapolVersion = EapolVersion;
                 target.DisableAudio = DisableAudio;
                 target.EnableHdcp = EnableHdcp;
                 target.EnableWakeOnLan = EnableWakeOnLan;
