@@ -212,7 +212,8 @@ namespace Tests
 
                 Assert.True(result.IsSuccess, result.ToString());
                 Assert.NotEmpty(Directory.GetFiles(folder, "*", SearchOption.AllDirectories));
-                Assert.Equal(100, other.LogsFileDownloadViewModel.FileTransferProgress);
+                // Progress<T> reports on the thread pool here (on the UI thread in the program), so it may land after the await.
+                Assert.True(await StandIn.WaitUntil(() => other.LogsFileDownloadViewModel.FileTransferProgress == 100));
             }
             finally
             {
