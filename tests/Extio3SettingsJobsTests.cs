@@ -133,9 +133,12 @@ namespace Tests
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-15", "127.0.0.34"));
             var viewModel = await TxViewModel("d1-tx-15", "127.0.0.34");
 
+            Assert.False(viewModel.EnableAuditLogs);
             viewModel.AllowForceReboot = true;
             viewModel.DisableAudio = true;
             viewModel.AllowLocalConsole = true;
+            viewModel.EnableAuditLogs = true;
+            viewModel.AuditLogMinLevel = SyslogSeverity.Warning;
             await ApplyAsync(viewModel);
 
             lock (units["d1-tx-15"].Sync)
@@ -143,7 +146,15 @@ namespace Tests
                 Assert.True(units["d1-tx-15"].CommonSettings.AllowForceReboot);
                 Assert.True(units["d1-tx-15"].CommonSettings.DisableAudio);
                 Assert.True(units["d1-tx-15"].TxSettings.AllowLocalConsole);
+                Assert.True(units["d1-tx-15"].CommonSettings.EnableAuditLogs);
+                Assert.Equal(SyslogSeverity.Warning, units["d1-tx-15"].CommonSettings.AuditLogMinLevel);
             }
+            Assert.True(await StandIn.WaitUntil(() => viewModel.LatestSnapshot.Context.CommonSettings.AuditLogMinLevel == SyslogSeverity.Warning));
+            viewModel.EnableAuditLogs = null;
+            viewModel.AuditLogMinLevel = null;
+            viewModel.Synchronize();
+            Assert.True(viewModel.EnableAuditLogs);
+            Assert.Equal(SyslogSeverity.Warning, viewModel.AuditLogMinLevel);
         }
 
         [Fact]
@@ -455,6 +466,7 @@ namespace Tests
             viewModel.Rs232ViewModel.IsEnabled = true;
             viewModel.Rs232ViewModel.BaudRate = 115200;
             viewModel.Rs232ViewModel.Parity = RS232ParityCheck.Odd;
+            viewModel.Rs232ViewModel.FlowControl = FlowControl.RtsCts;
             await ApplyAsync(viewModel);
 
             lock (units["d1-rx-31"].Sync)
@@ -463,7 +475,12 @@ namespace Tests
                 Assert.True(rs232.IsEnabled);
                 Assert.Equal(115200, rs232.BaudRate);
                 Assert.Equal(RS232ParityCheck.Odd, rs232.Parity);
+                Assert.Equal(FlowControl.RtsCts, rs232.FlowControl);
             }
+            Assert.True(await StandIn.WaitUntil(() => UnitDistributionCenter.Instance.GetUnit("d1-rx-31").Context.RxSettings.Rs232.FlowControl == FlowControl.RtsCts));
+            viewModel.Rs232ViewModel.Reset();
+            viewModel.Rs232ViewModel.Synchronize(UnitDistributionCenter.Instance.GetUnit("d1-rx-31"));
+            Assert.Equal(FlowControl.RtsCts, viewModel.Rs232ViewModel.FlowControl);
         }
 
         [Fact]

@@ -87,6 +87,8 @@ namespace DeviceStandIn
                 CommonSettings.TimeSettings = new TimeSettings { IsNTPEnabled = false, TimeZone = "UTC" };
                 CommonSettings.EnableEapTls = false;
                 CommonSettings.EapolVersion = EapolVersion.EAPOLv2;
+                CommonSettings.EnableAuditLogs = false;
+                CommonSettings.AuditLogMinLevel = SyslogSeverity.Informational;
             }
             if (IsReceiver)
             {

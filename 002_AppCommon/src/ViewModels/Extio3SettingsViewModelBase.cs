@@ -31,6 +31,12 @@ namespace AppCommon.ViewModels
 		private static readonly List<PowerRecoveryPolicy> StaticPowerRecoveryPolicies =
 			new List<PowerRecoveryPolicy>(EnumHelper.GetValuesExcept<PowerRecoveryPolicy>(PowerRecoveryPolicy.None));
 
+		/// <summary>
+		/// Every SyslogSeverity, offered as minimum audit log level.
+		/// </summary>
+		private static readonly List<SyslogSeverity> StaticAuditLogLevels =
+			new List<SyslogSeverity>(EnumHelper.GetValuesExcept<SyslogSeverity>());
+
 		#endregion
 
 		#region CommonDeviceProperties ViewModel
@@ -125,6 +131,8 @@ namespace AppCommon.ViewModels
 		private UnitComponents unitComponents;
 		private PowerRecoveryPolicy powerRecoveryPolicy;
 		private bool enableWakeOnLan;
+		private bool? enableAuditLogs;
+		private SyslogSeverity? auditLogMinLevel;
 		private bool isAppliance;
 
 		private bool connectionChanging;
@@ -1495,6 +1503,55 @@ namespace AppCommon.ViewModels
 
 
 		/// <summary>
+		/// Indicates whether the unit keeps audit logs; null when the unit does not report it.
+		/// </summary>
+		[IgnoreDataMember]
+		public bool? EnableAuditLogs
+		{
+			get => enableAuditLogs;
+			set
+			{
+				if (value != enableAuditLogs)
+				{
+					enableAuditLogs = value;
+					SignalPropertyChanged(nameof(EnableAuditLogs));
+
+					// Update IsDirty for all settings
+					UpdateIsDirty();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Minimum severity of the audit log entries the unit keeps; null when the unit does not report it.
+		/// </summary>
+		[IgnoreDataMember]
+		public SyslogSeverity? AuditLogMinLevel
+		{
+			get => auditLogMinLevel;
+			set
+			{
+				if (value != auditLogMinLevel)
+				{
+					auditLogMinLevel = value;
+					SignalPropertyChanged(nameof(AuditLogMinLevel));
+
+					// Update IsDirty for all settings
+					UpdateIsDirty();
+				}
+			}
+		}
+
+		/// <summary>
+		/// Provide the list of values, for <see cref="AuditLogMinLevel"/>.
+		/// </summary>
+		[IgnoreDataMember]
+		public List<SyslogSeverity> AuditLogLevels
+		{
+			get => StaticAuditLogLevels;
+		}
+
+		/// <summary>
 		/// Provide the list of values, for <see cref="PowerRecoveryPolicy"/>.
 		/// </summary>
 		[IgnoreDataMember]
@@ -1749,6 +1806,8 @@ namespace AppCommon.ViewModels
 				PowerRecoveryPolicy = context.CommonSettings.PowerRecoveryPolicy;
 				DisableAudio = context.CommonSettings.DisableAudio;
 				EnableHdcp = context.CommonSettings.EnableHdcp;
+				EnableAuditLogs = context.CommonSettings.EnableAuditLogs;
+				AuditLogMinLevel = context.CommonSettings.AuditLogMinLevel;
 
 				// Now that we're synced hook up to changes
 				if (!synchronizationDone)
@@ -1828,6 +1887,8 @@ namespace AppCommon.ViewModels
 					}
 
 					DisableAudio = settings.DisableAudio;
+					EnableAuditLogs = settings.EnableAuditLogs;
+					AuditLogMinLevel = settings.AuditLogMinLevel;
 
 					if (UnitComponents.HasFlag(UnitComponents.HDCPEncryption))
 					{
@@ -1879,6 +1940,8 @@ namespace AppCommon.ViewModels
 				}
 
 				settings.DisableAudio = DisableAudio;
+				settings.EnableAuditLogs = EnableAuditLogs;
+				settings.AuditLogMinLevel = AuditLogMinLevel;
 
 				if (UnitComponents.HasFlag(UnitComponents.HDCPEncryption))
 				{
@@ -1940,6 +2003,8 @@ namespace AppCommon.ViewModels
 			DisableAudio = false;
 			AudioCurrentlyDisabledOnDevice = false;
 			EnableWakeOnLan = false;
+			EnableAuditLogs = null;
+			AuditLogMinLevel = null;
 			IsAppliance = false;
 			ConnectionChanging = false;
 
@@ -2612,6 +2677,8 @@ namespace AppCommon.ViewModels
 					PowerRecoveryPolicy != settings.PowerRecoveryPolicy ||
 					DisableAudio != settings.DisableAudio ||
 					EnableHdcp != settings.EnableHdcp ||
+					EnableAuditLogs != settings.EnableAuditLogs ||
+					AuditLogMinLevel != settings.AuditLogMinLevel ||
 					isSyslogSettingsDirty;
 
 				// Wake-on-LAN counts only on units with a network component, and only when nothing

@@ -609,6 +609,8 @@ namespace AppCommon.ViewModels
                                 }
 
                                 commonSettings.DisableAudio = currentlyActiveViewModel.DisableAudio;
+                                commonSettings.EnableAuditLogs = currentlyActiveViewModel.EnableAuditLogs;
+                                commonSettings.AuditLogMinLevel = currentlyActiveViewModel.AuditLogMinLevel;
 
                                 if (commonInformation.Components.HasFlag(UnitComponents.HDCPEncryption))
                                 {
@@ -1342,7 +1344,9 @@ namespace AppCommon.ViewModels
                             }
                         }
 
-                        if (commonSettings.DisableAudio != (currentlyActiveViewModel.DisableAudio))
+                        if (commonSettings.DisableAudio != (currentlyActiveViewModel.DisableAudio) ||
+                            commonSettings.EnableAuditLogs != currentlyActiveViewModel.EnableAuditLogs ||
+                            commonSettings.AuditLogMinLevel != currentlyActiveViewModel.AuditLogMinLevel)
                         {
                             otherSettingsDirty = true;
                         }

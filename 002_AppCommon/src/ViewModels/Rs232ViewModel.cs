@@ -19,6 +19,7 @@ namespace AppCommon.ViewModels
         private int dataBits = 8;
         private RS232ParityCheck parity;
         private int stopBits = 1;
+        private FlowControl flowControl;
         private RxRS232Destination destination;
         private bool isDirty;
         private bool internalUpdate;
@@ -97,6 +98,15 @@ namespace AppCommon.ViewModels
         {
             get => stopBits;
             set => Set(ref stopBits, value);
+        }
+
+        /// <summary>
+        /// Gets or sets the flow control.
+        /// </summary>
+        public FlowControl FlowControl
+        {
+            get => flowControl;
+            set => Set(ref flowControl, value);
         }
 
         /// <summary>
@@ -207,6 +217,7 @@ namespace AppCommon.ViewModels
             settings.DataBits = DataBits;
             settings.Parity = Parity;
             settings.StopBits = StopBits;
+            settings.FlowControl = FlowControl;
 
             RxRS232Destination value = RS232Destination;
             if (twoOutputsOnly)
@@ -231,6 +242,7 @@ namespace AppCommon.ViewModels
                           DataBits != settings.DataBits ||
                           Parity != settings.Parity ||
                           StopBits != settings.StopBits ||
+                          FlowControl != settings.FlowControl ||
                           RS232Destination != settings.RS232Destination);
             IsDirty = dirty;
             return dirty;
@@ -247,6 +259,7 @@ namespace AppCommon.ViewModels
             DataBits = 8;
             Parity = default(RS232ParityCheck);
             StopBits = 1;
+            FlowControl = default(FlowControl);
             RS232Destination = RxRS232Destination.NONE;
             internalUpdate = false;
             IsDirty = false;
@@ -260,6 +273,7 @@ namespace AppCommon.ViewModels
             DataBits = settings.DataBits;
             Parity = settings.Parity;
             StopBits = settings.StopBits;
+            FlowControl = settings.FlowControl;
             RS232Destination = settings.RS232Destination;
         }
 

@@ -1504,6 +1504,8 @@ namespace AppCommon.ViewModels
                         newBaseSettings.EnableWakeOnLan = EnableWakeOnLan;
                         newBaseSettings.PowerRecoveryPolicy = PowerRecoveryPolicy;
                         newBaseSettings.DisableAudio = DisableAudio;
+                        newBaseSettings.EnableAuditLogs = EnableAuditLogs;
+                        newBaseSettings.AuditLogMinLevel = AuditLogMinLevel;
 
                         if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.HDCPEncryption))
                         {

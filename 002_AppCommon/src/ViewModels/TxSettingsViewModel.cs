@@ -497,6 +497,8 @@ namespace AppCommon.ViewModels
                     commonSettings.AllowForceReboot = AllowForceReboot;
                     commonSettings.PowerRecoveryPolicy = PowerRecoveryPolicy;
                     commonSettings.DisableAudio = DisableAudio;
+                    commonSettings.EnableAuditLogs = EnableAuditLogs;
+                    commonSettings.AuditLogMinLevel = AuditLogMinLevel;
                     // Wake-on-LAN and HDCP are only sent when the unit reports the hardware;
                     // otherwise the cloned device value is kept.
                     if (UnitComponents.HasFlag(Extio3.Types.UnitComponents.Network))

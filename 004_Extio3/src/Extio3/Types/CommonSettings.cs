@@ -70,6 +70,20 @@ namespace Extio3.Types
         public bool AllowForceReboot { get; set; }
 
         /// <summary>
+        /// Indicates whether the unit keeps audit logs; null when the unit does not report it.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(EnableAuditLogs), Description = "Indicates whether the unit keeps audit logs; null when the unit does not report it.", IsRequired = false)]
+        public bool? EnableAuditLogs { get; set; }
+
+        /// <summary>
+        /// Minimum severity of the audit log entries kept; null when the unit does not report it.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(AuditLogMinLevel), Description = "Minimum severity of the audit log entries kept; null when the unit does not report it.", IsRequired = false)]
+        public SyslogSeverity? AuditLogMinLevel { get; set; }
+
+        /// <summary>
         /// Settings of the syslog server the unit sends its logs to.
         /// </summary>
         [DataMember]
@@ -154,6 +168,8 @@ namespace Extio3.Types
                 target.DisablePowerButton = DisablePowerButton;
                 target.AllowForceReboot = AllowForceReboot;
                 target.SyslogServerSettings = SyslogServerSettings?.DeepClone() as SyslogServerSettings;
+                target.EnableAuditLogs = EnableAuditLogs;
+                target.AuditLogMinLevel = AuditLogMinLevel;
                 target.PowerRecoveryPolicy = PowerRecoveryPolicy;
                 target.EthernetInterface = EthernetInterface?.DeepClone() as EthernetInterface;
                 target.FirstEthernetInterface = FirstEthernetInterface?.DeepClone() as EthernetInterface;

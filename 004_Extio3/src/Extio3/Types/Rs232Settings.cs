@@ -48,6 +48,13 @@ namespace Extio3.Types
         public int StopBits { get; set; }
 
         /// <summary>
+        /// Flow control of the line.
+        /// </summary>
+        [DataMember]
+        [ApiMember(Name = nameof(FlowControl), Description = "Flow control of the line.", IsRequired = false)]
+        public FlowControl FlowControl { get; set; }
+
+        /// <summary>
         /// Outputs whose transmitter gets the data of the port.
         /// </summary>
         [DataMember]
@@ -69,6 +76,7 @@ namespace Extio3.Types
                    && DataBits == other.DataBits
                    && Parity == other.Parity
                    && StopBits == other.StopBits
+                   && FlowControl == other.FlowControl
                    && RS232Destination == other.RS232Destination;
         }
 
@@ -92,6 +100,7 @@ namespace Extio3.Types
                 hash = (hash * 397) ^ DataBits;
                 hash = (hash * 397) ^ (int)Parity;
                 hash = (hash * 397) ^ StopBits;
+                hash = (hash * 397) ^ (int)FlowControl;
                 return (hash * 397) ^ (int)RS232Destination;
             }
         }
@@ -135,6 +144,7 @@ namespace Extio3.Types
                 target.DataBits = DataBits;
                 target.Parity = Parity;
                 target.StopBits = StopBits;
+                target.FlowControl = FlowControl;
                 target.RS232Destination = RS232Destination;
             }
             return obj;
