@@ -38,66 +38,19 @@ namespace DeviceStandIn
     }
 
     /// <summary>Serves one unit's web service until disposed.</summary>
-    internal sealed class WebServiceHost : IDisposable
+    internal sealed class WebServiceHost : ListenerHost
     {
         private readonly StandInUnit unit;
         private readonly UnitService service;
-        private readonly HttpListener listener = new HttpListener();
-        private readonly Thread thread;
-        private volatile bool stopping;
 
         public WebServiceHost(StandInUnit unit, UnitService service)
         {
             this.unit = unit;
             this.service = service;
-            listener.Prefixes.Add(unit.BaseUri.ToString());
-            listener.AuthenticationSchemes = AuthenticationSchemes.Anonymous;
-            listener.Start();
-            thread = new Thread(Run) { IsBackground = true, Name = "Stand-in web service " + unit.Address };
-            thread.Start();
+            Start(unit.BaseUri.ToString(), "Stand-in web service " + unit.Address);
         }
 
-        public void Dispose()
-        {
-            stopping = true;
-            try
-            {
-                listener.Stop();
-                listener.Close();
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            thread.Join(TimeSpan.FromSeconds(2));
-        }
-
-        private void Run()
-        {
-            while (!stopping)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception) when (stopping)
-                {
-                    return;
-                }
-                catch (HttpListenerException)
-                {
-                    continue;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             try
             {

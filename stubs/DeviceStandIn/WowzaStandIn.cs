@@ -26,22 +26,16 @@ namespace DeviceStandIn
     }
 
     /// <summary>The stand-in Wowza server, until disposed. <c>using (var wowza = WowzaStandIn.Start(18091)) { ... wowza.LiveStreamsUrl ... }</c></summary>
-    public sealed class WowzaStandIn : IDisposable
+    public sealed class WowzaStandIn : ListenerHost
     {
         public const string LiveStreamsPath = "/api/v1.5/live_streams";
 
-        private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, WowzaLiveStream> liveStreams = new Dictionary<string, WowzaLiveStream>();
-        private readonly Thread thread;
-        private volatile bool stopping;
 
         private WowzaStandIn(int port)
         {
             LiveStreamsUrl = $"http://127.0.0.1:{port}{LiveStreamsPath}";
-            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-            listener.Start();
-            thread = new Thread(Run) { IsBackground = true, Name = "Stand-in Wowza server" };
-            thread.Start();
+            Start($"http://127.0.0.1:{port}/", "Stand-in Wowza server");
         }
 
         /// <summary>The URL of the live streams endpoint, the client's Wowza server setting.</summary>
@@ -60,47 +54,7 @@ namespace DeviceStandIn
 
         public static WowzaStandIn Start(int port) => new WowzaStandIn(port);
 
-        public void Dispose()
-        {
-            stopping = true;
-            try
-            {
-                listener.Stop();
-                listener.Close();
-            }
-            catch (ObjectDisposedException)
-            {
-            }
-            thread.Join(TimeSpan.FromSeconds(2));
-        }
-
-        private void Run()
-        {
-            while (!stopping)
-            {
-                HttpListenerContext context;
-                try
-                {
-                    context = listener.GetContext();
-                }
-                catch (Exception) when (stopping)
-                {
-                    return;
-                }
-                catch (HttpListenerException)
-                {
-                    continue;
-                }
-                catch (ObjectDisposedException)
-                {
-                    return;
-                }
-
-                ThreadPool.QueueUserWorkItem(_ => Handle(context));
-            }
-        }
-
-        private void Handle(HttpListenerContext context)
+        protected override void Handle(HttpListenerContext context)
         {
             try
             {
