@@ -168,6 +168,25 @@ namespace Tests
         }
 
         [Fact]
+        public async Task Streaming_SrtPassphrase_IsSentInTheStreamersSettings()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 14", "enc-14", "127.0.0.25"));
+            var viewModel = await OpenEncoder("enc-14", "127.0.0.25");
+            var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
+            Assert.Single(encoder.Streamers).RemoveSelf();
+            var srt = Assert.IsType<Sv2StreamerSRTViewModel>(encoder.AddStreamer(StreamingProtocol.SRT, new CustomStreamerTargetInfo(null)));
+            (srt.UnicastAddress, srt.Latency, srt.Encryption, srt.Passphrase) = ("127.0.0.9", 120, AES.AES128, "a passphrase");
+            viewModel.UpdateIsDirty();
+            Assert.False(viewModel.HasInvalidSettings);
+
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+
+            var sent = Assert.Single(EncoderHandlers.StateOf(units["enc-14"]).Settings.Pipeline.Modules.OfType<Streamer<SRTSettings>>());
+            Assert.Equal("a passphrase", sent.Settings.Passphrase);
+            Assert.False(viewModel.IsDirty);
+        }
+
+        [Fact]
         public async Task Recording_NetworkFolderWithCredentialsAndSchedule_ReachTheUnit_AndTheFolderIsForgotten()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam 3", "enc-3", "127.0.0.10"));
@@ -222,8 +241,7 @@ namespace Tests
             Assert.Equal("/media/usb0", drive.FileSystemFolder.Path);
             Assert.True(await SV2Client.StorageProvider.Instance.TryEjectDriveAsync(UnitAccess.Instance.SV2Controller, drive.Uuid, drive.Uri));
 
-            viewModel.RecorderDestinationsViewModel.Destinations.Single(d => d.Id == "/media/usb0").WillBeDeleted = true;
-            await Sv2EncoderViewModel.ScanAttachDevices(pipeline.RecorderSource, (RecorderSource)drive.FileSystemFolder.Tag);
+            await Sv2EncoderViewModel.ScanAttachDevices(pipeline.RecorderSource, (RecorderSource)drive.FileSystemFolder.Tag, drive.FileSystemFolder.Path);
             Assert.Empty(pipeline.RecorderSource.Devices);
         }
 
@@ -356,11 +374,13 @@ namespace Tests
         }
 
         [Fact]
-        public async Task MultiEncoder_MasterPipelineAndDhcpReachEveryUnit_EachKeepsItsName()
+        public async Task MultiEncoder_MasterPipelineDhcpAndRs232ReachEveryUnit_EachKeepsItsName()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam A", "enc-a", "127.0.0.14"),
                 new StandInUnitSpec(StandInUnitKind.Sv2Encoder, "Cam B", "enc-b", "127.0.0.15"));
+            EncoderHandlers.StateOf(units["enc-a"]).Settings.Rs232 = new QUALETRO.Types.Decoder.SettingsDetails.Rs232Settings { BaudRate = 9600, DataBits = 8, StopBits = 1 };
+            EncoderHandlers.StateOf(units["enc-b"]).Settings.Rs232 = new QUALETRO.Types.Decoder.SettingsDetails.Rs232Settings { BaudRate = 9600, DataBits = 8, StopBits = 1 };
             await OpenEncoder("enc-a", "127.0.0.14");
             await OpenEncoder("enc-b", "127.0.0.15");
             var multi = new Sv2MultiEncoderSettingsViewModel();
@@ -368,6 +388,7 @@ namespace Tests
             multi.SynchronizeAll();
             Assert.False(multi.IsMultiDirty);
             multi.Pipeline.AddProcessor().AddEncoder(null);
+            (multi.Rs232SettingsViewModel.BaudRate, multi.Rs232SettingsViewModel.Parity) = (19200, QUALETRO.Types.Decoder.SettingsDetails.RS232ParityCheck.Odd);
             multi.UpdateIsDirty();
             multi.EnableIPv4DhcpOnLan1 = true;
             Assert.True(multi.IsMultiDirty);
@@ -384,6 +405,7 @@ namespace Tests
                 var settings = EncoderHandlers.StateOf(units[uuid]).Settings;
                 Assert.Single(settings.Pipeline.Modules.OfType<Encoder>());
                 Assert.Equal(IPv4Mode.Dhcp, settings.EthernetInterface1.IPv4Mode);
+                Assert.Equal((19200, QUALETRO.Types.Decoder.SettingsDetails.RS232ParityCheck.Odd), (settings.Rs232.BaudRate, settings.Rs232.Parity));
                 Assert.Equal(uuid == "enc-a" ? "Cam A" : "Cam B", settings.FriendlyName);
             }
         }

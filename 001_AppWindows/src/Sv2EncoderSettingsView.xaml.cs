@@ -1656,9 +1656,10 @@ namespace AppWindows
 
         private async void EjectUsbClickHandler(object sender, RoutedEventArgs e)
         {
-            if (await StorageProvider.Instance.TryEjectDriveAsync(UnitAccess.Instance.SV2Controller,
+            bool ejected = await StorageProvider.Instance.TryEjectDriveAsync(UnitAccess.Instance.SV2Controller,
                 ((DeviceSettingsUsbIdentifierViewModel)((Button)sender).DataContext).Uuid,
-                ((DeviceSettingsUsbIdentifierViewModel)((Button)sender).DataContext).Uri))
+                ((DeviceSettingsUsbIdentifierViewModel)((Button)sender).DataContext).Uri);
+            if (ejected)
             {
                 UIHelper.ShowMessage(StringProvider.LoadString("DialogTitle"),
                      StringProvider.LoadString("ResultValue_Success"),
@@ -1673,9 +1674,10 @@ namespace AppWindows
                      Application.Current.MainWindow);
             }
 
-            // Attached devices are rescanned whatever the eject outcome. The recorder source
-            // passed is null when the pipeline is not a Sv2PipelineLocalViewModel.
-            await Sv2EncoderViewModel.ScanAttachDevices(((DataContext as Sv2EncoderSettingsViewModel).RecorderDestinationsViewModel.Pipeline as Sv2PipelineLocalViewModel)?.RecorderSource, (RecorderSource)((DeviceSettingsUsbIdentifierViewModel)((Button)sender).DataContext).FileSystemFolder.Tag);
+            // Attached devices are rescanned whatever the eject outcome; an ejected drive is dropped.
+            // The recorder source passed is null when the pipeline is not a Sv2PipelineLocalViewModel.
+            await Sv2EncoderViewModel.ScanAttachDevices(((DataContext as Sv2EncoderSettingsViewModel).RecorderDestinationsViewModel.Pipeline as Sv2PipelineLocalViewModel)?.RecorderSource, (RecorderSource)((DeviceSettingsUsbIdentifierViewModel)((Button)sender).DataContext).FileSystemFolder.Tag,
+                ejected ? ((DeviceSettingsUsbIdentifierViewModel)((Button)sender).DataContext).FileSystemFolder.Path : null);
         }
 
         private void ExternalButtonChangesHandler(object sender, RoutedEventArgs e)

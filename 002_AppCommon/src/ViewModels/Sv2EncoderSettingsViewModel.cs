@@ -318,6 +318,7 @@ namespace AppCommon.ViewModels
             Pipeline = null;
             pendingNewSnapshot = null;
             networkCredentialsListEditorViewModel.Reset();
+            recorderDestinationsViewModel.Destinations.Clear();
             dateTimeViewModel.Reset();
             IsDirty = false;
             HasInvalidSettings = false;

@@ -557,11 +557,12 @@ namespace AppCommon.ViewModels
         /// <summary>
         /// Lists again the storage devices of <paramref name="recorderSource"/> (the pipeline's)
         /// and of <paramref name="ejectedDeviceSource"/> (the source of a device just ejected),
-        /// either of which may be null.
+        /// either of which may be null; <paramref name="ejectedPath"/>, the drive that the unit
+        /// ejected (null when the eject failed), is no longer listed.
         /// </summary>
-        public static System.Threading.Tasks.Task ScanAttachDevices(RecorderSource recorderSource, RecorderSource ejectedDeviceSource)
+        public static System.Threading.Tasks.Task ScanAttachDevices(RecorderSource recorderSource, RecorderSource ejectedDeviceSource, string ejectedPath = null)
         {
-            ejectedDeviceSource?.Rescan();
+            ejectedDeviceSource?.Rescan(ejectedPath);
             if (recorderSource != null && recorderSource != ejectedDeviceSource)
             {
                 recorderSource.Rescan();

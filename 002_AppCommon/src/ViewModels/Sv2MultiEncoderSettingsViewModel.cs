@@ -290,6 +290,7 @@ namespace AppCommon.ViewModels
             SetDhcp(settings.EthernetInterface1, enableIPv4DhcpOnLan1, enableIPv6DhcpOnLan1);
             SetDhcp(settings.EthernetInterface2, enableIPv4DhcpOnLan2, enableIPv6DhcpOnLan2);
             WriteTimeSettings(settings);
+            Rs232SettingsViewModel.CopyToRs232Settings(settings);
 
             SV2Controller controller = UnitAccess.Instance.SV2Controller;
             Result result = await controller.SetEncoderSettingsAsync(unit.Uuid, unit.Uri, settings, credentials, CancellationToken.None).ConfigureAwait(false);

@@ -63,10 +63,12 @@ namespace AppCommon.ViewModels
 
         /// <summary>
         /// Lists the devices again from the local destinations that are not marked for deletion;
-        /// devices still listed keep their view model.
+        /// devices still listed keep their view model. The destination of a drive just ejected
+        /// (<paramref name="ejectedPath"/>) is marked for deletion first.
         /// </summary>
-        public void Rescan()
+        public void Rescan(string ejectedPath = null)
         {
+            destinations?.Destinations.Where(d => d.Type == StorageType.Local && d.Id == ejectedPath).ToList().ForEach(d => d.WillBeDeleted = true);
             var paths = destinations?.Destinations.Where(d => d.Type == StorageType.Local && !d.WillBeDeleted)
                                                   .Select(d => d.Id)
                                                   .ToList()

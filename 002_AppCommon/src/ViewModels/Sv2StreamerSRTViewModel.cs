@@ -18,7 +18,6 @@ namespace AppCommon.ViewModels
         #region Fields
 
         private QUALETRO.Types.Streamer<SRTSettings> streamerModule;
-        private string passphrase;
         private bool areCredentialsDirty;
         private bool credentialsExist;
 
@@ -288,13 +287,13 @@ namespace AppCommon.ViewModels
         {
             get
             {
-                return passphrase;
+                return streamerModule.Settings.Passphrase;
             }
             set
             {
-                if (passphrase != value)
+                if (streamerModule.Settings.Passphrase != value)
                 {
-                    passphrase = value;
+                    streamerModule.Settings.Passphrase = value;
                     SignalPropertyChanged(nameof(Passphrase));
 
                     UpdateAreSettingsDirty();
@@ -520,15 +519,13 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Any non-empty passphrase counts as an unsaved change, because the passphrase is held
-        /// only here and never in the settings compared below. A missing reference module always
-        /// counts as dirty.
+        /// The passphrase is in the settings compared below, so a new one counts as an unsaved
+        /// change. A missing reference module always counts as dirty.
         /// </summary>
         protected override void UpdateAreSettingsDirty()
         {
             AreLocalSettingsDirty = ReferenceModule == null ||
-                streamerModule.Settings != ((QUALETRO.Types.Streamer<SRTSettings>)this.ReferenceModule).Settings
-                                    || !String.IsNullOrEmpty(Passphrase);
+                streamerModule.Settings != ((QUALETRO.Types.Streamer<SRTSettings>)this.ReferenceModule).Settings;
             // A passphrase typed while encryption is None does not mark the credentials dirty.
             AreCredentialsDirty = Encryption != AES.None && !String.IsNullOrEmpty(Passphrase);
         }
