@@ -26,6 +26,13 @@ namespace AppWindows
         /// </summary>
         private void ButtonOkClick(object sender, RoutedEventArgs e)
         {
+            // A blank name is refused by ValidateName: the editor shows the error and the window
+            // stays open.
+            if (!groupNameTextEdit.DoValidate())
+            {
+                return;
+            }
+
             // True tells the caller to read the entered name. Cancel returns false and creates no
             // group.
             DialogResult = true;
