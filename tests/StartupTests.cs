@@ -13,6 +13,7 @@ using DeviceStandIn;
 using Extio3.Types;
 using KVMClient;
 using Xunit;
+using Accessibility = AppCommon.Util.Accessibility;
 using DeviceType = Extio3.Types.DeviceType;
 using IoCContainer = AppCommon.IoCContainer;
 
@@ -210,6 +211,70 @@ namespace Tests
                 Assert.True(settings.ChangesCounter > counter);
                 Assert.Equal("Room 61", settings.UIUnitPersistedInfo.Single(i => i.Uuid == "st-tx-61").Group);
                 Assert.Equal("Room 61", settings.UIGroupOrder.Last());
+            }
+            finally
+            {
+                UnitAccess.Instance.SV2Credentials = null;
+            }
+        }
+
+        [Fact]
+        public async Task TheDeviceList_IsFilteredByText_AndByState()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 65", "st-rx-65", "127.0.0.85"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 66", "st-tx-66", "127.0.0.86"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            try
+            {
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Rx, new UnitUri("http://127.0.0.85"), CancellationToken.None, true));
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Tx, new UnitUri("http://127.0.0.86"), CancellationToken.None, true));
+                Assert.True(await StandIn.WaitUntil(() => new[] { "st-rx-65", "st-tx-66" }.All(u => StandIn.Unit(u)?.Context != null)));
+                var viewModel = MainWindow(new ClientSettings(), "2.1.0.7");
+                Assert.True(await StandIn.WaitUntil(() => viewModel.Devices.All(d => d.Accessibility == Accessibility.Accessible)));
+                var filter = viewModel.DevicesFilter;
+                string[] Shown() => filter.FilteredDevices.Select(d => d.Uuid).OrderBy(u => u).ToArray();
+
+                filter.ProvideStringToFilter("RACK");
+                Assert.Equal(new[] { "st-tx-66" }, Shown());
+                filter.ProvideStringToFilter(string.Empty);
+                filter.ToggleAccessibilityFilter(Accessibility.Lost);
+                Assert.Empty(Shown());
+                filter.ToggleAccessibilityFilter(Accessibility.Lost);
+                Assert.Equal(new[] { "st-rx-65", "st-tx-66" }, Shown());
+            }
+            finally
+            {
+                UnitAccess.Instance.SV2Credentials = null;
+            }
+        }
+
+        [Fact]
+        public async Task TransmitterPreviews_StartAsTheSettingsKeepThem_AndTheBoxIsKept()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 67", "st-rx-67", "127.0.0.87"),
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 68", "st-rx-68", "127.0.0.88"));
+            UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
+            try
+            {
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Rx, new UnitUri("http://127.0.0.87"), CancellationToken.None, true));
+                Assert.True(await UnitAccess.Instance.Monitor.TryAddUnitAsync(UnitURN.Extio3Rx, new UnitUri("http://127.0.0.88"), CancellationToken.None, true));
+                Assert.True(await StandIn.WaitUntil(() => new[] { "st-rx-67", "st-rx-68" }.All(u => StandIn.Unit(u)?.Context != null)));
+                var settings = new ClientSettings { HideTransmitterPreviews = true };
+                var viewModel = MainWindow(settings, "2.1.0.7");
+                var tiles = viewModel.Devices.Where(d => d.Uuid.StartsWith("st-rx-6")).ToArray();
+
+                viewModel.SelectDevices(new[] { tiles[0] });
+                var receiver = Assert.IsType<RxSettingsViewModel>(viewModel.CurrentSettingsViewModel);
+                Assert.False(receiver.RetrieveTransmitterPreviews || receiver.SourcesViewModel.RetrieveTransmitterPreviews);
+                receiver.RetrieveTransmitterPreviews = true;
+                Assert.False(settings.HideTransmitterPreviews);
+
+                settings.HideTransmitterPreviews = true;
+                viewModel.SelectDevices(tiles);
+                var multi = Assert.IsType<MultiExtio3SettingsViewModel>(viewModel.CurrentSettingsViewModel);
+                Assert.False(((RxSettingsViewModel)multi.ActiveViewModel).RetrieveTransmitterPreviews);
             }
             finally
             {

@@ -41,10 +41,10 @@ namespace Tests
             return units.Select(u => new DeviceTileViewModel(StandIn.Unit(u.uuid))).ToList();
         }
 
-        private static MainWindowViewModel MainWindow(Sv2UsersManagementViewModel users = null) =>
+        private static MainWindowViewModel MainWindow(Sv2UsersManagementViewModel users = null, ClientSettings settings = null) =>
             new MainWindowViewModel(users ?? new Sv2UsersManagementViewModel(new InMemorySecuredSettings(), "me@example.test"),
                 new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(),
-                new WhiteListViewModel(), null, "1.0");
+                new WhiteListViewModel(), null, "1.0", settings);
 
         private static string ColumnOf(Sv2UsersManagementViewModel viewModel, string uuid) =>
             viewModel.ParameterTable.Columns.Cast<DataColumn>()
@@ -162,6 +162,45 @@ namespace Tests
             lock (units["e2-tx-73"].Sync) Assert.True(units["e2-tx-73"].FindUser("admin").IsAdmin);
             lock (units["e2-rx-72"].Sync) Assert.Null(units["e2-rx-72"].FindUser(StandInUnit.DefaultAdminUserName));
             onBoarding.Deactivate();
+        }
+
+        [Fact]
+        public async Task Job7_OnBoarding_WithItsFourStepsDone_SetsTheFirstBootFlag_ReadAfterASaveAndLoad()
+        {
+            using var units = StandIn.Start(
+                new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 76", "e2-rx-76", "127.0.0.2"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 77", "e2-tx-77", "127.0.0.3"));
+            foreach (var unit in units.Units)
+            {
+                lock (unit.Sync)
+                {
+                    unit.Users.Clear();
+                    unit.Users.Add(new StandInUser { Name = Admin.UserName, Password = Admin.Password, IsAdmin = true });
+                    unit.Users.Add(new StandInUser { Name = "carol", Password = "Car0l-secret" });
+                    unit.CommonSettings.AllowedUnits.Add(unit.IsReceiver ? "e2-tx-77" : "e2-rx-76");
+                }
+            }
+
+            UnitAccess.Instance.SV2Credentials = Admin;
+            await AddUnitsAsync((UnitURN.Extio3Rx, "127.0.0.2", "e2-rx-76"), (UnitURN.Extio3Tx, "127.0.0.3", "e2-tx-77"));
+            Assert.True(await StandIn.WaitUntil(() => new[] { "e2-rx-76", "e2-tx-77" }.All(u => StandIn.Unit(u)?.Context != null)));
+            var settings = new ClientSettings();
+            var main = MainWindow(settings: settings);
+            main.ActivateWhiteListManagement(new List<string>(), true);
+            await main.StartSV2UsersManagementMonitorAsync(false);
+            var onBoarding = new OnBoardingViewModel();
+
+            Assert.False(main.IsFirstBootConfigurationDone);
+            onBoarding.Activate(main);
+            onBoarding.Deactivate();
+
+            Assert.True(settings.IsFirstBootConfigurationDone);
+            using var stream = new System.IO.MemoryStream();
+            ClientSettings.Serializer.WriteObject(stream, settings);
+            stream.Position = 0;
+            Assert.True(MainWindow(settings: (ClientSettings)ClientSettings.Serializer.ReadObject(stream)).IsFirstBootConfigurationDone);
+            main.StopSV2UserManagementMonitor(false);
+            main.WhiteListManagementViewModel.Deactivate();
         }
 
         [Fact]

@@ -141,6 +141,12 @@ namespace AppWindows
                 UIHelper.ShowMessage(StringProvider.LoadString("DialogTitle"), StringProvider.LoadString("ApplicationErrorTitle"), StringProvider.LoadString("ProtectedUserDataErrorMessage"), UIHelper.ImageSourceError, Current.MainWindow);
             }
 
+            // After the login check, the getting-started checklist opens until its steps are all done.
+            if (!mainWindowViewModel.IsFirstBootConfigurationDone)
+            {
+                mainWindow.ShowOnBoarding();
+            }
+
             // Ticks on the UI dispatcher, so saves run on the same thread as the save at exit.
             clientSettingsTimer = new DispatcherTimer(TimeSpan.FromSeconds(30), DispatcherPriority.Normal, ClientSettingsTimerTick, Dispatcher);
             clientSettingsTimer.Start();

@@ -39,6 +39,12 @@ namespace AppWindows
             // The password window opens for each request, owned by this window.
             viewModel.CredentialsRequested += extio3SettingsView.OnCredentialsRequested;
 
+            // The list shows the units that the view model's filter lets through; the filter
+            // expanders open as the settings keep them.
+            viewModel.DevicesFilter.FilterResultsChanged += (sender, e) => ((CollectionViewSource)Resources["groupedDevices"]).View?.Refresh();
+            BindingOperations.SetBinding(statusFilterExpander, Expander.IsExpandedProperty, new Binding(nameof(ClientSettings.IsStatusFilterExpanded)) { Source = clientSettings, Mode = BindingMode.TwoWay });
+            BindingOperations.SetBinding(permissionsFilterExpander, Expander.IsExpandedProperty, new Binding(nameof(ClientSettings.IsPermissionsFilterExpanded)) { Source = clientSettings, Mode = BindingMode.TwoWay });
+
             if (clientSettings.DetailsViewHeight > 0)
             {
                 detailsRow.Height = new GridLength(clientSettings.DetailsViewHeight);
@@ -101,11 +107,64 @@ namespace AppWindows
         /// </summary>
         private void DeviceListSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            var selectedDevices = deviceListView.SelectedItems.Cast<DeviceTileViewModel>().ToList();
+            var selectedDevices = SelectDeviceTypeOfMixedSelection(deviceListView.SelectedItems.Cast<DeviceTileViewModel>().ToList());
             HidePages();
             viewModel.SelectDevices(selectedDevices);
             ShowSettingsView(viewModel.CurrentSettingsViewModel, selectedDevices);
             ShowDetailsView(viewModel.CurrentDetailsViewModel);
+        }
+
+        /// <summary>
+        /// Transmitters and receivers selected together: the device type window asks which settings
+        /// to open, and the tiles of that kind are kept. Any other selection, or a cancelled
+        /// window, is kept whole (a mixed one shows no page).
+        /// </summary>
+        private List<DeviceTileViewModel> SelectDeviceTypeOfMixedSelection(List<DeviceTileViewModel> devices)
+        {
+            bool IsOf(DeviceTileViewModel device, string urn) => device.LastSnapshot?.Urn == urn;
+            if (!devices.Any(d => IsOf(d, KVMClient.UnitURN.Extio3Tx)) || !devices.Any(d => IsOf(d, KVMClient.UnitURN.Extio3Rx))
+                || !devices.All(d => IsOf(d, KVMClient.UnitURN.Extio3Tx) || IsOf(d, KVMClient.UnitURN.Extio3Rx)))
+            {
+                return devices;
+            }
+
+            var window = new DeviceTypeSelectionWindow(AppCommon.StringProvider.LoadString("MultiSettingsTitle"),
+                                                       AppCommon.StringProvider.LoadString("MultiUnitSettingsMixedSelection"),
+                                                       AppCommon.StringProvider.LoadString("MultiUnitSettingsMixedSelectionContent"));
+            ShowModalDialog(window, this);
+            if (window.Result != MessageWindowResult.Ok)
+            {
+                return devices;
+            }
+
+            string chosenUrn = window.DeviceType == Extio3.Types.DeviceType.Receiver ? KVMClient.UnitURN.Extio3Rx : KVMClient.UnitURN.Extio3Tx;
+            return devices.Where(d => IsOf(d, chosenUrn)).ToList();
+        }
+
+        private void GroupedDevicesFilter(object sender, FilterEventArgs e)
+        {
+            e.Accepted = !viewModel.DevicesFilter.FilterEnabled || viewModel.DevicesFilter.FilteredDevices.Contains(e.Item as DeviceTileViewModel);
+        }
+
+        private void SearchDevicesTextChanged(object sender, TextChangedEventArgs e)
+        {
+            viewModel.DevicesFilter.ProvideStringToFilter(searchDevicesTextBox.Text);
+        }
+
+        /// <summary>
+        /// A state toggle (its Tag is the state) adds or removes that state from the filter.
+        /// </summary>
+        private void StatusFilterClick(object sender, RoutedEventArgs e)
+        {
+            viewModel.DevicesFilter.ToggleAccessibilityFilter((Accessibility)((FrameworkElement)sender).Tag);
+        }
+
+        /// <summary>
+        /// A permission toggle (its Tag is the permission) adds or removes it from the filter.
+        /// </summary>
+        private void PermissionsFilterClick(object sender, RoutedEventArgs e)
+        {
+            viewModel.DevicesFilter.TogglePermissionsFilter((DevicePermissions)((FrameworkElement)sender).Tag);
         }
 
         /// <summary>
@@ -321,6 +380,15 @@ namespace AppWindows
 
         private void OnBoardingButtonClick(object sender, RoutedEventArgs e)
         {
+            ShowOnBoarding();
+        }
+
+        /// <summary>
+        /// Shows the getting-started checklist; its view model is activated only when it is not
+        /// active (a second activation would subscribe its handlers twice).
+        /// </summary>
+        public void ShowOnBoarding()
+        {
             if (onBoardingView == null)
             {
                 onBoardingViewModel = new OnBoardingViewModel();
@@ -329,7 +397,11 @@ namespace AppWindows
                 onBoardingView.UserInterfaceRequested += OnBoardingUserInterfaceRequested;
             }
 
-            onBoardingViewModel.Activate(viewModel);
+            if (!onBoardingViewModel.IsActive)
+            {
+                onBoardingViewModel.Activate(viewModel);
+            }
+
             onBoardingView.Visibility = Visibility.Visible;
         }
 

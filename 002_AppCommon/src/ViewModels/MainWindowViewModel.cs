@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using AppCommon.Util;
@@ -89,6 +90,14 @@ namespace AppCommon.ViewModels
 
             NetworkBandwidthTestViewModel = new NetworkBandwidthTestViewModel(Devices);
 
+            // Made before any unit is listed, so it holds no group criterion (the list filters by
+            // text, state and permissions only); it filters again when a unit's state changes.
+            DevicesFilter = new UnitsFilter(Devices);
+            CommonDeviceProperties.AccessibilityChanged += (sender, e) => DevicesFilter.FilterDevices(true);
+
+            // The receiver page shows the transmitter previews as the client settings keep them.
+            FollowTransmitterPreviewsSetting(rxSettingsViewModel);
+
             UnitDistributionCenter.Instance.StartDiscovery();
             foreach (UnitSnapshot snapshot in UnitDistributionCenter.Instance.Units)
             {
@@ -152,6 +161,11 @@ namespace AppCommon.ViewModels
         /// Gets the network bandwidth test view model.
         /// </summary>
         public NetworkBandwidthTestViewModel NetworkBandwidthTestViewModel { get; }
+
+        /// <summary>
+        /// Gets the filter of the device list: its search text and its state and permission toggles.
+        /// </summary>
+        public UnitsFilter DevicesFilter { get; }
 
         /// <summary>
         /// Gets the white list view model.
@@ -257,6 +271,22 @@ namespace AppCommon.ViewModels
         {
             get => warningMessage;
             set => SetField(ref warningMessage, value ?? string.Empty, nameof(WarningMessage));
+        }
+
+        /// <summary>
+        /// Gets or sets a value indicating whether the getting-started checklist's steps are all
+        /// done; kept in the client settings, and the checklist opens at start while it is false.
+        /// </summary>
+        public bool IsFirstBootConfigurationDone
+        {
+            get => clientSettings?.IsFirstBootConfigurationDone ?? false;
+            set
+            {
+                if (clientSettings != null)
+                {
+                    clientSettings.IsFirstBootConfigurationDone = value;
+                }
+            }
         }
 
         /// <summary>
@@ -513,6 +543,7 @@ namespace AppCommon.ViewModels
                                             devices[0].CommonDeviceProperties.Uuid,
                                             allTx ? DeviceType.Transmitter : DeviceType.Receiver,
                                             Devices.Select(d => d.Group).Distinct().ToList());
+                FollowTransmitterPreviewsSetting(viewModel.ActiveViewModel as RxSettingsViewModel);
             }
             else if (devices.Count == 1 && GetUnitSettingsViewModel(devices[0].LastSnapshot.Urn) is UnitSettingsViewModelBase unitSettings)
             {
@@ -692,6 +723,7 @@ namespace AppCommon.ViewModels
                     {
                         UnitDistributionCenter.Instance.UnregisterUpdate(snapshot.Uuid, tile.UpdateFromDistribution);
                         Devices.Remove(tile);
+                        DevicesFilter.FilterDevices(true);
                         DeviceRemoved?.Invoke(this, new AppAndDevice.EventArgs<string>(snapshot.Uuid));
                     }
 
@@ -745,7 +777,31 @@ namespace AppCommon.ViewModels
                 Devices.Sort();
             }
 
+            DevicesFilter.FilterDevices(true);
             return true;
+        }
+
+        /// <summary>
+        /// Starts <paramref name="receiver"/> with the client settings' transmitter previews choice
+        /// and keeps there the changes of its "Show previews" box.
+        /// </summary>
+        private void FollowTransmitterPreviewsSetting(RxSettingsViewModel receiver)
+        {
+            if (receiver == null || clientSettings == null)
+            {
+                return;
+            }
+
+            receiver.RetrieveTransmitterPreviews = !clientSettings.HideTransmitterPreviews;
+            receiver.PropertyChanged += ReceiverPropertyChanged;
+        }
+
+        private void ReceiverPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(RxSettingsViewModel.RetrieveTransmitterPreviews))
+            {
+                clientSettings.HideTransmitterPreviews = !((RxSettingsViewModel)sender).RetrieveTransmitterPreviews;
+            }
         }
 
         /// <summary>

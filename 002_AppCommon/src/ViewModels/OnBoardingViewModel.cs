@@ -263,6 +263,7 @@ namespace AppCommon.ViewModels
             DevicePossessionCompleted = mainWindowViewModel.Sv2UsersManagementViewModel.AtLeastOneDeviceIsManaged();
             // The white list and the users are defined on the units taken in possession.
             CanShowWhitelist = CanShowUserManagement = DevicePossessionCompleted;
+            KeepFirstBootConfigurationDone(mainWindowViewModel);
         }
 
         public void UpdateWhiteList()
@@ -271,6 +272,19 @@ namespace AppCommon.ViewModels
             // falling back to false.
             var mainWindowViewModel = mainWindowControl as MainWindowViewModel;
             WhiteListConnectionCompleted = mainWindowViewModel?.WhiteListManagementViewModel.AtLeastOneConnectionSet() ?? false;
+            KeepFirstBootConfigurationDone(mainWindowViewModel);
+        }
+
+        /// <summary>
+        /// Once the four steps are done, the main window's settings keep it, so the checklist no
+        /// longer opens at start.
+        /// </summary>
+        private void KeepFirstBootConfigurationDone(MainWindowViewModel mainWindowViewModel)
+        {
+            if (mainWindowViewModel != null && AdminPasswordSet && DevicePossessionCompleted && WhiteListConnectionCompleted && UsersSet)
+            {
+                mainWindowViewModel.IsFirstBootConfigurationDone = true;
+            }
         }
 
         private void Sv2UnitUsersManagementViewModel_HasDefaultAdminChanged(
