@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Linq;
 using System.Threading.Tasks;
+using AppCommon;
 using AppCommon.ViewModels;
 using DeviceStandIn;
 using Extio3.Types;
@@ -81,6 +82,21 @@ namespace Tests
             Assert.True(await StandIn.WaitUntil(() => progress.ElementInfoListCount == 1));
             Assert.Equal("127.0.0.63", progress.ElementInfoList.Single().TaskName);
             Assert.Equal(UnitURN.MaevexDecoder, StandIn.Unit("mxdec-63").Urn);
+        }
+
+        [Fact]
+        public async Task AddUnitsWindow_ReportsNoUnitFound_ForAnExcludedAddress()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 65", "tx-65", "127.0.0.65"));
+            await UnitAccess.Instance.Monitor.Exclusion.ExcludeIpAddressesAsync(new[] { "127.0.0.65" });
+            var viewModel = new UnitDiscoveryViewModel();
+            viewModel.DiscreteIPAddressList.Add("127.0.0.65");
+
+            var contact = Assert.Single(await Task.WhenAll(viewModel.SearchDiscreteIPAddressList(TimeSpan.FromSeconds(3), CancellationToken.None).Keys));
+
+            Assert.False(contact.IsSuccess);
+            Assert.Equal(StringProvider.LoadString(UnitDiscoveryResult.NoUnitFound), contact.Details);
+            Assert.Null(StandIn.Unit("tx-65"));
         }
 
         private sealed class SynchronousProgress<T> : IProgress<T>

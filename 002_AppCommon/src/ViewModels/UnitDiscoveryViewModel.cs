@@ -431,25 +431,27 @@ namespace AppCommon.ViewModels
             using (var ipSearchTimeoutCancelTokenSource = new CancellationTokenSource(contactTimeout))
             using (var linkedCancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(cancelToken, ipSearchTimeoutCancelTokenSource.Token))
             {
-                // Create runnable tasks for every monitored kind of unit, as the range scan contacts
-                var searchCancelTokenSources = new Dictionary<Task<bool>, CancellationTokenSource>();
+                // Create runnable tasks for every monitored kind of unit, as the range scan contacts.
+                // Kept as pairs: an excluded address gives every kind the same completed task.
+                var searchCancelTokenSources = new List<KeyValuePair<Task<bool>, CancellationTokenSource>>();
                 foreach (string urn in UnitURN.MonitoredUrns)
                 {
                     var urnCancelTokenSource = CancellationTokenSource.CreateLinkedTokenSource(linkedCancelTokenSource.Token);
-                    searchCancelTokenSources.Add(UnitAccess.Instance.Monitor.TryAddUnitAsync(urn, ipAddress, urnCancelTokenSource.Token, true), urnCancelTokenSource);
+                    searchCancelTokenSources.Add(new KeyValuePair<Task<bool>, CancellationTokenSource>(UnitAccess.Instance.Monitor.TryAddUnitAsync(urn, ipAddress, urnCancelTokenSource.Token, true), urnCancelTokenSource));
                 }
 
-                var searchTaskList = searchCancelTokenSources.Keys.ToList();
+                var searchTaskList = searchCancelTokenSources.ToList();
                 while (searchTaskList.Count > 0)
                 {
                     // As each task completes analyze the results to provide a response
-                    Task<bool> completedTask = await Task.WhenAny(searchTaskList).ConfigureAwait(false);
-                    searchTaskList.Remove(completedTask);
+                    Task<bool> completedTask = await Task.WhenAny(searchTaskList.Select(search => search.Key)).ConfigureAwait(false);
+                    var completedSearch = searchTaskList.First(search => search.Key == completedTask);
+                    searchTaskList.Remove(completedSearch);
                     try
                     {
                         // Cancels the finished attempt's own token so its linked source stops
                         // listening to the parent tokens.
-                        searchCancelTokenSources[completedTask].Cancel();
+                        completedSearch.Value.Cancel();
 
                         if (await completedTask.ConfigureAwait(false))
                         {
@@ -498,7 +500,7 @@ namespace AppCommon.ViewModels
                     }
                 }
 
-                foreach (var urnCancelTokenSource in searchCancelTokenSources.Values)
+                foreach (var urnCancelTokenSource in searchCancelTokenSources.Select(search => search.Value))
                 {
                     urnCancelTokenSource.Dispose();
                 }
