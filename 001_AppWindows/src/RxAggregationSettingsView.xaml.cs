@@ -134,7 +134,7 @@ namespace AppWindows
             if (UIHelper.ShowMessage(StringProvider.LoadString("MigrateAggregationsTitle"),
                     StringProvider.LoadString("MigrateAggregationsMessage"),
                     StringProvider.LoadString("MigrateAggregationsDetails"), UIHelper.ImageSourceInfo,
-                    Application.Current.MainWindow) !=
+                    Application.Current.MainWindow, true) !=
                 MessageWindowResult.Yes)
             {
                 // Any answer other than Yes, including closing the dialog, cancels the migration.
@@ -212,7 +212,7 @@ namespace AppWindows
                 if (UIHelper.ShowMessage(StringProvider.LoadString("DialogTitle"),
                         StringProvider.LoadString("DeleteAggregations"),
                         message, UIHelper.ImageSourceInfo,
-                        Application.Current.MainWindow) !=
+                        Application.Current.MainWindow, true) !=
                     MessageWindowResult.Yes)
                 {
                     return;

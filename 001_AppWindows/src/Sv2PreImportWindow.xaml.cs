@@ -28,7 +28,7 @@ namespace AppWindows
             MessageWindowResult result = UIHelper.ShowMessage(AppCommon.StringProvider.LoadString("AddUserTitle"), 
                 AppCommon.StringProvider.LoadString("ImportUsersMessage"), 
                 string.Format(AppCommon.StringProvider.LoadString("ImportUsersDetailsFormat"), viewModel.Count),
-                UIHelper.ImageSourceInfo, Application.Current.MainWindow);
+                UIHelper.ImageSourceInfo, Application.Current.MainWindow, true);
             if (result == MessageWindowResult.Yes)
             {
                 using (new WaitCursor())
