@@ -89,8 +89,8 @@ namespace AppWindows
         /// </summary>
         private Timer settingsChangedPopupTimer;
         /// <summary>
-        /// Created anew by each OpenAggregationEditor call. RemoveEditor does not clear this field,
-        /// so page switches still set its visibility after removal.
+        /// Created anew by each OpenAggregationEditor call and cleared by RemoveEditor, so page
+        /// switches set its visibility only while an editor is shown.
         /// </summary>
         private RxAggregationEditorView aggregationsEditor;
         /// <summary>
@@ -144,6 +144,7 @@ namespace AppWindows
             {
                 aggregationsEditor.Visibility = Visibility.Collapsed;
                 settingsDockPanel.Children.Remove(aggregationsEditor);
+                aggregationsEditor = null;
                 // Re-applies the current selection, so aggregationsPanel, just made visible, is
                 // collapsed again if another page is selected.
                 ListViewItem_KeyDownAndMouseDownHandler(settingsList.SelectedItem as ListViewItem);
