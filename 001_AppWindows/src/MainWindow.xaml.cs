@@ -44,6 +44,9 @@ namespace AppWindows
                 detailsRow.Height = new GridLength(clientSettings.DetailsViewHeight);
             }
 
+            // The pane starts on the no-selection view, expanded as the settings keep it.
+            ShowDetailsView(null);
+
             // The last geometry, when one was saved, is restored.
             if (clientSettings.LastWindowPositionSaved)
             {
