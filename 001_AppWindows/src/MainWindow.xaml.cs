@@ -35,6 +35,7 @@ namespace AppWindows
             this.clientSettings = clientSettings;
             DataContext = viewModel;
             viewModel.NetworkBandwidthTestViewModel.NetworkBandwidthTestCompleted += NetworkBandwidthTestCompleted;
+            viewModel.PropertyChanged += ViewModelPropertyChanged;
 
             // The password window opens for each request, owned by this window.
             viewModel.CredentialsRequested += extio3SettingsView.OnCredentialsRequested;
@@ -86,6 +87,22 @@ namespace AppWindows
         public void CancelButtonClick(object sender, RoutedEventArgs e)
         {
             viewModel.InvokeCancel();
+        }
+
+        /// <summary>
+        /// Follows the view model's cancel, from the Cancel button or from the page's own view
+        /// model: the page shown is hidden and no unit stays selected. A selection change hides
+        /// the pages first, so a selection that shows no page is left as it is.
+        /// </summary>
+        private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(MainWindowViewModel.CurrentlyDisplayedSettingPage)
+                && viewModel.CurrentlyDisplayedSettingPage == SettingPageCategory.None
+                && pageHost.Children.Cast<UIElement>().Any(page => page.Visibility == Visibility.Visible))
+            {
+                HidePages();
+                deviceListView.UnselectAll();
+            }
         }
 
         private void ApplyButtonClick(object sender, RoutedEventArgs e)
