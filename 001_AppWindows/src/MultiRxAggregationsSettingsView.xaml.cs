@@ -22,12 +22,12 @@ namespace AppWindows
         public MultiRxAggregationsSettingsView()
         {
             InitializeComponent();
-            // Filters are attached on Loaded rather than in the constructor because ItemsSource
-            // comes from bindings that are only resolved once the DataContext is in place.
-            Loaded += MultiRxAggregationSettingsView_Loaded;
+            // Filters are attached when the page is shown rather than on Loaded: the page is loaded
+            // with the main window, before its DataContext (and so ItemsSource) is in place.
+            IsVisibleChanged += MultiRxAggregationSettingsView_IsVisibleChanged;
         }
 
-        private void MultiRxAggregationSettingsView_Loaded(object sender, RoutedEventArgs e)
+        private void MultiRxAggregationSettingsView_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             // The default view is shared by every control bound to the same collection, so this
             // filter also applies to any other view of the same list.

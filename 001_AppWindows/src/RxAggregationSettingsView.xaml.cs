@@ -26,7 +26,6 @@ namespace AppWindows
         public RxAggregationSettingsView()
         {
             InitializeComponent();
-            Loaded += RxAggregationSettingsView_Loaded;
             IsVisibleChanged += RxAggregationSettingsView_IsVisibleChanged;
         }
 
@@ -47,6 +46,14 @@ namespace AppWindows
                 RxSourcesViewModel.AggregationUpdated += RxSourcesViewModel_AggregationLoadingCompleted;
 
                 UpdateSelections();
+
+                // The aggregation list's default view gets the text filter here, once the page has
+                // its view model (it is loaded with the main window, before it has one);
+                // SearchTextChanged then only needs to refresh it.
+                if (CollectionViewSource.GetDefaultView(aggregationsList.ItemsSource) is CollectionView aggregationsView)
+                {
+                    aggregationsView.Filter = InclusionFilter;
+                }
             }
             else
             {
@@ -91,20 +98,6 @@ namespace AppWindows
                     InfoList.SelectedItem = rxSettingsViewModel.AggregationsViewModel.InfoViewModel.DefaultItemToSelect;
                 }
             }
-        }
-
-        /// <summary>
-        /// Triggered after the view has loaded.  Sets the text filter for the aggregations list.
-        /// </summary>
-        /// <param name="sender">The window where aggregation configurations are being shown.</param>
-        /// <param name="e">Some useful information.</param>
-        private void RxAggregationSettingsView_Loaded(object sender, System.Windows.RoutedEventArgs e)
-        {
-            //Add a filter to the aggregations list
-            var collectionViewSource = System.Windows.Data.CollectionViewSource.GetDefaultView(aggregationsList.ItemsSource);
-            // The aggregation list's default view gets the text filter once on load;
-            // SearchTextChanged then only needs to refresh it.
-            collectionViewSource.Filter = new System.Predicate<object>(InclusionFilter);
         }
 
         /// <summary>

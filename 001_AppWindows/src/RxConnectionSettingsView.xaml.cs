@@ -30,7 +30,6 @@ namespace AppWindows
         public RxConnectionSettingsView()
         {
             InitializeComponent();
-            Loaded += RxConnectionSettingsView_Loaded;
             IsVisibleChanged += RxConnectionSettingsView_IsVisibleChanged;
         }
 
@@ -53,15 +52,6 @@ namespace AppWindows
         }
 
         /// <summary>
-        /// The filter is attached to the shared default view of ItemsSource, so every control bound
-        /// to that same source sees the search filter too.
-        /// </summary>
-        private void RxConnectionSettingsView_Loaded(object sender, RoutedEventArgs e)
-        {
-            ((System.Windows.Data.CollectionView)System.Windows.Data.CollectionViewSource.GetDefaultView(rxSourceList.ItemsSource)).Filter = SourceFilter;
-        }
-
-        /// <summary>
         /// The sources view model is activated and then synchronized with the latest snapshot each
         /// time the page becomes visible. Hiding the page does nothing.
         /// </summary>
@@ -76,6 +66,14 @@ namespace AppWindows
                     rxSettingsViewModel.SourcesViewModel.ActivateViewModel(rxSettingsViewModel.MainWindowControl, rxSettingsViewModel.LatestSnapshot);
 
                     rxSettingsViewModel.SourcesViewModel.Synchronize(vm.LatestSnapshot);
+
+                    // Attached here, once the page has its view model (it is loaded with the main
+                    // window, before it has one). The filter is attached to the shared default view
+                    // of ItemsSource, so every control bound to that same source sees it too.
+                    if (System.Windows.Data.CollectionViewSource.GetDefaultView(rxSourceList.ItemsSource) is System.Windows.Data.CollectionView sourcesView)
+                    {
+                        sourcesView.Filter = SourceFilter;
+                    }
                 }
             }
         }
