@@ -218,5 +218,22 @@ namespace Tests
             loaded.LastWindowWidth = 900;
             Assert.Equal(counter + 1, loaded.ChangesCounter);
         }
+
+        [Fact]
+        public void Job10_WhiteListTableFormat_IsKeptAcrossASaveAndLoadOfTheClientSettings()
+        {
+            var settings = new ClientSettings();
+            new WhiteListViewModel(settings).TableFormat = WhiteListViewModel.WhiteListTableFormat.ReceiverColumns;
+
+            ClientSettings loaded;
+            using (var stream = new MemoryStream())
+            {
+                ClientSettings.Serializer.WriteObject(stream, settings);
+                stream.Position = 0;
+                loaded = (ClientSettings)ClientSettings.Serializer.ReadObject(stream);
+            }
+
+            Assert.Equal(WhiteListViewModel.WhiteListTableFormat.ReceiverColumns, new WhiteListViewModel(loaded).TableFormat);
+        }
     }
 }

@@ -123,7 +123,7 @@ namespace AppWindows
 			await AppInit.StartDiscoveryAsync(currentClientSettings);
 
 			var fileVersionInfo = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location);
-            mainWindow = new MainWindow(new MainWindowViewModel(new Sv2UsersManagementViewModel(new SecuredSettingsController(), Helpers.GetUserNameHelper.GetUserFullName()), new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(), currentClientSettings.UIUnitPersistedInfo, fileVersionInfo.FileVersion + StringProvider.OemVersionSuffix, currentClientSettings), currentClientSettings);
+            mainWindow = new MainWindow(new MainWindowViewModel(new Sv2UsersManagementViewModel(new SecuredSettingsController(), Helpers.GetUserNameHelper.GetUserFullName()), new TxSettingsViewModel(false), new RxSettingsViewModel(false), new MultiExtio3SettingsViewModel(), new MultiExtio3SettingsViewModel(), new WhiteListViewModel(currentClientSettings), currentClientSettings.UIUnitPersistedInfo, fileVersionInfo.FileVersion + StringProvider.OemVersionSuffix, currentClientSettings), currentClientSettings);
             mainWindow.Show();
 
             var mainWindowViewModel = mainWindow.DataContext as MainWindowViewModel;

@@ -337,6 +337,7 @@ namespace AppWindows
                         viewModel.AddHeader(unitViewModel, rowViewModel);
                         var dataGridRowHeader = new DataGridRowHeader
                         {
+                            Content = viewModel.GetRowHeaderFromRowName(row.Row.ItemArray[0] as string),
                             DataContext = rowViewModel
                         };
                         e.Row.Header = dataGridRowHeader;

@@ -90,6 +90,7 @@ namespace AppCommon.ViewModels
         private IMainWindowControl mainWindowControl;
         private DataTable devicesTable = new DataTable();
         private WhiteListTableFormat tableFormat = WhiteListTableFormat.TransmitterColumns;
+        private readonly ClientSettings clientSettings;
         private UnitsFilter unitsFilter;
         private bool allFiltersEnabled = true;
         private string filterDescription;
@@ -99,8 +100,14 @@ namespace AppCommon.ViewModels
         private int editableRxCount = 0;
         private int editableTxCount = 0;
 
-        public WhiteListViewModel()
+        /// <summary>
+        /// The table format is read from <paramref name="clientSettings"/> and kept there when it
+        /// changes.
+        /// </summary>
+        public WhiteListViewModel(ClientSettings clientSettings = null)
         {
+            this.clientSettings = clientSettings;
+            tableFormat = clientSettings?.WhiteListTableFormat ?? tableFormat;
         }
 
         #region Properties
@@ -220,6 +227,10 @@ namespace AppCommon.ViewModels
                 if(this.tableFormat != value)
                 {
                     this.tableFormat = value;
+                    if (this.clientSettings != null)
+                    {
+                        this.clientSettings.WhiteListTableFormat = value;
+                    }
                     this.SignalPropertyChanged(nameof(this.TableFormat));
                     this.RebuildTable();
                 }
