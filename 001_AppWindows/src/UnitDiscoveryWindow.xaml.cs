@@ -96,6 +96,7 @@ namespace AppWindows
       if (!discoveryViewModel.IsRangeFirstIPAddressValid || !discoveryViewModel.IsRangeLastIPAddressValid ||
           !discoveryViewModel.IsSubnetMaskValid || !discoveryViewModel.IsIPRangeOrderValid)
       {
+        UIHelper.ShowMessage(StringProvider.LoadString("DialogErrorTitle"), StringProvider.LoadString("UnitDiscovery_InvalidRange"), StringProvider.LoadString("UnitDiscovery_InvalidRangeDetails"), UIHelper.ImageSourceWarning, this);
         return;
       }
 

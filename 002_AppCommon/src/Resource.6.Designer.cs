@@ -1629,6 +1629,87 @@ namespace AppCommon {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Password saved on this computer (the one the unit refused; not needed the first time).
+        /// </summary>
+        public static string MaevexPassword_CurrentPassword {
+            get {
+                return ResourceManager.GetString("MaevexPassword_CurrentPassword", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to New password.
+        /// </summary>
+        public static string MaevexPassword_NewPassword {
+            get {
+                return ResourceManager.GetString("MaevexPassword_NewPassword", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Retype the new password.
+        /// </summary>
+        public static string MaevexPassword_RetypePassword {
+            get {
+                return ResourceManager.GetString("MaevexPassword_RetypePassword", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Also update the units that still have the default password.
+        /// </summary>
+        public static string MaevexPassword_IncludeDefaultPassword {
+            get {
+                return ResourceManager.GetString("MaevexPassword_IncludeDefaultPassword", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to The IP range cannot be scanned..
+        /// </summary>
+        public static string UnitDiscovery_InvalidRange {
+            get {
+                return ResourceManager.GetString("UnitDiscovery_InvalidRange", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Enter a valid IPv4 first and last address, the first below the last, and a valid subnet mask such as 255.255.255.0..
+        /// </summary>
+        public static string UnitDiscovery_InvalidRangeDetails {
+            get {
+                return ResourceManager.GetString("UnitDiscovery_InvalidRangeDetails", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to First IP address.
+        /// </summary>
+        public static string UnitDiscovery_RangeFirstAddress {
+            get {
+                return ResourceManager.GetString("UnitDiscovery_RangeFirstAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Last IP address.
+        /// </summary>
+        public static string UnitDiscovery_RangeLastAddress {
+            get {
+                return ResourceManager.GetString("UnitDiscovery_RangeLastAddress", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Subnet mask.
+        /// </summary>
+        public static string UnitDiscovery_SubnetMask {
+            get {
+                return ResourceManager.GetString("UnitDiscovery_SubnetMask", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to {0} has been successfully added..
         /// </summary>
         public static string UnitDiscoveryResult_FoundUnit {
