@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppCommon.Util;
+using Autofac;
 using AppCommon.ViewModels;
 using DeviceStandIn;
 using Extio3.Types;
@@ -194,6 +195,44 @@ namespace Tests
             {
                 Assert.Equal(GuestConnectionConstraint.NoGuests, units["d1-tx-17b"].TxSettings.GuestConstraint);
                 Assert.False(units["d1-tx-17b"].TxSettings.AllowLocalConsole);
+            }
+        }
+
+        /// <summary>The program's library of user-defined configurations, in a folder of the test.</summary>
+        private sealed class FolderLibrary : AppWindows.ExportedConfigurationController
+        {
+            public override string UserDefinedConfigurationPath { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Job17-" + Guid.NewGuid().ToString("N"));
+        }
+
+        [Fact]
+        public async Task Job17_ConfigurationCreatedFromAUnit_IsSelectedAndAppliedToAnother()
+        {
+            using var units = Start(
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack C", "h23-tx-17c", "127.0.23.1"),
+                new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack D", "h23-tx-17d", "127.0.23.2"));
+            lock (units["h23-tx-17c"].Sync) units["h23-tx-17c"].TxSettings.GuestConstraint = GuestConnectionConstraint.NoGuests;
+            var folder = new FolderLibrary();
+            var previous = AppCommon.IoCContainer.Container;
+            var builder = new ContainerBuilder();
+            builder.RegisterInstance(folder).As<AppCommon.ExportedConfigurationControllerBase>();
+            AppCommon.IoCContainer.Container = builder.Build();
+            try
+            {
+                // As the Create button's window does: the unit's current settings, named and saved.
+                var source = await TxViewModel("h23-tx-17c", "127.0.23.1");
+                new ExportedConfigurationViewModel(source.CreateConfigurationToExport(false), ExportedConfigurationViewModel.UserDefinedGroup, true) { Name = "Racks" }.Save();
+                // As the Select button's window does: the saved one chosen for the other unit.
+                var target = await TxViewModel("h23-tx-17d", "127.0.23.2");
+                var library = new AllExportedConfigurationViewModel(target);
+                library.Select(Assert.Single(library.UserDefinedConfigurations, c => c.Name == "Racks"));
+                await ApplyAsync(target);
+
+                lock (units["h23-tx-17d"].Sync) Assert.Equal(GuestConnectionConstraint.NoGuests, units["h23-tx-17d"].TxSettings.GuestConstraint);
+            }
+            finally
+            {
+                AppCommon.IoCContainer.Container = previous;
+                System.IO.Directory.Delete(folder.UserDefinedConfigurationPath, true);
             }
         }
 

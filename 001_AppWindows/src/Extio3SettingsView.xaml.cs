@@ -625,19 +625,33 @@ namespace AppWindows
             configurationPopup.IsOpen = true;
         }
 
+        /// <summary>
+        /// Saves the unit's current settings under a name in the library of user-defined
+        /// configurations; the name must differ from those already saved.
+        /// </summary>
         private void ButtonCreateConfigurationClick(object sender, RoutedEventArgs e)
         {
-
+            var currentConfiguration = GetViewModel()?.CreateConfigurationToExport();
+            if (currentConfiguration != null)
+            {
+                var configFileManager = IoCContainer.Container.Resolve<ExportedConfigurationControllerBase>();
+                configFileManager.RefreshUserDefined();
+                MainWindow.ShowModalDialog(new ConfigurationCreate(new ExportedConfigurationViewModel(currentConfiguration, ExportedConfigurationViewModel.UserDefinedGroup, true),
+                                                                   configFileManager.UserDefined.Select(c => c.Name).ToList())
+                    { Owner = Application.Current.MainWindow });
+            }
         }
 
         private void ButtonSelectConfigurationClick(object sender, RoutedEventArgs e)
         {
-
+            MainWindow.ShowModalDialog(new ConfigurationSelect(new AllExportedConfigurationViewModel(GetViewModel()))
+                { Owner = Application.Current.MainWindow });
         }
 
         private void ButtonEditConfigurationClick(object sender, RoutedEventArgs e)
         {
-
+            MainWindow.ShowModalDialog(new ConfigurationEdit(new AllExportedConfigurationViewModel(GetViewModel()))
+                { Owner = Application.Current.MainWindow });
         }
 
         /// <summary>

@@ -32,6 +32,16 @@ namespace AppCommon.ViewModels
             = new ObservableCollection<ExportedConfigurationViewModel>();
 
         /// <summary>
+        /// Whether <see cref="Select"/> also loads the network settings (the select dialog's Network box).
+        /// </summary>
+        public bool IncludeNetwork { get; set; }
+
+        /// <summary>
+        /// Whether <see cref="Select"/> also loads the date and time settings (the select dialog's Time box).
+        /// </summary>
+        public bool IncludeTime { get; set; }
+
+        /// <summary>
         /// Reads the stored configurations again and lists those of this kind of unit. The
         /// collection is refilled, so its items are new objects afterwards.
         /// </summary>
@@ -49,8 +59,8 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Loads every group of <paramref name="configuration"/> into the settings page; it
-        /// reaches the unit with the next apply.
+        /// Loads every group of <paramref name="configuration"/> into the settings page, the
+        /// network and time ones only when included; it reaches the unit with the next apply.
         /// </summary>
         public void Select(ExportedConfigurationViewModel configuration)
         {
@@ -59,7 +69,9 @@ namespace AppCommon.ViewModels
                 return;
             }
 
-            var allSettings = Enum.GetValues(typeof(SettingsSelection)).Cast<SettingsSelection>().Aggregate(SettingsSelection.None, (all, group) => all | group);
+            var allSettings = Enum.GetValues(typeof(SettingsSelection)).Cast<SettingsSelection>()
+                .Where(group => (IncludeNetwork || group != SettingsSelection.Network) && (IncludeTime || group != SettingsSelection.DateTime))
+                .Aggregate(SettingsSelection.None, (all, group) => all | group);
             settingsViewModel.SelectConfiguration(configuration.Configuration, allSettings);
         }
 

@@ -1,4 +1,5 @@
 using AppCommon.Util;
+using Autofac;
 using Extio3.Types;
 using DeviceType = Extio3.Types.DeviceType;
 
@@ -168,7 +169,8 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Writes only Name and Description back; IsChanged keeps its value until the next edit or
+        /// Writes Name and Description back, then saves the configuration in the library of
+        /// user-defined configurations; IsChanged keeps its value until the next edit or
         /// Configuration assignment.
         /// </summary>
         public void Save()
@@ -180,6 +182,7 @@ namespace AppCommon.ViewModels
 
             Configuration.Name = Name;
             Configuration.Description = Description;
+            IoCContainer.Container.Resolve<ExportedConfigurationControllerBase>().Save(Configuration);
         }
 
         private void UpdateIsChanged()
