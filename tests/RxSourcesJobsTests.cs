@@ -118,6 +118,7 @@ namespace Tests
 
             aggregations.BeginEdit(null);
             aggregations.EditingConfiguration.Name = "Wall";
+            // As the editor's drop of the transmitter's thumbnail onto output 1 does (DragDropThumbnailPreview.DropHandler).
             aggregations.EditingConfiguration.ThumbnailInfo[0].Update(aggregations.Transmitters.Sources[0].ThumbnailInfo[0]);
             aggregations.UpdateEdit();
             aggregations.EndEdit(true);
