@@ -589,5 +589,26 @@ namespace Tests
             Assert.Equal("Remote 2", viewModel.CommonDeviceProperties.FriendlyName);
             Assert.False(viewModel.IsDirty);
         }
+
+        [Fact]
+        public async Task TxUnitChangedElsewhereWhileEdited_IsPromptedThenImported()
+        {
+            using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-ext", "127.0.27.1"));
+            var viewModel = await TxViewModel("d1-tx-ext", "127.0.27.1");
+            await UnitAccess.Instance.StartMonitoringAsync();
+            var prompts = 0;
+            viewModel.PromptExternalSettingsChanged += (s, e) => prompts++;
+            viewModel.CommonDeviceProperties.FriendlyName = "Local";
+            lock (units["d1-tx-ext"].Sync)
+            {
+                units["d1-tx-ext"].CommonSettings.FriendlyName = "Remote";
+                units["d1-tx-ext"].CommonSettingsChanged();
+            }
+
+            Assert.True(await StandIn.WaitUntil(() => prompts > 0));
+            viewModel.UpdateExternalChanges(true);
+            Assert.Equal("Remote", viewModel.CommonDeviceProperties.FriendlyName);
+            Assert.False(viewModel.IsDirty);
+        }
     }
 }

@@ -739,7 +739,7 @@ namespace AppCommon.ViewModels
             {
                 base.UnitSnapshotUpdateHandler(snapshot, progressType);
             }
-            else if (progressType == KVMClient.UnitSnapshotProgressType.Completed)
+            else if (progressType == KVMClient.UnitSnapshotProgressType.Changed)
             {
                 // Local edits are replaced without asking when there are none, when the new
                 // snapshot already matches them, or when this screen's own apply is running.
