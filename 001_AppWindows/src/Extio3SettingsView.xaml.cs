@@ -407,6 +407,10 @@ namespace AppWindows
             }
             else
             {
+                // A hidden page takes no answer to its external-changes prompt, so the popup is
+                // closed and its latch cleared, as Import and Discard do.
+                isFirstUnitChecked = false;
+                externalChangesPopup.IsOpen = false;
                 if (IsMultiUnit)
                 {
                     if (viewModel is MultiExtio3SettingsViewModel)

@@ -2028,6 +2028,7 @@ namespace AppCommon.ViewModels
 			synchronizationDone = false;
 			ChangeInProgress = false;
 			CanCancelApplyTokenSource = true;
+			PendingNewSnapshot = null;
 		}
 
 		/// <summary>
