@@ -150,6 +150,7 @@ public class OutputViewModel : ObservableObject
 		set
 		{
 			SetField(this.audioOut?.Settings, "Mute", value, propertiesToSignal: new string[] { nameof(AudioOut) });
+			Layout?.Sv2DecodingViewModel.Owner.UpdateIsDirty();
 		}
 	}
 
@@ -163,6 +164,7 @@ public class OutputViewModel : ObservableObject
 		set
 		{
 			SetField(this.audioOut?.Settings, "VolumeLevel", value, propertiesToSignal: new string[] { nameof(AudioOut) });
+			Layout?.Sv2DecodingViewModel.Owner.UpdateIsDirty();
 		}
 	}
 
