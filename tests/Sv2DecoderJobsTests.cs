@@ -81,7 +81,6 @@ namespace Tests
             outputSettings.ForcedVideoOutMode.PixelFormat = outputSettings.PixelFormats[1];
             outputSettings.SaveTo(layout);
             layout.Outputs[0].IsAudioMuted = true;
-            viewModel.UpdateIsDirty();
             Assert.True(viewModel.IsDirty);
 
             var result = await viewModel.ApplyAsync();
@@ -170,6 +169,35 @@ namespace Tests
             Assert.Equal(file.Uri, reopened.Sv2DecodingViewModel.Layouts[0].Panels[0].StreamItem?.PrettyUri);
             Assert.Equal(file.Uri, reopened.Sv2DecOtherSettingsViewModel.FailsafeFile.Uri);
             Assert.False(reopened.IsFailsafeMissing);
+        }
+
+        [Fact]
+        public async Task VolumeAlone_MarksThePageDirty_AndAnUploadedFileIsListedOnTheNextUpdate()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 25", "dec-25", "127.0.25.1"));
+            var viewModel = await OpenDecoder("dec-25", "127.0.25.1");
+            viewModel.Sv2DecodingViewModel.Layouts[0].AudioSourceViewModel.UpdateStream(new Sv2DecStreamItemViewModel(Sv2DecodingViewModel.AStreamType.AStreamTypeNet_Rtsp, new Uri("rtsp://127.0.0.9/live"), "Camera"));
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+            viewModel.DeactivateViewModel(); // the page is left, so only the reopened one hears the updates
+            viewModel = await OpenDecoder("dec-25", "127.0.25.1");
+            UnitDistributionCenter.Instance.StartDiscovery();
+
+            viewModel.Sv2DecodingViewModel.Layouts[0].Outputs[0].AudioVolumeLevel = 80;
+            Assert.True(viewModel.IsDirty);
+            var local = Path.Combine(Path.GetTempPath(), "Sv2DecoderJobsTests-" + Guid.NewGuid().ToString("N") + ".ts");
+            File.WriteAllBytes(local, new byte[10]);
+            try
+            {
+                Assert.True((await viewModel.Sv2DecLocalStorageViewModel.UploadViewModel.StartUploadAsync(new List<SV2DecController.FileUploadInfo> { new SV2DecController.FileUploadInfo(local, "media/new.ts") }, 1000)).IsSuccess);
+            }
+            finally
+            {
+                File.Delete(local);
+            }
+            await UnitAccess.Instance.Monitor.RefreshAllAsync(CancellationToken.None);
+
+            Assert.True(await StandIn.WaitUntil(() => viewModel.Sv2DecLocalStorageViewModel.Files.Count == 1));
+            Assert.Equal(80u, viewModel.Sv2DecodingViewModel.Layouts[0].Outputs[0].AudioVolumeLevel);
         }
 
         [Fact]

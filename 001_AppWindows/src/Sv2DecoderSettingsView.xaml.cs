@@ -315,7 +315,6 @@ namespace AppWindows
             {
                 var files = dialog.FileNames.Select(f => new KVMClient.SV2DecController.FileUploadInfo(f, "media/" + System.IO.Path.GetFileName(f))).ToList();
                 ShowTransferResult(await localStorage.UploadViewModel.StartUploadAsync(files, LocalStoragePartSize));
-                localStorage.ParentSettingsViewModel.Synchronize();
             }
         }
 

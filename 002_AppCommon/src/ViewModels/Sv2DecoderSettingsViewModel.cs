@@ -1273,6 +1273,10 @@ namespace AppCommon.ViewModels
                 return;
             }
 
+            // The media list follows every update, so a file just uploaded is offered without
+            // selecting the unit again.
+            Sv2DecLocalStorageViewModel.UpdateUnitSnapshot(snapshot);
+
             // The dispatcher is the one current on the thread raising the update, so UI thread
             // affinity depends on the caller. The body reads the previous snapshot before
             // replacing it, so statistics and the IP-change check below use the context from
