@@ -498,7 +498,7 @@ namespace AppWindows
                 }
                 if (aggregationsEditor != null)
                 {
-                    aggregationsEditor.Visibility = item.Name == "aggregationsItem" && (viewModel as RxSettingsViewModel).AggregationsViewModel.EditInProgress && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver ? Visibility.Visible : Visibility.Collapsed;
+                    aggregationsEditor.Visibility = item.Name == "aggregationsItem" && (viewModel as RxSettingsViewModel)?.AggregationsViewModel?.EditInProgress == true && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Receiver ? Visibility.Visible : Visibility.Collapsed;
                 }
                 connectionTxPanel.Visibility = item.Name == "connectionItem" && viewModel != null && viewModel.CommonDeviceProperties.DeviceType == Extio3.Types.DeviceType.Transmitter ? Visibility.Visible : Visibility.Collapsed;
                 monitorsPanel.Visibility = item.Name == "monitorsItem" ? Visibility.Visible : Visibility.Collapsed;
