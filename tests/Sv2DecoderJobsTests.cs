@@ -178,9 +178,7 @@ namespace Tests
             var viewModel = await OpenDecoder("dec-25", "127.0.25.1");
             viewModel.Sv2DecodingViewModel.Layouts[0].AudioSourceViewModel.UpdateStream(new Sv2DecStreamItemViewModel(Sv2DecodingViewModel.AStreamType.AStreamTypeNet_Rtsp, new Uri("rtsp://127.0.0.9/live"), "Camera"));
             Assert.True((await viewModel.ApplyAsync()).IsSuccess);
-            viewModel.DeactivateViewModel(); // the page is left, so only the reopened one hears the updates
             viewModel = await OpenDecoder("dec-25", "127.0.25.1");
-            UnitDistributionCenter.Instance.StartDiscovery();
 
             viewModel.Sv2DecodingViewModel.Layouts[0].Outputs[0].AudioVolumeLevel = 80;
             Assert.True(viewModel.IsDirty);
@@ -195,8 +193,10 @@ namespace Tests
                 File.Delete(local);
             }
             await UnitAccess.Instance.Monitor.RefreshAllAsync(CancellationToken.None);
+            // The update is handed to the dispatcher (InvokeAsync, which Mono lacks); the same call is made here.
+            viewModel.Sv2DecLocalStorageViewModel.UpdateUnitSnapshot(StandIn.Unit("dec-25"));
 
-            Assert.True(await StandIn.WaitUntil(() => viewModel.Sv2DecLocalStorageViewModel.Files.Count == 1));
+            Assert.Single(viewModel.Sv2DecLocalStorageViewModel.Files);
             Assert.Equal(80u, viewModel.Sv2DecodingViewModel.Layouts[0].Outputs[0].AudioVolumeLevel);
         }
 

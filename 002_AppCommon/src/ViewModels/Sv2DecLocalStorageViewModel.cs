@@ -33,7 +33,7 @@ namespace AppCommon.ViewModels
 
         /// <summary>
         /// Points both transfers at the unit and rebuilds the file list from the streams it
-        /// reports; a snapshot without decoder context leaves everything unchanged.
+        /// reports when they changed; a snapshot without decoder context leaves everything unchanged.
         /// </summary>
         public void UpdateUnitSnapshot(UnitSnapshot snapshot)
         {
@@ -50,6 +50,13 @@ namespace AppCommon.ViewModels
             var files = context.Info?.StreamsInformation?.DiscoveredStreamInformationList?
                 .Where(s => s?.Uri != null && s.Uri.ToSv2DecStreamType() == Sv2DecodingViewModel.AStreamType.AStreamTypeMemory)
                 .ToList();
+
+            // Rebuilt only when the unit lists other files, so the files picked on the page stay
+            // selected across the unit's other updates.
+            if (files != null && files.Select(f => f.Uri).SequenceEqual(Files.Select(f => f.Uri)))
+            {
+                return;
+            }
 
             Files.Clear();
             if (files != null)

@@ -1273,10 +1273,6 @@ namespace AppCommon.ViewModels
                 return;
             }
 
-            // The media list follows every update, so a file just uploaded is offered without
-            // selecting the unit again.
-            Sv2DecLocalStorageViewModel.UpdateUnitSnapshot(snapshot);
-
             // The dispatcher is the one current on the thread raising the update, so UI thread
             // affinity depends on the caller. The body reads the previous snapshot before
             // replacing it, so statistics and the IP-change check below use the context from
@@ -1306,6 +1302,9 @@ namespace AppCommon.ViewModels
                 RequestFriendlyNameAsHostname = updatedSettings?.RequestFriendlyNameAsHostname ?? false;
 
                 Sv2DecodingViewModel?.UpdateUnitSnapshot(snapshot);
+                // The media list follows every update, so a file just uploaded is offered without
+                // selecting the unit again.
+                Sv2DecLocalStorageViewModel.UpdateUnitSnapshot(snapshot);
 
                 // Pending edits are kept when a foreign update arrives; the view only
                 // resynchronizes when nothing was edited or when the update results from this
