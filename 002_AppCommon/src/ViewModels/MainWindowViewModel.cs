@@ -91,9 +91,8 @@ namespace AppCommon.ViewModels
             NetworkBandwidthTestViewModel = new NetworkBandwidthTestViewModel(Devices);
 
             // Made before any unit is listed, so it holds no group criterion (the list filters by
-            // text, state and permissions only); it filters again when a unit's state changes.
+            // text, state and permissions only); AddDevice has it filter again when a value it reads changes.
             DevicesFilter = new UnitsFilter(Devices);
-            CommonDeviceProperties.AccessibilityChanged += (sender, e) => DevicesFilter.FilterDevices(true);
 
             // The receiver page shows the transmitter previews as the client settings keep them.
             FollowTransmitterPreviewsSetting(rxSettingsViewModel);
@@ -766,6 +765,17 @@ namespace AppCommon.ViewModels
                     // does not see.
                     clientSettings?.NotifyChange();
                     KeepGroupOrder(tile.Group);
+                }
+                else if (e.PropertyName == nameof(DeviceTileViewModel.IsConnectedToDevice))
+                {
+                    DevicesFilter.FilterDevices(true);
+                }
+            };
+            tile.CommonDeviceProperties.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName is nameof(CommonDeviceProperties.FriendlyName) or nameof(CommonDeviceProperties.Accessibility) or nameof(CommonDeviceProperties.Permissions))
+                {
+                    DevicesFilter.FilterDevices(true);
                 }
             };
 
