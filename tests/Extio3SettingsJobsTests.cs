@@ -644,7 +644,7 @@ namespace Tests
                 units["d1-tx-ext"].CommonSettingsChanged();
             }
 
-            Assert.True(await StandIn.WaitUntil(() => prompts > 0));
+            Assert.True(await StandIn.WaitUntil(() => prompts == 1));
             viewModel.UpdateExternalChanges(true);
             Assert.Equal("Remote", viewModel.CommonDeviceProperties.FriendlyName);
             Assert.False(viewModel.IsDirty);

@@ -158,7 +158,7 @@ namespace AppCommon.ViewModels
         #region Public Methods
 
         /// <summary>
-        /// The base activation runs first, then the snapshot is stored and updates are subscribed.
+        /// The base activation runs first (it subscribes the unit's updates), then the snapshot is stored.
         /// The snapshot is dereferenced for its Uuid, so a null initial snapshot throws here.
         /// </summary>
         public override void ActivateViewModel(KVMClient.UnitSnapshot initialSnapshot, IMainWindowControl windowControl, bool updateActionStates = true)
@@ -171,8 +171,6 @@ namespace AppCommon.ViewModels
             UnitComponents = LatestSnapshot?.Context?.CommonInformation?.Components ?? default(Extio3.Types.UnitComponents);
             ActivateEdidManagementViewModel(new List<KVMClient.UnitSnapshot>() { LatestSnapshot });
 
-            // Register for data changes          
-            UnitDistributionCenter.Instance.RegisterUpdate(LatestSnapshot.Uuid, UnitSnapshotUpdateHandler);
             ObservablePropertyChanged += ObservablePropertyChangedHandler;
             MonitoringStarted = true;
             UpdateMainWindowActionStates();
