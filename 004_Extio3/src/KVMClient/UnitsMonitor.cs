@@ -1105,6 +1105,15 @@ namespace KVMClient
             /// </summary>
             public void ApplyContext(Context context)
             {
+                // Settings read alike keep the objects already known: the settings pages compare
+                // them by reference, so a change of statistics or information alone changes none.
+                if (Context != null && !ReferenceEquals(Context, context))
+                {
+                    context.CommonSettings = Kept(Context.CommonSettings, context.CommonSettings);
+                    context.RxSettings = Kept(Context.RxSettings, context.RxSettings);
+                    context.TxSettings = Kept(Context.TxSettings, context.TxSettings);
+                }
+
                 Context = context;
                 if (context.CommonInformation != null)
                 {
@@ -1121,6 +1130,9 @@ namespace KVMClient
                     LastKnownFriendlyName = context.CommonSettings.FriendlyName;
                 }
             }
+
+            private static T Kept<T>(T known, T read) where T : class =>
+                JsonSerializer.SerializeToString(known) == JsonSerializer.SerializeToString(read) ? known : read;
 
             /// <summary>
             /// Returns a sealed copy of this record changed by <paramref name="change"/>.
