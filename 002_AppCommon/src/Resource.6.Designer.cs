@@ -1674,7 +1674,7 @@ namespace AppCommon {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Enter a valid IPv4 first and last address, the first below the last, and a valid subnet mask such as 255.255.255.0..
+        ///   Looks up a localized string similar to Enter valid first and last IPv4 addresses, the first lower than the last, and a valid subnet mask such as 255.255.255.0..
         /// </summary>
         public static string UnitDiscovery_InvalidRangeDetails {
             get {
