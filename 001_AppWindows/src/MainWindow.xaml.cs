@@ -28,6 +28,12 @@ namespace AppWindows
         private OnBoardingView onBoardingView;
         private OnBoardingViewModel onBoardingViewModel;
 
+        /// <summary>
+        /// Set when the view model offers a settings page for the selection last made, so that a
+        /// cancel while that page is being opened is followed too.
+        /// </summary>
+        private bool settingsOffered;
+
         public MainWindow(MainWindowViewModel viewModel, ClientSettings clientSettings)
         {
             InitializeComponent();
@@ -97,17 +103,24 @@ namespace AppWindows
 
         /// <summary>
         /// Follows the view model's cancel, from the Cancel button or from the page's own view
-        /// model: the page shown is hidden and no unit stays selected. A selection change hides
-        /// the pages first, so a selection that shows no page is left as it is.
+        /// model, also while the page is being opened: once the page, if any, is shown, it is
+        /// hidden and no unit stays selected. A selection that offers no page is left as it is.
         /// </summary>
         private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(MainWindowViewModel.CurrentlyDisplayedSettingPage)
-                && viewModel.CurrentlyDisplayedSettingPage == SettingPageCategory.None
-                && pageHost.Children.Cast<UIElement>().Any(page => page.Visibility == Visibility.Visible))
+            if (e.PropertyName == nameof(MainWindowViewModel.CurrentSettingsViewModel) && viewModel.CurrentSettingsViewModel != null)
             {
-                HidePages();
-                deviceListView.UnselectAll();
+                settingsOffered = true;
+            }
+            else if (e.PropertyName == nameof(MainWindowViewModel.CurrentlyDisplayedSettingPage)
+                && viewModel.CurrentlyDisplayedSettingPage == SettingPageCategory.None
+                && (settingsOffered || pageHost.Children.Cast<UIElement>().Any(page => page.Visibility == Visibility.Visible)))
+            {
+                Dispatcher.BeginInvoke(new System.Action(() =>
+                {
+                    HidePages();
+                    deviceListView.UnselectAll();
+                }));
             }
         }
 
@@ -129,6 +142,7 @@ namespace AppWindows
         {
             var selectedDevices = SelectDeviceTypeOfMixedSelection(deviceListView.SelectedItems.Cast<DeviceTileViewModel>().ToList());
             HidePages();
+            settingsOffered = false;
             viewModel.SelectDevices(selectedDevices);
             ShowSettingsView(viewModel.CurrentSettingsViewModel, selectedDevices);
             ShowDetailsView(viewModel.CurrentDetailsViewModel);
