@@ -103,6 +103,8 @@ namespace Tests
             tx.NetworkViewModel.EapolVersion = EapolVersion.EAPOLv1;
             await ApplyAsync(tx);
 
+            // A unit update seen during a network apply ends the wait before the answer: the unit may still be applying.
+            Assert.True(await StandIn.WaitUntil(() => { lock (units["d1-tx-14"].Sync) return units["d1-tx-14"].CommonSettings.EapolVersion == EapolVersion.EAPOLv1; }));
             lock (units["d1-tx-14"].Sync)
             {
                 Assert.Equal(1400, units["d1-tx-14"].CommonSettings.FirstEthernetInterface.MTU);

@@ -47,6 +47,9 @@ namespace KVMClient
                 return new Tuple<Result, UnitSnapshot>(WebExceptionsHandler(exception, nameof(SetSettingsNoValidationAsync)), null);
             }
 
+            // No response because the caller stopped waiting (a network apply that the unit's
+            // update already shows as done) is the caller's cancellation, not an empty answer.
+            cancelToken.ThrowIfCancellationRequested();
             if (response == null)
             {
                 return new Tuple<Result, UnitSnapshot>(new Result(ResultValue.WebResponseEmpty, nameof(SetSettingsNoValidationAsync), string.Format(RequestMessageWebResponseEmptyFormat, uuid, uri.Primary.Host)), null);
