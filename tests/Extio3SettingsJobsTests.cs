@@ -212,7 +212,11 @@ namespace Tests
             using var units = Start(
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack C", "h23-tx-17c", "127.0.23.1"),
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack D", "h23-tx-17d", "127.0.23.2"));
-            lock (units["h23-tx-17c"].Sync) units["h23-tx-17c"].TxSettings.GuestConstraint = GuestConnectionConstraint.NoGuests;
+            lock (units["h23-tx-17c"].Sync)
+            {
+                units["h23-tx-17c"].TxSettings.GuestConstraint = GuestConnectionConstraint.NoGuests;
+                units["h23-tx-17c"].CommonSettings.TimeSettings = new TimeSettings { IsNTPEnabled = true, NTPServerAddress = "127.0.0.1", TimeZone = "Europe/Paris" };
+            }
             var folder = new FolderLibrary();
             var previous = AppCommon.IoCContainer.Container;
             var builder = new ContainerBuilder();
@@ -225,11 +229,15 @@ namespace Tests
                 new ExportedConfigurationViewModel(source.CreateConfigurationToExport(false), ExportedConfigurationViewModel.UserDefinedGroup, true) { Name = "Racks" }.Save();
                 // As the Select button's window does: the saved one chosen for the other unit.
                 var target = await TxViewModel("h23-tx-17d", "127.0.23.2");
-                var library = new AllExportedConfigurationViewModel(target);
+                var library = new AllExportedConfigurationViewModel(target) { IncludeTime = true };
                 library.Select(Assert.Single(library.UserDefinedConfigurations, c => c.Name == "Racks"));
                 await ApplyAsync(target);
 
-                lock (units["h23-tx-17d"].Sync) Assert.Equal(GuestConnectionConstraint.NoGuests, units["h23-tx-17d"].TxSettings.GuestConstraint);
+                lock (units["h23-tx-17d"].Sync)
+                {
+                    Assert.Equal(GuestConnectionConstraint.NoGuests, units["h23-tx-17d"].TxSettings.GuestConstraint);
+                    Assert.Equal((true, "127.0.0.1", "Europe/Paris"), (units["h23-tx-17d"].CommonSettings.TimeSettings.IsNTPEnabled, units["h23-tx-17d"].CommonSettings.TimeSettings.NTPServerAddress, units["h23-tx-17d"].CommonSettings.TimeSettings.TimeZone));
+                }
             }
             finally
             {

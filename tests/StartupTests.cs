@@ -271,10 +271,15 @@ namespace Tests
                 receiver.RetrieveTransmitterPreviews = true;
                 Assert.False(settings.HideTransmitterPreviews);
 
-                settings.HideTransmitterPreviews = true;
                 viewModel.SelectDevices(tiles);
                 var multi = Assert.IsType<MultiExtio3SettingsViewModel>(viewModel.CurrentSettingsViewModel);
-                Assert.False(((RxSettingsViewModel)multi.ActiveViewModel).RetrieveTransmitterPreviews);
+                var master = (RxSettingsViewModel)multi.ActiveViewModel;
+                Assert.True(master.RetrieveTransmitterPreviews);
+                master.RetrieveTransmitterPreviews = false;
+                Assert.True(settings.HideTransmitterPreviews);
+                // The single receiver page, opened again, follows the box changed on the multi page.
+                viewModel.SelectDevices(new[] { tiles[0] });
+                Assert.False(receiver.RetrieveTransmitterPreviews);
             }
             finally
             {

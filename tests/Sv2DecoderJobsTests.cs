@@ -13,6 +13,7 @@ using DeviceStandIn;
 using KVMClient;
 using QUALETRO.Types;
 using QUALETRO.Types.Decoder;
+using QUALETRO.Types.Decoder.Extensions;
 using QUALETRO.Types.Decoder.PipelineSettings;
 using Xunit;
 
@@ -198,6 +199,20 @@ namespace Tests
 
             Assert.Single(viewModel.Sv2DecLocalStorageViewModel.Files);
             Assert.Equal(80u, viewModel.Sv2DecodingViewModel.Layouts[0].Outputs[0].AudioVolumeLevel);
+        }
+
+        [Fact]
+        public async Task BackgroundColor_IsAppliedReadBack_AndLeavesThePageClean()
+        {
+            using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Sv2Decoder, "Wall 30", "dec-30", "127.0.30.1"));
+            var viewModel = await OpenDecoder("dec-30", "127.0.30.1");
+            viewModel.Sv2DecOtherSettingsViewModel.BackgroundColor = new Extio3.Types.ArgbPixel { Alpha = 255, Red = 200, Green = 10, Blue = 20 };
+            Assert.True((await viewModel.ApplyAsync()).IsSuccess);
+            await UnitAccess.Instance.Monitor.RefreshAllAsync(CancellationToken.None);
+
+            var settings = ((Context)StandIn.Unit("dec-30").Context).Settings;
+            Assert.Equal("#FFC80A14", settings.Pipeline.Settings().Settings.BackgroundColor?.ToString());
+            Assert.False(viewModel.Sv2DecOtherSettingsViewModel.IsPipelineSettingsDirty(settings));
         }
 
         [Fact]

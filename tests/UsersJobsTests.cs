@@ -165,7 +165,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job7_OnBoarding_WithItsFourStepsDone_SetsTheFirstBootFlag_ReadAfterASaveAndLoad()
+        public async Task Job7_OnBoarding_WithItsFourStepsSeenDone_SetsTheFirstBootFlag_ReadAfterASaveAndLoad()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 76", "e2-rx-76", "127.0.0.2"),
@@ -187,11 +187,17 @@ namespace Tests
             var settings = new ClientSettings();
             var main = MainWindow(settings: settings);
             main.ActivateWhiteListManagement(new List<string>(), true);
-            await main.StartSV2UsersManagementMonitorAsync(false);
             var onBoarding = new OnBoardingViewModel();
 
             Assert.False(main.IsFirstBootConfigurationDone);
             onBoarding.Activate(main);
+            Assert.True(onBoarding.WhiteListConnectionCompleted && !onBoarding.UsersSet);
+            // The white-list page is left (its rows go) before the users are read.
+            main.WhiteListManagementViewModel.Deactivate();
+            await main.StartSV2UsersManagementMonitorAsync(false);
+            onBoarding.UpdateWhiteList();
+            onBoarding.UpdateAdminPasswordAndUsers();
+            Assert.True(onBoarding.UsersSet && !onBoarding.WhiteListConnectionCompleted);
             onBoarding.Deactivate();
 
             Assert.True(settings.IsFirstBootConfigurationDone);
@@ -200,7 +206,6 @@ namespace Tests
             stream.Position = 0;
             Assert.True(MainWindow(settings: (ClientSettings)ClientSettings.Serializer.ReadObject(stream)).IsFirstBootConfigurationDone);
             main.StopSV2UserManagementMonitor(false);
-            main.WhiteListManagementViewModel.Deactivate();
         }
 
         [Fact]

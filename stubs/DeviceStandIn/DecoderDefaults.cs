@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using QUALETRO.Types;
+using ArgbPixel = Extio3.Types.ArgbPixel;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Decoder.PipelineSettings;

@@ -1959,8 +1959,10 @@ namespace AppCommon.ViewModels
 				NetworkViewModel.SetSettingsWithViewModel(settings, null);
 
 				// Persist time settings into the configuration, keep DNS configuration as is
+				settings.TimeSettings = new TimeSettings();
 				DateTimeViewModel.SetTimeSettingsWithViewModel(settings.TimeSettings, true);
 
+				settings.SyslogServerSettings = new SyslogServerSettings();
 				SyslogServerViewModel.SetSettingsWithViewModel(settings.SyslogServerSettings);
 
 			}

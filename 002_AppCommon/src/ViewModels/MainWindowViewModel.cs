@@ -529,6 +529,7 @@ namespace AppCommon.ViewModels
                     : rxSettingsViewModel;
                 CurrentlyDisplayedSettingPage = SettingPageCategory.SingleDevice;
                 CurrentSettingsViewModel = viewModel;
+                FollowTransmitterPreviewsSetting(viewModel as RxSettingsViewModel);
                 viewModel.ActivateViewModel(devices[0].LastSnapshot, this);
                 viewModel.Synchronize();
             }
@@ -793,7 +794,8 @@ namespace AppCommon.ViewModels
 
         /// <summary>
         /// Starts <paramref name="receiver"/> with the client settings' transmitter previews choice
-        /// and keeps there the changes of its "Show previews" box.
+        /// each time its page is opened and keeps there the changes of its "Show previews" box
+        /// (one handler per receiver view model).
         /// </summary>
         private void FollowTransmitterPreviewsSetting(RxSettingsViewModel receiver)
         {
@@ -803,6 +805,7 @@ namespace AppCommon.ViewModels
             }
 
             receiver.RetrieveTransmitterPreviews = !clientSettings.HideTransmitterPreviews;
+            receiver.PropertyChanged -= ReceiverPropertyChanged;
             receiver.PropertyChanged += ReceiverPropertyChanged;
         }
 

@@ -27,6 +27,8 @@ namespace AppCommon.ViewModels
         private bool canShowUserManagement;
         private bool canShowWhitelist;
         private bool allDevicesManaged;
+        // The steps seen done so far; the white-list mark is true only while that page is shown.
+        private bool adminPasswordSeen, devicePossessionSeen, whiteListConnectionSeen, usersSeen;
         #endregion Members
 
         public OnBoardingViewModel()
@@ -276,12 +278,16 @@ namespace AppCommon.ViewModels
         }
 
         /// <summary>
-        /// Once the four steps are done, the main window's settings keep it, so the checklist no
-        /// longer opens at start.
+        /// Once each of the four steps has been seen done, the main window's settings keep it, so
+        /// the checklist no longer opens at start.
         /// </summary>
         private void KeepFirstBootConfigurationDone(MainWindowViewModel mainWindowViewModel)
         {
-            if (mainWindowViewModel != null && AdminPasswordSet && DevicePossessionCompleted && WhiteListConnectionCompleted && UsersSet)
+            adminPasswordSeen |= AdminPasswordSet;
+            devicePossessionSeen |= DevicePossessionCompleted;
+            whiteListConnectionSeen |= WhiteListConnectionCompleted;
+            usersSeen |= UsersSet;
+            if (mainWindowViewModel != null && adminPasswordSeen && devicePossessionSeen && whiteListConnectionSeen && usersSeen)
             {
                 mainWindowViewModel.IsFirstBootConfigurationDone = true;
             }

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using AppCommon.ViewModels.Extensions;
 using QUALETRO;
 using QUALETRO.Types;
+using ArgbPixel = Extio3.Types.ArgbPixel;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Decoder.Extensions;

@@ -4,6 +4,7 @@ using AppCommon.ViewModels.Utils;
 using log4net;
 using QUALETRO;
 using QUALETRO.Types;
+using ArgbPixel = Extio3.Types.ArgbPixel;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Decoder.Extensions;

@@ -7,6 +7,7 @@ using AppCommon.ViewModels.Decoder;
 using AppCommon.ViewModels.Utils;
 using KVMClient;
 using QUALETRO.Types;
+using ArgbPixel = Extio3.Types.ArgbPixel;
 using QUALETRO.Types.Decoder;
 using QUALETRO.Types.Decoder.ContextDetails;
 using QUALETRO.Types.Decoder.Extensions;

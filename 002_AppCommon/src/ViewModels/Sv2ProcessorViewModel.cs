@@ -9,6 +9,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Autofac;
 using QUALETRO.Types;
+using ArgbPixel = Extio3.Types.ArgbPixel;
 
 namespace AppCommon.ViewModels
 {

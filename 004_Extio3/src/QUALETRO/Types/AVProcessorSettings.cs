@@ -31,7 +31,7 @@ namespace QUALETRO.Types
         /// Colour of the parts of the picture that no source covers.
         /// </summary>
         [DataMember]
-        public ArgbPixel BackgroundColor { get; set; }
+        public Extio3.Types.ArgbPixel BackgroundColor { get; set; }
 
         /// <summary>
         /// True to go on making pictures when an input is lost.

@@ -26,7 +26,7 @@ namespace QUALETRO.Types.Decoder.PipelineSettings
         /// Colour of the parts of the layouts that no panel covers.
         /// </summary>
         [DataMember]
-        public ArgbPixel BackgroundColor { get; set; }
+        public Extio3.Types.ArgbPixel BackgroundColor { get; set; }
 
         /// <summary>
         /// The file shown instead of a stream that is lost, or null for none.
