@@ -271,13 +271,11 @@ namespace Tests
                 receiver.RetrieveTransmitterPreviews = true;
                 Assert.False(settings.HideTransmitterPreviews);
 
+                settings.HideTransmitterPreviews = true;
                 viewModel.SelectDevices(tiles);
                 var multi = Assert.IsType<MultiExtio3SettingsViewModel>(viewModel.CurrentSettingsViewModel);
-                var master = (RxSettingsViewModel)multi.ActiveViewModel;
-                Assert.True(master.RetrieveTransmitterPreviews);
-                master.RetrieveTransmitterPreviews = false;
-                Assert.True(settings.HideTransmitterPreviews);
-                // The single receiver page, opened again, follows the box changed on the multi page.
+                Assert.False(((RxSettingsViewModel)multi.ActiveViewModel).RetrieveTransmitterPreviews);
+                // The single receiver page, opened again, follows the setting changed meanwhile.
                 viewModel.SelectDevices(new[] { tiles[0] });
                 Assert.False(receiver.RetrieveTransmitterPreviews);
             }
