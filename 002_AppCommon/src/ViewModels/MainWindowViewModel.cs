@@ -94,9 +94,6 @@ namespace AppCommon.ViewModels
             // text, state and permissions only); AddDevice has it filter again when a value it reads changes.
             DevicesFilter = new UnitsFilter(Devices);
 
-            // The receiver page shows the transmitter previews as the client settings keep them.
-            FollowTransmitterPreviewsSetting(rxSettingsViewModel);
-
             UnitDistributionCenter.Instance.StartDiscovery();
             foreach (UnitSnapshot snapshot in UnitDistributionCenter.Instance.Units)
             {
