@@ -115,9 +115,9 @@ namespace AppWindows
         public IEnumerable<DomainUser> GetGroupMembers(string dn)
         {
             string dcComponent = null;
-            if (dn.ToUpperInvariant().Contains("DC"))
+            if (("," + dn.ToUpperInvariant()).Contains(",DC="))
             {
-                int index = dn.ToUpperInvariant().IndexOf("DC");
+                int index = ("," + dn.ToUpperInvariant()).IndexOf(",DC=", StringComparison.Ordinal);
                 dcComponent = dn.Substring(index);
             }
             else
@@ -229,7 +229,8 @@ namespace AppWindows
         }
 
         /// <summary>
-        /// A server certificate is accepted only if its chain builds against the local trust store.
+        /// A server certificate is accepted only if its chain builds against the local trust store
+        /// and it is issued for the server name used by the connection.
         /// A null certificate is rejected.
         /// </summary>
         bool SSLHandler(LdapConnection connection, X509Certificate certificate)
@@ -242,11 +243,55 @@ namespace AppWindows
                 using (var cert2 = new X509Certificate2(certificateBld))
                 using (var chain = new X509Chain())
                 {
-                    result = chain.Build(cert2);
+                    result = chain.Build(cert2) && MatchesServerName(connection, cert2);
                 }
             }
 
             return result;
+        }
+
+        /// <summary>
+        /// Compares the connection's server name with the DNS names of the certificate's subject
+        /// alternative name extension, or with the subject name when there are none. The server
+        /// name is the domain, so a name of one of its controllers matches too.
+        /// </summary>
+        internal static bool MatchesServerName(LdapConnection connection, X509Certificate2 cert)
+        {
+            string host = (connection?.Directory as LdapDirectoryIdentifier)?.Servers?.FirstOrDefault();
+            if (String.IsNullOrEmpty(host))
+            {
+                return false;
+            }
+
+            var names = new List<string>();
+            byte[] d = cert.Extensions["2.5.29.17"]?.RawData;
+            int i = 0;
+            while (d != null && i + 1 < d.Length)
+            {
+                byte tag = d[i++];
+                int len = d[i++];
+                if (len > 0x7F)
+                {
+                    int n = len & 0x7F;
+                    len = 0;
+                    while (n-- > 0 && i < d.Length) len = (len << 8) | d[i++];
+                }
+                if (tag == 0x30) continue; // outer sequence of names
+                if (len < 0 || i + len > d.Length) break;
+                if (tag == 0x82) names.Add(System.Text.Encoding.ASCII.GetString(d, i, len));
+                i += len;
+            }
+            if (names.Count == 0)
+            {
+                names.Add(cert.GetNameInfo(X509NameType.SimpleName, false));
+            }
+
+            int dot = host.IndexOf('.');
+            return names.Any(x => x != null
+                && (String.Equals(x, host, StringComparison.OrdinalIgnoreCase)
+                    || x.EndsWith("." + host, StringComparison.OrdinalIgnoreCase)
+                    || (x.StartsWith("*.", StringComparison.Ordinal) && dot > 0
+                        && String.Equals(x.Substring(1), host.Substring(dot), StringComparison.OrdinalIgnoreCase))));
         }
         #endregion
     }
