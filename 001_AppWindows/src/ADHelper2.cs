@@ -37,6 +37,7 @@ namespace AppWindows {
                     return true;
                 } catch(LdapException ldapException) {
                     if(ldapException.ErrorCode != BadUserNameOrPasswordErrorCode) {
+                        ldapConnectionList.RemoveAll(c => c == ldapConnection);
                         ldapConnection.Dispose();
                         if(ldapException.ErrorCode == ProtocolErrorCode & useSSL) {
                             useSSL = false;
@@ -62,7 +63,7 @@ namespace AppWindows {
             var rawData = certificate.GetRawCertData();
             if(rawData != null) {
                 X509Certificate2 certificate2 = new X509Certificate2(rawData);
-                result = certificate2.Verify();
+                result = certificate2.Verify() && ADHelper.MatchesServerName(connection, certificate2);
             }
             return result;
         }
