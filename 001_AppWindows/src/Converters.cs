@@ -645,7 +645,7 @@ namespace AppWindows
                     return Type.IsAssignableFrom(p?.GetType());
                 });
 
-            return ComputeOperation(boolValues);
+            return ComputeOperation(boolValues) ^ Invert;
         }
 
         /// <summary>
