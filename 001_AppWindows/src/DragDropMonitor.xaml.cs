@@ -42,6 +42,7 @@ namespace AppWindows
             DragEnded += DragEndedHandler;
 
             Unloaded += FrameworkElement_UnloadedHandler;
+            Loaded += FrameworkElement_LoadedHandler;
         }
 
         #endregion
@@ -256,6 +257,21 @@ namespace AppWindows
             DragEnded -= DragEndedHandler;
 
             Unloaded -= FrameworkElement_UnloadedHandler;
+        }
+
+        /// <summary>
+        /// Reattaches the static drag handlers when the control is loaded again after an unload.
+        /// Removing first keeps each handler attached only once.
+        /// </summary>
+        private void FrameworkElement_LoadedHandler(object sender, System.Windows.RoutedEventArgs e)
+        {
+            DragStarted -= DragStartedHandler;
+            DragStarted += DragStartedHandler;
+            DragEnded -= DragEndedHandler;
+            DragEnded += DragEndedHandler;
+
+            Unloaded -= FrameworkElement_UnloadedHandler;
+            Unloaded += FrameworkElement_UnloadedHandler;
         }
 
         #endregion
