@@ -146,7 +146,7 @@ namespace AppWindows
 #pragma warning disable SA1119
             // No drag starts when dragging is off, the tile is a group or empty, or Ctrl is held
             // on a dynamic tile, since Ctrl would request a copy of a dynamic source.
-            if ((DragDropMode == DragDropModeType.None) || 
+            if ((DragDropMode == DragDropModeType.None) || (DragDropMode == DragDropModeType.Drop) || 
                 ((this.DataContext is AppCommon.ViewModels.RxThumbnailInfoViewModel vm) && 
                 ( (vm.SourceType == AppCommon.ViewModels.RxSourceType.Tiled) || 
                 (vm.SourceType == AppCommon.ViewModels.RxSourceType.NoSource) ||
