@@ -20,9 +20,9 @@ namespace AppWindows
             string enumValue = parameter as string;
 
             if (enumValue == null) return DependencyProperty.UnsetValue;
-            // Guards Enum.Parse against values with no named member; a null value throws here
-            // before this check can help.
-            if (!Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
+            // Guards Enum.Parse against values with no named member; a null value is rejected
+            // before this check runs.
+            if (value == null || !Enum.IsDefined(value.GetType(), value)) return DependencyProperty.UnsetValue;
 
             return Enum.Parse(value.GetType(), enumValue).Equals(value);
         }
