@@ -33,9 +33,9 @@ namespace AppWindows
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Uses reference equality, so a boxed value equal to TrueValue but not the same object
-            // yields null.
-            return value == TrueValue ? EnumValue : null;
+            // Uses value equality, so a boxed value equal to TrueValue yields EnumValue even when
+            // it is not the same object.
+            return Equals(value, TrueValue) ? EnumValue : null;
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
