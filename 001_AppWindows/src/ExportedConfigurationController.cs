@@ -65,7 +65,7 @@ namespace AppWindows
                         fileName = persistedFilenNameParameter;
                     }
                 }
-                catch (Exception ex) when (ex is IOException || ex is SecurityException || ex is InvalidOperationException)
+                catch (Exception ex) when (ex is IOException || ex is SecurityException || ex is InvalidOperationException || ex is UnauthorizedAccessException)
                 {
                     Log.Error(ex, $"Failed to save '{persistedFilenNameParameter}' settings file");
                 }
