@@ -62,6 +62,7 @@ namespace AppWindows
         {
             this.PreviewKeyDown += TextBox_PreviewKeyDown;
             this.PreviewKeyUp += TextBox_PreviewKeyUp;
+            this.LostKeyboardFocus += (s, e) => keysDown.Clear();
             this.IsReadOnlyCaretVisible = true;
             // The timer callback runs on a thread-pool thread and marshals back to the dispatcher,
             // so the timer is stopped and disposed on hide to keep it from firing for a control
@@ -300,7 +301,7 @@ namespace AppWindows
             // keysDown.Count.
             instance.keysDown.Remove(key);
 
-            if (AllowedDeadKeys.ContainsKey(key))
+            if (AllowedDeadKeys.ContainsKey(key) && hotKey != null)
             {
                 // With no active key yet, releasing a modifier removes it so that the displayed
                 // chord follows the keys held. Once an active key exists, pruning is delayed one
