@@ -333,7 +333,7 @@ namespace AppWindows
           { System.Windows.Input.Key.Clear,                Extio3.Types.Key.CLEAR },
           { System.Windows.Input.Key.Return,               Extio3.Types.Key.ENTER },
           { System.Windows.Input.Key.Pause,                Extio3.Types.Key.PAUSE },
-          { System.Windows.Input.Key.Capital,              Extio3.Types.Key.RES10 },
+          { System.Windows.Input.Key.Capital,              Extio3.Types.Key.CAPSLOCK },
           { System.Windows.Input.Key.KanaMode,             Extio3.Types.Key.KANA_LANG3 },
           { System.Windows.Input.Key.JunjaMode,            Extio3.Types.Key.ERR_UNDEFINED },
           { System.Windows.Input.Key.FinalMode,            Extio3.Types.Key.ERR_UNDEFINED },
