@@ -42,12 +42,11 @@ namespace AppWindows
             "DetailsHorizontalAlignment", typeof(HorizontalAlignment), typeof(LegendControl), new PropertyMetadata(HorizontalAlignment.Left));
 
         /// <summary>
-        /// Registered under the name "NoActiveState", unlike the CLR wrapper UseActiveState. The
-        /// XAML bindings resolve through the CLR property, but a caller that goes by the registered
-        /// name has to use "NoActiveState". The default true lets the active border apply.
+        /// Registered under the same name as the CLR wrapper UseActiveState, so bindings and
+        /// triggers resolve it by name. The default true lets the active border apply.
         /// </summary>
         public static readonly DependencyProperty UseActiveStateProperty = DependencyProperty.Register(
-            "NoActiveState", typeof(bool), typeof(LegendControl), new PropertyMetadata(true));
+            "UseActiveState", typeof(bool), typeof(LegendControl), new PropertyMetadata(true));
 
         #endregion
 
