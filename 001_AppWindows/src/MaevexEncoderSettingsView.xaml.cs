@@ -98,6 +98,7 @@ namespace AppWindows
             else
             {
                 viewModel.CredentialsRequested -= OnCredentialsRequested;
+                TypeDescriptor.GetProperties(viewModel)["HdmiInVideoMode"].RemoveValueChanged(viewModel, OnHdmiInVideoModeChanged);
 
                 if (IsMultiUnit)
                 {
@@ -149,8 +150,8 @@ namespace AppWindows
                 result.AddRange(e.MaevexResults);
             }
 
-            // Only WebException adds a result here. Any other exception contributes nothing to the
-            // message.
+            // A WebException adds a timeout or HTTP error result. Any other exception adds a
+            // general error result.
             if (e.Exception != null)
             {
                 var webEx = e.Exception as WebException;
@@ -164,6 +165,10 @@ namespace AppWindows
                     {
                         result.Add(new Result(ResultValue.GENERAL_ERROR, ResultSource.HTTP, webEx.ToString()));
                     }
+                }
+                else
+                {
+                    result.Add(new Result(ResultValue.GENERAL_ERROR, ResultSource.HTTP, e.Exception.ToString()));
                 }
             }
 
@@ -284,26 +289,33 @@ namespace AppWindows
         private void OnNotifySettingsChanged(object sender, EventArgs e)
         {
             panelNotifySettingsChanges.Visibility = Visibility.Visible;
-            this.settingsChangedTimer = new System.Timers.Timer();
+            if (this.settingsChangedTimer != null)
+            {
+                this.settingsChangedTimer.Dispose();
+            }
+            var timer = new System.Timers.Timer();
+            this.settingsChangedTimer = timer;
 
             // Elapsed runs on a thread-pool thread, so the panel is hidden through the Dispatcher.
-            settingsChangedTimer.Elapsed += new System.Timers.ElapsedEventHandler((s, args) =>
+            timer.Elapsed += new System.Timers.ElapsedEventHandler((s, args) =>
             {
-                this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
-                {
-                    panelNotifySettingsChanges.Visibility = Visibility.Collapsed;
-                }));
-
                 // The timer repeats by default. Disabling and disposing it here makes the banner
                 // hide once, about 2 seconds after the notification.
-                settingsChangedTimer.Enabled = false;
-                settingsChangedTimer.Dispose();
-                settingsChangedTimer = null;
+                timer.Enabled = false;
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                {
+                    if (settingsChangedTimer == timer)
+                    {
+                        panelNotifySettingsChanges.Visibility = Visibility.Collapsed;
+                        settingsChangedTimer = null;
+                    }
+                    timer.Dispose();
+                }));
             });
 
             // use timer vs. thread here so that any 'click event' does not race our notification    
-            settingsChangedTimer.Interval = 2000;
-            settingsChangedTimer.Enabled = true;
+            timer.Interval = 2000;
+            timer.Enabled = true;
         }
 
         private void OnPromptSettingsChanged(object sender, EventArgs e)
