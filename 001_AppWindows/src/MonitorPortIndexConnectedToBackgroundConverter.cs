@@ -13,10 +13,10 @@ namespace AppWindows
     {
         /// <summary>
         /// Expects exactly two values, the int port index and the bool connected flag. Any other
-        /// shape gives black. A value of the wrong type throws on the cast.
+        /// shape gives black. A value of the wrong type also gives black.
         /// </summary>
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-            if (values != null && values.Length == 2) {
+            if (values != null && values.Length == 2 && values[0] is int && values[1] is bool) {
                 int portIndex = (int) values[0];
                 bool connected = (bool) values[1];
                 ImageBrush brush = new ImageBrush() { Stretch = Stretch.UniformToFill };
