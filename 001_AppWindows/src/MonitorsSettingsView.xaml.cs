@@ -45,9 +45,9 @@ namespace AppWindows
                 if (saveFileDialog.ShowDialog() == CommonFileDialogResult.Ok)
                 {
                     var dir = System.IO.Path.GetDirectoryName(saveFileDialog.FileName);
-                    // This message is kept when no data comes back for the port, so the user still
-                    // sees the chosen path even though nothing was written.
-                    var savedFileNameMessage = string.Format(StringProvider.LoadString("ExportEdidResult"), saveFileDialog.FileName);
+                    // This message is kept when no data comes back for the port, so the user
+                    // sees a failure notice since nothing was written.
+                    var savedFileNameMessage = StringProvider.LoadString("ResultValue_OperationFailed");
                     if (vm.GetEdidFromPortIndex(monitorViewModel.PortIndex, out byte[] buffer))
                     {
                         // Marked handled only once data exists, so the event keeps routing when
