@@ -445,6 +445,7 @@ namespace AppWindows
                     catch (OperationCanceledException)
                     {
                         // In this context we shouldn't be worried if the request for a download was cancelled
+                        fileDownloadViewModel.DownloadInProgress = false;
                     }
                     catch (System.IO.DirectoryNotFoundException)
                     {
@@ -634,14 +635,21 @@ namespace AppWindows
                         // into the same folder.
                         var task = Task.Run<TaskCompletionInfo>(async () =>
                         {
-                            var downloadResult = await fileDownloadViewModel.StartDownloadAsync(
-                                progress, fileOpenDialog.FileName, 
-                                logFileType == LogFileType.Audit ? password : null);
-                            return new TaskCompletionInfo()
+                            try
                             {
-                                IsSuccess = downloadResult.IsSuccess,
-                                Details = downloadResult.Details
-                            };
+                                var downloadResult = await fileDownloadViewModel.StartDownloadAsync(
+                                    progress, fileOpenDialog.FileName, 
+                                    logFileType == LogFileType.Audit ? password : null);
+                                return new TaskCompletionInfo()
+                                {
+                                    IsSuccess = downloadResult.IsSuccess,
+                                    Details = downloadResult.Details
+                                };
+                            }
+                            catch (Exception ex)
+                            {
+                                return new TaskCompletionInfo() { IsSuccess = false, Details = ex.ToString()?.Trim() };
+                            }
                         });
                         // The row label falls back to the uuid when the unit has no friendly name.
                         dictTasks.Add(task, new TaskInfo(unit?.Context?.CommonSettings?.FriendlyName ?? unit?.Uuid));
@@ -783,6 +791,10 @@ namespace AppWindows
                                         {
                                             resultDelete = new Result(ResultValue.WebServiceCallFailed, nameof(OnEraseLogsButtonClick), quailure.ToString()?.Trim());
                                         }
+                                    }
+                                    else
+                                    {
+                                        resultDelete = new Result(ResultValue.WebServiceCallFailed, nameof(OnEraseLogsButtonClick), quailure.ToString()?.Trim());
                                     }
                                 }
                                 catch (Exception ex)
@@ -932,6 +944,10 @@ namespace AppWindows
                                     {
                                         resultDelete = new Result(ResultValue.WebServiceCallFailed, nameof(EraseLogsIncludingConnections), quailure.ToString()?.Trim());
                                     }
+                                }
+                                else
+                                {
+                                    resultDelete = new Result(ResultValue.WebServiceCallFailed, nameof(EraseLogsIncludingConnections), quailure.ToString()?.Trim());
                                 }
                             }
                             catch (Exception ex)
