@@ -122,6 +122,7 @@ namespace AppWindows
 
                 if (result == null || !result.IsSuccess)
                 {
+                    result = result ?? new Result(ResultValue.InternalError, "Disconnect", "Result is null.");
                     // A timeout gets its own message key; every other failure, including a null
                     // result, uses the generic one.
                     var resultCode = "ApplyFailed";
@@ -172,6 +173,7 @@ namespace AppWindows
 
                 if (result == null || !result.IsSuccess)
                 {
+                    result = result ?? new Result(ResultValue.InternalError, "Connect", "Result is null.");
                     // CONNUUIDINVALIDARGUMENT is shown to the user as the source not being on the
                     // whitelist.
                     var resultCode = "ConnectFailed";
