@@ -82,7 +82,7 @@ namespace AppWindows.SV2Decoder
                 // With no ItemsSource, four default outputs indexed 0 to 3 are previewed. Each
                 // output is cloned and given a fresh LocalVideoOut, so writing the layout
                 // rectangle never touches the caller's outputs.
-                var current = ItemsSource?.ToList() ?? DefaultOutputItems;
+                var current = (GetValue(ItemsSourceProperty) as IEnumerable<OutputViewModel>)?.ToList() ?? DefaultOutputItems;
                 return current.Select(p =>
                 {
                     var output = new OutputViewModel();
