@@ -218,6 +218,7 @@ namespace AppWindows.SV2Decoder
           else
           {
             UIHelper.ShowMessage(StringProvider.LoadString("DialogTitle"), StringProvider.LoadString("DownloadLogsTitle"), StringProvider.LoadString("FolderToDownloadLogsNotFound"), null, Application.Current.MainWindow);
+            return;
           }
           Process.Start(dlg.FileName);
         }
