@@ -43,6 +43,7 @@ namespace AppWindows
             var viewModel = this.DataContext as Sv2ConfigurationImportViewModel;
             if (openFileDialog.ShowDialog() == CommonFileDialogResult.Ok) 
             {
+                viewModel.Result = ImportFilesResult.Successful;
                 ExportedConfigurationController configController = new ExportedConfigurationController();
                 if (Directory.Exists(configController.UserDefinedConfigurationPath))
                 {
