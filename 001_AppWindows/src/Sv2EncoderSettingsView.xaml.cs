@@ -290,6 +290,8 @@ namespace AppWindows
                         = viewModel as Sv2MultiEncoderSettingsViewModel;
                     multiVM.DeactivateViewModel();
 
+                    viewModel.CredentialsRequested -= OnCredentialsRequested;
+
                     multiVM.MultiApplyBegins -= MultiApplyBeginsHandler;
                     multiVM.MultiApplyEnds -= MultiApplyEndsHandler;
                     multiVM.MultiUnitRecordingSettingsError -= MultiUnitRecordingSettingsErrorHandler;
@@ -1029,7 +1031,10 @@ namespace AppWindows
                                 Application.Current.MainWindow);
                         }
 
-                        Process.Start(dialog.FileName);
+                        if (Directory.Exists(dialog.FileName))
+                        {
+                            Process.Start(dialog.FileName);
+                        }
                     }
                 }
             }
