@@ -90,6 +90,7 @@ namespace AppWindows
             DraggableImage.DragEnded += DraggableImage_DragEnded;
             this.IsVisibleChanged += TiledDisplay_IsVisibleChanged;
             Unloaded += FrameworkElement_UnloadedHandler;
+            Loaded += FrameworkElement_LoadedHandler;
 
             // This first draw uses whatever property values exist at construction. Later changes
             // to the region, the collection or visibility redraw the control.
@@ -267,11 +268,12 @@ namespace AppWindows
         }
 
         /// <summary>
-        /// Detaching from the static events lets this control be collected. The constructor is the
-        /// only place that attaches these handlers.
+        /// Detaching from the static events lets this control be collected. The constructor attaches
+        /// these handlers, and Loaded attaches them again after an unload.
         /// </summary>
         private void FrameworkElement_UnloadedHandler(object sender, RoutedEventArgs e)
         {
+            isUnloaded = true;
             DragDropThumbnailPreview.DragStarted -= DragStartedHandler;
             DragDropThumbnailPreview.DragEnded -= DragEndedHandler;
             DraggableImage.DragStarted -= DraggableImage_DragStarted;
@@ -279,6 +281,25 @@ namespace AppWindows
             this.IsVisibleChanged -= TiledDisplay_IsVisibleChanged;
             Unloaded -= FrameworkElement_UnloadedHandler;
             CleanCanvasChildren();
+        }
+
+        private bool isUnloaded;
+
+        private void FrameworkElement_LoadedHandler(object sender, RoutedEventArgs e)
+        {
+            if (!isUnloaded)
+            {
+                return;
+            }
+
+            isUnloaded = false;
+            DragDropThumbnailPreview.DragStarted += DragStartedHandler;
+            DragDropThumbnailPreview.DragEnded += DragEndedHandler;
+            DraggableImage.DragStarted += DraggableImage_DragStarted;
+            DraggableImage.DragEnded += DraggableImage_DragEnded;
+            this.IsVisibleChanged += TiledDisplay_IsVisibleChanged;
+            Unloaded += FrameworkElement_UnloadedHandler;
+            Draw();
         }
 
         /// <summary>
