@@ -91,13 +91,10 @@ namespace Utilities.Internal.Shared
 
             lock (syncLock)
             {
-                // The old file is deleted before writing, so a serialization failure leaves no
-                // file at all.
+                // The value is serialized into memory before the old file is replaced, so a
+                // serialization failure leaves the old file untouched.
                 var fileInfo = new FileInfo(file);
-                if (fileInfo.Exists)
-                {
-                    fileInfo.Delete();
-                }
+                var buffer = new MemoryStream();
 
                 var settings = new XmlWriterSettings
                 {
@@ -111,18 +108,25 @@ namespace Utilities.Internal.Shared
                 XmlWriter writer = null;
                 try
                 {
-                    writer = XmlWriter.Create(file, settings);
+                    writer = XmlWriter.Create(buffer, settings);
                     var serializer = new XmlSerializer(valueToSave.GetType());
                     serializer.Serialize(writer, valueToSave);
                 }
                 catch (InvalidOperationException)
                 {
                     // a value that cannot be serialized is not saved
+                    throw;
                 }
                 finally
                 {
                     writer?.Close();
                 }
+
+                if (fileInfo.Exists)
+                {
+                    fileInfo.Delete();
+                }
+                File.WriteAllBytes(file, buffer.ToArray());
             }
         }
     }
