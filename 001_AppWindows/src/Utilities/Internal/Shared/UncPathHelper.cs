@@ -57,12 +57,12 @@ namespace Utilities.Internal.Shared
             }
 
             // Maps the Windows IPv6 literal host form back to colon notation. Dashes become colons
-            // and "%" becomes "s", so "fe80--1.ipv6-literal.net" becomes "fe80::1".
+            // and "s" becomes "%", so "fe80--1.ipv6-literal.net" becomes "fe80::1".
             if (hostName.Contains(".ipv6-literal.net"))
             {
                 hostName = hostName.Replace(".ipv6-literal.net", string.Empty);
                 hostName = hostName.Replace("-", ":");
-                hostName = hostName.Replace("%", "s");
+                hostName = hostName.Replace("s", "%");
             }
 
             return hostName;
