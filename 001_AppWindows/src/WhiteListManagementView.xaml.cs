@@ -225,10 +225,9 @@ namespace AppWindows
                         bool found = false;
                         foreach (var selectedItem in this.selectedItems)
                         {
-                            // The first fields are compared with ==, which on values typed as
-                            // object compares references, so this holds only when both rows carry
-                            // the same field instance.
-                            if (item.Row[0] == selectedItem.Row[0])
+                            // The first fields are compared by value, so rows rebuilt with new
+                            // key instances still match.
+                            if (Equals(item.Row[0], selectedItem.Row[0]))
                             {
                                 found = true;
                                 break;
@@ -355,10 +354,10 @@ namespace AppWindows
             {
                 if (cell.Item is DataRowView rowView)
                 {
-                    // DisplayIndex is used as an index into the row data, which relies on the
-                    // column order on screen matching the order of the table's columns; if the
-                    // user reorders columns, this reads another field.
-                    var modeSettingValue = rowView.Row.ItemArray[cell.Column.DisplayIndex];
+                    // The column's position in the grid's column collection is used as an index
+                    // into the row data; it follows the table's column order and does not change
+                    // when the user reorders columns on screen.
+                    var modeSettingValue = rowView.Row.ItemArray[this.dataGridWhiteList.Columns.IndexOf(cell.Column)];
 
                     // Only accessible cells are changed; the rest of the selection is left as it
                     // is.
@@ -460,7 +459,7 @@ namespace AppWindows
 
             if (canvas != null && canvas == TreeHelper.FindAncestor<Canvas>(e.OriginalSource as DependencyObject) &&
                 sender is DataGridCell cell && cell.DataContext is DataRowView rowView &&
-                rowView.Row.ItemArray[cell.Column.DisplayIndex] is WhiteListItemViewModel model)
+                rowView.Row.ItemArray[this.dataGridWhiteList.Columns.IndexOf(cell.Column)] is WhiteListItemViewModel model)
             {
                 this.ModifySelectedCells(model.Access, model.IsPrePaired, model.UseFastSwitch, canvas);
             }
@@ -487,7 +486,11 @@ namespace AppWindows
             {
                 // The header content is expected to be the DataGridRowHeader that was set as
                 // Header in OnLoadingRow.
-                var label = (row.Content as DataGridRowHeader).DataContext as WhiteListHeaderViewModel;
+                var label = (row.Content as DataGridRowHeader)?.DataContext as WhiteListHeaderViewModel;
+                if (label == null)
+                {
+                    return;
+                }
                 bool ctrlIsPressed = Keyboard.IsKeyDown(Key.LeftCtrl) || Keyboard.IsKeyDown(Key.RightCtrl);
 
                 var rows = this.GetDataGridRows();
