@@ -180,7 +180,7 @@ namespace AppCommon.Extensions
                         {
                             retVal |= IPAddressAttribute.InvalidSubnet;
                         }
-                        else if (netBitsCount < 30)
+                        else if (netBitsCount < 31)
                         {
                             // Refer to RFC-3021
                             // This applies only if the prefix length is less than 31 bits as this implies we have a subnet (OR) the IPAddress is at least composed of 2 host bits (x.x.x.x/30)
