@@ -13,8 +13,22 @@ namespace AppCommon.Util
                                     bool newCanReboot = false, bool newCanDoBasicEdit = false, bool newCanChangeOtherPassword = false,
                                     bool newCanEditUsers = false, bool newIsAdmin = false, bool newIsDefaultAdmin = false, bool newOverwritePassword = false)
         {
-            // Only Name is assigned here; every flag property keeps its default of false.
+            // Name and every flag property are assigned here.
             this.Name = name;
+            this.PreviousCanReboot = previousCanReboot;
+            this.PreviousCanDoBasicEdit = previousCanDoBasicEdit;
+            this.PreviousCanChangeOtherPassword = previousCanChangeOtherPassword;
+            this.PreviousCanEditUsers = previousCanEditUsers;
+            this.PreviousIsAdmin = previousIsAdmin;
+            this.PreviousIsDefaultAdmin = previousIsDefaultAdmin;
+            this.PreviousOverwritePassword = previousOverwritePassword;
+            this.NewCanReboot = newCanReboot;
+            this.NewCanDoBasicEdit = newCanDoBasicEdit;
+            this.NewCanChangeOtherPassword = newCanChangeOtherPassword;
+            this.NewCanEditUsers = newCanEditUsers;
+            this.NewIsAdmin = newIsAdmin;
+            this.NewIsDefaultAdmin = newIsDefaultAdmin;
+            this.NewOverwritePassword = newOverwritePassword;
         }
         #endregion
 
