@@ -143,7 +143,6 @@ namespace Utilities.Internal.Shared
             lock (SimpleXmlSerializer.syncLock)
             {
                 var fileInfo = new FileInfo(file);
-                if (fileInfo.Exists) fileInfo.Delete();
 
                 var settings = new XmlWriterSettings();
 
@@ -158,11 +157,12 @@ namespace Utilities.Internal.Shared
                 settings.NewLineChars = Environment.NewLine;
 
                 XmlWriter writer = default(XmlWriter);
+                var buffer = new MemoryStream();
 
                 try
                 {
                     //save the file -- overwrite if exists
-                    writer = XmlWriter.Create(file,
+                    writer = XmlWriter.Create(buffer,
                                               settings);
 
                     // The serializer is built from the runtime type. Load must be given that same
@@ -173,6 +173,7 @@ namespace Utilities.Internal.Shared
                 }
                 catch (InvalidOperationException)
                 {
+                    throw;
                 }
                 finally
                 {
@@ -183,6 +184,9 @@ namespace Utilities.Internal.Shared
                         writer.Close();
                     }
                 }
+
+                if (fileInfo.Exists) fileInfo.Delete();
+                File.WriteAllBytes(file, buffer.ToArray());
             }
         }
     }
