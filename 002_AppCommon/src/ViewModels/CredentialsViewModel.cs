@@ -96,7 +96,7 @@ namespace AppCommon.ViewModels
                     isDomainUser = value;
 
                     // Make sure you re-evaluate the username validity after IsDomainUser is updated
-                    userNameValidity = Sv2CredentialValidation.ValidateUserName(userName, ref isDomainUser);
+                    UserNameValidity = Sv2CredentialValidation.ValidateUserName(userName, ref isDomainUser);
 
                     SignalPropertyChanged("IsDomainUser");
                     // NewPasswordsMatch depends on IsDomainUser, so its binding has to be
