@@ -43,9 +43,14 @@ namespace AppCommon.ViewModels.Decoder.Extensions
 			// update all layout rects to take into account the new zoom level
 			foreach (var output in layout)
 			{
-				// A missing rectangle is filled with the default before scaling; a null VideoOut
-				// or Settings still throws here.
-				if (output.VideoOut?.Settings?.OrigLayoutRect == null)
+				// A missing rectangle is filled with the default before scaling; an output with
+				// no VideoOut or Settings is skipped.
+				if (output.VideoOut?.Settings == null)
+				{
+					continue;
+				}
+
+				if (output.VideoOut.Settings.OrigLayoutRect == null)
 				{
 					output.VideoOut.Settings.OrigLayoutRect = RectangleDouble.Default;
 				}
