@@ -391,9 +391,8 @@ namespace AppCommon.ViewModels.Decoder
 						pipelineBuilder.Connect(AudioSourceViewModel.AudioStream, audioDecoder);
 					}
 
-					// Audio is routed only to the first output, whether or not it holds the
-					// AudioOut.
-					audioOutputViewModel = Outputs.FirstOrDefault();
+					// Audio is routed to the first output that holds an AudioOut.
+					audioOutputViewModel = AudioOutput;
 					if (audioOutputViewModel != null)
 					{
 						if (audioOutputViewModel.AudioOut != null &&
