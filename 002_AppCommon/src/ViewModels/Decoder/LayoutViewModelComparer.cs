@@ -15,7 +15,7 @@ where T : LayoutViewModel
 	{
 		if ((x == null) || (x.Outputs.Count == 0))
 		{
-			return -1;
+			return ((y == null) || (y.Outputs.Count == 0)) ? 0 : -1;
 		}
 
 		if ((y == null) || (y.Outputs.Count == 0))
