@@ -400,8 +400,8 @@ public class OutputViewModel : ObservableObject
 		this.HdmiRevision = outputInformation.HdmiRevision;
 		this.LatencyMode = outputInformation.LatencyMode;
 		this.SupportedVideoParameters = outputInformation.SupportedVideoParameters?.ToList();
-		// The first supported entry is taken as preferred; an empty, non-null list throws here.
-		this.PreferredVideoMode = outputInformation.SupportedVideoParameters?.First();
+		// The first supported entry is taken as preferred; an empty list gives the default.
+		this.PreferredVideoMode = outputInformation.SupportedVideoParameters?.FirstOrDefault();
 	}
 
 	/// <summary>
