@@ -1859,11 +1859,11 @@ namespace AppCommon.ViewModels
 					NetworkViewModel.EthernetInterface2ControlViewModel.IPv6UseDhcp =
 						settings.SecondEthernetInterface?.IPv6Mode == IPv6Mode.Dhcp;
 
-					// This dereferences both interfaces without a null check, unlike the lines
-					// above, so a network selection requires a configuration holding both
-					// FirstEthernetInterface and SecondEthernetInterface.
-					NetworkViewModel.SelectIpConfigurations(settings.FirstEthernetInterface.IpConfiguration,
-															 settings.SecondEthernetInterface.IpConfiguration);
+					// An interface that the configuration does not hold keeps its current IP
+					// configuration, as the lines above leave its other values.
+					NetworkViewModel.SelectIpConfigurations(
+						settings.FirstEthernetInterface?.IpConfiguration ?? NetworkViewModel.EthernetInterface1ControlViewModel.IpConfiguration,
+						settings.SecondEthernetInterface?.IpConfiguration ?? NetworkViewModel.EthernetInterface2ControlViewModel.IpConfiguration);
 					NetworkViewModel.EnableNetworkBonding = settings.EnableNetworkBonding;
 
 					NetworkViewModel.EthernetInterface1ControlViewModel.MTU = settings.FirstEthernetInterface?.MTU;
