@@ -747,9 +747,9 @@ namespace AppCommon.ViewModels
                 var invokeViewModel = ConnectionSourceInvokes.FirstOrDefault(c => c.ConnectionId == snapshot.Uuid);
                 var context = snapshot.Context;
 
-                // Units are added only when the unit's own context lists itself as allowed. A null
+                // Units are added only when the receiver's context lists the unit as allowed. A null
                 // context or null AllowedUnits adds nothing.
-                if (invokeViewModel == null && snapshot.Urn == UnitURN.Extio3Tx && context?.CommonSettings.AllowedUnits.Contains(snapshot.Uuid) == true)
+                if (invokeViewModel == null && snapshot.Urn == UnitURN.Extio3Tx && latestSnapshot?.Context?.CommonSettings?.AllowedUnits?.Contains(snapshot.Uuid) == true)
                 {
                     var txViewModel = new TransmitterHotKeyViewModel();
                     txViewModel.Synchronize(snapshot, latestSnapshot);
@@ -933,32 +933,34 @@ namespace AppCommon.ViewModels
 
                     var aggregationList = await UnitAccess.Instance.SV2Controller.GetAggregationsListingAsync(snapshot.Uuid, snapshot.UnitUri, System.Threading.CancellationToken.None);
 
-                    // aggregationList is not null-checked here, unlike the listing call in
-                    // ActivateViewModel.
-                    foreach (var aggregation in aggregationList)
+                    // A null listing is skipped, as in ActivateViewModel.
+                    if (aggregationList != null)
                     {
-                        var hotKey = ConnectionSourceInvokes.FirstOrDefault(c => c.ConnectionId == aggregation.Id);
+                        foreach (var aggregation in aggregationList)
+                        {
+                            var hotKey = ConnectionSourceInvokes.FirstOrDefault(c => c.ConnectionId == aggregation.Id);
 
-                        if (hotKey != null)
-                        {
-                            if (hotKey is AggregationHotKeyViewModel hotKeyObj)
-                                hotKeyObj.Update(aggregation);
+                            if (hotKey != null)
+                            {
+                                if (hotKey is AggregationHotKeyViewModel hotKeyObj)
+                                    hotKeyObj.Update(aggregation);
+                            }
+                            else
+                            {
+                                var aggregationHotKeyViewModel = new AggregationHotKeyViewModel();
+                                aggregationHotKeyViewModel.Synchronize(latestSnapshot, aggregation);
+                                itemsToAdd.Add(aggregationHotKeyViewModel);
+                            }
                         }
-                        else
-                        {
-                            var aggregationHotKeyViewModel = new AggregationHotKeyViewModel();
-                            aggregationHotKeyViewModel.Synchronize(latestSnapshot, aggregation);
-                            itemsToAdd.Add(aggregationHotKeyViewModel);
-                        }
-                    }
 
-                    // Deletions are collected first, because removing items while enumerating
-                    // ConnectionSourceInvokes would throw.
-                    foreach (var item in ConnectionSourceInvokes.Where(i => i.SourceType == HotKeyViewModelBase.HotkeySourceType.Aggregation))
-                    {
-                        if (!aggregationList.Any(a => a.Id == item.ConnectionId))
+                        // Deletions are collected first, because removing items while enumerating
+                        // ConnectionSourceInvokes would throw.
+                        foreach (var item in ConnectionSourceInvokes.Where(i => i.SourceType == HotKeyViewModelBase.HotkeySourceType.Aggregation))
                         {
-                            itemsToDelete.Add(item);
+                            if (!aggregationList.Any(a => a.Id == item.ConnectionId))
+                            {
+                                itemsToDelete.Add(item);
+                            }
                         }
                     }
                 }
