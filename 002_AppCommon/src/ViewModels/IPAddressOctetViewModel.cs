@@ -24,8 +24,8 @@ namespace AppCommon.ViewModels
         {
             this.octet = octet;
             octetString = octet.ToString();
-            // Runs before the validator is assigned by the chained constructor, so the initial
-            // value is checked only for 0..255.
+            // Runs before the validator is assigned by the chained constructor, which validates
+            // again once the validator is set.
             ParseAndValidateOctetString();
         }
 
@@ -33,6 +33,7 @@ namespace AppCommon.ViewModels
             : this(octet)
         {
             this.validator = validator;
+            ParseAndValidateOctetString();
         }
 
         public byte Octet
