@@ -32,10 +32,10 @@ namespace AppCommon.ViewModels
         /// <param name="address">An IPv6 address string.</param>
         public IPv6AddressViewModel(string address)
         {
-            // Only the field is set, so no validation runs here: IsValid stays false,
-            // IsAddressEmpty stays true and ErrorDetails keeps the empty-address message until
-            // Address is next assigned a different value.
+            // The field is set directly and then validated, so IsValid, IsAddressEmpty and
+            // ErrorDetails reflect the initial address.
             this.address = address;
+            ParseAndValidateAddress();
         }
 
 
