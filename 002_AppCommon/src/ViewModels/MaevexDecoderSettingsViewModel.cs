@@ -830,8 +830,9 @@ namespace AppCommon.ViewModels
          {
             DecoderSettingsData settings = data.Settings as DecoderSettingsData;
             DecoderInfoData info = data.Info as DecoderInfoData;
-            // The handler is added again on every Synchronize, and Reset removes it only once.
-            // Repeated synchronizations therefore stack subscriptions on FailSafeViewModel.
+            // The handler is removed before being added, so repeated synchronizations keep a
+            // single subscription on FailSafeViewModel, which Reset then removes.
+            this.FailSafeViewModel.SettingsChanged -= this.SettingsChangedHandler;
             this.FailSafeViewModel.SettingsChanged += this.SettingsChangedHandler;
             this.Latency = settings.StreamDataByStreamId[DecodeStreamId.Stream0].Latency;
             this.MaxLateness = settings.StreamDataByStreamId[DecodeStreamId.Stream0].MaxLateness;
@@ -894,17 +895,18 @@ namespace AppCommon.ViewModels
          MaevexController devCtrlr = UnitAccess.Instance.MaevexController;
          UserPrivileges privileges = LatestSnapshot.UserPrivileges;
          WaitIndicatorRequested?.Invoke(this, new WaitIndicatorRequestedEventArgs(true));
-         // An early return here, or for missing privileges below, skips the second
-         // WaitIndicatorRequested call. A wait indicator that was already raised is then never
-         // dismissed.
+         // An early return here, or for missing privileges below, dismisses the wait indicator
+         // before returning.
          if (!(this.LatestSnapshot.Context is ContextData context))
          {
+            WaitIndicatorRequested?.Invoke(this, new WaitIndicatorRequestedEventArgs(false));
             this.ApplyInProgress = false;
             return new ResultCollection(new Result(ResultValue.InvalidInput, ResultSource.Configurator));
          }
 
          if (privileges == null || (privileges != null && !privileges.CanDoBasicEdit))
          {
+            WaitIndicatorRequested?.Invoke(this, new WaitIndicatorRequestedEventArgs(false));
             ApplyInProgress = false;
             return new ResultCollection(new Result(ResultValue.InvalidCredentials, ResultSource.Configurator, this.LatestSnapshot.Uuid));
          }
