@@ -1743,6 +1743,7 @@ namespace AppCommon.ViewModels
             ContextData context = LatestSnapshot.Context as ContextData;
             if (context == null)
             {
+                WaitIndicatorRequested?.Invoke(this, new WaitIndicatorRequestedEventArgs(false));
                 ApplyInProgress = false;
                 return new ResultCollection(new Result(ResultValue.NotReady, ResultSource.Maevex));
             }
@@ -1751,6 +1752,7 @@ namespace AppCommon.ViewModels
             // privilege set is treated like a refusal.
             if (users == null || (users != null && !users.CanDoBasicEdit))
             {
+                WaitIndicatorRequested?.Invoke(this, new WaitIndicatorRequestedEventArgs(false));
                 ApplyInProgress = false;
                 return new ResultCollection(new Result(ResultValue.AuthenticationNeeded, ResultSource.Maevex, LatestSnapshot.Uuid));
             }
@@ -2081,7 +2083,7 @@ namespace AppCommon.ViewModels
                     if (timeToStopRecording && settings.Recording.Enable == RecordingEnable &&
                         settings.Recording.Path           == RecordingNetworkPath &&
                         (TimeSpan.FromSeconds(settings.Recording.MaxFileDuration) == RecordingMaxFileDuration.TimeSpan) &&
-                        settings.Recording.DelayedStartTime.DateTime == RecordingDelayedStartTime &&
+                        settings.Recording.DelayedStartTime?.DateTime == RecordingDelayedStartTime &&
                         (TimeSpan.FromSeconds(settings.Recording.DelayedDuration) == RecordingDelayedDuration.TimeSpan))
                     {
                         if (!settings.Recording.IsDelayed)
