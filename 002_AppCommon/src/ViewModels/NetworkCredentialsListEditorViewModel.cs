@@ -396,6 +396,11 @@ namespace AppCommon.ViewModels
                 {
                     currentNetworkCredentialsInfo.IsNetworkPathAlreadyExisting = false;
                 }
+
+                foreach (var otherInfo in otherNetworkCredentialsInfoList)
+                {
+                    otherInfo.IsNetworkPathAlreadyExisting = NetworkCredentialsInfoList.Any(info => info != otherInfo && !info.IsMarkedForDeletion && info.NetworkPath.Replace('\\', '/').TrimEnd(NetworkCredentialsInfo.TrimmableChars) == otherInfo.NetworkPath.Replace('\\', '/').TrimEnd(NetworkCredentialsInfo.TrimmableChars));
+                }
             }
         }
 
