@@ -194,9 +194,15 @@ namespace AppCommon.ViewModels
             Task.Run(
                 async () =>
                 {
-                    // If the task faults or is cancelled, this await throws inside Task.Run, so
-                    // IsFinished is never set and nothing observes the exception.
-                    await task.ConfigureAwait(false);
+                    // A faulted or cancelled task still counts as finished; its exception is
+                    // caught here so that IsFinished is always set.
+                    try
+                    {
+                        await task.ConfigureAwait(false);
+                    }
+                    catch (Exception)
+                    {
+                    }
                     //since we are not on the calling thread, we need to delegate it to its dispatcher
                     dispatcher.Invoke(
                         () =>
