@@ -2424,7 +2424,7 @@ namespace AppCommon.ViewModels
 
             bool changesDueToDynamicSource = false;
             var aggregationList = await UnitAccess.Instance.SV2Controller.GetAggregationsListingAsync(latestSnapshot?.Uuid, latestSnapshot?.UnitUri, CancellationToken.None);
-            if (aggregationList.Count == Aggregations.AggregationsList.Count)
+            if (aggregationList != null && aggregationList.Count == Aggregations.AggregationsList.Count)
             {
                 // Test if thumbnail changed due to dynamic stream
                 static List<AggregationConfigDetails> newListWithoutDynamicStreams(List<AggregationConfigDetails> listAggregations)
