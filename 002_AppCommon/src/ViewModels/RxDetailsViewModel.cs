@@ -93,7 +93,7 @@ namespace AppCommon.ViewModels
             {
                 // True when any display port index has more than one stream. An empty list gives
                 // false, because Max would throw on an empty sequence.
-                if (receiverStatistics.OutputsStatistics.Any())
+                if (receiverStatistics != null && receiverStatistics.OutputsStatistics.Any())
                     return receiverStatistics.OutputsStatistics
                         .GroupBy(d => new { d.DisplayPortIndex })
                         .Select(g => g.Count()).Max() > 1;
@@ -467,12 +467,12 @@ namespace AppCommon.ViewModels
 
                         var maxTempInCelcius = avgTemps.Max();
 
-                        var minTempDistance = Math.Abs(minTempInCelcius - minTempThresouldInCelcius);
+                        var minTempDistance = minTempThresouldInCelcius - minTempInCelcius;
 
                         // Reports whichever extreme lies farther past its safe threshold. With
                         // thresholds 0 and 70 and averages 20 and 75, the high side exceeds by 5
-                        // and the low side sits 20 away, so 20 is reported. With averages 5 and
-                        // 95, 25 beats 5 and 95 is reported.
+                        // and the low side sits 20 inside its threshold, so 75 is reported. With
+                        // averages 5 and 95, 25 beats -5 and 95 is reported.
                         tempInCelcius = maxTempInCelcius - maxTempThresholdInCelcius > minTempDistance
                             ? maxTempInCelcius
                             : minTempInCelcius;
@@ -519,11 +519,11 @@ namespace AppCommon.ViewModels
 
                                         if (outputsAudioCounter == 0)
                                         {
-                                            sourcePort = context.RxSettings.HeadphoneAudioSource;
+                                            sourcePort = context.RxSettings?.HeadphoneAudioSource ?? AudioOutputSource.Undefined;
                                         }
                                         else if (outputsAudioCounter == 1)
                                         {
-                                            sourcePort = context.RxSettings.LineoutAudioSource;
+                                            sourcePort = context.RxSettings?.LineoutAudioSource ?? AudioOutputSource.Undefined;
                                         }
                                     }
 
