@@ -884,7 +884,8 @@ namespace AppCommon.ViewModels
             OsdDisplaySelectionViewModel.ActivateViewModel(initialSnapshot);
             AggregationsViewModel.DirtyStateUpdated += AggregationsViewModel_DirtyStateUpdated;
 
-            if (MainWindowControl is MainWindowViewModel mainWindowVM)
+            // MainWindowControl is set only by the base activation below.
+            if (windowControl is MainWindowViewModel mainWindowVM)
             {
                 mainWindowVM.AddingNewDevice += AddingNewDeviceHandler;
             }
@@ -927,6 +928,10 @@ namespace AppCommon.ViewModels
             ObservableObject.ObservablePropertyChanged -= ObservablePropertyChangedHandler;
             RxSourcesViewModel.AggregationLoadingCompleted -= RxSourcesViewModel_AggregationLoadingCompleted;
             networkModeChangeTimer.Elapsed -= NetworkChangeTimeoutHandler;
+            if (MainWindowControl is MainWindowViewModel mainWindowVM)
+            {
+                mainWindowVM.AddingNewDevice -= AddingNewDeviceHandler;
+            }
 
             // Teardown runs only after a completed activation. The event unhooks above run either
             // way, so a partly activated view does not leak handlers.
@@ -1280,9 +1285,8 @@ namespace AppCommon.ViewModels
                         foreach (var output in PhysicalMonitorsLayout.OrderedOutputs)
                         {
                             // The HDCP flag comes from the reorder list entry with the same port.
-                            // An imported port with no such entry makes FirstOrDefault return
-                            // null, and this line then throws.
-                            ActualOrderedOutputs.Add(new MonitorConnectionViewModel(output.ToIndex(), true, $"", ReorderOrderedOutputs.FirstOrDefault(r => r.PortIndex == output.ToIndex()).IsHdcpCapable));
+                            // An imported port with no such entry is treated as not HDCP capable.
+                            ActualOrderedOutputs.Add(new MonitorConnectionViewModel(output.ToIndex(), true, $"", ReorderOrderedOutputs.FirstOrDefault(r => r.PortIndex == output.ToIndex())?.IsHdcpCapable == true));
                         }
                     }
                 }
@@ -1389,6 +1393,7 @@ namespace AppCommon.ViewModels
             settings.SavedRxSettings.DefaultOSDLanguage = DefaultOSDLanguage;
             settings.SavedRxSettings.DefaultOSDKeyboard = DefaultOSDKeyboardLayout;
             settings.SavedRxSettings.KeepOverlayMessagesHidden = KeepOverlayMessagesHidden;
+            settings.SavedRxSettings.FilterSourcesList = FilterSources;
             settings.SavedRxSettings.AutoReconnect = AutoReconnect;
             settings.SavedRxSettings.UseGenericPreview = UseGenericPreview;
             settings.SavedRxSettings.ShowUsbFocusBorderIndicator = ShowUsbFocusBorderIndicator;
@@ -2465,7 +2470,7 @@ namespace AppCommon.ViewModels
                                            txInformation?.ConnectedReceiverUuid ?? string.Empty,
                                            txSettings?.GuestConstraint ?? GuestConnectionConstraint.None,
                                            guestConnection,
-                                           commonSettings.AllowedUnits.Contains(connectionInfo.Uuid),
+                                           commonSettings.AllowedUnits.Contains(layoutStream.Uuid),
                                            connected,
                                            rxInformation.AppliedConnectionMapping != null,
                                            isVisibleOutput);
