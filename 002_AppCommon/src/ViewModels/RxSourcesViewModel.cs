@@ -448,6 +448,7 @@ namespace AppCommon.ViewModels
                     }
                     else
                     {
+                        tx.DeactivateViewModel();
                         Sources.Remove(tx);
                     }
                 }
@@ -782,6 +783,7 @@ namespace AppCommon.ViewModels
             Sources.Clear();
             allowedTransmitters.Clear();
             AggregationsList.Clear();
+            availableTiledLayouts.Clear();
             // Resetting this keeps snapshots from fetching aggregations again until a new load has
             // completed.
             AggregationsLoaded = false;
