@@ -663,14 +663,14 @@ namespace AppCommon.ViewModels
             }
 
             // Once all apply tasks are done, refresh the dirty and validity states.
+            var uiDispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
             Task.Run(() =>
             {
                 var unfinished = applyTaskDictionary.Select(kvp => kvp.Key).ToArray();
 
                 Task.WaitAll(unfinished);
-                // CurrentDispatcher is taken on the thread-pool thread that runs this lambda, not
-                // on the UI thread.
-                System.Windows.Threading.Dispatcher.CurrentDispatcher.Invoke(() =>
+                // The dispatcher was taken on the calling UI thread before this lambda started.
+                uiDispatcher.Invoke(() =>
                 {
                     SignalPropertyChanged(nameof(IsDirty));
                     SignalPropertyChanged(nameof(HasInvalidSettings));
