@@ -563,6 +563,7 @@ namespace AppCommon.ViewModels
 					audioCaptureModule.Settings.FailSafeAudioEnabled = value;
 					SignalPropertyChanged( "EnableFailSafeAudio" );
 					UpdateAreSettingsDirty();
+					UpdateHasInvalidSettings();
 				}
 			}
 		}
@@ -607,6 +608,8 @@ namespace AppCommon.ViewModels
 			IsAudioFrequencyFullyCompatible = samplingRate == 0
 				|| samplingRate == 44100
 				|| samplingRate == 48000;
+
+			UpdateHasInvalidSettings();
 		}
 
 		public void UpdateReference( VideoCapture referenceVideoCaptureModule, AudioCapture referenceAudioCaptureModule )
