@@ -187,26 +187,23 @@ namespace AppCommon.ViewModels
 						isConfigCompatible = true;
 					}
 
-					// Only unique names skip validation and get an empty info text and the last
-					// stored InvalidSettings. Validation runs only on renamed items.
-					if( !importedFileNames.Contains( config.Name ) )
+					// Names already in use are renamed; every item is then validated.
+					if( importedFileNames.Contains( config.Name ) )
 					{
-						this.ImportList.Add( new Sv2ConfigurationImportItemViewModel( config, isConfigCompatible, String.Empty, this.InvalidSettings ) );
-						importedFileNames.Add( config.Name );
-						continue;
-					}
-					// The first suffix tried is (2), so "Cfg" becomes "Cfg(2)", then "Cfg(3)" and
-					// so on until unused.
-					var i = 1;
-					string newConfigName;
-					do
-					{
-						newConfigName = $"{ config.Name}({ ++i })";
-					} while( importedFileNames.Contains( newConfigName ) );
+						// The first suffix tried is (2), so "Cfg" becomes "Cfg(2)", then "Cfg(3)" and
+						// so on until unused.
+						var i = 1;
+						string newConfigName;
+						do
+						{
+							newConfigName = $"{ config.Name}({ ++i })";
+						} while( importedFileNames.Contains( newConfigName ) );
 
-					// This renames the loaded object itself, and the saved file carries the new
-					// name.
-					config.Name = newConfigName;
+						// This renames the loaded object itself, and the saved file carries the new
+						// name.
+						config.Name = newConfigName;
+					}
+					importedFileNames.Add( config.Name );
 
 					var invalidSettings = Sv2ExportedConfigurationInvalidSettings.None;
 
@@ -250,7 +247,7 @@ namespace AppCommon.ViewModels
 					}
 
 					string invalidSettingsText = sb.Append( string.Join( ", ", unsupportedSettings ) ).ToString();
-					// Kept on the view model, and later unique-name items receive this value.
+					// Kept on the view model.
 					this.InvalidSettings = invalidSettings;
 
 					this.ImportList.Add( new Sv2ConfigurationImportItemViewModel( config, isConfigCompatible, invalidSettingsText, this.InvalidSettings ) );
