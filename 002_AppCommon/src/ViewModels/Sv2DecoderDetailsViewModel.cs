@@ -296,9 +296,9 @@ namespace AppCommon.ViewModels
 			if (!marksMap.ContainsKey("StatisticsKey")
 				|| marksMap["StatisticsKey"] != context.GetMark("StatisticsKey"))
 		    {
-			    var totalBytesForCPU = context.Info.StaticInformation?.TotalBytesForCPU ?? 0;
-			    var totalBytesInLocalPhysicalLow = context.Info.StaticInformation?.TotalBytesInLocalPhysicalLow ?? 0;
-			    var totalBytesInLocalPhysicalHigh = context.Info.StaticInformation?.TotalBytesInLocalPhysicalHigh ?? 0;
+			    var totalBytesForCPU = context.Info?.StaticInformation?.TotalBytesForCPU ?? 0;
+			    var totalBytesInLocalPhysicalLow = context.Info?.StaticInformation?.TotalBytesInLocalPhysicalLow ?? 0;
+			    var totalBytesInLocalPhysicalHigh = context.Info?.StaticInformation?.TotalBytesInLocalPhysicalHigh ?? 0;
 
 			    var totalBytesOnDisk = context?.Info?.StaticInformation?.TotalBytesOnDisk ?? 0;
 
