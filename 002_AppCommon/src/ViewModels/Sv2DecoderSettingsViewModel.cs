@@ -754,10 +754,10 @@ namespace AppCommon.ViewModels
             catch (Exception e)
             {
                 ApplyEnds?.Invoke(this, new UnitOperationResultEventArgs(e));
+                return;
             }
 
-            // This runs after the catch as well, so a failed apply raises ApplyEnds twice, the
-            // second time with a null result.
+            // A failed apply returns from the catch, so ApplyEnds is raised only once.
             ApplyEnds?.Invoke(this, new UnitOperationResultEventArgs(result));
         }
 
@@ -1276,8 +1276,7 @@ namespace AppCommon.ViewModels
 
             // The dispatcher is the one current on the thread raising the update, so UI thread
             // affinity depends on the caller. The body reads the previous snapshot before
-            // replacing it, so statistics and the IP-change check below use the context from
-            // before this update.
+            // replacing it, so the statistics below use the context from before this update.
             Dispatcher.CurrentDispatcher.InvokeAsync(() =>
             {
                 var currentCtx = latestSnapshot.Context as Context;
@@ -1285,7 +1284,7 @@ namespace AppCommon.ViewModels
                 var currentSettings = currentCtx?.Settings;
 
                 var updatedContext = (snapshot?.Context as Context);
-                var updatedSettings = updatedContext.Settings;
+                var updatedSettings = updatedContext?.Settings;
 
                 // Dirty state is recomputed against the old snapshot first, so wasDirty reflects
                 // edits relative to what the user was looking at, not to the incoming settings.
@@ -1332,7 +1331,7 @@ namespace AppCommon.ViewModels
                 if (latestSnapshot.IsPresent)
                 {
                     var localApplyTracking = applyTracking;
-                    var updatedEthNetworkSettings = currentCtx?.Settings?.EthernetInterface;
+                    var updatedEthNetworkSettings = updatedContext?.Settings?.EthernetInterface;
 
                     if (localApplyTracking != null && updatedEthNetworkSettings != null)
                     {
@@ -1413,8 +1412,8 @@ namespace AppCommon.ViewModels
             Uri = latestSnapshot?.UnitUri;
 
 
-            // initializationDone is set even without a context, so the handlers are never attached
-            // if the first call had no context, until Reset clears the flag.
+            // initializationDone is set only once a context is present, so the handlers are
+            // attached by the first call that has one.
             if (!initializationDone)
             {
                 if (decoderCtxt != null)
@@ -1429,9 +1428,9 @@ namespace AppCommon.ViewModels
                     Sv2DecodingViewModel.PropertyChanged += SettingsChangedHandler;
 
                     UpdateAccessibility(latestSnapshot.IsPresent, latestSnapshot.Responsiveness);
-                }
 
-                initializationDone = true;
+                    initializationDone = true;
+                }
             }
 
             if (decoderCtxt?.Settings is Settings updatedSettings)
