@@ -325,7 +325,7 @@ namespace AppCommon.ViewModels
         public override void UpdateInformation(IPipelineInformation info, DateTime currentDeviceTime)
         {
             base.UpdateInformation(info, currentDeviceTime);
-            if (info?.InputsInformation == null)
+            if (info?.OutputsInformation == null)
             {
                 return;
             }
