@@ -110,7 +110,9 @@ namespace AppCommon.ViewModels {
         // The old capture is disconnected before the new one is connected, and the synchronization
         // group follows the new capture's port.
         if (this.captureViewModel != value && value != null) {
-          this.Pipeline.Disconnect(this.captureViewModel.Module, this.sourceModule);
+          if (this.captureViewModel != null) {
+            this.Pipeline.Disconnect(this.captureViewModel.Module, this.sourceModule);
+          }
           this.Pipeline.Connect(value.Module, this.sourceModule);
           this.sourceModule.Settings.SynchronizationGroupID = value.Module.PortIndex;
           this.captureViewModel = value;
