@@ -655,7 +655,8 @@ namespace AppCommon.ViewModels
 			{
 				// Lets detect an update of the pipeline is required
 				if ((MaxEncodingLadders != AutoLadderLevelsSettings.Count())
-					|| (laddersLevelsSettingOnDevice.Count() != AutoLadderLevelsSettings.Count()))
+					|| (laddersLevelsSettingOnDevice.Count() != AutoLadderLevelsSettings.Count())
+					|| laddersLevelsSettingOnDevice.Where((l, i) => l != AutoLadderLevelsSettings[i]).Any())
 				{
 					return true;
 				}
