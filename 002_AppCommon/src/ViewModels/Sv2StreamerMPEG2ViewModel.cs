@@ -384,9 +384,8 @@ namespace AppCommon.ViewModels
 				if (Encryption != AES.None)
 				{
 					// With encryption on, the passphrase must be 10 to 79 characters; a null
-					// passphrase gives null lengths, both comparisons are false and no flag is
-					// set.
-					if (Passphrase?.Length < 10 || Passphrase?.Length >= 80)
+					// passphrase counts as length zero and sets the flag.
+					if ((Passphrase?.Length ?? 0) < 10 || (Passphrase?.Length ?? 0) >= 80)
 					{
 						result |= InvalidProperty.PassphraseRequired;
 					}
