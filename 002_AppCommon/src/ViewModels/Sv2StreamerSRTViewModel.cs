@@ -346,8 +346,7 @@ namespace AppCommon.ViewModels
             {
                 return this.streamerModule.Settings.SrtConnectionMode;
             }
-            // A mode change does not re-validate here. The address check depends on this mode, so
-            // it takes effect on the next validation.
+            // A mode change re-validates here, because the address check depends on this mode.
             set
             {
                 if (this.streamerModule.Settings.SrtConnectionMode != value)
@@ -355,6 +354,7 @@ namespace AppCommon.ViewModels
                     this.streamerModule.Settings.SrtConnectionMode = value;
                     SignalPropertyChanged(nameof(SrtConnectionMode));
                     UpdateAreSettingsDirty();
+                    UpdateHasInvalidSettings();
                 }
             }
         }
@@ -496,9 +496,8 @@ namespace AppCommon.ViewModels
                     if (Encryption != AES.None)
                     {
                         // The accepted length is 10 to 79 characters, so 80 is rejected. A null
-                        // passphrase skips both comparisons, because a lifted comparison with null
-                        // is false.
-                        if (Passphrase?.Length < 10 || Passphrase?.Length >= 80)
+                        // passphrase counts as empty, so it is rejected too.
+                        if ((Passphrase?.Length ?? 0) < 10 || Passphrase.Length >= 80)
                         {
                             invalidProperties |= InvalidProperty.PassphraseRequired;
                         }
