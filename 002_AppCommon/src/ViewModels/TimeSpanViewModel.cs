@@ -29,7 +29,7 @@ namespace AppCommon.ViewModels
             // fields that are not yet all set.
             using (InitiateInternalUpdate())
             {
-                Hours = timespan.Hours;
+                Hours = (int)timespan.TotalHours;
                 Minutes = timespan.Minutes;
                 Seconds = timespan.Seconds;
                 UpdateIsInRange();
@@ -109,7 +109,7 @@ namespace AppCommon.ViewModels
                 using (InitiateInternalUpdate())
                 {
                     timespan = value;
-                    Hours = value.Hours;
+                    Hours = (int)value.TotalHours;
                     Minutes = value.Minutes;
                     Seconds = value.Seconds;
                     UpdateIsInRange();
