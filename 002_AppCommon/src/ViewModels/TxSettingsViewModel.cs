@@ -374,6 +374,7 @@ namespace AppCommon.ViewModels
             result.SavedTxSettings.RoutingScheme = this.StreamingSettingsViewModel.RoutingScheme;
             result.SavedTxSettings.IsStreamEncrypted = this.StreamingSettingsViewModel.IsStreamEncrypted;
             result.SavedTxSettings.EncodingQuality = this.StreamingSettingsViewModel.EncodingQuality;
+            result.SavedTxSettings.NetworkCongestionControl = this.StreamingSettingsViewModel.NetworkCongestionControl;
             result.SavedTxSettings.GuestConstraint = this.GuestConstraint;
             result.SavedTxSettings.ShowConnectedUser = this.ShowConnectedUserName;
             result.SavedTxSettings.ShowPreviewsWhenUserConnected = this.ShowPreviewsWhenUserConnected;
