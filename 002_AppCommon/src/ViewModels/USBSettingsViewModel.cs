@@ -236,14 +236,14 @@ namespace AppCommon.ViewModels
                 {
                     // A white-listed device counts as present only if the receiver reports it as
                     // connected right now. Absent entries are still shown so they can be managed.
-                    bool isPresent = rxInformation.USBDevices.Contains(deviceBase);
+                    bool isPresent = rxInformation.USBDevices?.Contains(deviceBase) == true;
                     UsbDeviceViewModel deviceViewModel = new UsbDeviceViewModel();
                     deviceViewModel.Activate(deviceBase as USBDeviceInfo, initialSnapshot, isPresent);
                     tempUsbDevicesWhiteList.Add(deviceViewModel);
                 }
 
                 // add other connected devices
-                foreach (USBDeviceInfo deviceConnected in rxInformation.USBDevices)
+                foreach (USBDeviceInfo deviceConnected in rxInformation.USBDevices ?? new List<USBDeviceInfo>())
                 {
                     // A connected device that is already in the white list was added by the loop
                     // above. This check keeps it from showing up twice.
