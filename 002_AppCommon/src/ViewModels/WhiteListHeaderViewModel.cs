@@ -169,8 +169,8 @@ namespace AppCommon.ViewModels
         #region Method
 
         /// <summary>
-        /// The snapshot is applied before the counts and before registering, so latestSnapshot is
-        /// set by the time its UUID is used below.
+        /// The pre-connection count is set before the snapshot is applied, and the snapshot before
+        /// the HID count and registering, so latestSnapshot is set by the time its UUID is used below.
         /// </summary>
         public void Activate(UnitSnapshot snapshot, int preConnectionCount = 0, int reservedHidCount = 0)
         {
@@ -179,8 +179,8 @@ namespace AppCommon.ViewModels
                 return;
             }
             HasUnknownDevicesInWhiteList = false;
-            UnitSnapshotUpdateHandler(snapshot, UnitSnapshotProgressType.Added);
             PreConnectionCount = preConnectionCount;
+            UnitSnapshotUpdateHandler(snapshot, UnitSnapshotProgressType.Added);
             ReservedHidDevicesCount = reservedHidCount;
             UnitDistributionCenter.Instance.RegisterUpdate(latestSnapshot.Uuid, UnitSnapshotUpdateHandler);
 
@@ -266,9 +266,8 @@ namespace AppCommon.ViewModels
                 else if (latestSnapshot.DeviceType == Extio3.Types.DeviceType.Transmitter)
                 {
                     summary.AppendFormat($"Number of allowed devices : {snapshot.Context.CommonSettings.AllowedUnits.Count}");
-                    // Uses the PreConnectionCount held at this moment; on first activation it is
-                    // still the earlier value, since Activate sets the count after this handler
-                    // runs.
+                    // Uses the PreConnectionCount held at this moment; Activate and pre-connection
+                    // change events set the count before this handler runs.
                     summary.AppendLine($"{Environment.NewLine}{StringProvider.LoadString("PreConnectionCount")}: {PreConnectionCount}");
                     InputInformation[] inputsInfo = deviceContext.CommonInformation?.InputsInformation;
                     if (inputsInfo != null)
@@ -321,6 +320,7 @@ namespace AppCommon.ViewModels
             {
                 PreConnectionCount = e.PreConnectionCount;
                 ReservedHidDevicesCount = e.ReservedHidCount;
+                UnitSnapshotUpdateHandler(latestSnapshot, UnitSnapshotProgressType.Added);
             }
         }
 
