@@ -608,7 +608,7 @@ namespace AppCommon.ViewModels
             {
                 ChangeEnds?.Invoke(this, new MultiUnitOperationResultEventArgs(tasksCompletionInfoByTasks));
             }
-            else
+            else if (result != null)
             {
                 ChangeEnds?.Invoke(this, new MultiUnitOperationResultEventArgs(result));
             }
@@ -1312,8 +1312,7 @@ namespace AppCommon.ViewModels
                         }
 
                         fastSwitchListByUuid.TryGetValue(uuid, out HashSet<string> fastSwitchUuids);
-                        if (rxSettings.ConnectionSettingsByTransmitters == null &&
-                            fastSwitchUuids.IsNullOrEmpty() == false )
+                        if (rxSettings.ConnectionSettingsByTransmitters == null)
                         {
                             rxSettings.ConnectionSettingsByTransmitters = new Dictionary<string, ConnectionSettings>(25);
                         }
@@ -1519,6 +1518,7 @@ namespace AppCommon.ViewModels
                     if(unitToRemove != null)
                     {
                         allUnits.Remove(unitToRemove);
+                        UnitDistributionCenter.Instance.UnregisterUpdate(unitToRemove.Uuid, UnitSnapshotUpdateHandler);
                         // Remove just returns false when the unit was never editable.
                         editableUnits.Remove(unitToRemove);
 
