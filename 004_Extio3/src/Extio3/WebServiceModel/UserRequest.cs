@@ -8,7 +8,7 @@ namespace Extio3.WebServiceModel
   /// <summary>
   /// Adds a new user to the user list on the device.
   /// </summary>
-  [Serializable, DataContract, Route("/api/users/{UserName}", "PUT", Summary = "Adds a new user to the user list on the device.")]
+  [Serializable, DataContract, Route("/api/users/{Name}", "PUT", Summary = "Adds a new user to the user list on the device.")]
   public class UserRequest : IReturn<Result>
   {
     /// <summary>
