@@ -315,12 +315,12 @@ namespace KVMClient
             firstAddressNoHost = FirstAddress.IntegerValue & ~HostMask;
             lastAddressNoHost = LastAddress.IntegerValue & ~HostMask;
 
-            // Both operands of the following subtraction equal this value, so their difference is
-            // always zero.
-            firstBlockNoHostTrailingOne = firstAddressNoHost >> hostBitCount;
+            // Index of the first host block; subtracted from the last block's index to count the
+            // blocks the range spans.
+            firstBlockNoHostTrailingOne = (int)((uint)firstAddressNoHost >> hostBitCount);
 
-            // [(FirstBlockNoHost - FirstBlockNoHostTrailingOne + 1) * 2] - 1
-            resultSansExtraNetIp = ((firstAddressNoHost >> hostBitCount) - firstBlockNoHostTrailingOne + 1) * 2;
+            // [(LastBlockNoHost - FirstBlockNoHostTrailingOne + 1) * 2] - 1
+            resultSansExtraNetIp = ((int)((uint)lastAddressNoHost >> hostBitCount) - firstBlockNoHostTrailingOne + 1) * 2;
             if (FirstAddress.IntegerValue != firstAddressNoHost)
             {
                 resultSansExtraNetIp--;
