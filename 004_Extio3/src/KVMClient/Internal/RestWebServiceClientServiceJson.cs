@@ -203,6 +203,7 @@ namespace KVMClient.Internal
             // The timeout passed here overwrites the timeout of the shared client, so concurrent
             // calls on one endpoint use whichever timeout was set last.
             var client = GetClient(timeout);
+            var semaphoreAcquired = false;
 
             try
             {
@@ -217,6 +218,7 @@ namespace KVMClient.Internal
                     // Blocks while the maximum number of concurrent requests is already in
                     // progress.
                     client.SemaphoreSlim?.Wait();
+                    semaphoreAcquired = client.SemaphoreSlim != null;
                     // The base URI is resolved lazily on the first call, inside the semaphore.
                     client.EnsureDnsAddressIsResolved();
 
@@ -250,11 +252,11 @@ namespace KVMClient.Internal
             }
             finally
             {
-                // Released on every path, including the early return for a client marked for
-                // disposal.
-                client.SemaphoreSlim?.Release();
-
-                if (client.DisposeRequested)
+                // Released only when this call took the semaphore; the last call to finish on a
+                // client marked for disposal disposes it.
+                if (semaphoreAcquired &&
+                    client.SemaphoreSlim.Release() == RestWebServiceClientServiceJson.MaxConcurrentRequests - 1 &&
+                    client.DisposeRequested)
                 {
                     client.Dispose();
                 }
@@ -270,6 +272,7 @@ namespace KVMClient.Internal
             // task that can finish.
             var cancellationTaskCompletedSource = new System.Threading.Tasks.TaskCompletionSource<bool>();
             var client = GetClient(timeout);
+            var semaphoreAcquired = false;
 
             try
             {
@@ -282,6 +285,7 @@ namespace KVMClient.Internal
                 {
                     // Cancellation while waiting here throws before the semaphore is taken.
                     await client.SemaphoreSlim.WaitAsync(cancellationToken).ConfigureAwait(false);
+                    semaphoreAcquired = true;
                 }
 
                 await client.EnsureDnsAddressIsResolvedAsync().ConfigureAwait(false);
@@ -340,9 +344,9 @@ namespace KVMClient.Internal
             }
             finally
             {
-                client.SemaphoreSlim?.Release();
-
-                if (client.DisposeRequested)
+                if (semaphoreAcquired &&
+                    client.SemaphoreSlim.Release() == RestWebServiceClientServiceJson.MaxConcurrentRequests - 1 &&
+                    client.DisposeRequested)
                 {
                     client.Dispose();
                 }
