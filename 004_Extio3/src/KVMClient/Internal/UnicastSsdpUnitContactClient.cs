@@ -44,6 +44,7 @@ namespace KVMClient.Internal
                     {
                         client.Connect(uri.Primary.Host, int.Parse("11900"));
 
+                        Task<UdpReceiveResult> receiveTask = null;
                         for (int i = 0; i < 3; i++)
                         {
                             var sendAsyncTask = ClientSendAsync(client, requestBuffer);
@@ -58,7 +59,12 @@ namespace KVMClient.Internal
 
                             if ((await sendAsyncTask).IsSuccess)
                             {
-                                var receiveTask = ClientReceiveAsync(client);
+                                // A receive still pending from an earlier attempt is kept, so that
+                                // its reply is not lost.
+                                if (receiveTask == null || receiveTask.IsCompleted)
+                                {
+                                    receiveTask = ClientReceiveAsync(client);
+                                }
 
                                 // Each reply is waited for for about one second, or less if the
                                 // caller cancels first.
