@@ -48,7 +48,7 @@ namespace KVMClient
                 Log.Debug($"{Log.GetCallSite()}{Log.Separator}[Unit-control]{Log.Separator}{uuid}{Log.Separator}SendRequestAsync with Delete completed");
             }
             // A null response body is reported as WebResponseEmpty rather than as success.
-            if (response != null) result = response.Result;
+            if (response != null && response.Result != null) result = response.Result;
             else
             {
                 Log.Debug($"{Log.GetCallSite()}{Log.Separator}[Unit-control]{Log.Separator}{uuid}{Log.Separator}SendRequestAsync with Delete completed with a null response");
