@@ -149,9 +149,9 @@ namespace KVMClient
             // Keeps the obsolete Uri property populated for callers that still read it.
             Uri = this.UnitUri?.Primary;
 
-            // Dereferences uri without a null check, so a null UnitUri throws here even though the
-            // line above uses ?.
-            IsReachedViaIPv6 = uri.TryResolveIPv6() != null;
+            // A null UnitUri counts as not reached via IPv6, matching the ?. used on the
+            // line above.
+            IsReachedViaIPv6 = uri?.TryResolveIPv6() != null;
 
             // Repeats the clone done by the chained constructor, so the property ends up holding a
             // second, separate copy.
