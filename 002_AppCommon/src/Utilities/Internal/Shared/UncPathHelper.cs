@@ -45,9 +45,9 @@ namespace Utilities.Internal.Shared
 
          if (hostName.Contains(".ipv6-literal.net"))
          {
-            // Example: "fe80--1%4.ipv6-literal.net" becomes "fe80::1s4". Host names without that
+            // Example: "fe80--1s4.ipv6-literal.net" becomes "fe80::1%4". Host names without that
             // suffix are returned unchanged.
-            hostName = hostName.Replace(".ipv6-literal.net", string.Empty).Replace("-", ":").Replace("%", "s");
+            hostName = hostName.Replace(".ipv6-literal.net", string.Empty).Replace("-", ":").Replace("s", "%");
          }
 
          return hostName;
