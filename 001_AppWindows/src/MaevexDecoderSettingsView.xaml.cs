@@ -183,6 +183,10 @@ namespace AppWindows
                         maevexResult.Add(new Maevex.Types.Result(Maevex.Types.ResultValue.ConnectionFailed, Maevex.Types.ResultSource.Network, webException.ToString()));
                     }
                 }
+                else
+                {
+                    maevexResult.Add(new Maevex.Types.Result(Maevex.Types.ResultValue.GENERAL_ERROR, Maevex.Types.ResultSource.Network, e.Exception.ToString()));
+                }
             }
             
             // These two sources are host-side software. Every other source is treated as firmware
@@ -320,6 +324,7 @@ namespace AppWindows
         {
             panelNotifySettingsChanges.Visibility = Visibility.Visible;
 
+            settingsChangedTimer?.Dispose();
             settingsChangedTimer = new System.Timers.Timer();
             settingsChangedTimer.Elapsed += (s, args) =>
             {
@@ -329,9 +334,7 @@ namespace AppWindows
                 {
                     panelNotifySettingsChanges.Visibility = Visibility.Collapsed;
                 }));
-                settingsChangedTimer.Enabled = false;
-                settingsChangedTimer.Dispose();
-                settingsChangedTimer = null;
+                ((System.Timers.Timer)s).Dispose();
             };
 
             settingsChangedTimer.Interval = 2000;
