@@ -53,6 +53,7 @@ namespace AppWindows
             DragStarted += DragStartedHandler;
             DragEnded += DragEndedHandler;
             Unloaded += FrameworkElement_UnloadedHandler;
+            Loaded += FrameworkElement_LoadedHandler;
         }
 
         /// <summary>
@@ -121,8 +122,8 @@ namespace AppWindows
         }
 
         /// <summary>
-        /// Detaches the static handlers; after this the control no longer reacts to drags begun
-        /// elsewhere, even if it is loaded again.
+        /// Detaches the static handlers; the control reacts to drags begun elsewhere again once it
+        /// is loaded again.
         /// </summary>
         public void UnsubscribeEventHandlers()
         {
@@ -455,6 +456,17 @@ namespace AppWindows
         void FrameworkElement_UnloadedHandler(object sender, RoutedEventArgs e)
         {
             UnsubscribeEventHandlers();
+        }
+
+        void FrameworkElement_LoadedHandler(object sender, RoutedEventArgs e)
+        {
+            if (eventHandlerUnsubscribed)
+            {
+                eventHandlerUnsubscribed = false;
+                DragStarted += DragStartedHandler;
+                DragEnded += DragEndedHandler;
+                Unloaded += FrameworkElement_UnloadedHandler;
+            }
         }
         #endregion
 
