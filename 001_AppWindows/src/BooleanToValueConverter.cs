@@ -39,13 +39,13 @@ namespace AppWindows
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Object == compares references, so a value that is equal but a distinct boxed object
-            // matches neither case. It then returns null.
-            if (value == this.TrueValue)
+            // Compared by value, so an equal value in a distinct boxed object matches too; a value
+            // equal to neither returns null.
+            if (Equals(value, this.TrueValue))
             {
                 return !this.Invert;
             }
-            else if (value == this.FalseValue)
+            else if (Equals(value, this.FalseValue))
             {
                 return this.Invert;
             }
