@@ -31,7 +31,7 @@ namespace AppCommon.ViewModels
             //the first octet is only valid within the 1..255 range.
             octetViewModels[0] = new IPAddressOctetViewModel(octets[0], FirstOctetValidator);
             // Subscribing after construction means the initial validation raises no events here;
-            // IsValid stays false until some field raises "IsValid".
+            // IsValid and IsAddressEmpty are set from the fields once all four exist.
             octetViewModels[0].PropertyChanged += OctetPropertyChangedHandler;
 
             for (int index = 1; index < octetViewModels.Length; index++)
@@ -39,6 +39,9 @@ namespace AppCommon.ViewModels
                 octetViewModels[index] = new IPAddressOctetViewModel(octets[index]);
                 octetViewModels[index].PropertyChanged += OctetPropertyChangedHandler;
             }
+
+            IsValid = octetViewModels.All(u => u.IsValid);
+            UpdateIsAddressEmpty();
         }
 
         public bool IsAddressEmpty
