@@ -260,7 +260,7 @@ namespace AppCommon.ViewModels
                     var avgTemps = temps.Values.Select(t => t.Average()).ToList();
                     var minTempInCelcius = avgTemps.Min();
                     var maxTempInCelcius = avgTemps.Max();
-                    var minTempDistance = Math.Abs(minTempInCelcius - CommonDeviceProperties.MinSafeTemperatureInCelcius);
+                    var minTempDistance = CommonDeviceProperties.MinSafeTemperatureInCelcius - minTempInCelcius;
                     tempInCelcius = maxTempInCelcius - CommonDeviceProperties.MaxSafeTemperatureInCelcius > minTempDistance
                         ? maxTempInCelcius
                         : minTempInCelcius;
