@@ -541,7 +541,7 @@ namespace AppCommon.ViewModels
         private void SynchronizeUnitComponent()
         {
             bool pc(DeviceTileViewModel device, UnitComponents flag)
-                => (device.LastSnapshot?.Context as Context)?.Info.StaticInformation.Components.HasFlag(flag) == true;
+                => (device.LastSnapshot?.Context as Context)?.Info?.StaticInformation?.Components.HasFlag(flag) == true;
 
             // The result keeps only the components that every selected unit has. For example, if
             // one unit has Network1 and RS232 and another has only Network1, the result is

@@ -1436,7 +1436,7 @@ namespace AppCommon.ViewModels
             if (decoderCtxt?.Settings is Settings updatedSettings)
             {
                 FriendlyName = updatedSettings.FriendlyName;
-                UnitComponents = decoderCtxt.Info.StaticInformation.Components;
+                UnitComponents = decoderCtxt.Info?.StaticInformation?.Components ?? 0;
                 Sv2DecodingViewModel.Synchronize();
                 DateTimeViewModel.Synchronize(latestSnapshot);
                 Rs232SettingsViewModel.Synchronize(latestSnapshot);
