@@ -545,6 +545,7 @@ namespace AppCommon.ViewModels
 					audioCaptureModule.Settings.ExpectedAudioSamplingFormat = value;
 					SignalPropertyChanged( "DigitalAudioFormat" );
 					UpdateAreSettingsDirty();
+					UpdateHasInvalidSettings();
 				}
 			}
 		}
