@@ -1066,8 +1066,9 @@ namespace AppCommon.ViewModels
 				if (videoSources.Count > 0)
 				{
 					// The search starts one port after the last source's port, and the minus one
-					// is undone by the +1 below. Without pipeline information, port 0 is used.
-					startPortIndex = (videoSources[videoSources.Count - 1]).Capture.PortIndex - 1;
+					// is undone by the +1 below. Without pipeline information, port 0 is used; a last
+					// source with no capture counts as on port 0.
+					startPortIndex = ((videoSources[videoSources.Count - 1]).Capture?.PortIndex ?? 1) - 1;
 				}
 
 				if (currInfo != null)
