@@ -575,7 +575,7 @@ namespace KVMClient
             }
 
             // response won't be null on success - this being the case, Result can be checked as well to see the success state of the operation
-            if (response != null)
+            if (response != null && response.Result != null)
             {
                 result = response.Result;
             }

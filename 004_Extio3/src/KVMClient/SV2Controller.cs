@@ -339,7 +339,7 @@ namespace KVMClient
                 return WebExceptionsHandler(exception, "EnableIdentificationModeNoValidationAsync");
             }
 
-            if (response != null)
+            if (response != null && response.Result != null)
             {
                 // No monitor notification happens here, because the identification light does not
                 // change any connection state that is tracked.
@@ -492,7 +492,7 @@ namespace KVMClient
                 return WebExceptionsHandler(exception, "DisableIdentificationModeNoValidationAsync");
             }
 
-            if (response != null)
+            if (response != null && response.Result != null)
             {
                 result = response.Result;
             }
