@@ -414,8 +414,9 @@ namespace KVMClient
                     return false;
                 }
 
-                // Skip network IDs or broadcasts.
-                if ((nextAddress & hostMask) == 0 || (nextAddress & hostMask) == hostMask)
+                // Skip network IDs or broadcasts; a broadcast is followed by the next block's
+                // network ID.
+                while (nextAddress <= lastAddress && ((nextAddress & hostMask) == 0 || (nextAddress & hostMask) == hostMask))
                 {
                     nextAddress += 1;
                 }
