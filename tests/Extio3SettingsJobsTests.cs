@@ -182,8 +182,10 @@ namespace Tests
             {
                 units["d1-tx-17a"].TxSettings.GuestConstraint = GuestConnectionConstraint.NoGuests;
                 units["d1-tx-17a"].TxSettings.AllowLocalConsole = true;
+                units["d1-tx-17a"].TxSettings.NetworkCongestionControl = NetworkCongestionControlLevel.High;
             }
             var exported = (await TxViewModel("d1-tx-17a", "127.0.0.36")).CreateConfigurationToExport(false);
+            Assert.Equal(NetworkCongestionControlLevel.High, exported.SavedTxSettings.NetworkCongestionControl);
             var target = await TxViewModel("d1-tx-17b", "127.0.0.37");
             var selection = new SettingsSelectionViewModel(DeviceType.Transmitter);
             selection.DisableAll();
@@ -198,6 +200,12 @@ namespace Tests
                 Assert.Equal(GuestConnectionConstraint.NoGuests, units["d1-tx-17b"].TxSettings.GuestConstraint);
                 Assert.False(units["d1-tx-17b"].TxSettings.AllowLocalConsole);
             }
+
+            // A configuration of a unit with one interface sets that interface's IP configuration.
+            exported.SavedCommonSettings.FirstEthernetInterface.IpConfiguration = IpConfiguration.IPv4Only;
+            exported.SavedCommonSettings.SecondEthernetInterface = null;
+            target.SelectConfiguration(exported, SettingsSelection.Network);
+            Assert.Equal(IpConfiguration.IPv4Only, target.NetworkViewModel.EthernetInterface1ControlViewModel.IpConfiguration);
         }
 
         /// <summary>The program's library of user-defined configurations, in a folder of the test.</summary>
@@ -257,11 +265,13 @@ namespace Tests
                 units["h19-rx-17a"].RxSettings.Rs232.IsEnabled = true;
                 units["h19-rx-17a"].RxSettings.Rs232.BaudRate = 19200;
                 units["h19-rx-17a"].RxSettings.HotKeys.OSDInvoke = new KeyCombination(Key.F9, new[] { Key.LEFT_CONTROL });
+                units["h19-rx-17a"].RxSettings.FilterSourcesList = FilterSourcesList.FilterConnectedSources;
             }
             var exported = (await RxViewModel("h19-rx-17a", "127.0.19.1")).CreateConfigurationToExport(false);
             var target = await RxViewModel("h19-rx-17b", "127.0.19.2");
 
             Assert.Equal(19200, exported.SavedRxSettings.Rs232.BaudRate);
+            Assert.Equal(FilterSourcesList.FilterConnectedSources, exported.SavedRxSettings.FilterSourcesList);
             var selection = new SettingsSelectionViewModel(DeviceType.Receiver);
             selection.DisableAll();
             // As SettingsSelectionWindow's check boxes do, one group at a time.

@@ -46,6 +46,13 @@ namespace Tests
             Assert.Equal("10.0.0.254", hosts.Last());
             Assert.Equal(254, hosts.Count);
             Assert.Equal(hosts.Count, range.UsableAddressCount);
+
+            // A range over three blocks skips each block's network and broadcast address.
+            Assert.True(IPV4AddressRange.TryParse("10.0.0.5-10.0.2.7/24", out range));
+            hosts = range.Select(u => u.Primary.Host).ToList();
+            Assert.DoesNotContain("10.0.1.0", hosts);
+            Assert.Equal(250 + 254 + 7, hosts.Count);
+            Assert.Equal(hosts.Count, range.UsableAddressCount);
         }
 
         [Fact]

@@ -398,6 +398,9 @@ namespace Tests
 
                 File.WriteAllText(path, "not a configuration");
                 Assert.Null(controller.Load(path).SavedCommonSettings);
+
+                // A file that cannot be written (here a folder) is not saved, and no exception escapes.
+                Assert.Equal("", controller.Save(new ExportedConfiguration(common, new TxSettings(), null) { FileName = folder }, path));
             }
             finally
             {

@@ -175,7 +175,15 @@ namespace Tests
             var encoder = viewModel.Pipeline.AddProcessor().AddEncoder(null);
             Assert.Single(encoder.Streamers).RemoveSelf();
             var srt = Assert.IsType<Sv2StreamerSRTViewModel>(encoder.AddStreamer(StreamingProtocol.SRT, new CustomStreamerTargetInfo(null)));
-            (srt.UnicastAddress, srt.Latency, srt.Encryption, srt.Passphrase) = ("127.0.0.9", 120, AES.AES128, "a passphrase");
+            // A listener needs no address, a caller does; an encrypted stream needs a passphrase.
+            srt.Latency = 120;
+            srt.SrtConnectionMode = SrtConnectionMode.Listener;
+            Assert.False(srt.HasInvalidSettings);
+            srt.SrtConnectionMode = SrtConnectionMode.Caller;
+            Assert.True(srt.HasInvalidSettings);
+            (srt.UnicastAddress, srt.Encryption) = ("127.0.0.9", AES.AES128);
+            Assert.True(srt.HasInvalidSettings);
+            srt.Passphrase = "a passphrase";
             viewModel.UpdateIsDirty();
             Assert.False(viewModel.HasInvalidSettings);
 
@@ -304,6 +312,11 @@ namespace Tests
                 Assert.Equal(2, library.UserDefinedConfigurations.Count);
                 library.Delete(library.UserDefinedConfigurations.First(c => c.Name == "One encoder"));
                 Assert.Equal("One encoder(2)", Assert.Single(library.UserDefinedConfigurations).Name);
+
+                // Each of several files holding one name gets a name of its own.
+                var again = new Sv2ConfigurationImportViewModel(viewModel);
+                Assert.Equal(ImportFilesResult.Successful, again.FillListFromSelectedFiles(new[] { library.TargetPath, library.TargetPath, library.TargetPath }));
+                Assert.Equal(new[] { "One encoder", "One encoder(3)", "One encoder(4)" }, again.ImportList.Select(i => i.ExportedConfiguration.Name));
             }
             finally
             {
