@@ -42,7 +42,7 @@ namespace KVMClient.Internal
 
                     using (var client = new UdpClient(addressFamily))
                     {
-                        client.Connect(uri.Primary.Host, int.Parse("11900"));
+                        client.Connect(uri.Primary.Host, SsdpUtils.UnicastSsdpPort);
 
                         Task<UdpReceiveResult> receiveTask = null;
                         for (int i = 0; i < 3; i++)
