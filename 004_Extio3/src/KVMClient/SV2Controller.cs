@@ -410,19 +410,19 @@ namespace KVMClient
                     var webException = exception as WebException;
                     if (webException != null)
                     {
-                        var response2 = webException.Response as HttpWebResponse;
+                        var errorResponse = webException.Response as HttpWebResponse;
                         // A WebException without an HTTP response, for example a connection
                         // failure, has no status code, so it falls through to the generic
                         // WebServiceCallFailed result below.
-                        if (response2 != null)
+                        if (errorResponse != null)
                         {
-                            if (response2.StatusCode == HttpStatusCode.Unauthorized
-                            || response2.StatusCode == HttpStatusCode.Forbidden)
+                            if (errorResponse.StatusCode == HttpStatusCode.Unauthorized
+                            || errorResponse.StatusCode == HttpStatusCode.Forbidden)
                             {
                                 // StatusDescription is compared with the same code as ErrorMessage
                                 // above, so both exception kinds classify an LDAP credential
                                 // rejection the same way.
-                                if (response2.StatusDescription == InvalidCredentialLdapCode)
+                                if (errorResponse.StatusDescription == InvalidCredentialLdapCode)
                                 {
                                     ValidateCredentials();
                                     return new Result(ResultValue.AuthenticationFailed, "UpdateWanModeNoValidationAsync",
