@@ -271,7 +271,7 @@ namespace KVMClient
                         long before = doneBytes;
                         await client.DownloadFileAsync(package.FileName, file,
                             read => progress?.Report(new DownloadFileProgressInfo(package.FileName, localPath, before + read, Math.Max(totalBytes, before + read))),
-                            cancelToken, transferChunkTimeout > TimeSpan.Zero ? transferChunkTimeout : (TimeSpan?)null).ConfigureAwait(false);
+                            cancelToken, transferChunkTimeout > TimeSpan.Zero ? transferChunkTimeout : null).ConfigureAwait(false);
                         doneBytes = before + file.Length;
                     }
 
@@ -304,7 +304,7 @@ namespace KVMClient
 
             try
             {
-                var response = await SendRequestAsync(request, "DELETE", uri, credentials, cancelToken, timeout > TimeSpan.Zero ? timeout : (TimeSpan?)null).ConfigureAwait(false);
+                var response = await SendRequestAsync(request, "DELETE", uri, credentials, cancelToken, timeout > TimeSpan.Zero ? timeout : null).ConfigureAwait(false);
                 return response?.Result ?? new Result(ResultValue.WebResponseEmpty, nameof(DeleteLogFilesNoValidationAsync), string.Format(RequestMessageWebResponseEmptyFormat, uuid, uri.Primary.Host));
             }
             catch (Exception exception) when (exception is WebServiceException || exception is WebException)
