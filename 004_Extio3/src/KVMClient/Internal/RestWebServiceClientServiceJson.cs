@@ -6,8 +6,6 @@ using ws = Extio3.WebServiceModel;
 
 namespace KVMClient.Internal
 {
-    using AsyncDuplicateLock = Nito.AsyncEx.AsyncLock;
-
     /// <summary>
     /// Wrapper for a service stack json service client call to an extio3 web endpoint that provides a timeout parameter
     /// for the transmission of a request to a device.
@@ -466,7 +464,7 @@ namespace KVMClient.Internal
             /// <summary>
             /// Makes sure concurrent first calls resolve the address only once.
             /// </summary>
-            private readonly AsyncDuplicateLock dnsAddressAsyncLock = new AsyncDuplicateLock();
+            private readonly Nito.AsyncEx.AsyncLock dnsAddressAsyncLock = new Nito.AsyncEx.AsyncLock();
 
             /// <summary>
             /// Gets the semaphore slim to control the number of concurrent calls that can take place through the JsonClient.
