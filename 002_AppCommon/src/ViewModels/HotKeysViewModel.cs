@@ -1140,14 +1140,14 @@ namespace AppCommon.ViewModels
             // toward ConnectionSourceInvokes as well.
             if (ConnectionSourceInvokes.Any(ti => ti.HasInvalidSettings))
             {
-                // short circuiting generates a false error: see CSDK-3434
+                // short circuiting generates a false error
                 invalidPropertyState = invalidPropertyState | InvalidProperty.ConnectionSourceInvokes;
       
             }
 
             if (hotkeys.Any(sh => sh.HasInvalidSettings))
             {
-                // short circuiting generates a false error: see CSDK-3434
+                // short circuiting generates a false error
                 invalidPropertyState = invalidPropertyState | InvalidProperty.SystemInvokes;
             }
 

@@ -117,8 +117,8 @@ namespace AppCommon.ExternalAPIs.Wowza
             encoder = "other_rtmp";  // don't care - using 'push'
             name = string.Empty;
             broadcast_location = "us_east_virginia";
-            use_stream_source = false;  // WO-1268
-            target_delivery_protocol = "hls-https"; // WO-1358 now using hls
+            use_stream_source = false;
+            target_delivery_protocol = "hls-https"; // now using hls
             remove_hosted_page_logo_image = false;
             recording = false;
             closed_caption_type = "none";
