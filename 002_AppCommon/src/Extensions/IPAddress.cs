@@ -142,7 +142,7 @@ namespace AppCommon.Extensions
                 switch (ipAddress.AddressFamily)
                 {
                     case AddressFamily.InterNetwork:
-                        ipAddressValue = (long)ipAddress.IPV4AddressValue();
+                        ipAddressValue = ipAddress.IPV4AddressValue();
 
                         // Each entry is a prefix and a prefix length; the address matches when its
                         // top bits, masked by that length, equal the prefix value.

@@ -111,7 +111,7 @@ namespace AppCommon.ViewModels
                 if (int.TryParse(octetString, NumberStyles.None, CultureInfo.InvariantCulture, out parsedOctet))
                 {
                     //clamps the parsed integer to valid octet ranges 0..255 [0x00..0xff] seamlessly
-                    int constrainedOctet = Math.Min(Math.Max((int)0, parsedOctet), 255);
+                    int constrainedOctet = Math.Min(Math.Max(0, parsedOctet), 255);
 
                     // Equal only when the parsed value already lay in 0..255; e.g. 300 clamps to
                     // 255 and is rejected below.

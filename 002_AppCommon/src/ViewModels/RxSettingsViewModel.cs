@@ -2394,7 +2394,7 @@ namespace AppCommon.ViewModels
                     connectionInfoVm.IsActiveConnection = connectionMapping != null;
                     // Connection info rows are 1-based while port indexes are 0-based, hence the
                     // -1 here and the +1 below.
-                    connectionInfoVm.IsPartOfPhysicalMonitorsLayout = PhysicalMonitorsLayout?.OrderedOutputs.Contains(((int)(connectionInfoVm.OutputIndex - 1)).FromPortIndex()) ?? false;
+                    connectionInfoVm.IsPartOfPhysicalMonitorsLayout = PhysicalMonitorsLayout?.OrderedOutputs.Contains((connectionInfoVm.OutputIndex - 1).FromPortIndex()) ?? false;
                 }
 
                 foreach (var outputConnection in connectionMapping.DisplayOutputLayoutById)

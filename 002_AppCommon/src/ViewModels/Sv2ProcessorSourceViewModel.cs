@@ -215,11 +215,11 @@ namespace AppCommon.ViewModels {
 
     public double SourceOpacityPercentage {
       // Opacity is stored in tenths of a percent, so a stored 755 reads as 75.5 here.
-      get { return (double)this.sourceModule.Settings.SourceOpacity / (double)10; }
+      get { return (double)this.sourceModule.Settings.SourceOpacity / 10; }
       set {
         // The cast truncates toward zero, so 75.55 percent is stored as 755. Out-of-range input
         // such as 120 is stored as 1200 and then flagged by validation rather than rejected.
-        int val = (int)(value * (double)10);
+        int val = (int)(value * 10);
         if (this.sourceModule.Settings.SourceOpacity != val) {
           this.sourceModule.Settings.SourceOpacity = val;
           this.SignalPropertyChanged(nameof(this.SourceOpacityPercentage));
