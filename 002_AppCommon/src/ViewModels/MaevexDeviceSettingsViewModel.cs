@@ -350,7 +350,7 @@ namespace AppCommon.ViewModels
             InternalUpdate = true;
             PendingNewSnapshot = null;
 
-            var settings = (LatestSnapshot?.Context as ContextData)?.Settings as SettingsData;
+            var settings = (LatestSnapshot?.Context as ContextData)?.Settings;
             if (settings == null)
             {
                 return;
@@ -500,7 +500,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         protected bool AreBaseSettingsDirty(UnitSnapshot snapshot, bool updateDirtyFlags, bool localOutputEnabled, bool hdmiOutput)
         {
-            var settings = (snapshot?.Context as ContextData)?.Settings as SettingsData;
+            var settings = (snapshot?.Context as ContextData)?.Settings;
             if (settings == null)
             {
                 return false;

@@ -522,7 +522,7 @@ namespace AppCommon.ViewModels
             if (devices.Count == 1 && (allTx || allRx))
             {
                 Extio3SettingsViewModelBase viewModel = allTx
-                    ? (Extio3SettingsViewModelBase)txSettingsViewModel
+                    ? txSettingsViewModel
                     : rxSettingsViewModel;
                 CurrentlyDisplayedSettingPage = SettingPageCategory.SingleDevice;
                 CurrentSettingsViewModel = viewModel;

@@ -142,7 +142,7 @@ namespace AppCommon.ViewModels
         /// </summary>
         public bool IsDirty(Settings settings)
         {
-            var rs232Settings = settings?.Rs232 as Rs232Settings;
+            var rs232Settings = settings?.Rs232;
             return rs232Settings != null
                    && (rs232Settings.BaudRate != BaudRate
                        || rs232Settings.DataBits != DataBits
