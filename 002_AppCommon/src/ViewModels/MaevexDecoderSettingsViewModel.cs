@@ -1438,10 +1438,10 @@ namespace AppCommon.ViewModels
       /// 64-pixel-wide crop still fits. The maximum top edge below follows the same rule with the
       /// height.
       /// </summary>
-      public const int MaximumViewPortLeft = 1920 - 64;
+      public const int MaximumViewPortLeft = MaximumViewPortWidth - MinimumViewPortWidth;
       public const int IncrementViewPortLeft = 2;
       public const int MinimumViewPortTop = 0;
-      public const int MaximumViewPortTop = 1200 - 64;
+      public const int MaximumViewPortTop = MaximumViewPortHeight - MinimumViewPortHeight;
       public const int IncrementViewPortTop = 1;
       public const int MinimumViewPortWidth = 64;
       public const int MaximumViewPortWidth = 1920;
