@@ -220,7 +220,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Job10_WhiteListTableFormat_IsKeptAcrossASaveAndLoadOfTheClientSettings()
+        public void WhiteListTableFormat_IsKeptAcrossASaveAndLoadOfTheClientSettings()
         {
             var settings = new ClientSettings();
             new WhiteListViewModel(settings).TableFormat = WhiteListViewModel.WhiteListTableFormat.ReceiverColumns;

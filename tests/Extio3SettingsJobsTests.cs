@@ -77,7 +77,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job13_UnitIsRenamed()
+        public async Task UnitIsRenamed()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-13", "127.0.0.31"));
             var viewModel = await TxViewModel("d1-tx-13", "127.0.0.31");
@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job14_InterfaceMtuIsApplied_AndOnlyAReceiverChangesMode()
+        public async Task InterfaceMtuIsApplied_AndOnlyAReceiverChangesMode()
         {
             using var units = Start(
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-14", "127.0.0.32"),
@@ -131,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job15_OtherSettingsAreApplied()
+        public async Task OtherSettingsAreApplied()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-15", "127.0.0.34"));
             var viewModel = await TxViewModel("d1-tx-15", "127.0.0.34");
@@ -161,7 +161,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job16_LedBlinksAndStops()
+        public async Task LedBlinksAndStops()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-16", "127.0.0.35"));
             var viewModel = await TxViewModel("d1-tx-16", "127.0.0.35");
@@ -173,7 +173,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job17_ExportedSettingsAreImportedForTheChosenGroupsOnly()
+        public async Task ExportedSettingsAreImportedForTheChosenGroupsOnly()
         {
             using var units = Start(
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack A", "d1-tx-17a", "127.0.0.36"),
@@ -211,11 +211,11 @@ namespace Tests
         /// <summary>The program's library of user-defined configurations, in a folder of the test.</summary>
         private sealed class FolderLibrary : AppWindows.ExportedConfigurationController
         {
-            public override string UserDefinedConfigurationPath { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Job17-" + Guid.NewGuid().ToString("N"));
+            public override string UserDefinedConfigurationPath { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "Configurations-" + Guid.NewGuid().ToString("N"));
         }
 
         [Fact]
-        public async Task Job17_ConfigurationCreatedFromAUnit_IsSelectedAndAppliedToAnother()
+        public async Task ConfigurationCreatedFromAUnit_IsSelectedAndAppliedToAnother()
         {
             using var units = Start(
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack C", "h23-tx-17c", "127.0.23.1"),
@@ -255,7 +255,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job17_ReceiverExportCarriesHotKeysAndSerialPort_AndIsImported()
+        public async Task ReceiverExportCarriesHotKeysAndSerialPort_AndIsImported()
         {
             using var units = Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk A", "h19-rx-17a", "127.0.19.1"),
@@ -287,7 +287,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job18_StreamingIsApplied_AndTheKeyIsSetAndRemoved()
+        public async Task StreamingIsApplied_AndTheKeyIsSetAndRemoved()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-18", "127.0.0.38"));
             var viewModel = await TxViewModel("d1-tx-18", "127.0.0.38");
@@ -310,7 +310,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job19_ConnectionConstraintsAreApplied()
+        public async Task ConnectionConstraintsAreApplied()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-19", "127.0.0.39"));
             var viewModel = await TxViewModel("d1-tx-19", "127.0.0.39");
@@ -327,7 +327,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job20_ImportedEdidIsFixedOnTheSelectedInput()
+        public async Task ImportedEdidIsFixedOnTheSelectedInput()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-20", "127.0.0.40"));
             var viewModel = await TxViewModel("d1-tx-20", "127.0.0.40");
@@ -348,7 +348,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job20_EdidChangedOnTheUnitWhileEdited_IsTakenOnlyWhenTheUserAccepts()
+        public async Task EdidChangedOnTheUnitWhileEdited_IsTakenOnlyWhenTheUserAccepts()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-20b", "127.0.0.41"));
             var viewModel = await TxViewModel("d1-tx-20b", "127.0.0.41");
@@ -381,7 +381,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job20_EdidEditRules_InvalidBlocks_FixedOrCachedModes_AndBackToCurrent()
+        public async Task EdidEditRules_InvalidBlocks_FixedOrCachedModes_AndBackToCurrent()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-20c", "127.0.0.50"));
             var viewModel = await TxViewModel("d1-tx-20c", "127.0.0.50");
@@ -417,7 +417,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job25_OnlyTheAllowedHidDeviceIsWhiteListed()
+        public async Task OnlyTheAllowedHidDeviceIsWhiteListed()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-25", "127.0.0.42"));
             var viewModel = await RxViewModel("d1-rx-25", "127.0.0.42");
@@ -436,7 +436,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job27_OsdSettingsAreApplied()
+        public async Task OsdSettingsAreApplied()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-27", "127.0.0.43"));
             var viewModel = await RxViewModel("d1-rx-27", "127.0.0.43");
@@ -460,7 +460,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job29_ManualDiscoveryAddressesAreApplied()
+        public async Task ManualDiscoveryAddressesAreApplied()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-29", "127.0.0.44"));
             var viewModel = await RxViewModel("d1-rx-29", "127.0.0.44");
@@ -478,7 +478,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job29_SubnetTypedAsAnAddressAndMaskIsStoredAsItsNetwork()
+        public async Task SubnetTypedAsAnAddressAndMaskIsStoredAsItsNetwork()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "h19-rx-29", "127.0.19.3"));
             lock (units["h19-rx-29"].Sync) units["h19-rx-29"].RxSettings.IPV4NetworksToScan = new HashSet<IPV4Network>();
@@ -499,7 +499,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job30_ChosenTimeAndTimeZoneAreSent()
+        public async Task ChosenTimeAndTimeZoneAreSent()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-30", "127.0.0.45"));
             var viewModel = await TxViewModel("d1-tx-30", "127.0.0.45");
@@ -517,7 +517,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job31_SerialPortSettingsAreApplied()
+        public async Task SerialPortSettingsAreApplied()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", "d1-rx-31", "127.0.0.46"));
             var viewModel = await RxViewModel("d1-rx-31", "127.0.0.46");
@@ -565,7 +565,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job33_DebugStringIsSentToOneUnit_AndToEveryUnitOfAMultiSelection()
+        public async Task DebugStringIsSentToOneUnit_AndToEveryUnitOfAMultiSelection()
         {
             using var units = Start(
                 new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack A", "d1-tx-33a", "127.0.0.47"),
@@ -594,7 +594,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job14_AnEmptyOrMalformedStaticAddress_BlocksApplyUntilMended()
+        public async Task AnEmptyOrMalformedStaticAddress_BlocksApplyUntilMended()
         {
             using var units = Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack", "d1-tx-bad", "127.0.0.62"));
             var window = new MaevexJobsTests.WindowControl();

@@ -32,7 +32,7 @@ namespace Tests
         private static ContextData ContextOf(string uuid) => (ContextData)StandIn.Unit(uuid).Context;
 
         [Fact]
-        public async Task Job06_MaevexPassword_IsSetOnDefaultUnitsAndChanged()
+        public async Task MaevexPassword_IsSetOnDefaultUnitsAndChanged()
         {
             using var units = await StartMonitoredAsync(
                 new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M3", "mxenc-3", "127.0.0.43"),
@@ -58,7 +58,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job06_PasswordOnlyIfDefault_LeavesOtherUnitsAlone()
+        public async Task PasswordOnlyIfDefault_LeavesOtherUnitsAlone()
         {
             using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M5", "mxenc-5", "127.0.0.45"));
             units["mxenc-5"].FindUser(StandInUnit.MaevexUserName).Password = "Own-5";
@@ -71,7 +71,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job42_EncoderSettings_AreAppliedAndReadBack_WithTheUnitClock()
+        public async Task EncoderSettings_AreAppliedAndReadBack_WithTheUnitClock()
         {
             using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M1", "mxenc-1", "127.0.0.41"));
             var vm = new MaevexEncoderSettingsViewModel(new ObservableCollection<VideoParameters>());
@@ -106,7 +106,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job42_RecordingApply_SendsTheRecordingFieldsAndKeepsTheStream()
+        public async Task RecordingApply_SendsTheRecordingFieldsAndKeepsTheStream()
         {
             using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M6", "mxenc-6", "127.0.0.46"));
             var vm = new MaevexEncoderSettingsViewModel(new ObservableCollection<VideoParameters>());
@@ -132,7 +132,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job43_DecoderSettings_AreAppliedAndTheFailsafeFileUploaded()
+        public async Task DecoderSettings_AreAppliedAndTheFailsafeFileUploaded()
         {
             using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexDecoder, "Wall M2", "mxdec-2", "127.0.0.42"));
             var file = Path.Combine(Path.GetTempPath(), "MaevexJobsTests-" + Guid.NewGuid().ToString("N") + ".png");
@@ -180,7 +180,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job42_ABadMulticastAddressOrAnEmptySharePath_BlocksApplyUntilMended()
+        public async Task ABadMulticastAddressOrAnEmptySharePath_BlocksApplyUntilMended()
         {
             using var units = await StartMonitoredAsync(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M8", "mxenc-8", "127.0.0.48"));
             var window = new WindowControl();
@@ -209,7 +209,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job42_MultiEncoderApply_CopiesTheMarkedSectionAndKeepsEachUnitsNameAndAddress()
+        public async Task MultiEncoderApply_CopiesTheMarkedSectionAndKeepsEachUnitsNameAndAddress()
         {
             using var units = await StartMonitoredAsync(
                 new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam M9", "mxenc-9", "127.0.0.49"),

@@ -52,7 +52,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job21_ReceiverIsConnectedToATransmitterAndDisconnected()
+        public async Task ReceiverIsConnectedToATransmitterAndDisconnected()
         {
             using var units = StartRxAndTx();
             var viewModel = await ActiveRx();
@@ -67,7 +67,7 @@ namespace Tests
             lock (units[Rx].Sync) Assert.Null(units[Rx].RxInformation.ConnectionId);
         }
         [Fact]
-        public async Task Job22_MonitorsAreReorderedAndAMonitorEdidIsRead()
+        public async Task MonitorsAreReorderedAndAMonitorEdidIsRead()
         {
             using var units = StartRxAndTx();
             var viewModel = await ActiveRx();
@@ -89,7 +89,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job26_HeadphoneAndLineOutSourcesAreApplied()
+        public async Task HeadphoneAndLineOutSourcesAreApplied()
         {
             using var units = StartRxAndTx();
             var viewModel = await ActiveRx();
@@ -107,7 +107,7 @@ namespace Tests
             }
         }
         [Fact]
-        public async Task Job23_NewAggregationIsEditedAndApplied()
+        public async Task NewAggregationIsEditedAndApplied()
         {
             using var units = StartRxAndTx();
             lock (units[Rx].Sync) units[Rx].CommonSettings.AllowedUnits.Add(Tx);
@@ -134,7 +134,7 @@ namespace Tests
             }
         }
         [Fact]
-        public async Task Job24_AggregationIsAppliedToOtherReceiversAndLocalOnesAreMigrated()
+        public async Task AggregationIsAppliedToOtherReceiversAndLocalOnesAreMigrated()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk A", "d2-rx-a", "127.0.0.53"),
@@ -164,7 +164,7 @@ namespace Tests
             Assert.True(await StandIn.WaitUntil(() => !viewModel.LocalAggregationsExist));
         }
         [Fact]
-        public async Task Job28_TransmitterAndSystemHotKeysAreApplied()
+        public async Task TransmitterAndSystemHotKeysAreApplied()
         {
             using var units = StartRxAndTx();
             lock (units[Rx].Sync) units[Rx].CommonSettings.AllowedUnits.Add(Tx);
@@ -186,7 +186,7 @@ namespace Tests
             }
         }
         [Fact]
-        public async Task Job04_ReceiverAndUnknownUnitDetailsAreShown()
+        public async Task ReceiverAndUnknownUnitDetailsAreShown()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk", Rx, "127.0.0.51"),
@@ -208,7 +208,7 @@ namespace Tests
             Assert.Equal((string.Empty, string.Empty), (details.CommonDeviceProperties.FriendlyName, unknown.Uuid));
         }
         [Fact]
-        public async Task Job24_TwoReceiversWithoutUsbFocusKeys_AggregationSelectionMakesTheSelectionDirty()
+        public async Task TwoReceiversWithoutUsbFocusKeys_AggregationSelectionMakesTheSelectionDirty()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk A", "h19-rx-24a", "127.0.19.4"),

@@ -19,7 +19,7 @@ namespace Tests
     public class SharedJobsTests
     {
         [Fact]
-        public void Job9_GroupImport_WhenNoDirectoryServerIsReachable_AddsTheNameAsAUser()
+        public void GroupImport_WhenNoDirectoryServerIsReachable_AddsTheNameAsAUser()
         {
             var previous = IoCContainer.Container;
             var previousCredentials = UnitAccess.Instance.SV2Credentials;
@@ -51,7 +51,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job32_AuditsOfThisUnitLandInTheChosenFolder_ThenAreErased()
+        public async Task AuditsOfThisUnitLandInTheChosenFolder_ThenAreErased()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 5", "tx-5", "127.0.0.5"));
             UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;

@@ -52,7 +52,7 @@ namespace Tests
                 .First(c => viewModel.GetUnitViewModelFromColumnName(c)?.CommonDeviceProperties.Uuid == uuid);
 
         [Fact]
-        public async Task Job5_OwnPasswordIsPushedToUnits_AndAWrongCurrentPasswordIsRefused()
+        public async Task OwnPasswordIsPushedToUnits_AndAWrongCurrentPasswordIsRefused()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.Transmitter, "Rack 3", "tx-3", "127.0.0.3"));
             UnitAccess.Instance.SV2Credentials = StandIn.DefaultAdmin;
@@ -72,7 +72,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job8_UserIsAddedToAUnitAndApplied_ThenGivenAPassword()
+        public async Task UserIsAddedToAUnitAndApplied_ThenGivenAPassword()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 2", "rx-2", "127.0.0.2"),
@@ -138,7 +138,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job7_OnBoarding_TakesPossessionOfTheUnits()
+        public async Task OnBoarding_TakesPossessionOfTheUnits()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 72", "e2-rx-72", "127.0.0.2"),
@@ -165,7 +165,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job7_OnBoarding_WithItsFourStepsSeenDone_SetsTheFirstBootFlag_ReadAfterASaveAndLoad()
+        public async Task OnBoarding_WithItsFourStepsSeenDone_SetsTheFirstBootFlag_ReadAfterASaveAndLoad()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 76", "e2-rx-76", "127.0.0.2"),
@@ -209,7 +209,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job10_WhiteListGroupFilter_HidesTheUncheckedGroups_AndAUnitAddedLaterKeepsItsGroup()
+        public async Task WhiteListGroupFilter_HidesTheUncheckedGroups_AndAUnitAddedLaterKeepsItsGroup()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 91", "wl-rx-91", "127.0.0.2"),
@@ -245,7 +245,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job06_OlderFamilyPassword_IsLoadedAtStart_ARefusedOneIsChangedOrLeft_AndANewOneRefreshesTheUnit()
+        public async Task OlderFamilyPassword_IsLoadedAtStart_ARefusedOneIsChangedOrLeft_AndANewOneRefreshesTheUnit()
         {
             using var units = StandIn.Start(new StandInUnitSpec(StandInUnitKind.MaevexEncoder, "Cam 81", "mx-81", "127.0.0.81"));
             var appWindows = typeof(AppWindows.AppInit).Assembly;
@@ -296,7 +296,7 @@ namespace Tests
         }
 
         [Fact]
-        public async Task Job10And11_WhiteListCellAllowsTheTransmitter_OnOneMonitorOnly()
+        public async Task WhiteListCellAllowsTheTransmitter_OnOneMonitorOnly()
         {
             using var units = StandIn.Start(
                 new StandInUnitSpec(StandInUnitKind.Receiver, "Desk 12", "e2-rx-12", "127.0.0.2"),
