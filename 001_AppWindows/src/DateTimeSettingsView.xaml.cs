@@ -60,7 +60,7 @@ namespace AppWindows
             {
                 // Without a multi-unit parent, the view model must be an Extio3SettingsViewModel;
                 // any other type leaves viewModel null and the next line throws.
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.KeepCurrent;
             }
@@ -86,7 +86,7 @@ namespace AppWindows
             }
             else
             {
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.System;
             }
@@ -112,7 +112,7 @@ namespace AppWindows
             }
             else
             {
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.UserDefined;
             }
@@ -137,7 +137,7 @@ namespace AppWindows
             }
             else
             {
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.EnableNetworkTimeProtocolServer;
             }
@@ -160,7 +160,7 @@ namespace AppWindows
             }
             else
             {
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.DateTimeOperation = TimeAdjustOperation.DisableNetworkTimeProtocolServer;
             }
@@ -185,7 +185,7 @@ namespace AppWindows
             }
             else
             {
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.TimeZoneOperation = true;
             }
@@ -210,7 +210,7 @@ namespace AppWindows
             }
             else
             {
-                var viewModel = this.GetViewModel() as Extio3SettingsViewModelBase;
+                var viewModel = this.GetViewModel();
 
                 viewModel.DateTimeViewModel.TimeZoneOperation = false;
             }

@@ -411,7 +411,7 @@ namespace AppWindows
                                 // before the call, so the progress bar appears only once data
                                 // starts arriving.
                                 fileDownloadViewModel.DownloadInProgress = true;
-                                fileDownloadViewModel.DownloadProgress = (long)e.TotalProgressPercentage;
+                                fileDownloadViewModel.DownloadProgress = e.TotalProgressPercentage;
                             }
                         });
 
@@ -628,7 +628,7 @@ namespace AppWindows
                         // iteration's view model.
                         var progress = new Progress<DownloadFileProgressInfo>((e) =>
                         {
-                            fileDownloadViewModel.DownloadProgress = (long)e.TotalProgressPercentage;
+                            fileDownloadViewModel.DownloadProgress = e.TotalProgressPercentage;
                             fileDownloadViewModel.DownloadInProgress = true;
                         });
                         // One thread-pool task per unit, so all downloads run at the same time

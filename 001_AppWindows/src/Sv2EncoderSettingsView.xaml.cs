@@ -528,17 +528,17 @@ namespace AppWindows
             var streamerVM = spinEdit.DataContext as Sv2StreamerBaseViewModel;
 
             int newValue;
-            int newBasePort = (int)streamerVM.MinStreamingBasePort;
+            int newBasePort = streamerVM.MinStreamingBasePort;
             if (int.TryParse(
                 spinEdit.DisplayText,
                 NumberStyles.Number,
                 CultureInfo.CurrentCulture.NumberFormat,
                 out newValue))
             {
-                int basePortGranularity = (int)streamerVM.StreamingBasePortGranularity;
+                int basePortGranularity = streamerVM.StreamingBasePortGranularity;
                 newBasePort = newValue - (newValue % basePortGranularity);
                 newBasePort += e.IsSpinUp ? basePortGranularity : -basePortGranularity;
-                newBasePort = Math.Max(Math.Min(newBasePort, (int)streamerVM.MaxStreamingBasePort), (int)streamerVM.MinStreamingBasePort);
+                newBasePort = Math.Max(Math.Min(newBasePort, streamerVM.MaxStreamingBasePort), streamerVM.MinStreamingBasePort);
             }
 
             streamerVM.BasePort = newBasePort;
@@ -560,7 +560,7 @@ namespace AppWindows
             var streamerVM = spinEdit.DataContext as Sv2StreamerRTSPViewModel;
 
             int newValue;
-            int newRTSPPort = (int)streamerVM.MinRTSPPort;
+            int newRTSPPort = streamerVM.MinRTSPPort;
             if (int.TryParse(
                 spinEdit.DisplayText,
                 NumberStyles.Number,
@@ -569,14 +569,14 @@ namespace AppWindows
             {
                 newRTSPPort = newValue + (e.IsSpinUp ? 1 : -1);
                 // Avoid a conflict with the default RTSP port by jumping to the next port
-                if (newRTSPPort <= (int)streamerVM.StdRTSPPort ||
-                    (!e.IsSpinUp && newRTSPPort <= ((int)streamerVM.MinRTSPPort - 1)))
+                if (newRTSPPort <= streamerVM.StdRTSPPort ||
+                    (!e.IsSpinUp && newRTSPPort <= (streamerVM.MinRTSPPort - 1)))
                 {
-                    newRTSPPort = (int)streamerVM.StdRTSPPort;
+                    newRTSPPort = streamerVM.StdRTSPPort;
                 }
                 else
                 {
-                    newRTSPPort = Math.Max(Math.Min(newRTSPPort, (int)streamerVM.MaxRTSPPort), (int)streamerVM.MinRTSPPort);
+                    newRTSPPort = Math.Max(Math.Min(newRTSPPort, streamerVM.MaxRTSPPort), streamerVM.MinRTSPPort);
                 }
             }
 
@@ -1777,7 +1777,7 @@ namespace AppWindows
                         splashScreen.Close();
                     }
 
-                    if ((ResultValue)result.Value == ResultValue.ERR_PROXY)
+                    if (result.Value == ResultValue.ERR_PROXY)
                     {
                         string proxyServer = viewModel.HostServerUrl;
                         // The address is prefilled with the system default proxy for the host
@@ -1816,7 +1816,7 @@ namespace AppWindows
                     }
                 }
                 
-            } while (((ResultValue)result.Value == ResultValue.ERR_PROXY) &&
+            } while ((result.Value == ResultValue.ERR_PROXY) &&
                      (proxyConfigurationCanceledbyUser == false));
 
             if (!(bool)result)
