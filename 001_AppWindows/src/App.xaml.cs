@@ -254,7 +254,7 @@ namespace AppWindows
 									// reader's buffer is cleared and the stream rewound to copy
 									// the whole file into the backup as text.
 									stream.DiscardBufferedData();
-									//Fix for bug 16610: Clientsettings.xml is getting deleted when we install the higher version of manager.
+									//Fix: Clientsettings.xml is getting deleted when we install the higher version of manager.
 									stream.BaseStream.Seek(0, System.IO.SeekOrigin.Begin);
 									stream.BaseStream.Position = 0;
 									backupStream.Write(stream.ReadToEnd());
@@ -311,7 +311,7 @@ namespace AppWindows
 								using (var stream = new System.IO.StreamReader(settingsFilePath))
 								{
 									// If you get error at run-time here while trying to downgrade
-									// It is because the previous version did not implement FileVersion properly in ClientSettings. See bug 14974
+									// It is because the previous version did not implement FileVersion properly in ClientSettings.
 									ClientSettings clientSettings = (ClientSettings)ClientSettings.Serializer.ReadObject(stream.BaseStream);
 									using (var backupStream = new System.IO.StreamWriter(FileLocations.AppSettingsFilePath, false))
 									{

@@ -388,7 +388,7 @@ namespace AppWindows
                         return;
                     }
                 }
-                // Check if domain user does not contains a domain name. JIRA EXD-23084 ( Domain user can't be separate by _ )
+                // Check if domain user does not contains a domain name. ( Domain user can't be separate by _ )
                 if (name.IsDomainUser() && string.IsNullOrEmpty(name.DomainNameFragment()))
                 {
                     UIHelper.ShowMessage(StringProvider.LoadString("AddUserTitle"),
@@ -617,7 +617,7 @@ namespace AppWindows
                                         {                                            
                                             rslt = await model.SetSelectionPasswordAsync(column.ColumnName, rowUserName, passwordViewModel.Password);                                            
                                         } 
-                                        catch (System.Exception ex)  // FW-2513/EXD-21355 If user has not enough privilege kind of exception triggers and the appropiate result is raised.
+                                        catch (System.Exception ex)  // If user has not enough privilege kind of exception triggers and the appropiate result is raised.
                                         {
                                             rslt = new Extio3.Types.Result(ResultValue.ERROR_INTERNAL_APPLICATION_ERROR, 
                                                                            "OnButtonSetUserPasswordClick", ex.ToString()); 
