@@ -142,10 +142,10 @@ namespace AppWindows
                     // Remove from HID list            
                     foreach (var item in usbHIDList.SelectedItems)
                     {
-                        UsbDeviceViewModel device2 = item as UsbDeviceViewModel;
-                        if (!device2.IsPresent && device2.IsWhiteListed)
+                        UsbDeviceViewModel selectedDevice = item as UsbDeviceViewModel;
+                        if (!selectedDevice.IsPresent && selectedDevice.IsWhiteListed)
                         {
-                            listToRemove.Add(device2);
+                            listToRemove.Add(selectedDevice);
                         }
                     }
                 }
@@ -154,10 +154,10 @@ namespace AppWindows
                     // Remove from non HID list
                     foreach (var item in usbNonHIDList.SelectedItems)
                     {
-                        UsbDeviceViewModel device2 = item as UsbDeviceViewModel;
-                        if (!device2.IsPresent && device2.IsWhiteListed)
+                        UsbDeviceViewModel selectedDevice = item as UsbDeviceViewModel;
+                        if (!selectedDevice.IsPresent && selectedDevice.IsWhiteListed)
                         {
-                            listToRemove.Add(device2);
+                            listToRemove.Add(selectedDevice);
                         }
                     }
                 }
