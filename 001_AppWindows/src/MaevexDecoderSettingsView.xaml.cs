@@ -303,9 +303,9 @@ namespace AppWindows
             }
             else
             {
-                var vmzzz = new MultipleProgressMonitorViewModel(e.CompletionInfoByTasks, StringProvider.LoadString("ProgressListHeader_AffectedDevices"), false, false);
+                var progressViewModel = new MultipleProgressMonitorViewModel(e.CompletionInfoByTasks, StringProvider.LoadString("ProgressListHeader_AffectedDevices"), false, false);
 
-                MainWindow.ShowModalDialog(new MultipleProgressMonitorView(vmzzz, Application.Current.MainWindow));
+                MainWindow.ShowModalDialog(new MultipleProgressMonitorView(progressViewModel, Application.Current.MainWindow));
 
                 dataContext.ResetBaseline();
             }
