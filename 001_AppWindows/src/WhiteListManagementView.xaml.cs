@@ -178,17 +178,17 @@ namespace AppWindows
                     foreach (var cell in this.dataGridWhiteList.SelectedCells)
                     {
                         var cellColumn = cell.Column as UserGridTemplateColumn;
-                        var cellColumn2 = cell.Column as DataGridTextColumn;
+                        var cellTextColumn = cell.Column as DataGridTextColumn;
                         var cellItem = cell.Item as DataRowView;
 
                         var found = false;
                         foreach (var selectedCell in this.selectedCells)
                         {
                             var selectedCellColumn = selectedCell.Column as UserGridTemplateColumn;
-                            var selectedCellColumn2 = selectedCell.Column as DataGridTextColumn;
+                            var selectedCellTextColumn = selectedCell.Column as DataGridTextColumn;
                             var selectedRowItem = selectedCell.Item as DataRowView;
 
-                            if (cellColumn2 == null || selectedCellColumn2 == null)
+                            if (cellTextColumn == null || selectedCellTextColumn == null)
                             {
                                 if (!string.Equals(cellColumn?.ColumnName, selectedCellColumn?.ColumnName))
                                 {
