@@ -700,11 +700,11 @@ namespace AppWindows
                     // The choice of settings to apply is offered for the latest snapshot's device
                     // type. Any dialog result other than true aborts.
                     var selectionViewModel = new SettingsSelectionViewModel(viewModel.LatestSnapshot.DeviceType);
-                    var dialog2 = new SettingsSelectionWindow(selectionViewModel)
+                    var selectionWindow = new SettingsSelectionWindow(selectionViewModel)
                     {
                         Owner = Application.Current.MainWindow
                     };
-                    if (dialog2.ShowDialog() != true)
+                    if (selectionWindow.ShowDialog() != true)
                     {
                         return;
                     }
