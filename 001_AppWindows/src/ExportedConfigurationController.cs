@@ -25,11 +25,11 @@ namespace AppWindows
             string fileName = string.Empty;
             if (configuration != null)
             {
-                var persistedFilenNameParameter = configuration.FileName;
+                var persistedFileNameParameter = configuration.FileName;
 
                 // When FileName is empty, a free name is chosen. For example, when "cfg.xml"
                 // exists the candidates are "cfg (2).xml", then "cfg (3).xml", and so on.
-                if (string.IsNullOrWhiteSpace(persistedFilenNameParameter))
+                if (string.IsNullOrWhiteSpace(persistedFileNameParameter))
                 {
                     int countNumber = 1;
                     string altFilePath = exportedFilePath;
@@ -42,7 +42,7 @@ namespace AppWindows
                         altFilePath = Path.Combine(dirname, filename + string.Format(" ({0})", ++countNumber)) + ext;
                     }
 
-                    persistedFilenNameParameter = altFilePath;
+                    persistedFileNameParameter = altFilePath;
                 }
 
                 // ConfigurationTypes must list every derived settings type, or serialization fails
@@ -59,15 +59,15 @@ namespace AppWindows
                 try
                 {
                     // A configuration with a FileName overwrites that file.
-                    using (var writer = XmlWriter.Create(persistedFilenNameParameter, settings))
+                    using (var writer = XmlWriter.Create(persistedFileNameParameter, settings))
                     {
                         serializer.WriteObject(writer, configuration);
-                        fileName = persistedFilenNameParameter;
+                        fileName = persistedFileNameParameter;
                     }
                 }
                 catch (Exception ex) when (ex is IOException || ex is SecurityException || ex is InvalidOperationException || ex is UnauthorizedAccessException)
                 {
-                    Log.Error(ex, $"Failed to save '{persistedFilenNameParameter}' settings file");
+                    Log.Error(ex, $"Failed to save '{persistedFileNameParameter}' settings file");
                 }
             }
             return fileName;

@@ -389,17 +389,17 @@ namespace AppWindows
                     viewModel.PromptExternalSettingsChanged += OnPromptSettingsChanged;
                     viewModel.Synchronize();
                 }
-                var currenttItem = settingsList.SelectedItem as ListViewItem;
+                var currentItem = settingsList.SelectedItem as ListViewItem;
                 // Falls back to Connection when nothing is selected, or when Audio is selected but
                 // audio is disabled on the device.
-                if (settingsList.SelectedItem == null || (currenttItem.Name == "audioItem" && viewModel.AudioCurrentlyDisabledOnDevice))
+                if (settingsList.SelectedItem == null || (currentItem.Name == "audioItem" && viewModel.AudioCurrentlyDisabledOnDevice))
                 {
                     ListViewItem item = null;
                     item = settingsList.Items.Cast<ListViewItem>().Where(listViewItem => listViewItem.Name == "connectionItem").FirstOrDefault();
                     settingsList.SelectedItem = item;
                     ListViewItem_KeyDownAndMouseDownHandler(item);
                 }
-                else if (currenttItem?.Name == "edidItem")
+                else if (currentItem?.Name == "edidItem")
                 {
                     ListViewItem item = settingsList.Items.Cast<ListViewItem>().Where(listViewItem => listViewItem.Name == "edidItem").FirstOrDefault();
                     settingsList.SelectedItem = item;

@@ -403,9 +403,9 @@ namespace AppWindows
                         // dropped.
                         var progress = new Progress<DownloadFileProgressInfo>((e) =>
                         {
-                            var capured = uuidWhenStarted;
+                            var captured = uuidWhenStarted;
 
-                            if (fileDownloadViewModel.Uuid == capured)
+                            if (fileDownloadViewModel.Uuid == captured)
                             {
                                 // The in-progress flag is raised by the first progress report, not
                                 // before the call, so the progress bar appears only once data
