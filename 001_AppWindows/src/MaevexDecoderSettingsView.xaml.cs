@@ -392,33 +392,33 @@ namespace AppWindows
             {
                 currentValue = dataContext.ViewportLeftSide;
 
-                minValue = 0;
-                maxValue = 1856;
-                step = 2;
+                minValue = MaevexDecoderSettingsViewModel.MinimumViewPortLeft;
+                maxValue = MaevexDecoderSettingsViewModel.MaximumViewPortLeft;
+                step = MaevexDecoderSettingsViewModel.IncrementViewPortLeft;
             }
             else if (spinner == spinEditTop)
             {
                 currentValue = dataContext.ViewportTopSide;
 
-                minValue = 0;
-                maxValue = 1136;
-                step = 1;
+                minValue = MaevexDecoderSettingsViewModel.MinimumViewPortTop;
+                maxValue = MaevexDecoderSettingsViewModel.MaximumViewPortTop;
+                step = MaevexDecoderSettingsViewModel.IncrementViewPortTop;
             }
             else if (spinner == spinEditWidth)
             {
                 currentValue = dataContext.ViewportWidth;
 
-                minValue = 64;
-                maxValue = 1920;
-                step = 2;
+                minValue = MaevexDecoderSettingsViewModel.MinimumViewPortWidth;
+                maxValue = MaevexDecoderSettingsViewModel.MaximumViewPortWidth;
+                step = MaevexDecoderSettingsViewModel.IncrementViewPortWidth;
             }
             else if (spinner == spinEditHeight)
             {
                 currentValue = dataContext.ViewportHeight;
 
-                minValue = 64;
-                maxValue = 1200;
-                step = 1;
+                minValue = MaevexDecoderSettingsViewModel.MinimumViewPortHeight;
+                maxValue = MaevexDecoderSettingsViewModel.MaximumViewPortHeight;
+                step = MaevexDecoderSettingsViewModel.IncrementViewPortHeight;
             }
             else
             {
