@@ -140,12 +140,12 @@ namespace AppWindows
 
                 if (!string.IsNullOrEmpty(displayname))
                 {
-                    var djuser = new DomainUser()
+                    var domainUser = new DomainUser()
                     {
                         DisplayName = displayname,
                         LogonName = logonname
                     };
-                    yield return djuser;
+                    yield return domainUser;
                 }
             }
         }
@@ -237,10 +237,10 @@ namespace AppWindows
         {
             bool result = false;
 
-            var certificateBld = certificate?.GetRawCertData();
-            if (certificateBld != null)
+            var rawCertData = certificate?.GetRawCertData();
+            if (rawCertData != null)
             {
-                using (var cert2 = new X509Certificate2(certificateBld))
+                using (var cert2 = new X509Certificate2(rawCertData))
                 using (var chain = new X509Chain())
                 {
                     result = chain.Build(cert2) && MatchesServerName(connection, cert2);
