@@ -745,7 +745,6 @@ namespace AppCommon.ViewModels
             if (snapshot != null && snapshot.Urn == UnitURN.Extio3Tx)
             {
                 var invokeViewModel = ConnectionSourceInvokes.FirstOrDefault(c => c.ConnectionId == snapshot.Uuid);
-                var context = snapshot.Context;
 
                 // Units are added only when the receiver's context lists the unit as allowed. A null
                 // context or null AllowedUnits adds nothing.
