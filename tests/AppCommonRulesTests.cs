@@ -29,6 +29,15 @@ namespace Tests
             Assert.Equal(2, items.ItemCountForGroup(0));
             Assert.Equal("b1", items.GetItem(1, 0).Name);
             Assert.Equal("c1", items.GetItem(2, 0).Name);
+
+            // Removing or clearing keeps the sections in step; an empty first group is section 0.
+            items.Remove(items.GetItem(1, 0));
+            Assert.Equal((2, "c1"), (items.GroupCount, items.GetItem(1, 0).Name));
+            items.Clear();
+            Assert.Equal(0, items.GroupCount);
+            items.Add(new Item("", "none"));
+            items.Add(new Item("A", "a3"));
+            Assert.Equal(("none", "a3"), (items.GetItem(0, 0).Name, items.GetItem(1, 0).Name));
         }
 
         [Fact]

@@ -160,8 +160,7 @@ namespace AppCommon.Util
         }
 
         /// <summary>
-        /// ClearItems raises Reset before the section map is cleared, so a handler that reads
-        /// sections during that event still sees the old map.
+        /// Empties the collection and its section map.
         /// </summary>
         public void Reset()
         {
@@ -210,11 +209,12 @@ namespace AppCommon.Util
         #region Overriden methods
 
         /// <summary>
-        /// The section map is left alone here; Reset clears it.
+        /// The section map is cleared with the items, before Reset is raised.
         /// </summary>
         protected override void ClearItems()
         {
             base.ClearItems();
+            this.itemsBySection.Clear();
 
             this.NotifyPropertyChanged("Count");
             this.NotifyPropertyChanged("Item[]");
@@ -234,13 +234,13 @@ namespace AppCommon.Util
         }
 
         /// <summary>
-        /// Removing an item does not rebuild the section map, so GetItem can return wrong items or
-        /// throw until the map is rebuilt.
+        /// The section map is rebuilt after the item is removed.
         /// </summary>
         protected override void RemoveItem(int index)
         {
             T item = this[index];
             base.RemoveItem(index);
+            this.ReBuildItemsCache();
 
             this.NotifyPropertyChanged("Count");
             this.NotifyPropertyChanged("Item[]");
@@ -313,9 +313,8 @@ namespace AppCommon.Util
 
             int itemInSectionIndex = -1;
             int currentSection     = -1;
-            // Starting from the empty string means an item with an empty group at index 0 gets no
-            // new section, so currentSection stays -1 and the section key is -1. For example,
-            // groups "", "A", "A" map to sections -1:{0→0} and 0:{0→1, 1→2}.
+            // The first item always starts section 0, whatever its group. For example, groups
+            // "", "A", "A" map to sections 0:{0→0} and 1:{0→1, 1→2}.
             string previousGroup   = string.Empty;
 
             for (int i = 0; i < Count; i++)
@@ -323,7 +322,7 @@ namespace AppCommon.Util
                 var item = Items[i];
 
                 // A new section has started, we store the number of its items and start again from zero
-                if (string.Compare(item.Group, previousGroup) != 0)
+                if (i == 0 || string.Compare(item.Group, previousGroup) != 0)
                 {
                     previousGroup = item.Group;
                     currentSection++;
