@@ -192,6 +192,13 @@ namespace Tests
             var sent = Assert.Single(EncoderHandlers.StateOf(units["enc-14"]).Settings.Pipeline.Modules.OfType<Streamer<SRTSettings>>());
             Assert.Equal("a passphrase", sent.Settings.Passphrase);
             Assert.False(viewModel.IsDirty);
+
+            // Stored credentials spare an empty passphrase box, not the latency check.
+            srt.Passphrase = string.Empty;
+            srt.UpdateInformation(new Information { StreamsInformation = new Dictionary<Guid, StreamInformation> { [Guid.NewGuid()] = new StreamInformation { StreamerModuleID = srt.Module.ModuleID, AreCredentialsSet = true } } }, DateTime.Now);
+            Assert.False(srt.HasInvalidSettings);
+            srt.Latency = 5;
+            Assert.True(srt.HasInvalidSettings);
         }
 
         [Fact]

@@ -488,9 +488,9 @@ namespace AppCommon.ViewModels
 
             if (EnableSRT)
             {
-                // Passphrase and latency are checked only when no stored credentials exist, or
-                // when the user has started typing a new passphrase or key. This lets a saved
-                // encrypted stream stay valid with an empty passphrase box.
+                // The passphrase is checked only when no stored credentials exist, or when the
+                // user has started typing a new passphrase or key. This lets a saved encrypted
+                // stream stay valid with an empty passphrase box.
                 if (!CredentialsExist || Passphrase?.Length > 0 || PassphraseKey?.Length > 0)
                 {
                     if (Encryption != AES.None)
@@ -502,13 +502,13 @@ namespace AppCommon.ViewModels
                             invalidProperties |= InvalidProperty.PassphraseRequired;
                         }
                     }
+                }
 
-                    // Latency must be 20 to 2000 ms inclusive. For example, 19 or 2001 sets
-                    // LowLatency.
-                    if (Latency < 20 || Latency > 2000)
-                    {
-                        invalidProperties |= InvalidProperty.LowLatency;
-                    }
+                // Latency must be 20 to 2000 ms inclusive. For example, 19 or 2001 sets
+                // LowLatency.
+                if (Latency < 20 || Latency > 2000)
+                {
+                    invalidProperties |= InvalidProperty.LowLatency;
                 }
             }
 
