@@ -632,14 +632,17 @@ namespace AppCommon.ViewModels
                             }
                         }
 
-                        // These three network values are copied for every Rx unit, without
-                        // checking ModifyNetwork or any dirty flag.
                         if (receiverSettings != null && ActiveDeviceType == DeviceType.Receiver)
                         {
                             var rxViewModel = currentlyActiveViewModel as RxSettingsViewModel;
-                            receiverSettings.IsInternetLinkHighBandwidth = currentlyActiveViewModel.NetworkViewModel.IsInternetLinkHighBandwidth;
-                            receiverSettings.NetworkCongestionControl = currentlyActiveViewModel.NetworkViewModel.NetworkCongestionControl;
-                            receiverSettings.IGMPv3 = currentlyActiveViewModel.NetworkViewModel.IGMPv3;
+                            // The receiver's three network values belong to the network group, as
+                            // in UpdateIsDirty.
+                            if (currentlyActiveViewModel.ModifyNetwork && currentlyActiveViewModel.IsMultiLanDirty)
+                            {
+                                receiverSettings.IsInternetLinkHighBandwidth = currentlyActiveViewModel.NetworkViewModel.IsInternetLinkHighBandwidth;
+                                receiverSettings.NetworkCongestionControl = currentlyActiveViewModel.NetworkViewModel.NetworkCongestionControl;
+                                receiverSettings.IGMPv3 = currentlyActiveViewModel.NetworkViewModel.IGMPv3;
+                            }
 
                             if (currentlyActiveViewModel.ModifyRXConnectionSettings && currentlyActiveViewModel.IsMultiRXConnectionDirty)
                             {
