@@ -66,7 +66,7 @@ namespace AppWindows
                 .Where(x => x?.InUse == true).FirstOrDefault()?.GetIPAddressToUse();
             if (String.IsNullOrWhiteSpace(ipAddress))
             {
-                ipAddress = viewModel.LatestSnapshot.UnitUri.Primary.Host;
+                ipAddress = viewModel.LatestSnapshot?.UnitUri?.Primary?.Host;
             }
             // AddressAsHost turns the address into its host form for the src-addr query value, and
             // null becomes an empty string so the URL is still built.
