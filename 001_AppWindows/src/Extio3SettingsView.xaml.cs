@@ -731,7 +731,7 @@ namespace AppWindows
                     EnsureValidNames = true,
                     ShowPlacesList = true,
                     OverwritePrompt = false,
-                    DefaultFileName = viewModel.CommonDeviceProperties.Uuid + exportedConfig.ConfigurationExtension,
+                    DefaultFileName = viewModel.CommonDeviceProperties.Uuid + exportedConfig?.ConfigurationExtension,
                     Title = StringProvider.LoadString("ExportDeviceSettingsToFileTitle"),
                 };
                 dialog.Filters.Add(new CommonFileDialogFilter(StringProvider.LoadString("ImportSettings_FileType_DisplayName"), StringProvider.LoadString("ImportSettings_FileType_Extensions")));
